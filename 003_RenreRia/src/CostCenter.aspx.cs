@@ -1,0 +1,19 @@
+namespace RenreRia
+{
+	using System;
+	using System.Web;
+	using System.Web.SessionState;
+	using System.Web.Security;
+	using System.Web.UI;
+	using System.Web.UI.WebControls;
+	using System.Web.UI.WebControls.WebParts;
+	using System.Web.UI.HtmlControls;
+	
+	public class CostCenter : System.Web.UI.Page, System.Web.SessionState.IRequiresSessionState
+	{
+		protected void Page_Load(object sender, System.EventArgs e)
+		{
+			
+		}
+	}
+}

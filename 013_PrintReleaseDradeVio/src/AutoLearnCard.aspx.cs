@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Net;
+using System.Xml.Serialization;
+using System.ServiceModel;
+using System.Messaging;
+using System.Web.Services;
+using DRADEVIO.OpenAPISDK.SequenceAuthLibrary;
+
+namespace PrintRelease_DradeVio
+{
+    public partial class AutoLearnCard : System.Web.UI.Page
+    {
+        protected string IPAddress;
+        protected List<string> capabilities;
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            try
+            {
+                capabilities = new List<string>();
+                IPAddress = Request.UserHostAddress;
+                DeviceInformation deviceInfo = new DeviceInformation();
+                String MAC_ADDRESS = "";
+                ApplicationSettings.DeviceIPs.TryGetValue(IPAddress, out MAC_ADDRESS);
+                ApplicationSettings.Devices.TryGetValue(MAC_ADDRESS, out deviceInfo);
+                ApplicationSettings.Capabilities.TryGetValue(MAC_ADDRESS, out capabilities);
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+
+        [WebMethod]
+        public static string Authenticate(string userName, string password, string ipAddress, string type)
+        {
+            try
+            {
+                DeviceInformation deviceInfo = new DeviceInformation();
+                String MAC_ADDRESS = "";
+                List<String> capabilities = new List<string>();
+                ApplicationSettings.DeviceIPs.TryGetValue(ipAddress, out MAC_ADDRESS);
+                ApplicationSettings.Devices.TryGetValue(MAC_ADDRESS, out deviceInfo);
+                ApplicationSettings.Capabilities.TryGetValue(MAC_ADDRESS, out capabilities);
+
+                String sXML = "";
+                if (type.Equals("UserNamePassword", StringComparison.InvariantCultureIgnoreCase))
+                {
+                    sXML = XMLCreator.AutoLearnCard(deviceInfo.DeviceID, MAC_ADDRESS, type, null, userName, password);
+                }
+                else
+                {
+                    sXML = XMLCreator.AutoLearnCard(deviceInfo.DeviceID, MAC_ADDRESS, "PIN", password, null, null);
+                }
+
+                String sResponse = WebRequestHandler.SendRequest(sXML, deviceInfo.WebServiceURL);
+
+                if (!String.IsNullOrEmpty(sResponse))
+                {
+                    String userIdentifyResult = XMLParser.AutoLearnResults(sResponse, deviceInfo);
+
+                    if (userIdentifyResult.Equals("fail", StringComparison.InvariantCultureIgnoreCase))
+                    {
+                        return "Fail";
+                    }
+                    else
+                    {
+                        if (capabilities.Contains("CostCenterSelection"))
+                        {
+                            return "CostCentres";
+                        }
+
+                        String xml = XMLCreator.AttemptLoginWith(deviceInfo.DeviceID, deviceInfo.LogonDetails.UserID, new System.Collections.ArrayList());
+                        String xmlResponse = WebRequestHandler.SendRequest(xml, deviceInfo.WebServiceURL);
+                        String loginResult = XMLParser.LoginResultWithBudget(xmlResponse);
+
+                        if (loginResult.Equals("success", StringComparison.InvariantCultureIgnoreCase))
+                        {
+                            if (capabilities.Contains("DeviceLock"))
+                            {
+                                AppCode.Authentication.RequestLogin(10, "BITSAuth", ipAddress, deviceInfo.LogonDetails);
+                            }
+
+                            return "PrintList";
+                        }
+                        else
+                            return "Fail";
+                    }
+                }
+
+                return "Fail";
+            }
+            catch (Exception ex)
+            {
+                return "Fail";
+            }
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using System.Web.Services;
+using System.Web.Services.Protocols;
+using System.Xml.Serialization;
+
+namespace ValdaRex.MFPWebService {
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute( "System.Xml", "4.0.30319.225" )]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute( Namespace = "urn:schemas-sc-jp:mfp:osa-1-1" )]
+    public enum E_LOGOUT_CAUSE_TYPE {
+
+        /// <remarks/>
+        HKEY,
+
+        /// <remarks/>
+        TIMEOUT,
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using System.Web.Services;
+using System.Web.Services.Protocols;
+using System.Xml.Serialization;
+
+namespace ValdaRex.MFPWebService {
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute( "System.Xml", "4.0.30319.225" )]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute( Namespace = "urn:schemas-sc-jp:mfp:osa-1-1" )]
+    public enum E_MFP_JOB_TYPE {
+
+        /// <remarks/>
+        COPY,
+
+        /// <remarks/>
+        PRINT,
+
+        /// <remarks/>
+        SCAN,
+
+        /// <remarks/>
+        DOCFILING,
+    }
+}
