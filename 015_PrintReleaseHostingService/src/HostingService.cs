@@ -283,7 +283,7 @@ namespace PrintReleaseHostingService
                             // message goes to the error log.
                             myCopyCount = Int32.Parse(arg.EventRecord.Properties[6].Value.ToString());
                             myPageCount = Int32.Parse(arg.EventRecord.Properties[7].Value.ToString());
-                            Utils.LogJob(myUserName, myPrinterName, myDocument, myMachineName, myPort, myPageCount, myCopyCount, 5, "", "", this.connectionString);
+                            Utils.LogJob(myDocument, myUserName, myPrinterName, myPort, myMachineName, myPageCount, myCopyCount, 5, "", "", this.connectionString);
                         }
                     }
                 }
@@ -321,7 +321,7 @@ namespace PrintReleaseHostingService
                         myCopyCount = Int32.Parse(replacementStrings[5]);
                         myPageCount = Int32.Parse(replacementStrings[6]);
                         // This event layout carries no port, so an empty port is logged.
-                        Utils.LogJob(myUserName, myPrinterName, myDocument, myMachineName, "", myPageCount, myCopyCount, 5, "", "", this.connectionString);
+                        Utils.LogJob(myDocument, myUserName, myPrinterName, "", myMachineName, myPageCount, myCopyCount, 5, "", "", this.connectionString);
                     }
                 }
 
@@ -346,7 +346,7 @@ namespace PrintReleaseHostingService
                 using (myConnection)
                 {
                     myConnection.Open();
-                    int myDevices = Utils.GetLicensedDevices(ref myExpiryDate, connectionString);
+                    int myDevices = Utils.GetLicensedDevices(out myExpiryDate, connectionString);
                     int myMaxDevices = Utils.GetLicensedDeviceCount(connectionString);
                     if (myDevices >= myMaxDevices)
                     {

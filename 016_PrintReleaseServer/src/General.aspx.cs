@@ -23,7 +23,7 @@ namespace PrintReleaseServer
             try
             {
 
-                bool test;
+                bool test = false;
                 DateTime cTime;
                 if (!Boolean.Parse(Session["Active"].ToString()))
                 {
@@ -33,7 +33,7 @@ namespace PrintReleaseServer
                 {
                     if (!this.Page.IsPostBack)
                     {
-                        lblDomainName.Text = Utils.returnDomain(out test);
+                        lblDomainName.Text = Utils.returnDomain(ref test);
                         lblComputerName.Text = Environment.MachineName;
 
                         cbDeleteAfterPeriod.Checked = Boolean.Parse(Application["DeleteAfterPeriod"].ToString());

@@ -1,0 +1,86 @@
+using System;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+namespace PrintReleaseTests
+{
+    /// <summary>
+    /// Starts the SQL Server stand-in on 127.0.0.1:1433 with a fresh database for the test run,
+    /// unless one is listening there already (scripts/test.sh starts it).
+    /// </summary>
+    public class ServerFixture : IDisposable
+    {
+        public static readonly string RepoRoot = FindRoot();
+        public readonly string ConnectionString = ConfigurationManager.ConnectionStrings["PrintReleaseConnectionString"].ConnectionString;
+        private Process sqlServer;
+
+        public ServerFixture()
+        {
+            if (!Listening(1433))
+            {
+                string db = Path.Combine(Path.GetTempPath(), "printrelease-tests-" + Guid.NewGuid().ToString("N") + ".db");
+                sqlServer = StartMono(Path.Combine(RepoRoot, "stubs/SqlServer/bin/Debug/SqlServer.exe"),
+                    "--port 1433 --db " + db + " --schema " + Path.Combine(RepoRoot, "021_SupportFunctions/Database/PrintRelease.sql"));
+                WaitFor(1433);
+            }
+        }
+
+        public static Process StartMono(string exe, string args)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\" " + args);
+            info.UseShellExecute = false;
+            return Process.Start(info);
+        }
+
+        public static bool Listening(int port, string host = "127.0.0.1")
+        {
+            try
+            {
+                using (TcpClient client = new TcpClient())
+                {
+                    client.Connect(host, port);
+                    return true;
+                }
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        public static void WaitFor(int port, string host = "127.0.0.1")
+        {
+            for (int i = 0; i < 100 && !Listening(port, host); i++)
+            {
+                Thread.Sleep(200);
+            }
+        }
+
+        private static string FindRoot()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (dir != null && !File.Exists(Path.Combine(dir, "PrintRelease.sln")))
+            {
+                dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+            }
+            return dir;
+        }
+
+        public void Dispose()
+        {
+            if (sqlServer != null && !sqlServer.HasExited)
+            {
+                sqlServer.Kill();
+            }
+        }
+    }
+
+    [CollectionDefinition("Server")]
+    public class ServerCollection : ICollectionFixture<ServerFixture>
+    {
+    }
+}
