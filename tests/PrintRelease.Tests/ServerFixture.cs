@@ -17,12 +17,13 @@ namespace PrintReleaseTests
         public static readonly string RepoRoot = FindRoot();
         public readonly string ConnectionString = ConfigurationManager.ConnectionStrings["PrintReleaseConnectionString"].ConnectionString;
         private Process sqlServer;
+        private string db;
 
         public ServerFixture()
         {
             if (!Listening(1433))
             {
-                string db = Path.Combine(Path.GetTempPath(), "printrelease-tests-" + Guid.NewGuid().ToString("N") + ".db");
+                db = Path.Combine(Path.GetTempPath(), "printrelease-tests-" + Guid.NewGuid().ToString("N") + ".db");
                 sqlServer = StartMono(Path.Combine(RepoRoot, "stubs/SqlServer/bin/Debug/SqlServer.exe"),
                     "--port 1433 --db " + db + " --schema " + Path.Combine(RepoRoot, "021_SupportFunctions/Database/PrintRelease.sql"));
                 WaitFor(1433);
@@ -75,6 +76,8 @@ namespace PrintReleaseTests
             if (sqlServer != null && !sqlServer.HasExited)
             {
                 sqlServer.Kill();
+                sqlServer.WaitForExit();
+                File.Delete(db);
             }
         }
     }
