@@ -1149,7 +1149,7 @@ namespace SNMPUsageTracker
             {
                 //Get local logon settings
                 SimpleSnmp snmp = new SimpleSnmp(ipaddress, community);
-                Dictionary<Oid, AsnType> result1 = snmp.Get(SnmpVersion.Ver3, new string[] { ".1.3.6.1.4.1.253.8.74.6.2.1.7.6.157.143.5" }); //BEA_USERLOCAL_USERSELECTEDENABLE_NAME
+                Dictionary<Oid, AsnType> result1 = snmp.Get(SnmpVersion.Ver2, new string[] { ".1.3.6.1.4.1.253.8.74.6.2.1.7.6.157.143.5" }); //BEA_USERLOCAL_USERSELECTEDENABLE_NAME
 
 
                 if (result1 == null)

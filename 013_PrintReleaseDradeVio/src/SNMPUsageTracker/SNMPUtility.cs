@@ -810,13 +810,9 @@ namespace SNMPUsageTracker
                     status = Int32.Parse(kvp.Value.ToString());
                 }
 
-                // Codes 12 and 15 count as busy here. Any other value counts as not busy.
+                // Code 15 counts as busy here. Any other value counts as not busy.
                 switch (status)
                 {
-                    case 12:
-                        statusBusy = true;
-                        break;
-
                     case 15:          // Scanner is Scanning
                         statusBusy = true;
                         break;
