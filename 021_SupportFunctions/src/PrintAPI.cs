@@ -16,13 +16,13 @@ namespace SupportFunctions // PrintRelease Code
     {
         #region Structures
         /// <summary>
-        /// The pointer fields are declared as int and set to 0, which passes null for the datatype
+        /// The pointer fields are pointer-sized and set to zero, which passes null for the datatype
         /// and device mode, so the printer's own defaults apply.
         /// </summary>
         public struct PRINTER_DEFAULTS
         {
-            public int pDatatype;
-            public int pDevMode;
+            public IntPtr pDatatype;
+            public IntPtr pDevMode;
             public int DesiredAccess;
         }
 
@@ -221,7 +221,7 @@ namespace SupportFunctions // PrintRelease Code
         static extern bool OpenPrinter(string pPrinterName, out IntPtr hPrinter, ref PRINTER_DEFAULTS pd);
         [DllImport("winspool.drv", SetLastError = true)]
         static extern bool ClosePrinter(IntPtr hPrinter);
-        [DllImport("winspool.drv", SetLastError = true)]
+        [DllImport("winspool.drv", SetLastError = true, CharSet = CharSet.Unicode)]
         static extern bool GetPrinter(IntPtr hPrinter, int dwLevel, IntPtr pPrinter, int cbBuf, out int pcbNeeded);
         [DllImport("winspool.drv", EntryPoint = "AddJob", CharSet = CharSet.Unicode)]
         static extern int AddJobW(IntPtr hPrinter, int Level,IntPtr pData, int cdBuf, ref int pcbNeeded); 
@@ -260,8 +260,8 @@ namespace SupportFunctions // PrintRelease Code
             {
                 IntPtr hPrinter;
                 PRINTER_DEFAULTS defaults = new PRINTER_DEFAULTS();
-                defaults.pDatatype = 0;
-                defaults.pDevMode = 0;
+                defaults.pDatatype = IntPtr.Zero;
+                defaults.pDevMode = IntPtr.Zero;
                 defaults.DesiredAccess = PRINTER_ALL_ACCESS;
                 if (OpenPrinter(printerName, out hPrinter, ref defaults))
                 {
@@ -312,8 +312,8 @@ namespace SupportFunctions // PrintRelease Code
             {
                 IntPtr hPrinter;
                 PRINTER_DEFAULTS defaults = new PRINTER_DEFAULTS();
-                defaults.pDatatype = 0;
-                defaults.pDevMode = 0;
+                defaults.pDatatype = IntPtr.Zero;
+                defaults.pDevMode = IntPtr.Zero;
                 defaults.DesiredAccess = PRINTER_ALL_ACCESS;
                 if (OpenPrinter(printerName, out hPrinter, ref defaults))
                 {
@@ -428,8 +428,8 @@ namespace SupportFunctions // PrintRelease Code
             IntPtr hDestPrinter;
             IntPtr hSourcePrinter;
             PRINTER_DEFAULTS defaults = new PRINTER_DEFAULTS();
-            defaults.pDatatype = 0;
-            defaults.pDevMode = 0;
+            defaults.pDatatype = IntPtr.Zero;
+            defaults.pDevMode = IntPtr.Zero;
             defaults.DesiredAccess = PRINTER_ALL_ACCESS;
             bool bRtn = false;
             string tempFile = CreateSpoolFile(SourcePrinter, JobID);
@@ -586,16 +586,17 @@ namespace SupportFunctions // PrintRelease Code
         } // CreateSpoolFile
         
         /// <summary>
-        /// Sends the file raw over TCP port 9100 to the first address DNS returns for Printer. The
-        /// socket is IPv4 only, so an IPv6 first address makes Connect throw, which is logged and
-        /// returns false.
+        /// Sends the file raw over TCP port 9100 to Printer, an address as is or else the first
+        /// address DNS returns for the name. The socket is IPv4 only, so an IPv6 address makes
+        /// Connect throw, which is logged and returns false.
         /// </summary>
         private bool PrintFile(string FileName, string Printer)
         {
             bool bRtn = false;
             try
             {
-                IPEndPoint RemoteEndPoint = new IPEndPoint(Dns.GetHostEntry(Printer).AddressList[0], 9100);
+                IPAddress address;
+                IPEndPoint RemoteEndPoint = new IPEndPoint(IPAddress.TryParse(Printer, out address) ? address : Dns.GetHostEntry(Printer).AddressList[0], 9100);
                 Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 socket.Connect(RemoteEndPoint);
                 socket.SendFile(FileName);
@@ -647,8 +648,8 @@ namespace SupportFunctions // PrintRelease Code
             try
             {
                 PRINTER_DEFAULTS defaults = new PRINTER_DEFAULTS();
-                defaults.pDatatype = 0;
-                defaults.pDevMode = 0;
+                defaults.pDatatype = IntPtr.Zero;
+                defaults.pDevMode = IntPtr.Zero;
                 defaults.DesiredAccess = PRINTER_ALL_ACCESS;
 
                 IntPtr hPrinter;
@@ -659,7 +660,7 @@ namespace SupportFunctions // PrintRelease Code
                 // Spool files are named by the job id padded to five digits: job 42 gives
                 // "00042.spl". Ids of six or more digits are used unpadded, for example
                 // "123456.spl".
-                spoolDir += "\\" + JobID.ToString().PadLeft(5, '0') + ".spl";
+                spoolDir = Path.Combine(spoolDir, JobID.ToString().PadLeft(5, '0') + ".spl");
 
                 if (OpenPrinter(QueueName, out hPrinter, ref defaults) & spoolDir.Length > 0)
                 {
@@ -766,8 +767,8 @@ namespace SupportFunctions // PrintRelease Code
         public bool DeleteJob(string QueueName, string Printer, int JobID, int ActionType)
         {
             PRINTER_DEFAULTS defaults = new PRINTER_DEFAULTS();
-            defaults.pDatatype = 0;
-            defaults.pDevMode = 0;
+            defaults.pDatatype = IntPtr.Zero;
+            defaults.pDevMode = IntPtr.Zero;
             defaults.DesiredAccess = PRINTER_ALL_ACCESS;
             bool bRtn = false;
 
