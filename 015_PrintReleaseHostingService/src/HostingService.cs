@@ -37,6 +37,8 @@ namespace PrintReleaseHostingService
 
 		private EventLogWatcher watcher;
 
+		private SmartCardListener myListener;
+
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing && this.components != null)
@@ -55,7 +57,7 @@ namespace PrintReleaseHostingService
 
 		private string virtualDirectory = "/PrintReleaseWebService";
 
-		private string webApplicationPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\WebSite";
+		private string webApplicationPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "WebSite");
 
         System.Timers.Timer DeleteJobTimer = new System.Timers.Timer();
         System.Timers.Timer ActivateDeviceTimer = new System.Timers.Timer();
@@ -168,8 +170,8 @@ namespace PrintReleaseHostingService
                     myConnection.Close();
                 }
 
-                SmartCardListener myListener = new SmartCardListener(Dns.GetHostName(),6320, 0);
-                myListener.StartListening();
+                this.myListener = new SmartCardListener(Dns.GetHostName(),6320, 0);
+                this.myListener.StartListening();
 
                 // On a server edition this restarts the print spooler and blocks OnStart until it
                 // is running again.
@@ -233,6 +235,12 @@ namespace PrintReleaseHostingService
                 {
                     this.server.Stop();
                     this.server = null;
+                }
+
+                if (this.myListener != null)
+                {
+                    // Ends the listener thread, which closes UDP 6320.
+                    this.myListener.EndListening();
                 }
 
                 if (this.watcher != null)

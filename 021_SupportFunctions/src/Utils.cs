@@ -145,7 +145,10 @@ namespace SupportFunctions // PrintRelease Code
             string domain = "";
             try
             {
-                domain = IPGlobalProperties.GetIPGlobalProperties().DomainName;
+                // appSettings DirectoryBase (the directory's DN, dc=...) names the domain when set
+                string directoryBase = System.Configuration.ConfigurationManager.AppSettings["DirectoryBase"];
+                domain = string.IsNullOrEmpty(directoryBase) ? IPGlobalProperties.GetIPGlobalProperties().DomainName
+                    : System.Text.RegularExpressions.Regex.Replace(directoryBase, @"\s*,?\s*dc=", ".", System.Text.RegularExpressions.RegexOptions.IgnoreCase).Trim('.');
             }
             catch (Exception ex)
             {
