@@ -1,6 +1,7 @@
 #!/bin/bash
 # Starts (or with "stop", stops) the suite on this machine: the SQL Server stand-in, the directory,
-# the simulated devices and the hosting service (017 on :2505, card readers on UDP 6320).
+# the simulated devices, the hosting service (017 on :2505, card readers on UDP 6320) and the
+# admin console (:2500).
 # Run scripts/build.sh first. State and logs go to run/.
 cd "$(dirname "$0")/.."
 ROOT=$PWD
@@ -21,7 +22,21 @@ wait_port() {
     echo "nothing answers on port $1" >&2
 }
 
+# web_app PORT WEBROOT NGINXCONF: Mono's ASP.NET (fastcgi-mono-server4) behind nginx on PORT
+web_app() {
+    rm -f /tmp/printrelease-web-$1.sock
+    fastcgi-mono-server4 /applications=${4:-/}:$ROOT/$2/ /socket=unix:/tmp/printrelease-web-$1.sock > $RUN/fastcgi-$1.log 2>&1 &
+    echo $! > $RUN/fastcgi-$1.pid
+    nginx -p $ROOT/ -e run/nginx-$1.log -c $3
+}
+
+stop_web_app() {
+    nginx -p $ROOT/ -c $2 -s stop 2>/dev/null
+    stop_pid $RUN/fastcgi-$1.pid
+}
+
 if [ "$1" = "stop" ]; then
+    stop_web_app 2500 016_PrintReleaseServer/deploy/nginx.conf
     stop_pid $RUN/hosting.lock
     stop_pid $RUN/devices.pid
     stubs/Directory/slapd.sh stop $RUN/directory
@@ -38,4 +53,5 @@ mono stubs/Devices/bin/Debug/Devices.exe --folder $RUN/devices ${DEVICES:-127.0.
 echo $! > $RUN/devices.pid
 mono-service -l:$RUN/hosting.lock -d:$ROOT/015_PrintReleaseHostingService/bin/Debug PrintReleaseHostingService.exe
 wait_port 2505
-echo "started: SQL Server stand-in :1433, directory :389, devices ${DEVICES:-127.0.0.11 127.0.0.12}, web service :2505"
+web_app 2500 016_PrintReleaseServer 016_PrintReleaseServer/deploy/nginx.conf
+echo "started: SQL Server stand-in :1433, directory :389, devices ${DEVICES:-127.0.0.11 127.0.0.12}, web service :2505, admin console :2500"

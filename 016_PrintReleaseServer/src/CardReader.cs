@@ -131,7 +131,7 @@ namespace PrintReleaseServer
         public bool Connect(string IPAddress)
         {
             hSession = CreateSession(0);
-            byte[] IP_Address = System.Text.Encoding.ASCII.GetBytes(IPAddress);
+            byte[] IP_Address = System.Text.Encoding.ASCII.GetBytes(IPAddress + "\0");
 
             // The address string is passed to the native API as ASCII bytes.
             int r = ConnectReaderEx(hSession, TCP_INTERFACE, IP_Address, X1000IP, 0);

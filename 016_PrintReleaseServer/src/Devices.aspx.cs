@@ -163,11 +163,11 @@ namespace PrintReleaseServer
 
             try
             {
-                cmbCardReader.Items.Clear();
+                cmbInputQueue.Items.Clear();
                 ListItem oItem = new ListItem();
                 oItem.Text = "";
                 oItem.Value = "0";
-                cmbCardReader.Items.Add(oItem);
+                cmbInputQueue.Items.Add(oItem);
 
                 myConnection.Open();
                 string strSQL = "SELECT * FROM InputQueues";

@@ -213,7 +213,7 @@ namespace PrintReleaseServer
                 // logout
                 wgMenuItem = new MenuItem();
                 wgMenuItem.Text = "Logout " + this.Session["UserName"].ToString();
-                wgMenuItem.NavigateUrl = "login.aspx";
+                wgMenuItem.NavigateUrl = "Login.aspx";
                 wgMenuItem.LookId = "TopItemLook";
                 Menu1.Items.Add(wgMenuItem);
             }

@@ -43,7 +43,7 @@ namespace PrintReleaseServer
 
                         // The folder is created if absent, so GetFiles does not throw on an empty
                         // install.
-                        string inputDir = this.Server.MapPath("") + "\\" + "Reports";
+                        string inputDir = Path.Combine(this.Server.MapPath(""), "Reports");
                         if (!Directory.Exists(inputDir))
                         {
                             Directory.CreateDirectory(inputDir);
@@ -194,7 +194,7 @@ namespace PrintReleaseServer
 
         private bool IsInReportsFolder(string sPath)
         {
-            string baseDir = Path.GetFullPath(this.Server.MapPath("") + "\\" + "Reports");
+            string baseDir = Path.GetFullPath(Path.Combine(this.Server.MapPath(""), "Reports"));
             if (!baseDir.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 baseDir += Path.DirectorySeparatorChar;
 

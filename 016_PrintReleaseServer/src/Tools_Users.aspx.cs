@@ -87,10 +87,12 @@ namespace PrintReleaseServer
             try
             {
                 var defaultNamingContext = "";
-                DirectoryEntry rootDSE = new DirectoryEntry("LDAP://RootDSE");
+                // Mono has no serverless binding: appSettings DirectoryServer (host:port) names the directory
+                string server = System.Configuration.ConfigurationManager.AppSettings["DirectoryServer"];
+                DirectoryEntry rootDSE = new DirectoryEntry(server == null ? "LDAP://RootDSE" : "LDAP://" + server);
                 defaultNamingContext = rootDSE.Properties["defaultNamingContext"].Value.ToString();
 
-                DirectoryEntry searchRoot = new DirectoryEntry("LDAP://" + defaultNamingContext);
+                DirectoryEntry searchRoot = new DirectoryEntry("LDAP://" + (server == null ? "" : server + "/") + defaultNamingContext);
                 DirectorySearcher search = new DirectorySearcher(searchRoot);
                 search.Filter = "(objectClass=organizationalUnit)";
                 search.SearchScope = SearchScope.Subtree;

@@ -493,6 +493,7 @@ namespace PrintReleaseWebService
                 var stm = req.GetRequestStream();
                 stm.Write(byteArray, 0, byteArray.Length);
                 stm.Close();
+                req.GetResponse().Close();
             }
             catch (Exception)
             {
