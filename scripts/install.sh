@@ -1,7 +1,7 @@
 #!/bin/bash
 # Installs what a new machine (with only the dotnet SDK) lacks: Mono and the servers the suite runs on.
 set -e
-PACKAGES="mono-complete libsqlite3-0 make gcc libc6-dev nginx-light mono-fastcgi-server4 slapd ldap-utils"
+PACKAGES="mono-complete libsqlite3-0 make gcc libc6-dev nginx-light mono-fastcgi-server4 slapd ldap-utils openssl ca-certificates-mono"
 missing=""
 for p in $PACKAGES; do
     dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"

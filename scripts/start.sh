@@ -1,7 +1,7 @@
 #!/bin/bash
 # Starts (or with "stop", stops) the suite on this machine: the SQL Server stand-in, the directory,
 # the simulated devices, the hosting service (017 on :2505, card readers on UDP 6320) and the
-# admin console (:2500).
+# admin console (:2500) and the device apps (Obrefen :2506).
 # Run scripts/build.sh first. State and logs go to run/.
 cd "$(dirname "$0")/.."
 ROOT=$PWD
@@ -25,7 +25,7 @@ wait_port() {
 # web_app PORT WEBROOT NGINXCONF: Mono's ASP.NET (fastcgi-mono-server4) behind nginx on PORT
 web_app() {
     rm -f /tmp/printrelease-web-$1.sock
-    fastcgi-mono-server4 /applications=${4:-/}:$ROOT/$2/ /socket=unix:/tmp/printrelease-web-$1.sock > $RUN/fastcgi-$1.log 2>&1 &
+    HOME=${APP_HOME:-$HOME} fastcgi-mono-server4 /applications=${4:-/}:$ROOT/$2/ /socket=unix:/tmp/printrelease-web-$1.sock > $RUN/fastcgi-$1.log 2>&1 &
     echo $! > $RUN/fastcgi-$1.pid
     nginx -p $ROOT/ -e run/nginx-$1.log -c $3
 }
@@ -36,6 +36,7 @@ stop_web_app() {
 }
 
 if [ "$1" = "stop" ]; then
+    stop_web_app 2506 002_ASP/deploy/nginx.conf
     stop_web_app 2500 016_PrintReleaseServer/deploy/nginx.conf
     stop_pid $RUN/hosting.lock
     stop_pid $RUN/devices.pid
@@ -54,4 +55,10 @@ echo $! > $RUN/devices.pid
 mono-service -l:$RUN/hosting.lock -d:$ROOT/015_PrintReleaseHostingService/bin/Debug PrintReleaseHostingService.exe
 wait_port 2505
 web_app 2500 016_PrintReleaseServer 016_PrintReleaseServer/deploy/nginx.conf
-echo "started: SQL Server stand-in :1433, directory :389, devices ${DEVICES:-127.0.0.11 127.0.0.12}, web service :2505, admin console :2500"
+# the Obrefen app (:2506, its authentication server on :2507) trusts the devices' HTTPS certificates
+sleep 2
+mkdir -p $RUN/obrefen-home
+cat $RUN/devices/*/smart_auth.pem > $RUN/obrefen-devices.pem 2>/dev/null
+HOME=$RUN/obrefen-home cert-sync --quiet --user $RUN/obrefen-devices.pem
+APP_HOME=$RUN/obrefen-home web_app 2506 002_ASP/WebSite 002_ASP/deploy/nginx.conf
+echo "started: SQL Server stand-in :1433, directory :389, devices ${DEVICES:-127.0.0.11 127.0.0.12}, web service :2505, admin console :2500, Obrefen app :2506"

@@ -83,6 +83,7 @@ public class WebRequestHandler
             System.IO.Stream objRequestStrm = objRequest.GetRequestStream();
             objRequestStrm.Write(bytes, 0, bytes.Length);
             objRequestStrm.Close();
+            objRequest.GetResponse().Close();
         }
         catch (Exception) { }
     }

@@ -34,19 +34,19 @@ public class XMLCreator
 	{
 		
 		String result = "";
-		DeviceInformation deviceInfo = null;
+		Obrefen.EIPSDK.DeviceInfoSchema.DeviceInformation deviceInfo = null;
 		try{
 		
-			Dictionary<string, DeviceInformation> info = null;
+			Dictionary<string, Obrefen.EIPSDK.DeviceInfoSchema.DeviceInformation> info = null;
 			try
 			{
 				// One shared dictionary keyed by device IP is kept in the application cache with a
 				// 12-hour sliding expiry, so a device is fetched once and then reused while
 				// requests keep touching the entry.
 				if (System.Web.HttpRuntime.Cache.Get("DeviceInformation") == null)
-					System.Web.HttpRuntime.Cache.Add("DeviceInformation", new Dictionary<string, DeviceInformation>(), null, System.Web.Caching.Cache.NoAbsoluteExpiration, TimeSpan.FromHours(12), System.Web.Caching.CacheItemPriority.Normal, null);
+					System.Web.HttpRuntime.Cache.Add("DeviceInformation", new Dictionary<string, Obrefen.EIPSDK.DeviceInfoSchema.DeviceInformation>(), null, System.Web.Caching.Cache.NoAbsoluteExpiration, TimeSpan.FromHours(12), System.Web.Caching.CacheItemPriority.Normal, null);
 
-				info = (Dictionary<string, DeviceInformation>)System.Web.HttpRuntime.Cache["DeviceInformation"];
+				info = (Dictionary<string, Obrefen.EIPSDK.DeviceInfoSchema.DeviceInformation>)System.Web.HttpRuntime.Cache["DeviceInformation"];
 
 				// The dictionary is shared by all requests without locking, so two first requests
 				// for the same IP can both reach Add; the second throws on the duplicate key and

@@ -417,7 +417,7 @@ public partial class Client : System.Web.UI.Page
                                                 try
                                                 {
                                                     SNMPUsageTracker.SNMPUtility oSNMP = new SNMPUsageTracker.SNMPUtility();
-                                                    oSNMP.setIPAddress(this.Request.UserHostAddress);
+                                                    oSNMP.setIPAddress(deviceINFO.getDeviceIP());
 
                                                     //wait till copy done
                                                     while (oSNMP.printerBusy()) ;
@@ -545,7 +545,7 @@ public partial class Client : System.Web.UI.Page
             bool userCodeCaseSensitive = false;
             System.Collections.Generic.List<String> ldapConnections = new System.Collections.Generic.List<String>();
 
-            bool result = oSNMP.GetAuthenticationSettings(ref allowRemoteConnection, ref minPasswordLength, ref userCodeCaseSensitive, ref ldapConnections);
+            bool result = oSNMP.GetAuthenticationSettings(out allowRemoteConnection, out minPasswordLength, out userCodeCaseSensitive, out ldapConnections);
             if (result)
             {
                 if (allowRemoteConnection)
@@ -557,25 +557,25 @@ public partial class Client : System.Web.UI.Page
 
                         if (IPAddress.TryParse(serverName, out serverIP))
                         {
-                            result = oSNMP.SetAuthenticationSettings(serverName + ".2507", "", "/AuthServer.asmx", true, userCodeCaseSensitive, ref ldapConnections);
+                            result = oSNMP.SetAuthenticationSettings(serverName + ".2507", "", "/AuthServer.asmx", true, userCodeCaseSensitive, out ldapConnections);
                         }
                         else
                         {
-                            result = oSNMP.SetAuthenticationSettings("0.0.0.0" + ".2507", serverName + "", "/AuthServer.asmx", true, userCodeCaseSensitive, ref ldapConnections);
+                            result = oSNMP.SetAuthenticationSettings("0.0.0.0" + ".2507", serverName + "", "/AuthServer.asmx", true, userCodeCaseSensitive, out ldapConnections);
                         }
 
                         if (cardReader)
                         {
-                            result = oSNMP.SetDefaultAuthenticationPrompt(PrintRelease.ApplicationSettings.GetLangStrings(Request.UserHostAddress)[Languages.Mapping.GetEnumStringValue(Languages.Strings.CardReaderAuthFields)].ToString(), "IDENTIFICATION");
+                            result = oSNMP.SetDefaultAuthenticationPrompt(PrintRelease.ApplicationSettings.GetLangStrings(PrintRelease.ApplicationSettings.devices[PrintRelease.ApplicationSettings.deviceIPs[deviceIP]].getDeviceID())[Languages.Mapping.GetEnumStringValue(Languages.Strings.CardReaderAuthFields)].ToString(), "IDENTIFICATION");
                         }
                         else
                         {
-                            result = oSNMP.SetDefaultAuthenticationPrompt(PrintRelease.ApplicationSettings.GetLangStrings(Request.UserHostAddress)[Languages.Mapping.GetEnumStringValue(Languages.Strings.LdapAuthFields)].ToString(), "IDENTIFICATION");
+                            result = oSNMP.SetDefaultAuthenticationPrompt(PrintRelease.ApplicationSettings.GetLangStrings(PrintRelease.ApplicationSettings.devices[PrintRelease.ApplicationSettings.deviceIPs[deviceIP]].getDeviceID())[Languages.Mapping.GetEnumStringValue(Languages.Strings.LdapAuthFields)].ToString(), "IDENTIFICATION");
                         }
                     }
                     else
                     {
-                        result = oSNMP.SetAuthenticationSettings("", "", "", false, userCodeCaseSensitive, ref ldapConnections);
+                        result = oSNMP.SetAuthenticationSettings("", "", "", false, userCodeCaseSensitive, out ldapConnections);
                     }
                 }
             }

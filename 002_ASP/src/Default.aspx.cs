@@ -111,8 +111,8 @@ public class _Default : System.Web.UI.Page
             bool mNetworkAuthentication = false;
             List<string> authenticationType = new List<string>();
 
-            snmpUtility.GetAuthenticationSettings(ref mDeviceAuthentication, ref mBadgeAuthentication,
-                                                    ref mNetworkAuthentication, ref authenticationType);
+            snmpUtility.GetAuthenticationSettings(out mBadgeAuthentication, out mDeviceAuthentication,
+                                                    out mNetworkAuthentication, out authenticationType);
 
             if (mDeviceAuthentication)
             {

@@ -52,6 +52,11 @@ namespace PrintReleaseTests
             if (fastCgi != null)
             {
                 Run("nginx", nginxArgs + " -s stop");
+                // nginx stops in the background; the next fixture can't bind :2500 until it has
+                for (int i = 0; i < 100 && ServerFixture.Listening(2500); i++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
                 if (!fastCgi.HasExited)
                 {
                     fastCgi.Kill();

@@ -97,7 +97,7 @@ namespace PrintReleaseTests
     /// swipes, the purge and the activation timer.
     /// </summary>
     [Collection("Server")]
-    public class PrintServerJobTests : IClassFixture<SpoolerFixture>, IClassFixture<HostingFixture>
+    public class PrintServerJobTests : IClassFixture<SpoolerFixture>, IClassFixture<DirectoryFixture>, IClassFixture<HostingFixture>
     {
         private readonly SpoolerFixture spooler;
 

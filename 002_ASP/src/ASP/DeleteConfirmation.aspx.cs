@@ -127,7 +127,7 @@ namespace ASP
                 string xml = XMLCreator.GetJobList(deviceId, userId, beginPage, maxElements, maxElements);
                 string result = WebRequestHandler.SendRequest(xml, webService);
                 List<ApplicationSettings.JOB_INFO> jobs = new List<ApplicationSettings.JOB_INFO>();
-                jobs = XMLParser.GetJobListResult(result, ref maxElements);
+                jobs = XMLParser.GetJobListResult(result, out maxElements);
                 for (int i = 0; i < list.Count; i++)
                 {
                     for (int j = 0; j < jobs.Count; j++)

@@ -159,18 +159,20 @@ namespace Obrefen.EIPSDK.DeviceInfoSchema {
     }
 }
 
+namespace Obrefen.EIPSDK.RegistrationApp {
 [System.SerializableAttribute()]
 [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "2.0.50727.42")]
 [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.obrefen.com/webservices/office/cuiregistration/1")]
 public enum ApplicationType {
     
-    xeSERVICE,
+    [System.Xml.Serialization.XmlEnumAttribute("xeSERVICE")] Service,
     
-    xeACCOUNTING,
+    [System.Xml.Serialization.XmlEnumAttribute("xeACCOUNTING")] Accounting,
     
-    xeAUTHORIZATION,
+    [System.Xml.Serialization.XmlEnumAttribute("xeAUTHORIZATION")] Authorization,
     
-    xeAUTHENTICATION,
+    [System.Xml.Serialization.XmlEnumAttribute("xeAUTHENTICATION")] Authentication,
+}
 }
 
 [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "2.0.50727.42")]

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="ASP.AjaxHandler" EnableViewState="false" %>

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="Client" EnableViewState="false" EnableSessionState="false" %>
