@@ -11,7 +11,7 @@ namespace ValdaRex
         public string tempURL { get; set; }
         public string LicenseStatus { get; set; }
         public string DeviceID { get; set; }
-        public LogonDetails LogonDetails { get; set; }
+        public LogonDetails LogonDetails { get; set; } = new LogonDetails();
         public string DeviceIP { get; set; }      
     }// Class: DeviceInformation
 }// Namespace: ValdaRex

@@ -39,7 +39,7 @@ namespace ValdaRex
                     }
                     else if (loginAction.Equals("CARD", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        string cardNumber = Request.Form["cardNumber"];
+                        string cardNumber = Request.Form["card_number"];
                         result = Authenticate(null, null, cardNumber, "CardNumber");
                     }
                     else if (loginAction.Equals("NetworkCardReader", StringComparison.InvariantCultureIgnoreCase))

@@ -389,7 +389,7 @@ namespace ValdaRex
                 string xmlFile="";
                 try
                 {
-                xmlFile = System.IO.File.ReadAllText(Context.Request.PhysicalApplicationPath+"\\data\\AclDocType.xml").ToString();
+                xmlFile = System.IO.File.ReadAllText(Path.Combine(Context.Request.PhysicalApplicationPath, "data", "AclDocType.xml")).ToString();
                 }
                 catch
                 {}

@@ -49,7 +49,13 @@ namespace PrintReleaseTests
 
             if (!ServerFixture.Listening(2506))
             {
+                // a socket left by an earlier run would keep the new server from listening
+                File.Delete("/tmp/printrelease-web-2506.sock");
                 started.Add(Run("fastcgi-mono-server4", "/applications=/:" + Path.Combine(Root, "002_ASP/WebSite/") + " /socket=unix:/tmp/printrelease-web-2506.sock", false));
+                for (int i = 0; i < 100 && !File.Exists("/tmp/printrelease-web-2506.sock"); i++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
                 Run("nginx", "-p " + Root + "/ -e run/nginx-2506.log -c 002_ASP/deploy/nginx.conf", true);
                 nginx = true;
                 ServerFixture.WaitFor(2506);
