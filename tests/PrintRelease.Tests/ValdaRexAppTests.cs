@@ -33,12 +33,6 @@ namespace PrintReleaseTests
                     "--folder " + DevicesFolder + " 127.0.0.70 127.0.0.71 127.0.0.72 127.0.0.73 127.0.0.74 127.0.0.75"));
                 ServerFixture.WaitFor(10080, "127.0.0.75");
             }
-            if (!ServerFixture.Listening(2505))
-            {
-                started.Add(ServerFixture.StartMono("/usr/lib/mono/4.5/mono-service.exe", "--no-daemon -l:" + Path.Combine(Root, "run/valdarex-015.lock")
-                    + " -d:" + Path.Combine(Root, "015_PrintReleaseHostingService/bin/Debug") + " PrintReleaseHostingService.exe"));
-                ServerFixture.WaitFor(2505);
-            }
             if (!ServerFixture.Listening(2536))
             {
                 File.Delete("/tmp/printrelease-web-2536.sock");
@@ -77,7 +71,7 @@ namespace PrintReleaseTests
     /// learns a device from its Hello, so each test's device says Hello before it is discovered.
     /// </summary>
     [Collection("Server")]
-    public class ValdaRexAppTests : IClassFixture<DirectoryFixture>, IClassFixture<ValdaRexFixture>
+    public class ValdaRexAppTests : IClassFixture<DirectoryFixture>, IClassFixture<HostingFixture>, IClassFixture<ValdaRexFixture>
     {
         private const string App = "http://127.0.0.1:2536/";
         public const string Queue = "ValdaRexHeld";
