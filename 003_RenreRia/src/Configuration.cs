@@ -32,9 +32,9 @@ namespace RenreRia {
             /// <summary>
             ///Application 的自定义属性方法
             ///</summary>
-            protected ASP.global_asax ApplicationInstance {
+            protected Global ApplicationInstance {
                 get {
-                    return ((ASP.global_asax)(this.Context.ApplicationInstance));
+                    return ((Global)(this.Context.ApplicationInstance));
                 }
             }
 
@@ -324,7 +324,7 @@ namespace RenreRia {
                     if (langStrings.Count == 0)
                     {
                         string reqLang = RenreRia.ContentBuilder.CreateGetLanguageStrings(device[1], upper, langNumbers, osLang);
-                        string getLanguages = RenreRia.WebRequestHandler.SendRequest(reqLang, device[2]);
+                        string getLanguages = WebRequestHandler.SendRequest(reqLang, device[2]);
                         Dictionary<string, string> dic = RenreRia.XMLParser.GetLangResult(getLanguages);
                         this.AddToLangString(upper, dic);
                     }

@@ -681,12 +681,13 @@ namespace RenreRia
          
         /// <summary>
         /// Parses a later page and appends its rows to the cache without clearing anything first.
-        /// Unlike the first-page parser, it does not skip empty child elements, and its exceptions
-        /// reach the caller's catch.
+        /// Unlike the first-page parser, only FORMAT (always empty from the back end) may be an
+        /// empty element, and its exceptions reach the caller's catch.
         /// </summary>
         protected void GetMoreJobListResult(String inputXML, string userID)
         {
             XmlTextReader reader = new XmlTextReader(new StringReader(inputXML));
+            reader.WhitespaceHandling = WhitespaceHandling.None;
             reader.XmlResolver = null;
             string strMessageType = "";
             char[] charsToTrim = { '{', '}' };
@@ -715,9 +716,9 @@ namespace RenreRia
                             numberOfProdElements.Add("numElements", Int32.Parse(reader["numElements"]));
                             while (reader.Read())
                             {
-                                // Unlike the first-page parser, this does not check for a start
-                                // tag.
-                                if (reader.Name.Equals("PRINTJOB", StringComparison.InvariantCultureIgnoreCase))
+                                // As in the first-page parser, only a start tag begins a
+                                // job.
+                                if (reader.Name.Equals("PRINTJOB", StringComparison.InvariantCultureIgnoreCase) && reader.IsStartElement())
                                 {
 
                                     string strID = reader["id"];
@@ -748,8 +749,7 @@ namespace RenreRia
                                         }
                                         if (reader.Name.Equals("FORMAT", StringComparison.InvariantCultureIgnoreCase))
                                         {
-                                            strForamt = reader.ReadString();
-                                            reader.ReadEndElement();
+                                            strForamt = reader.ReadElementString();
                                         }
 
 

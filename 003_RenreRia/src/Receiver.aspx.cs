@@ -255,7 +255,7 @@ namespace RenreRia
                                                             deviceislicenserevoked.Add(serverAddress);
                                                         }
 
-                                                        AddToDeviceList(macAddress, deviceislicenserevoked);
+                                                        AddToDeviceList(GetMacByID(deviceid), deviceislicenserevoked);
 
                                                         WebRequestHandler.SendResponse(ContentBuilder.LicenseStatus(deviceid), deviceislicenserevoked[2]);
                                                     }

@@ -44,11 +44,11 @@ namespace RenreRia
             }
         }
 
-        protected ASP.global_asax ApplicationInstance
+        protected Global ApplicationInstance
         {
             get
             {
-                return (ASP.global_asax)this.Context.ApplicationInstance;
+                return (Global)this.Context.ApplicationInstance;
             }
         }
 

@@ -80,7 +80,7 @@ namespace RenreRia
             printList.Columns["jobkeyno"].AutoIncrement = true;
             printList.Columns["jobkeyno"].AutoIncrementSeed = 1;
             printList.Columns["jobkeyno"].Unique = true;   
-            printList.PrimaryKey = new DataColumn[] { printList.Columns["jobkey"]};    
+            printList.PrimaryKey = new DataColumn[] { printList.Columns["jobkeyno"]};    
         }
 
         /// <summary>
@@ -105,7 +105,7 @@ namespace RenreRia
             printList.Columns["jobkeyno"].AutoIncrement = true;
             printList.Columns["jobkeyno"].AutoIncrementSeed = 1;
             printList.Columns["jobkeyno"].Unique = true;
-            printList.PrimaryKey = new DataColumn[] { printList.Columns["jobkey"] };
+            printList.PrimaryKey = new DataColumn[] { printList.Columns["jobkeyno"] };
             return printList;
         }
 
@@ -214,7 +214,7 @@ public  class PrintList : DataTable
         this.Columns["jobkeyno"].AutoIncrement = true;
         this.Columns["jobkeyno"].AutoIncrementSeed = 1;
         this.Columns["jobkeyno"].Unique = true;  
-         this.PrimaryKey = new DataColumn[] {this.Columns["jobkey"]};
+         this.PrimaryKey = new DataColumn[] {this.Columns["jobkeyno"]};
     }
 }
 
