@@ -28,6 +28,20 @@ namespace PrintReleaseTests
                     "--port 1433 --db " + db + " --schema " + Path.Combine(RepoRoot, "021_SupportFunctions/Database/PrintRelease.sql"));
                 WaitFor(1433);
             }
+            // a first connection that fails makes the pool refuse the next ones for a while
+            for (int i = 0; i < 60; i++)
+            {
+                try
+                {
+                    Database.Run("SELECT COUNT(*) FROM Params");
+                    break;
+                }
+                catch (System.Data.SqlClient.SqlException)
+                {
+                    System.Data.SqlClient.SqlConnection.ClearAllPools();
+                    Thread.Sleep(500);
+                }
+            }
         }
 
         public static Process StartMono(string exe, string args)
@@ -55,7 +69,7 @@ namespace PrintReleaseTests
 
         public static void WaitFor(int port, string host = "127.0.0.1")
         {
-            for (int i = 0; i < 100 && !Listening(port, host); i++)
+            for (int i = 0; i < 300 && !Listening(port, host); i++)
             {
                 Thread.Sleep(200);
             }
