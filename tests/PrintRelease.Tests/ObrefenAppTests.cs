@@ -504,7 +504,9 @@ namespace PrintReleaseTests
         public string Click(string button, Dictionary<string, string> fields)
         {
             StringBuilder form = new StringBuilder(Uri.EscapeDataString(button) + "=" + button);
-            foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\""))
+            // as a browser, post the fields of the first form only (Mono may render a transferred page before the caller's)
+            int end = page.IndexOf("</form>");
+            foreach (Match hidden in Regex.Matches(end > 0 ? page.Substring(0, end) : page, "<input type=\"hidden\" name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\""))
             {
                 form.Append("&" + hidden.Groups[1].Value + "=" + Uri.EscapeDataString(WebUtility.HtmlDecode(hidden.Groups[2].Value)));
             }
