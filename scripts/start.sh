@@ -1,7 +1,7 @@
 #!/bin/bash
 # Starts (or with "stop", stops) the suite on this machine: the SQL Server stand-in, the directory,
 # the simulated devices, the hosting service (017 on :2505, card readers on UDP 6320) and the
-# admin console (:2500) and the device apps (Obrefen :2506, ValdaRex :2536, RenreRia :2516).
+# admin console (:2500) and the device apps (Obrefen :2506, ValdaRex :2536, RenreRia :2516, DradeVio :2526).
 # Run scripts/build.sh first. State and logs go to run/.
 cd "$(dirname "$0")/.."
 ROOT=$PWD
@@ -36,6 +36,7 @@ stop_web_app() {
 }
 
 if [ "$1" = "stop" ]; then
+    stop_web_app 2526 013_PrintReleaseDradeVio/deploy/nginx.conf
     stop_web_app 2516 003_RenreRia/deploy/nginx.conf
     stop_web_app 2536 014_ValdaRex/deploy/nginx.conf
     stop_web_app 2506 002_ASP/deploy/nginx.conf
@@ -65,4 +66,5 @@ HOME=$RUN/obrefen-home cert-sync --quiet --user $RUN/obrefen-devices.pem
 APP_HOME=$RUN/obrefen-home web_app 2506 002_ASP/WebSite 002_ASP/deploy/nginx.conf
 web_app 2536 014_ValdaRex/WebSite 014_ValdaRex/deploy/nginx.conf
 web_app 2516 003_RenreRia 003_RenreRia/deploy/nginx.conf /HPService
-echo "started: SQL Server stand-in :1433, directory :389, devices ${DEVICES:-127.0.0.11 127.0.0.12}, web service :2505, admin console :2500, Obrefen app :2506, ValdaRex app :2536, RenreRia app :2516/HPService"
+web_app 2526 013_PrintReleaseDradeVio 013_PrintReleaseDradeVio/deploy/nginx.conf
+echo "started: SQL Server stand-in :1433, directory :389, devices ${DEVICES:-127.0.0.11 127.0.0.12}, web service :2505, admin console :2500, Obrefen app :2506, ValdaRex app :2536, RenreRia app :2516/HPService, DradeVio app :2526"

@@ -40,7 +40,7 @@ namespace PrintRelease_DradeVio
                             {
                                 message = xmlr["message"];
                                 deviceID = xmlr["deviceid"];
-                                macAddress = xmlr["macAddress"];
+                                macAddress = (xmlr["macAddress"] ?? "").Replace(":", "");
                             }
                             if (!string.IsNullOrEmpty(message))
                             {
@@ -252,10 +252,9 @@ namespace PrintRelease_DradeVio
                                                 {
                                                     SNMPUsageTracker.SNMPUtility utility = new SNMPUsageTracker.SNMPUtility();
                                                     utility.setIPAddress(di.DeviceIP);
-                                                    do 
-                                                    { 
-                                                        //wait until the device is free
-                                                    }while (utility.printerBusy() || utility.scannerBusy());
+                                                    //wait until the device is free, a minute at most
+                                                    for (DateTime until = DateTime.Now.AddMinutes(1); DateTime.Now < until && (utility.printerBusy() || utility.scannerBusy()); )
+                                                        System.Threading.Thread.Sleep(250);
                                                 }
                                                 catch { }
                                                 try

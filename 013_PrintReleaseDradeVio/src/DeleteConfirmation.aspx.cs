@@ -22,6 +22,7 @@ namespace PrintRelease_DradeVio
             try
             {
                 jobList = new List<ApplicationSettings.JOB_INFO>();
+                ApplicationSettings.DeviceIPs.TryGetValue(Request.UserHostAddress, out MacAddress);
                 int startPosition = 0;
                 int maxElements = 0;
                 String userID = "";

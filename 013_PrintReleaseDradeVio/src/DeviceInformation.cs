@@ -27,7 +27,7 @@ namespace PrintRelease_DradeVio
         /// <summary>
         /// Information of the user currently logged on
         /// </summary>
-        public LogonDetails LogonDetails { get; set; }
+        public LogonDetails LogonDetails { get; set; } = new LogonDetails();
 
         /// <summary>
         /// IP/Host of the device

@@ -57,6 +57,7 @@ namespace PrintRelease_DradeVio
                 Stream postData = webRequest.GetRequestStream();
                 postData.Write(buffer, 0, buffer.Length);
                 postData.Close();
+                webRequest.GetResponse().Close();
             }
             catch (Exception) { }
         }

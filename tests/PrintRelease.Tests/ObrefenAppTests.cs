@@ -504,9 +504,12 @@ namespace PrintReleaseTests
         public string Click(string button, Dictionary<string, string> fields)
         {
             StringBuilder form = new StringBuilder(Uri.EscapeDataString(button) + "=" + button);
-            // as a browser, post the fields of the first form only (Mono may render a transferred page before the caller's)
-            int end = page.IndexOf("</form>");
-            foreach (Match hidden in Regex.Matches(end > 0 ? page.Substring(0, end) : page, "<input type=\"hidden\" name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\""))
+            // as a browser, post the fields of the button's form only (Mono may render a transferred page before the caller's)
+            int at = page.IndexOf("name=\"" + button + "\"");
+            int start = at >= 0 ? page.LastIndexOf("<form", at) : page.IndexOf("<form method=\"post\"");
+            int end = start >= 0 ? page.IndexOf("</form>", start) : -1;
+            string scope = end > start ? page.Substring(start, end - start) : page;
+            foreach (Match hidden in Regex.Matches(scope, "<input type=\"hidden\" name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\""))
             {
                 form.Append("&" + hidden.Groups[1].Value + "=" + Uri.EscapeDataString(WebUtility.HtmlDecode(hidden.Groups[2].Value)));
             }
@@ -514,7 +517,7 @@ namespace PrintReleaseTests
             {
                 form.Append("&" + field.Key + "=" + Uri.EscapeDataString(field.Value));
             }
-            Match action = Regex.Match(page, "<form method=\"post\" action=\"([^\"]*)\"");
+            Match action = Regex.Match(scope, "<form method=\"post\" action=\"([^\"]*)\"");
             return Send(new Uri(new Uri(url), WebUtility.HtmlDecode(action.Groups[1].Value)).ToString(), Encoding.UTF8.GetBytes(form.ToString()), "application/x-www-form-urlencoded");
         }
 

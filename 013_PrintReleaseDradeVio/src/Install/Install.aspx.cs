@@ -151,7 +151,7 @@ namespace PrintRelease_DradeVio.Install
                                 HttpResultInfo httpresultInfo = mcmFacade.UploadContent(iRADHBrowserAuthObj.ID, iRADHBrowserAuthObj.Browser.FolderID, "LoginStatic.htm", ms_js);
                                 ms_js.Close();
                                 httpresultInfo = mcmFacade.UploadContent(iRADHBrowserAuthObj.ID, iRADHBrowserAuthObj.Browser.FolderID, jsPath + "MidPageStyle.css"); //Upload CSS File
-                                httpresultInfo = mcmFacade.UploadContent(iRADHBrowserAuthObj.ID, iRADHBrowserAuthObj.Browser.FolderID, jsPath + "Images\\logo.gif"); //Upload Image   
+                                httpresultInfo = mcmFacade.UploadContent(iRADHBrowserAuthObj.ID, iRADHBrowserAuthObj.Browser.FolderID, jsPath + "Images/logo.gif"); //Upload Image   
 
                                 if (httpresultInfo.TotalStatus == true)
                                 {
