@@ -523,6 +523,20 @@ namespace PrintReleaseTests
 
         public string Send(string path, byte[] body, string contentType)
         {
+            // Mono's ASP.NET now and then fails a request after an earlier Server.Transfer on the
+            // same thread ("Unable to reset abort"): the panel's browser asks again, once
+            try
+            {
+                return SendOnce(path, body, contentType);
+            }
+            catch (WebException e) when (e.Message.Contains("Unable to reset abort"))
+            {
+                return SendOnce(path, body, contentType);
+            }
+        }
+
+        private string SendOnce(string path, byte[] body, string contentType)
+        {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(path.StartsWith("http") ? path : "http://127.0.0.1:2506/" + path);
             request.ServicePoint.BindIPEndPointDelegate = (point, remote, retries) => new IPEndPoint(IPAddress.Parse(address), 0);
             request.ConnectionGroupName = address;

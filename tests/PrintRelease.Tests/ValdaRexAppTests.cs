@@ -445,7 +445,7 @@ namespace PrintReleaseTests
 
             Command("127.0.0.75", "authenticate");
 
-            string answer = Until(() => Log("127.0.0.75").LastOrDefault(l => l.Contains(" Authenticate ")), l => l != null);
+            string answer = Until(() => Log("127.0.0.75").LastOrDefault(l => l.Contains(" Authenticate ") && !l.Contains(" Authenticate to ")), l => l != null);
             Assert.Contains("<account-id>1</account-id>", answer);
             Assert.Contains("<mfp-feature sys-name=\"COPY\" allow=\"true\"><setting-constraints><property sys-name=\"color-mode\"><setting sys-name=\"MONOCHROME\">true</setting><setting sys-name=\"FULL-COLOR\">false</setting>", answer);
         }
@@ -457,7 +457,7 @@ namespace PrintReleaseTests
 
             Command("127.0.0.75", "authorize");
 
-            string answer = Until(() => Log("127.0.0.75").LastOrDefault(l => l.Contains(" Authorize ")), l => l != null);
+            string answer = Until(() => Log("127.0.0.75").LastOrDefault(l => l.Contains(" Authorize ") && !l.Contains(" Authorize to ")), l => l != null);
             Assert.Contains("<limits sys-name=\"COPY\" color-mode=\"MONOCHROME\">500</limits>", answer);
         }
     }
