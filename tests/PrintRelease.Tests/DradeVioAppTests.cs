@@ -39,6 +39,7 @@ namespace PrintReleaseTests
             }
             if (!ServerFixture.Listening(2526))
             {
+                File.Delete("/tmp/printrelease-web-2526.sock");
                 started.Add(Process.Start(new ProcessStartInfo("fastcgi-mono-server4", "/applications=/:" + Path.Combine(Root, "013_PrintReleaseDradeVio/")
                     + " /socket=unix:/tmp/printrelease-web-2526.sock") { UseShellExecute = false }));
                 Process.Start(new ProcessStartInfo("nginx", "-p " + Root + "/ -e run/nginx-2526.log -c 013_PrintReleaseDradeVio/deploy/nginx.conf") { UseShellExecute = false }).WaitForExit();
@@ -52,6 +53,10 @@ namespace PrintReleaseTests
             if (nginx)
             {
                 Process.Start(new ProcessStartInfo("nginx", "-p " + Root + "/ -c 013_PrintReleaseDradeVio/deploy/nginx.conf -s stop") { UseShellExecute = false }).WaitForExit();
+                for (int i = 0; i < 100 && ServerFixture.Listening(2526); i++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
             }
             foreach (Process process in started.Where(p => !p.HasExited))
             {
