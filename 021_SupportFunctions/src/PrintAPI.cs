@@ -599,7 +599,9 @@ namespace SupportFunctions // PrintRelease Code
                 IPEndPoint RemoteEndPoint = new IPEndPoint(IPAddress.TryParse(Printer, out address) ? address : Dns.GetHostEntry(Printer).AddressList[0], 9100);
                 Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 socket.Connect(RemoteEndPoint);
-                socket.SendFile(FileName);
+                // Mono's SendFile now and then hangs in its native call with nothing sent; Send of
+                // the file's bytes sends the same data.
+                socket.Send(File.ReadAllBytes(FileName));
                 // Shutdown before Close lets the data already queued on the socket be sent before
                 // the connection ends.
                 socket.Shutdown(SocketShutdown.Both); 
