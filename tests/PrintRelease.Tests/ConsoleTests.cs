@@ -16,52 +16,11 @@ namespace PrintReleaseTests
     /// </summary>
     public class ConsoleFixture : IDisposable
     {
-        private const string Socket = "/tmp/printrelease-web-2500.sock";
-        private readonly string root = ServerFixture.RepoRoot;
-        private readonly string nginxArgs;
-        private Process fastCgi;
-
-        public ConsoleFixture()
-        {
-            nginxArgs = "-p " + root + "/ -e run/nginx-2500.log -c 016_PrintReleaseServer/deploy/nginx.conf";
-            if (!ServerFixture.Listening(2500))
-            {
-                File.Delete(Socket);
-                Directory.CreateDirectory(Path.Combine(root, "run"));
-                fastCgi = Process.Start(new ProcessStartInfo("fastcgi-mono-server4",
-                    "/applications=/:" + root + "/016_PrintReleaseServer/ /socket=unix:" + Socket) { UseShellExecute = false });
-                Run("nginx", nginxArgs);
-                ServerFixture.WaitFor(2500);
-                for (int i = 0; i < 100 && !File.Exists(Socket); i++)
-                {
-                    System.Threading.Thread.Sleep(200);
-                }
-            }
-        }
-
-        private static void Run(string file, string args)
-        {
-            using (Process p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false }))
-            {
-                p.WaitForExit();
-            }
-        }
+        private readonly WebApp console = new WebApp(2500, "016_PrintReleaseServer", "016_PrintReleaseServer/deploy/nginx.conf");
 
         public void Dispose()
         {
-            if (fastCgi != null)
-            {
-                Run("nginx", nginxArgs + " -s stop");
-                // nginx stops in the background; the next fixture can't bind :2500 until it has
-                for (int i = 0; i < 100 && ServerFixture.Listening(2500); i++)
-                {
-                    System.Threading.Thread.Sleep(100);
-                }
-                if (!fastCgi.HasExited)
-                {
-                    fastCgi.Kill();
-                }
-            }
+            console.Dispose();
         }
     }
 

@@ -32,6 +32,27 @@ namespace PrintReleaseTests
                                        userName, fullName, pin, card));
         }
 
+        /// <summary>The MAC of the simulated device at address, without colons, as the apps key devices.</summary>
+        public static string Mac(string address)
+        {
+            return "00007F0000" + System.Net.IPAddress.Parse(address).GetAddressBytes()[3].ToString("X2");
+        }
+
+        /// <summary>
+        /// A fresh licensed row for the simulated device at address on the input queue named (made
+        /// if missing), with its own card reader; returns the DeviceID.
+        /// </summary>
+        public static int AddAppDevice(string family, string address, int platform, string queue, bool deviceLock = false)
+        {
+            Run("DELETE FROM CardReaders WHERE MACAddress = @p0", "R" + Mac(address));
+            Run("DELETE FROM Devices WHERE MACAddress = @p0", Mac(address));
+            object queueID = Run("SELECT InputQueueID FROM InputQueues WHERE InputQueue = @p0", queue)
+                ?? Run("INSERT INTO InputQueues (InputQueue) VALUES (@p0); SELECT SCOPE_IDENTITY()", queue);
+            int id = AddDevice(family + " " + address, address, Mac(address), true, platform, Convert.ToInt32(queueID));
+            Run("UPDATE Devices SET DeviceLock = @p0 WHERE DeviceID = @p1", deviceLock, id);
+            return id;
+        }
+
         /// <summary>A device with its own card reader; returns the DeviceID.</summary>
         public static int AddDevice(string name, string ip, string mac, bool licensed, int platform, int inputQueueID = 0)
         {

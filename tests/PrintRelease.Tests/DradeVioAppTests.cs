@@ -26,7 +26,7 @@ namespace PrintReleaseTests
         public static readonly string Root = ServerFixture.RepoRoot;
         public readonly string DevicesFolder = Path.Combine(Root, "run/dradevio-devices");
         private readonly List<Process> started = new List<Process>();
-        private bool nginx;
+        private readonly WebApp app;
 
         public DradeVioFixture()
         {
@@ -37,27 +37,12 @@ namespace PrintReleaseTests
                     "--folder " + DevicesFolder + " " + string.Join(" ", Panel, Revoked, Locked, Install, Startup)));
                 ServerFixture.WaitFor(50001, Startup);
             }
-            if (!ServerFixture.Listening(2526))
-            {
-                File.Delete("/tmp/printrelease-web-2526.sock");
-                started.Add(Process.Start(new ProcessStartInfo("fastcgi-mono-server4", "/applications=/:" + Path.Combine(Root, "013_PrintReleaseDradeVio/")
-                    + " /socket=unix:/tmp/printrelease-web-2526.sock") { UseShellExecute = false }));
-                Process.Start(new ProcessStartInfo("nginx", "-p " + Root + "/ -e run/nginx-2526.log -c 013_PrintReleaseDradeVio/deploy/nginx.conf") { UseShellExecute = false }).WaitForExit();
-                nginx = true;
-                ServerFixture.WaitFor(2526);
-            }
+            app = new WebApp(2526, "013_PrintReleaseDradeVio", "013_PrintReleaseDradeVio/deploy/nginx.conf");
         }
 
         public void Dispose()
         {
-            if (nginx)
-            {
-                Process.Start(new ProcessStartInfo("nginx", "-p " + Root + "/ -c 013_PrintReleaseDradeVio/deploy/nginx.conf -s stop") { UseShellExecute = false }).WaitForExit();
-                for (int i = 0; i < 100 && ServerFixture.Listening(2526); i++)
-                {
-                    System.Threading.Thread.Sleep(100);
-                }
-            }
+            app.Dispose();
             foreach (Process process in started.Where(p => !p.HasExited))
             {
                 process.Kill();
@@ -86,21 +71,10 @@ namespace PrintReleaseTests
             this.fixture = fixture;
         }
 
-        private static string Mac(string address)
-        {
-            return "00007F0000" + IPAddress.Parse(address).GetAddressBytes()[3].ToString("X2");
-        }
-
         /// <summary>A fresh device row for the address (licensed, platform 6) and its reader.</summary>
         private static int AddDevice(string address, bool deviceLock)
         {
-            Database.Run("DELETE FROM CardReaders WHERE MACAddress = @p0", "R" + Mac(address));
-            Database.Run("DELETE FROM Devices WHERE MACAddress = @p0", Mac(address));
-            object queue = Database.Run("SELECT InputQueueID FROM InputQueues WHERE InputQueue = @p0", DradeVioFixture.Queue)
-                ?? Database.Run("INSERT INTO InputQueues (InputQueue) VALUES (@p0); SELECT SCOPE_IDENTITY()", DradeVioFixture.Queue);
-            int id = Database.AddDevice("DradeVio " + address, address, Mac(address), true, 6, Convert.ToInt32(queue));
-            Database.Run("UPDATE Devices SET DeviceLock = @p0 WHERE DeviceID = @p1", deviceLock, id);
-            return id;
+            return Database.AddAppDevice("DradeVio", address, 6, DradeVioFixture.Queue, deviceLock);
         }
 
         private static string AddUser(string name, string pin, string card)
@@ -115,7 +89,7 @@ namespace PrintReleaseTests
         {
             int id = AddDevice(address, deviceLock);
             Push(service.BuildDiscover("", address));
-            Push(service.BuildActivateConfigAndLicense(Mac(address), id.ToString(), true, false, deviceLock));
+            Push(service.BuildActivateConfigAndLicense(Database.Mac(address), id.ToString(), true, false, deviceLock));
             return id;
         }
 
@@ -152,13 +126,13 @@ namespace PrintReleaseTests
         private string JobList(Panel panel, string user)
         {
             return panel.Get(App + "AjaxHandler.aspx?Action=PrintJobs&BeginPage=0&MaxElements=100&UserID=" + user + "&DeviceID="
-                + Database.Run("SELECT DeviceID FROM Devices WHERE MACAddress = @p0", Mac(DradeVioFixture.Panel)) + "&WebService=" + Uri.EscapeDataString(WebService));
+                + Database.Run("SELECT DeviceID FROM Devices WHERE MACAddress = @p0", Database.Mac(DradeVioFixture.Panel)) + "&WebService=" + Uri.EscapeDataString(WebService));
         }
 
         /// <summary>A card at the device's reader, through the web service's card-reader event.</summary>
         private void Swipe(string address, string card)
         {
-            service.ExternalCardReaderEvent("127.0.0.9", "R" + Mac(address), card);
+            service.ExternalCardReaderEvent("127.0.0.9", "R" + Database.Mac(address), card);
         }
 
         private static string Until(Func<string> read, Func<string, bool> done)
@@ -242,8 +216,8 @@ namespace PrintReleaseTests
             answer.LoadXml(Push(service.BuildDiscover("", DradeVioFixture.Panel)));
 
             Assert.Equal("DeviceCapabilities", answer.DocumentElement.GetAttribute("message"));
-            Assert.Equal(Mac(DradeVioFixture.Panel), answer.SelectSingleNode("//MACADDRESS").InnerText);
-            Assert.Equal("DV" + Mac(DradeVioFixture.Panel), answer.SelectSingleNode("//SERIALNUMBER").InnerText);
+            Assert.Equal(Database.Mac(DradeVioFixture.Panel), answer.SelectSingleNode("//MACADDRESS").InnerText);
+            Assert.Equal("DV" + Database.Mac(DradeVioFixture.Panel), answer.SelectSingleNode("//SERIALNUMBER").InnerText);
             Assert.Equal(App + "Client.aspx", answer.SelectSingleNode("//URL").InnerText);
             Assert.Equal("Licensed", service.CheckConnection(answer.OuterXml).SelectSingleNode("/MOMEAI/RESULT").InnerText);
         }
@@ -265,7 +239,7 @@ namespace PrintReleaseTests
             Panel panel = new Panel(DradeVioFixture.Revoked);
             panel.Get(App + "StartupScreen.aspx");
 
-            Push(service.BuildDeActivateConfigAndLicense(Mac(DradeVioFixture.Revoked), id.ToString()));
+            Push(service.BuildDeActivateConfigAndLicense(Database.Mac(DradeVioFixture.Revoked), id.ToString()));
 
             Assert.Equal("Revoked", panel.Get(App + "listener.aspx?Source=Login"));
             Assert.Equal("", panel.Get(App + "listener.aspx?Source=Startup"));
@@ -467,7 +441,7 @@ namespace PrintReleaseTests
         public void ARevokedLicenceStopsAtTheStartPage()
         {
             int id = Activate(DradeVioFixture.Revoked, false);
-            Push(service.BuildDeActivateConfigAndLicense(Mac(DradeVioFixture.Revoked), id.ToString()));
+            Push(service.BuildDeActivateConfigAndLicense(Database.Mac(DradeVioFixture.Revoked), id.ToString()));
             Panel panel = new Panel(DradeVioFixture.Revoked);
 
             Assert.Contains("This device is not yet configured.", panel.Get(App + "StartupScreen.aspx"));

@@ -28,7 +28,7 @@ namespace PrintReleaseTests
         public static readonly string Root = ServerFixture.RepoRoot;
         public readonly string DevicesFolder = Path.Combine(Root, "run/obrefen-devices");
         private readonly List<Process> started = new List<Process>();
-        private bool nginx;
+        private readonly WebApp app;
 
         public ObrefenFixture()
         {
@@ -45,47 +45,26 @@ namespace PrintReleaseTests
             }
             File.WriteAllText(Path.Combine(Root, "run/obrefen-devices.pem"),
                 string.Concat(Directory.GetFiles(DevicesFolder, "smart_auth.pem", SearchOption.AllDirectories).Select(File.ReadAllText)));
-            Run("cert-sync", "--quiet --user " + Path.Combine(Root, "run/obrefen-devices.pem"), true);
+            CertSync(Path.Combine(Root, "run/obrefen-devices.pem"));
 
-            if (!ServerFixture.Listening(2506))
-            {
-                // a socket left by an earlier run would keep the new server from listening
-                File.Delete("/tmp/printrelease-web-2506.sock");
-                started.Add(Run("fastcgi-mono-server4", "/applications=/:" + Path.Combine(Root, "002_ASP/WebSite/") + " /socket=unix:/tmp/printrelease-web-2506.sock", false));
-                for (int i = 0; i < 100 && !File.Exists("/tmp/printrelease-web-2506.sock"); i++)
-                {
-                    System.Threading.Thread.Sleep(100);
-                }
-                Run("nginx", "-p " + Root + "/ -e run/nginx-2506.log -c 002_ASP/deploy/nginx.conf", true);
-                nginx = true;
-                ServerFixture.WaitFor(2506);
-            }
+            app = new WebApp(2506, "002_ASP/WebSite", "002_ASP/deploy/nginx.conf", home: Path.Combine(Root, "run/obrefen-home"));
         }
 
-        /// <summary>Runs a program with the app's HOME; waits for it when asked.</summary>
-        private Process Run(string program, string args, bool wait)
+        /// <summary>Trusts the devices' certificates in the app's own store (HOME=run/obrefen-home).</summary>
+        private static void CertSync(string pem)
         {
-            ProcessStartInfo info = new ProcessStartInfo(program, args);
+            ProcessStartInfo info = new ProcessStartInfo("cert-sync", "--quiet --user " + pem);
             info.UseShellExecute = false;
             info.EnvironmentVariables["HOME"] = Path.Combine(Root, "run/obrefen-home");
-            Process process = Process.Start(info);
-            if (wait)
+            using (Process process = Process.Start(info))
             {
                 process.WaitForExit();
             }
-            return process;
         }
 
         public void Dispose()
         {
-            if (nginx)
-            {
-                Run("nginx", "-p " + Root + "/ -c 002_ASP/deploy/nginx.conf -s stop", true);
-                for (int i = 0; i < 100 && ServerFixture.Listening(2506); i++)
-                {
-                    System.Threading.Thread.Sleep(100);
-                }
-            }
+            app.Dispose();
             foreach (Process process in started.Where(p => !p.HasExited))
             {
                 process.Kill();
@@ -111,21 +90,10 @@ namespace PrintReleaseTests
             this.fixture = fixture;
         }
 
-        private static string Mac(string address)
-        {
-            return "00007F0000" + IPAddress.Parse(address).GetAddressBytes()[3].ToString("X2");
-        }
-
         /// <summary>A fresh device row for the address (licensed, platform 2) and its reader.</summary>
         private static int AddDevice(string address, bool deviceLock)
         {
-            Database.Run("DELETE FROM CardReaders WHERE MACAddress = @p0", "R" + Mac(address));
-            Database.Run("DELETE FROM Devices WHERE MACAddress = @p0", Mac(address));
-            object queue = Database.Run("SELECT InputQueueID FROM InputQueues WHERE InputQueue = @p0", ObrefenFixture.Queue)
-                ?? Database.Run("INSERT INTO InputQueues (InputQueue) VALUES (@p0); SELECT SCOPE_IDENTITY()", ObrefenFixture.Queue);
-            int id = Database.AddDevice("Obrefen " + address, address, Mac(address), true, 2, Convert.ToInt32(queue));
-            Database.Run("UPDATE Devices SET DeviceLock = @p0 WHERE DeviceID = @p1", deviceLock, id);
-            return id;
+            return Database.AddAppDevice("Obrefen", address, 2, ObrefenFixture.Queue, deviceLock);
         }
 
         private static string AddUser(string name, string pin, string card)
@@ -144,14 +112,14 @@ namespace PrintReleaseTests
             {
                 // the app locks a device only when it last left it unlocked; a restarted device
                 // program forgets its lock, so unlock it first
-                Push(service.BuildActivateConfigAndLicense(Mac(address), id.ToString(), true, false, false));
+                Push(service.BuildActivateConfigAndLicense(Database.Mac(address), id.ToString(), true, false, false));
             }
-            Push(service.BuildActivateConfigAndLicense(Mac(address), id.ToString(), true, false, deviceLock));
+            Push(service.BuildActivateConfigAndLicense(Database.Mac(address), id.ToString(), true, false, deviceLock));
             // no one is left logged on at the device from an earlier test
             string user = new Panel(address).Get("Listener.aspx?Action=Login");
             if (user != "")
             {
-                Push(service.createForceLogoutXML(id.ToString(), Mac(address), user));
+                Push(service.createForceLogoutXML(id.ToString(), Database.Mac(address), user));
             }
             return id;
         }
@@ -164,7 +132,7 @@ namespace PrintReleaseTests
         /// <summary>A card at the device's reader, through the web service's card-reader event.</summary>
         private void Swipe(string address, string card)
         {
-            service.ExternalCardReaderEvent("127.0.0.9", "R" + Mac(address), card);
+            service.ExternalCardReaderEvent("127.0.0.9", "R" + Database.Mac(address), card);
         }
 
         private static string Until(Func<string> read, Func<string, bool> done)
@@ -227,7 +195,7 @@ namespace PrintReleaseTests
             answer.LoadXml(Push(service.BuildDiscover("", ObrefenFixture.Panel)));
 
             Assert.Equal("DeviceCapabilities", answer.DocumentElement.GetAttribute("message"));
-            Assert.Equal(Mac(ObrefenFixture.Panel), answer.SelectSingleNode("//MACADDRESS").InnerText);
+            Assert.Equal(Database.Mac(ObrefenFixture.Panel), answer.SelectSingleNode("//MACADDRESS").InnerText);
             Assert.Equal("http://127.0.0.1:2506/Client.aspx", answer.SelectSingleNode("//URL").InnerText);
             Assert.Contains("PrintJobRelease", answer.SelectNodes("//IMPLEMENTS").Cast<XmlNode>().Select(n => n.InnerText));
             Assert.Equal("Licensed", service.CheckConnection(answer.OuterXml).SelectSingleNode("/MOMEAI/RESULT").InnerText);
@@ -250,7 +218,7 @@ namespace PrintReleaseTests
             int id = Activate(ObrefenFixture.Revoked, false);
             Assert.Equal("Ok", new Panel(ObrefenFixture.Revoked).Get("Listener.aspx?Action=Startup"));
 
-            Push(service.BuildDeActivateConfigAndLicense(Mac(ObrefenFixture.Revoked), id.ToString()));
+            Push(service.BuildDeActivateConfigAndLicense(Database.Mac(ObrefenFixture.Revoked), id.ToString()));
 
             Assert.Equal("Revoked", new Panel(ObrefenFixture.Revoked).Get("Listener.aspx?Action=Login"));
             Assert.Equal("", new Panel(ObrefenFixture.Revoked).Get("Listener.aspx?Action=Startup"));
@@ -441,7 +409,7 @@ namespace PrintReleaseTests
         public void ARevokedLicenceStopsAtTheLicenceMessage()
         {
             int id = Activate(ObrefenFixture.Revoked, false);
-            Push(service.BuildDeActivateConfigAndLicense(Mac(ObrefenFixture.Revoked), id.ToString()));
+            Push(service.BuildDeActivateConfigAndLicense(Database.Mac(ObrefenFixture.Revoked), id.ToString()));
 
             string page = new Panel(ObrefenFixture.Revoked).Get("Default.aspx");
 

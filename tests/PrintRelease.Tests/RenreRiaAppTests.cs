@@ -27,7 +27,7 @@ namespace PrintReleaseTests
         public static readonly string Root = ServerFixture.RepoRoot;
         public readonly string DevicesFolder = Path.Combine(Root, "run/renreria-devices");
         private readonly List<Process> started = new List<Process>();
-        private bool nginx;
+        private readonly WebApp app;
 
         public RenreRiaFixture()
         {
@@ -40,33 +40,12 @@ namespace PrintReleaseTests
                     "--folder " + DevicesFolder + " " + Panel + " " + Revoked));
                 ServerFixture.WaitFor(9100, Revoked);
             }
-            if (!ServerFixture.Listening(2516))
-            {
-                Directory.CreateDirectory(Path.Combine(Root, "run"));
-                File.Delete("/tmp/printrelease-web-2516.sock");
-                started.Add(Process.Start(new ProcessStartInfo("fastcgi-mono-server4", "/applications=/HPService:" + Path.Combine(Root, "003_RenreRia/")
-                    + " /socket=unix:/tmp/printrelease-web-2516.sock") { UseShellExecute = false }));
-                Nginx("-e run/nginx-2516.log");
-                nginx = true;
-                ServerFixture.WaitFor(2516);
-            }
-        }
-
-        private static void Nginx(string args)
-        {
-            Process.Start(new ProcessStartInfo("nginx", "-p " + Root + "/ -c 003_RenreRia/deploy/nginx.conf " + args) { UseShellExecute = false }).WaitForExit();
+            app = new WebApp(2516, "003_RenreRia", "003_RenreRia/deploy/nginx.conf", "/HPService");
         }
 
         public void Dispose()
         {
-            if (nginx)
-            {
-                Nginx("-s stop");
-                for (int i = 0; i < 100 && ServerFixture.Listening(2516); i++)
-                {
-                    System.Threading.Thread.Sleep(100);
-                }
-            }
+            app.Dispose();
             foreach (Process process in started.Where(p => !p.HasExited))
             {
                 process.Kill();
@@ -101,19 +80,10 @@ namespace PrintReleaseTests
             this.fixture = fixture;
         }
 
-        private static string Mac(string address)
-        {
-            return "00007F0000" + IPAddress.Parse(address).GetAddressBytes()[3].ToString("X2");
-        }
-
         /// <summary>A fresh licensed platform-5 device row for the address, with its own reader.</summary>
         private static int AddDevice(string address)
         {
-            Database.Run("DELETE FROM CardReaders WHERE MACAddress = @p0", "R" + Mac(address));
-            Database.Run("DELETE FROM Devices WHERE MACAddress = @p0", Mac(address));
-            object queue = Database.Run("SELECT InputQueueID FROM InputQueues WHERE InputQueue = @p0", RenreRiaFixture.Queue)
-                ?? Database.Run("INSERT INTO InputQueues (InputQueue) VALUES (@p0); SELECT SCOPE_IDENTITY()", RenreRiaFixture.Queue);
-            return Database.AddDevice("RenreRia " + address, address, Mac(address), true, 5, Convert.ToInt32(queue));
+            return Database.AddAppDevice("RenreRia", address, 5, RenreRiaFixture.Queue);
         }
 
         private static string AddUser(string name, string pin, string card)
@@ -128,7 +98,7 @@ namespace PrintReleaseTests
         {
             deviceID = AddDevice(address).ToString();
             Push(service.BuildDiscover("", address));
-            Push(service.BuildActivateConfigAndLicense(Mac(address), deviceID, true, false, false));
+            Push(service.BuildActivateConfigAndLicense(Database.Mac(address), deviceID, true, false, false));
             At(address, "Confirmation.aspx", "ACTIONTYPE", "LOGOUT");
             return deviceID;
         }
@@ -199,7 +169,7 @@ namespace PrintReleaseTests
         /// <summary>A card at the device's reader, through the web service's card-reader event.</summary>
         private void Swipe(string address, string card)
         {
-            service.ExternalCardReaderEvent("127.0.0.9", "R" + Mac(address), card);
+            service.ExternalCardReaderEvent("127.0.0.9", "R" + Database.Mac(address), card);
         }
 
         /// <summary>Holds a job for user in the device's queue; returns its id.</summary>
@@ -256,7 +226,7 @@ namespace PrintReleaseTests
             XmlDocument capabilities = new XmlDocument();
             capabilities.LoadXml(posted.Result);
             Assert.Equal("DeviceCapabilities", capabilities.DocumentElement.GetAttribute("message"));
-            Assert.Equal(Mac(RenreRiaFixture.Panel), capabilities.SelectSingleNode("//MACADDRESS").InnerText);
+            Assert.Equal(Database.Mac(RenreRiaFixture.Panel), capabilities.SelectSingleNode("//MACADDRESS").InnerText);
             Assert.Equal("http://127.0.0.1:2516/HPService/Receiver.aspx", capabilities.SelectSingleNode("//URL").InnerText);
             XmlDocument answer = new XmlDocument();
             answer.LoadXml(Send("127.0.0.1", ServiceUrl, Encoding.UTF8.GetBytes(posted.Result), "text/xml"));
@@ -284,7 +254,7 @@ namespace PrintReleaseTests
             string id = Activate(RenreRiaFixture.Revoked);
             Assert.Equal("Login.aspx", Action(At(RenreRiaFixture.Revoked, "Configuration.aspx", "LANG", "en-US")));
 
-            Push(service.BuildDeActivateConfigAndLicense(Mac(RenreRiaFixture.Revoked), id));
+            Push(service.BuildDeActivateConfigAndLicense(Database.Mac(RenreRiaFixture.Revoked), id));
 
             string start = At(RenreRiaFixture.Revoked, "Configuration.aspx", "LANG", "en-US");
             Assert.Equal("Configuration.aspx", Action(start));

@@ -96,6 +96,72 @@ namespace PrintReleaseTests
         }
     }
 
+    /// <summary>
+    /// Serves a web app with Mono's ASP.NET (fastcgi-mono-server4) behind nginx on port, as its
+    /// deploy/nginx.conf says, unless something listens there already; Dispose stops what it started.
+    /// </summary>
+    public sealed class WebApp : IDisposable
+    {
+        private readonly int port;
+        private readonly string conf;
+        private readonly Process fastCgi;
+
+        public WebApp(int port, string webRoot, string conf, string virtualPath = "/", string home = null)
+        {
+            this.port = port;
+            this.conf = conf;
+            if (ServerFixture.Listening(port))
+            {
+                return;
+            }
+            string socket = "/tmp/printrelease-web-" + port + ".sock";
+            Directory.CreateDirectory(Path.Combine(ServerFixture.RepoRoot, "run"));
+            // a socket left by an earlier run would keep the new server from listening
+            File.Delete(socket);
+            ProcessStartInfo info = new ProcessStartInfo("fastcgi-mono-server4",
+                "/applications=" + virtualPath + ":" + Path.Combine(ServerFixture.RepoRoot, webRoot) + "/ /socket=unix:" + socket);
+            info.UseShellExecute = false;
+            if (home != null)
+            {
+                info.EnvironmentVariables["HOME"] = home;
+            }
+            fastCgi = Process.Start(info);
+            for (int i = 0; i < 100 && !File.Exists(socket); i++)
+            {
+                Thread.Sleep(100);
+            }
+            Nginx("-e run/nginx-" + port + ".log");
+            ServerFixture.WaitFor(port);
+        }
+
+        private void Nginx(string args)
+        {
+            using (Process nginx = Process.Start(new ProcessStartInfo("nginx", "-p " + ServerFixture.RepoRoot + "/ -c " + conf + " " + args) { UseShellExecute = false }))
+            {
+                nginx.WaitForExit();
+            }
+        }
+
+        public void Dispose()
+        {
+            if (fastCgi == null)
+            {
+                return;
+            }
+            Nginx("-s stop");
+            // nginx stops in the background; the next app can't bind the port until it has
+            for (int i = 0; i < 100 && ServerFixture.Listening(port); i++)
+            {
+                Thread.Sleep(100);
+            }
+            if (!fastCgi.HasExited)
+            {
+                fastCgi.Kill();
+                fastCgi.WaitForExit();
+            }
+        }
+    }
+
     [CollectionDefinition("Server")]
     public class ServerCollection : ICollectionFixture<ServerFixture>
     {

@@ -22,7 +22,7 @@ namespace PrintReleaseTests
         public static readonly string Root = ServerFixture.RepoRoot;
         public readonly string DevicesFolder = Path.Combine(Root, "run/valdarex-devices");
         private readonly List<Process> started = new List<Process>();
-        private bool nginx;
+        private readonly WebApp app;
 
         public ValdaRexFixture()
         {
@@ -33,27 +33,12 @@ namespace PrintReleaseTests
                     "--folder " + DevicesFolder + " 127.0.0.70 127.0.0.71 127.0.0.72 127.0.0.73 127.0.0.74 127.0.0.75"));
                 ServerFixture.WaitFor(10080, "127.0.0.75");
             }
-            if (!ServerFixture.Listening(2536))
-            {
-                File.Delete("/tmp/printrelease-web-2536.sock");
-                started.Add(Process.Start(new ProcessStartInfo("fastcgi-mono-server4", "/applications=/:" + Path.Combine(Root, "014_ValdaRex/WebSite/")
-                    + " /socket=unix:/tmp/printrelease-web-2536.sock") { UseShellExecute = false }));
-                Process.Start(new ProcessStartInfo("nginx", "-p " + Root + "/ -e run/nginx-2536.log -c 014_ValdaRex/deploy/nginx.conf") { UseShellExecute = false }).WaitForExit();
-                nginx = true;
-                ServerFixture.WaitFor(2536);
-            }
+            app = new WebApp(2536, "014_ValdaRex/WebSite", "014_ValdaRex/deploy/nginx.conf");
         }
 
         public void Dispose()
         {
-            if (nginx)
-            {
-                Process.Start(new ProcessStartInfo("nginx", "-p " + Root + "/ -c 014_ValdaRex/deploy/nginx.conf -s stop") { UseShellExecute = false }).WaitForExit();
-                for (int i = 0; i < 100 && ServerFixture.Listening(2536); i++)
-                {
-                    System.Threading.Thread.Sleep(100);
-                }
-            }
+            app.Dispose();
             foreach (Process process in started.Where(p => !p.HasExited))
             {
                 process.Kill();
@@ -83,11 +68,6 @@ namespace PrintReleaseTests
             this.fixture = fixture;
         }
 
-        private static string Mac(string address)
-        {
-            return "00007F0000" + IPAddress.Parse(address).GetAddressBytes()[3].ToString("X2");
-        }
-
         /// <summary>
         /// The device says Hello, gets a fresh licensed row (platform 4) with its card reader, and is
         /// discovered and activated as the server does when the device is saved.
@@ -95,14 +75,9 @@ namespace PrintReleaseTests
         private int Activate(string address, bool deviceLock = false)
         {
             Hello(address);
-            Database.Run("DELETE FROM CardReaders WHERE MACAddress = @p0", "R" + Mac(address));
-            Database.Run("DELETE FROM Devices WHERE MACAddress = @p0", Mac(address));
-            object queue = Database.Run("SELECT InputQueueID FROM InputQueues WHERE InputQueue = @p0", Queue)
-                ?? Database.Run("INSERT INTO InputQueues (InputQueue) VALUES (@p0); SELECT SCOPE_IDENTITY()", Queue);
-            int id = Database.AddDevice("ValdaRex " + address, address, Mac(address), true, 4, Convert.ToInt32(queue));
-            Database.Run("UPDATE Devices SET DeviceLock = @p0 WHERE DeviceID = @p1", deviceLock, id);
+            int id = Database.AddAppDevice("ValdaRex", address, 4, Queue, deviceLock);
             Push(service.BuildDiscover("", address));
-            Push(service.BuildActivateConfigAndLicense(Mac(address), id.ToString(), true, false, deviceLock));
+            Push(service.BuildActivateConfigAndLicense(Database.Mac(address), id.ToString(), true, false, deviceLock));
             return id;
         }
 
@@ -189,7 +164,7 @@ namespace PrintReleaseTests
 
             Assert.Equal("DeviceCapabilities", answer.DocumentElement.GetAttribute("message"));
             Assert.Equal("http://127.0.0.1:2536/Client.asmx/Receiver", answer.SelectSingleNode("//URL").InnerText);
-            Assert.Equal(Mac("127.0.0.70"), answer.SelectSingleNode("//MACADDRESS").InnerText);
+            Assert.Equal(Database.Mac("127.0.0.70"), answer.SelectSingleNode("//MACADDRESS").InnerText);
             Assert.Contains("CopyAccounting", answer.SelectNodes("//IMPLEMENTS").Cast<XmlNode>().Select(n => n.InnerText));
         }
 
@@ -206,7 +181,7 @@ namespace PrintReleaseTests
         {
             int id = Activate("127.0.0.72");
 
-            Push(service.BuildDeActivateConfigAndLicense(Mac("127.0.0.72"), id.ToString()));
+            Push(service.BuildDeActivateConfigAndLicense(Database.Mac("127.0.0.72"), id.ToString()));
 
             Assert.Contains("This device is not yet configured.", new Panel("127.0.0.72").Get(App + "StartupScreen.aspx"));
         }
@@ -219,7 +194,7 @@ namespace PrintReleaseTests
             Panel panel = new Panel("127.0.0.70");
             panel.Get(App + "StartupScreen.aspx?License=Ok");
 
-            service.ExternalCardReaderEvent("127.0.0.9", "R" + Mac("127.0.0.70"), "VRCARD1");
+            service.ExternalCardReaderEvent("127.0.0.9", "R" + Database.Mac("127.0.0.70"), "VRCARD1");
 
             Assert.Contains("ValdaRex valdarex-reader", panel.Click("Login", new Dictionary<string, string> { { "action", "NetworkCardReader" } }));
         }
@@ -230,10 +205,10 @@ namespace PrintReleaseTests
             Activate("127.0.0.70");
             AddUser("valdarex-force", "", "VRCARD2");
             Panel panel = new Panel("127.0.0.70");
-            service.ExternalCardReaderEvent("127.0.0.9", "R" + Mac("127.0.0.70"), "VRCARD2");
+            service.ExternalCardReaderEvent("127.0.0.9", "R" + Database.Mac("127.0.0.70"), "VRCARD2");
             Assert.Contains("ValdaRex valdarex-force", panel.Get(App + "PrintReleaseScreen.aspx"));
 
-            service.ExternalCardReaderEvent("127.0.0.9", "R" + Mac("127.0.0.70"), "VRCARD2");
+            service.ExternalCardReaderEvent("127.0.0.9", "R" + Database.Mac("127.0.0.70"), "VRCARD2");
 
             Assert.DoesNotContain("ValdaRex valdarex-force", panel.Get(App + "PrintReleaseScreen.aspx"));
         }
@@ -244,9 +219,9 @@ namespace PrintReleaseTests
             int id = Activate("127.0.0.70");
             AddUser("valdarex-stays", "", "VRCARD4");
             Panel panel = new Panel("127.0.0.70");
-            service.ExternalCardReaderEvent("127.0.0.9", "R" + Mac("127.0.0.70"), "VRCARD4");
+            service.ExternalCardReaderEvent("127.0.0.9", "R" + Database.Mac("127.0.0.70"), "VRCARD4");
 
-            Push(service.createForceLogoutXML(id.ToString(), Mac("127.0.0.70"), "someone-else"));
+            Push(service.createForceLogoutXML(id.ToString(), Database.Mac("127.0.0.70"), "someone-else"));
 
             Assert.Contains("ValdaRex valdarex-stays", panel.Get(App + "PrintReleaseScreen.aspx"));
         }
