@@ -57,7 +57,8 @@ mono stubs/Devices/bin/Debug/Devices.exe --folder $RUN/devices ${DEVICES:-127.0.
 echo $! > $RUN/devices.pid
 mono-service -l:$RUN/hosting.lock -d:$ROOT/015_PrintReleaseHostingService/bin/Debug PrintReleaseHostingService.exe
 wait_port 2505
-web_app 2500 016_PrintReleaseServer 016_PrintReleaseServer/deploy/nginx.conf
+# the console's input-queue list (PrinterSettings.InstalledPrinters) comes from the spooler stand-in's libcups
+LD_LIBRARY_PATH=$ROOT/stubs/Spooler/bin/cups web_app 2500 016_PrintReleaseServer 016_PrintReleaseServer/deploy/nginx.conf
 # the Obrefen app (:2506, its authentication server on :2507) trusts the devices' HTTPS certificates
 sleep 2
 mkdir -p $RUN/obrefen-home

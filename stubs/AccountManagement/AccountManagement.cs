@@ -1,16 +1,17 @@
 // Stand-in for System.DirectoryServices.AccountManagement, which is Windows only and not in Mono.
-// The members Print Release calls, done over Mono's System.DirectoryServices (LDAP) against the
+// The members Print Release calls, done over Mono's Novell.Directory.Ldap against the
 // directory in stubs/Directory. appSettings DirectoryServer (host:port, default 127.0.0.1:389) and
 // DirectoryBase (the domain's DN, default dc=printrelease,dc=local) say where the domain is; it
 // answers to its DNS name (the dc values joined by dots) and to that name's first label.
-// Credentials are checked by a simple bind as the user's DN; look-ups are anonymous.
+// Credentials are checked by a simple bind as the user's DN; look-ups are anonymous. Each server
+// gets one connection for look-ups and one for binds, kept for the life of the process: closing
+// a Novell.Directory.Ldap connection while its reader thread reads ends the whole process.
 namespace System.DirectoryServices.AccountManagement
 {
     using System;
     using System.Collections;
     using System.Collections.Generic;
     using System.Configuration;
-    using System.DirectoryServices;
     using Novell.Directory.Ldap;
 
     public enum ContextType
@@ -32,7 +33,8 @@ namespace System.DirectoryServices.AccountManagement
 
     public class PrincipalContext : IDisposable
     {
-        private static readonly string[] attributes = { "entryDN", "objectClass", "sAMAccountName", "displayName", "name", "member" };
+        private static readonly string[] attributes = { "objectClass", "sAMAccountName", "displayName", "name", "member" };
+        private static readonly Dictionary<string, LdapConnection> connections = new Dictionary<string, LdapConnection>();
         private string server;
         private string container;
 
@@ -82,22 +84,18 @@ namespace System.DirectoryServices.AccountManagement
                 return false;
             }
 
-            try
+            return Use("bind", connection =>
             {
-                using (DirectoryEntry entry = new DirectoryEntry(Path(user.DistinguishedName), user.DistinguishedName, password))
+                try
                 {
-                    return entry.Properties.Count > 0;
+                    connection.Bind(user.DistinguishedName, password);
+                    return true;
                 }
-            }
-            catch (LdapException ex)
-            {
-                if (ex.ResultCode == LdapException.INVALID_CREDENTIALS)
+                catch (LdapException ex) when (ex.ResultCode == LdapException.INVALID_CREDENTIALS)
                 {
                     return false;
                 }
-
-                throw;
-            }
+            });
         }
 
         public void Dispose()
@@ -106,38 +104,13 @@ namespace System.DirectoryServices.AccountManagement
 
         internal List<Principal> Find(string filter, bool one)
         {
-            List<Principal> found = new List<Principal>();
-            using (DirectoryEntry root = new DirectoryEntry(Path(container)))
-            using (DirectorySearcher search = new DirectorySearcher(root, filter, attributes, SearchScope.Subtree))
-            {
-                if (one)
-                {
-                    SearchResult result = search.FindOne();
-                    if (result != null)
-                    {
-                        found.Add(Principal.FromResult(this, result));
-                    }
-                }
-                else
-                {
-                    foreach (SearchResult result in search.FindAll())
-                    {
-                        found.Add(Principal.FromResult(this, result));
-                    }
-                }
-            }
-
-            return found;
+            return Search(container, LdapConnection.SCOPE_SUB, filter, one);
         }
 
         internal Principal FindByDN(string dn)
         {
-            using (DirectoryEntry entry = new DirectoryEntry(Path(dn)))
-            using (DirectorySearcher search = new DirectorySearcher(entry, "(|(objectClass=user)(objectClass=group))", attributes, SearchScope.Base))
-            {
-                SearchResult result = search.FindOne();
-                return result == null ? null : Principal.FromResult(this, result);
-            }
+            List<Principal> found = Search(dn, LdapConnection.SCOPE_BASE, "(|(objectClass=user)(objectClass=group))", true);
+            return found.Count == 0 ? null : found[0];
         }
 
         internal static string Escape(string value)
@@ -145,9 +118,60 @@ namespace System.DirectoryServices.AccountManagement
             return value.Replace("\\", "\\5c").Replace("*", "\\2a").Replace("(", "\\28").Replace(")", "\\29").Replace("\0", "\\00");
         }
 
-        private string Path(string dn)
+        private List<Principal> Search(string baseDN, int scope, string filter, bool one)
         {
-            return "LDAP://" + server + "/" + dn;
+            return Use("search", connection =>
+            {
+                List<Principal> found = new List<Principal>();
+                try
+                {
+                    LdapSearchResults results = connection.Search(baseDN, scope, filter, attributes, false);
+                    while (results.hasMore())
+                    {
+                        LdapEntry entry = results.next();
+                        if (!one || found.Count == 0)
+                        {
+                            found.Add(Principal.FromEntry(this, entry));
+                        }
+                    }
+                }
+                catch (LdapException ex) when (ex.ResultCode == LdapException.NO_SUCH_OBJECT)
+                {
+                }
+
+                return found;
+            });
+        }
+
+        /// <summary>
+        /// Runs the operation on this server's connection of that kind, connecting (again) when it has none
+        /// or the server dropped it.
+        /// </summary>
+        private T Use<T>(string kind, Func<LdapConnection, T> operation)
+        {
+            lock (connections)
+            {
+                for (int attempt = 0; ; attempt++)
+                {
+                    LdapConnection connection;
+                    if (!connections.TryGetValue(kind + " " + server, out connection) || !connection.Connected)
+                    {
+                        string[] address = server.Split(':');
+                        connection = new LdapConnection();
+                        connection.Connect(address[0], address.Length > 1 ? int.Parse(address[1]) : 389);
+                        connections[kind + " " + server] = connection;
+                    }
+
+                    try
+                    {
+                        return operation(connection);
+                    }
+                    catch (LdapException ex) when (attempt == 0 && (ex.ResultCode == LdapException.SERVER_DOWN || ex.ResultCode == LdapException.CONNECT_ERROR))
+                    {
+                        connections.Remove(kind + " " + server);
+                    }
+                }
+            }
         }
     }
 
@@ -187,19 +211,17 @@ namespace System.DirectoryServices.AccountManagement
         {
         }
 
-        internal static Principal FromResult(PrincipalContext context, SearchResult result)
+        internal static Principal FromEntry(PrincipalContext context, LdapEntry entry)
         {
-            Principal principal = result.Properties["objectClass"].Contains("group") ? (Principal)new GroupPrincipal(context) : new UserPrincipal(context);
-            principal.DistinguishedName = (string)result.Properties["entryDN"][0];
-            principal.SamAccountName = First(result, "sAMAccountName");
-            principal.DisplayName = First(result, "displayName");
-            principal.Name = First(result, "name");
-            if (result.Properties["member"] != null)
+            LdapAttribute objectClass = entry.getAttribute("objectClass");
+            Principal principal = objectClass != null && Array.IndexOf(objectClass.StringValueArray, "group") >= 0 ? (Principal)new GroupPrincipal(context) : new UserPrincipal(context);
+            principal.DistinguishedName = entry.DN;
+            principal.SamAccountName = First(entry, "sAMAccountName");
+            principal.DisplayName = First(entry, "displayName");
+            principal.Name = First(entry, "name");
+            if (entry.getAttribute("member") != null)
             {
-                foreach (object member in result.Properties["member"])
-                {
-                    principal.Members.Add((string)member);
-                }
+                principal.Members.AddRange(entry.getAttribute("member").StringValueArray);
             }
 
             return principal;
@@ -211,10 +233,10 @@ namespace System.DirectoryServices.AccountManagement
             return found.Count == 0 ? null : found[0];
         }
 
-        private static string First(SearchResult result, string name)
+        private static string First(LdapEntry entry, string name)
         {
-            ResultPropertyValueCollection values = result.Properties[name];
-            return values == null || values.Count == 0 ? null : (string)values[0];
+            LdapAttribute attribute = entry.getAttribute(name);
+            return attribute == null ? null : attribute.StringValue;
         }
     }
 

@@ -1,7 +1,8 @@
 /*
  * Stand-in for the Windows print spooler (winspool.drv) and for kernel32's GetLastError, as
  * SupportFunctions.PrintAPI (021) calls them; Mono's dllmap in SupportFunctions.dll.config
- * points both at this library (libwinspool.so).
+ * points both at this library (libwinspool.so). As libcups.so.2 it also lists the queues to
+ * Mono's System.Drawing (the end of this file).
  *
  * The spool folder is $PRINTRELEASE_SPOOL (default /var/spool/printrelease), the folder the
  * install also writes to the registry as DefaultSpoolDirectory. A queue exists when the
@@ -508,4 +509,56 @@ int ReadPrinter(void *h, void *buf, int cbBuf, int *pcRead)
 unsigned GetLastError(void)
 {
     return last_error;
+}
+
+/*
+ * The libcups printer list that Mono's System.Drawing reads for PrinterSettings.InstalledPrinters:
+ * a destination for each queue folder. "make" links bin/cups/libcups.so.2 to this library for the
+ * processes started with that folder on LD_LIBRARY_PATH (the admin console).
+ */
+typedef struct
+{
+    char *name, *value;
+} cups_option_t;
+
+typedef struct
+{
+    char *name, *instance;
+    int is_default, num_options;
+    cups_option_t *options;
+} cups_dest_t;
+
+const char *cupsGetDefault(void)
+{
+    return NULL;
+}
+
+int cupsGetDests(cups_dest_t **dests)
+{
+    char path[PATH_MAX];
+    struct stat st;
+    struct dirent *e;
+    int n = 0;
+    *dests = NULL;
+    DIR *d = opendir(spool_folder());
+    while (d && (e = readdir(d)))
+    {
+        snprintf(path, sizeof path, "%s/%s", spool_folder(), e->d_name);
+        if (e->d_name[0] != '.' && !stat(path, &st) && S_ISDIR(st.st_mode))
+        {
+            *dests = realloc(*dests, (n + 1) * sizeof **dests);
+            memset(&(*dests)[n], 0, sizeof **dests);
+            (*dests)[n++].name = strdup(e->d_name);
+        }
+    }
+    if (d)
+        closedir(d);
+    return n;
+}
+
+void cupsFreeDests(int count, cups_dest_t *dests)
+{
+    for (int i = 0; i < count; i++)
+        free(dests[i].name);
+    free(dests);
 }

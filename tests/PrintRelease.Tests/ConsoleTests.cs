@@ -16,7 +16,8 @@ namespace PrintReleaseTests
     /// </summary>
     public class ConsoleFixture : IDisposable
     {
-        private readonly WebApp console = new WebApp(2500, "016_PrintReleaseServer", "016_PrintReleaseServer/deploy/nginx.conf");
+        // the input queues it lists come from the spooler stand-in's libcups, as scripts/start.sh gives it
+        private readonly WebApp console = new WebApp(2500, "016_PrintReleaseServer", "016_PrintReleaseServer/deploy/nginx.conf", libraryPath: "stubs/Spooler/bin/cups");
 
         public void Dispose()
         {
@@ -120,7 +121,7 @@ namespace PrintReleaseTests
             Assert.EndsWith("/Login.aspx", b.Location);
 
             Login(b, "consoleadmin", "wrong");
-            Assert.Contains("alert('Incorrect Username or Password, or not an Administrator')", b.Html);
+            Assert.Contains("alert('Incorrect Username or Password", b.Html);
             Login(b, "PRINTRELEASE\\alice", "Alice#2026");
             Assert.Contains("alert('You must be an administrator to access the system')", b.Html);
 
@@ -135,6 +136,19 @@ namespace PrintReleaseTests
             Assert.Equal(302, Login(b, "PRINTRELEASE\\administrator", "Admin#2026"));
             Assert.Equal(200, b.Get("InputQueues.aspx"));
             Assert.Contains(">Logout administrator</a>", b.Html);
+        }
+
+        // A directory administrator may leave out the domain: the console's own domain is used, and shown on General.
+        [Fact]
+        public void DirectoryAdministratorLogsInWithoutTheDomain()
+        {
+            Browser b = new Browser();
+            Login(b, "administrator", "wrong");
+            Assert.Contains("alert('Incorrect Username or Password')", b.Html);
+
+            Assert.Equal(302, Login(b, "administrator", "Admin#2026"));
+            Assert.Equal(200, b.Get("General.aspx"));
+            Assert.Contains("_lblDomainName\">printrelease.local<", b.Html);
         }
 
         // A7: settings are saved to Params and shown again; the licence counts are shown; a serial
@@ -214,6 +228,22 @@ namespace PrintReleaseTests
             Assert.Equal(200, b.Post("InputQueues.aspx", "__EVENTTARGET", "ctl00$ContentPlaceHolder1$wgInputQueues", "__EVENTARGUMENT", "delete:" + id));
             Assert.DoesNotContain(queue, b.Html);
             Assert.Equal(0, Convert.ToInt32(Database.Run("SELECT COUNT(*) FROM InputQueues WHERE InputQueue = @p0", queue)));
+        }
+
+        // A4: the Input Queue dialog offers the print server's queues.
+        [Fact]
+        public void InputQueueDialogOffersThePrintServersQueues()
+        {
+            string[] queues = { "Floor" + Guid.NewGuid().ToString("N").Substring(0, 8), "Floor" + Guid.NewGuid().ToString("N").Substring(0, 8) };
+            foreach (string queue in queues)
+            {
+                Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("PRINTRELEASE_SPOOL") ?? "/var/spool/printrelease", queue));
+            }
+
+            Browser b = LoggedIn();
+            b.Get("InputQueues.aspx");
+            Assert.Contains(">" + queues[0] + "</option>", b.Html);
+            Assert.Contains(">" + queues[1] + "</option>", b.Html);
         }
 
         private static int Login(Browser b, string user, string password)

@@ -106,7 +106,7 @@ namespace PrintReleaseTests
         private readonly string conf;
         private readonly Process fastCgi;
 
-        public WebApp(int port, string webRoot, string conf, string virtualPath = "/", string home = null)
+        public WebApp(int port, string webRoot, string conf, string virtualPath = "/", string home = null, string libraryPath = null)
         {
             this.port = port;
             this.conf = conf;
@@ -124,6 +124,10 @@ namespace PrintReleaseTests
             if (home != null)
             {
                 info.EnvironmentVariables["HOME"] = home;
+            }
+            if (libraryPath != null)
+            {
+                info.EnvironmentVariables["LD_LIBRARY_PATH"] = Path.Combine(ServerFixture.RepoRoot, libraryPath);
             }
             fastCgi = Process.Start(info);
             for (int i = 0; i < 100 && !File.Exists(socket); i++)
