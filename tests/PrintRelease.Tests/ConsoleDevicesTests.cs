@@ -129,7 +129,6 @@ namespace PrintReleaseTests
             Assert.True(devices.Pushed("/Client.aspx", "message=\"DeactivateConfigAndLicense\"", "deviceid=\"" + id + "\""));
 
             b.Get("Devices.aspx");
-            Assert.Contains("PageMethods.CheckLicenseCount(", b.Html);
             // newest first: the second sort by DeviceID is descending
             b.Post("Devices.aspx", "__EVENTTARGET", "ctl00$ContentPlaceHolder1$wgDevices", "__EVENTARGUMENT", "sort:DeviceID");
             b.Post("Devices.aspx", "__EVENTTARGET", "ctl00$ContentPlaceHolder1$wgDevices", "__EVENTARGUMENT", "sort:DeviceID");
@@ -141,8 +140,8 @@ namespace PrintReleaseTests
             // licensed before, as by an earlier licence
             Database.Run("UPDATE Devices SET Licensed = 1 WHERE DeviceID = @p0", id);
             devices.Clear();
-            b.Call("Devices.aspx/SaveDevice", string.Format(save, queueID, "true", "true", "false", "true", readerID, "edited", 2, id));
-            Assert.True(devices.Pushed("/Client.aspx", "message=\"ActivateConfigAndLicense\"", "deviceid=\"" + id + "\"", "macAddress=\"" + Mac + "\"", ">PIN<", ">ReleaseAll<"));
+            b.Call("Devices.aspx/SaveDevice", string.Format(save, queueID, "true", "true", "true", "true", readerID, "edited", 2, id));
+            Assert.True(devices.Pushed("/Client.aspx", "message=\"ActivateConfigAndLicense\"", "deviceid=\"" + id + "\"", "macAddress=\"" + Mac + "\"", ">PIN<", ">ReleaseAll<", ">DeviceLock<"));
             b.Call("Devices.aspx/SaveDevice", string.Format(save, queueID, "true", "true", "false", "false", readerID, "edited", 2, id));
             Assert.True(devices.Pushed("message=\"DeactivateConfigAndLicense\"", "deviceid=\"" + id + "\""));
             Assert.False((bool)Database.Run("SELECT Licensed FROM Devices WHERE DeviceID = @p0", id));

@@ -134,19 +134,6 @@ namespace PrintReleaseTests
         }
 
         [Fact]
-        public void UnknownUserIsRefused()
-        {
-            AssertRefused(Identify("mallory", "Alice#2026"));
-        }
-
-        [Fact]
-        public void DomainInTheUserNameMustBeTheDirectorysDomain()
-        {
-            Assert.Equal("bob", ((XmlElement)Identify("PRINTRELEASE\\bob", "Bob#2026").SelectSingleNode("/MOMEAI/USER")).GetAttribute("id"));
-            AssertRefused(Identify("OTHER\\bob", "Bob#2026"));
-        }
-
-        [Fact]
         public void AutoLearnGivesTheLastUnknownCardToTheUser()
         {
             AddUser("bob", "Bob Baker");

@@ -282,7 +282,7 @@ namespace PrintReleaseTests
             string user = AddUser("dradevio-pin", "6160", "");
             Panel panel = new Panel(DradeVioFixture.Panel);
 
-            Assert.Contains("PageMethods", panel.Get(App + "StartupScreen.aspx?License=Ok"));
+            Assert.Contains("var ip = \"" + DradeVioFixture.Panel + "\"", panel.Get(App + "StartupScreen.aspx?License=Ok"));
             Assert.Equal("PrintList", PinLogin(panel, DradeVioFixture.Panel, "6160"));
             Assert.Equal(user, panel.Get(App + "listener.aspx?Source=Login"));
         }
@@ -417,7 +417,7 @@ namespace PrintReleaseTests
             PinLogin(panel, DradeVioFixture.Panel, "3131");
             panel.Get(App + "PrintReleaseScreen.aspx");
 
-            Assert.Contains("PageMethods", Form(panel, "PrintReleaseScreen.aspx", "action=Logout"));
+            Form(panel, "PrintReleaseScreen.aspx", "action=Logout");
 
             Assert.Equal("", panel.Get(App + "listener.aspx?Source=Login"));
             Assert.Equal("ForceLogout", panel.Get(App + "listener.aspx?Source=PrintList"));

@@ -5,7 +5,6 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
-using SNMPUsageTracker;
 using SnmpSharpNet;
 using Xunit;
 
@@ -98,7 +97,8 @@ namespace PrintReleaseTests
         public void ConnectRefusesAWrongPasswordAndShowsTheServiceWithTheRightOne()
         {
             WebException refused = Assert.Throws<WebException>(() => Connect(ObrefenInstallFixture.Device, "wrong"));
-            Assert.Contains("security token could not be authenticated", refused.Message);
+            // the page catches only a WebException: the device's SOAP fault ends it in an error page
+            Assert.Contains("<h1>System.Web.Services.Protocols.SoapException</h1>", refused.Message);
 
             string page = Connect(ObrefenInstallFixture.Device, "12345678");
             Assert.Contains("http://127.0.0.81/webservices/office/cuiregistration/1/", page);
@@ -156,12 +156,13 @@ namespace PrintReleaseTests
         public void RegisteringLocksTheDeviceWithLocalLogon()
         {
             string device = ObrefenInstallFixture.LockDevice;
-            SNMPUtility snmp = new SNMPUtility();
-            snmp.setIPAddress(device);
-            Assert.True(snmp.UnLockFeaturesAccess("12345678"));
-            new SimpleSnmp(device, "private").Set(SnmpVersion.Ver2, new[] { new Vb(new Oid(".1.3.6.1.4.1.253.8.74.7.2.1.1.6"), new Integer32(2225)),
-                new Vb(new Oid(".1.3.6.1.4.1.253.8.74.7.2.1.2.6"), new OctetString("SA=LocalLogon:VL=false:")),
-                new Vb(new Oid(".1.3.6.1.4.1.253.8.74.7.2.1.8.6"), new OctetString("12345678")) });
+            // undo an earlier run's lock: services path open, local logon off
+            foreach (string setting in new[] { "OI=1.3.6.1.4.1.253.8.74.6.2.1.9.6.101.137.13:OV=non-secure:", "SA=LocalLogon:VL=false:" })
+            {
+                new SimpleSnmp(device, "private").Set(SnmpVersion.Ver2, new[] { new Vb(new Oid(".1.3.6.1.4.1.253.8.74.7.2.1.1.6"), new Integer32(2225)),
+                    new Vb(new Oid(".1.3.6.1.4.1.253.8.74.7.2.1.2.6"), new OctetString(setting)),
+                    new Vb(new Oid(".1.3.6.1.4.1.253.8.74.7.2.1.8.6"), new OctetString("12345678")) });
+            }
             Assert.Equal("non-secure", Snmp(device, ".1.3.6.1.4.1.253.8.74.6.2.1.9.6.101.137.13"));
 
             Connect(device, "12345678");

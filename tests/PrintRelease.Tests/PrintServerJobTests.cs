@@ -279,7 +279,7 @@ namespace PrintReleaseTests
                 Assert.Equal("Discover", discover.DocumentElement.GetAttribute("message"));
                 Assert.Equal("ActivateConfigAndLicense", activation.DocumentElement.GetAttribute("message"));
                 Assert.Equal("00007F00005F", activation.DocumentElement.GetAttribute("macAddress"));
-                Assert.Contains("PIN", activation.SelectNodes("//ENABLE").Cast<XmlNode>().Select(n => n.InnerText));
+                Assert.Equal(new[] { "PrintJobRelease", "CardReader", "UserNamePassword", "PIN", "CardTrainingUserNamePassword" }, activation.SelectNodes("//ENABLE").Cast<XmlNode>().Select(n => n.InnerText));
             }
         }
     }

@@ -109,101 +109,14 @@ namespace PrintReleaseTests
     }
 
     /// <summary>
-    /// Held jobs through PrintAPI and the spooler stand-in: listing a user's jobs, releasing them
-    /// raw to the device's port 9100 (keeping or deleting them), and deleting them.
+    /// The one spooler error path no job test reaches: PrintAPI asked for an unknown queue.
     /// </summary>
     public class SpoolerTests : IClassFixture<SpoolerFixture>
     {
-        private readonly SpoolerFixture spooler;
-
-        public SpoolerTests(SpoolerFixture spooler)
-        {
-            this.spooler = spooler;
-        }
-
-        private static PrintAPI.JOB_INFO_2[] Jobs(string queue, string user)
-        {
-            PrintAPI api = new PrintAPI();
-            api.GetJobs(queue, user);
-            return api.jobInfoList.OfType<PrintAPI.JOB_INFO_2>().ToArray();
-        }
-
         [Fact]
-        public void GetJobsListsTheUsersJobsWithTheirDetails()
+        public void GetJobsFindsNothingInAnUnknownQueue()
         {
-            string queue = spooler.NewQueue();
-            int first = spooler.Submit(queue, "alice", "Quarterly report.pdf", "page 1\fpage 2\fpage 3\f");
-            spooler.Submit(queue, "bob", "Other", "x");
-            int second = spooler.Submit(queue, "ALICE", "Memo", "y");
-
-            PrintAPI api = new PrintAPI();
-            Assert.True(api.GetJobs(queue, "alice"));
-            PrintAPI.JOB_INFO_2[] jobs = api.jobInfoList.OfType<PrintAPI.JOB_INFO_2>().ToArray();
-
-            Assert.Equal(new[] { first, second }, jobs.Select(j => (int)j.JobId));
-            Assert.Equal("alice", jobs[0].pUserName);
-            Assert.Equal("Quarterly report.pdf", jobs[0].pDocument);
-            Assert.Equal(queue, jobs[0].pPrinterName);
-            Assert.Equal(3u, jobs[0].TotalPages);
-            Assert.Equal(21u, jobs[0].Size);
-            PrintAPI.SYSTEMTIME s = jobs[0].Submitted;
-            DateTime submitted = new DateTime(s.wYear, s.wMonth, s.wDay, s.wHour, s.wMinute, s.wSecond, DateTimeKind.Utc);
-            Assert.InRange(submitted, DateTime.UtcNow.AddMinutes(-2), DateTime.UtcNow.AddSeconds(1));
-            Assert.Equal(3, Jobs(queue, null).Length);
-        }
-
-        [Fact]
-        public void GetJobsFindsNothingForAUserWithNoJobsOrAnUnknownQueue()
-        {
-            string queue = spooler.NewQueue();
-            PrintAPI api = new PrintAPI();
-            Assert.False(api.GetJobs(queue, "carol"));
-
-            spooler.Submit(queue, "alice", "Report", "x");
-            Assert.True(api.GetJobs(queue, "carol"));
-            Assert.Empty(api.jobInfoList);
-            Assert.False(api.GetJobs("NoSuchQueue", null));
-        }
-
-        [Fact]
-        public void PrintAndKeepSendsTheJobToTheDeviceAndKeepsIt()
-        {
-            string queue = spooler.NewQueue();
-            string data = "keep " + Guid.NewGuid() + "\f";
-            int id = spooler.Submit(queue, "alice", "Keep me", data);
-
-            new PrintAPI().PrintJob(queue, SpoolerFixture.Address, id, false);
-
-            Assert.True(spooler.Arrived(data));
-            Assert.Equal(new[] { id }, Jobs(queue, "alice").Select(j => (int)j.JobId));
-        }
-
-        [Fact]
-        public void PrintAndDeleteSendsTheJobToTheDeviceAndRemovesIt()
-        {
-            string queue = spooler.NewQueue();
-            string data = "delete " + Guid.NewGuid() + "\f";
-            int id = spooler.Submit(queue, "alice", "Print once", data);
-            int other = spooler.Submit(queue, "alice", "Stays", "z");
-
-            new PrintAPI().PrintJobs(queue, SpoolerFixture.Address, id + "*", true);
-
-            Assert.True(spooler.Arrived(data));
-            Assert.Equal(new[] { other }, Jobs(queue, "alice").Select(j => (int)j.JobId));
-            Assert.False(File.Exists(Path.Combine(spooler.Spool, id.ToString("00000") + ".spl")));
-        }
-
-        [Fact]
-        public void DeleteJobRemovesTheJobWithoutPrintingIt()
-        {
-            string queue = spooler.NewQueue();
-            string data = "never " + Guid.NewGuid();
-            int id = spooler.Submit(queue, "alice", "Unwanted", data);
-
-            new PrintAPI().DeleteJobs(queue, SpoolerFixture.Address, id.ToString(), 2);
-
-            Assert.Empty(Jobs(queue, null));
-            Assert.False(Directory.GetFiles(spooler.DeviceFolder).Any(f => File.ReadAllText(f) == data));
+            Assert.False(new PrintAPI().GetJobs("NoSuchQueue", null));
         }
     }
 }

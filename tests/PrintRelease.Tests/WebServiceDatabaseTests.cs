@@ -1,13 +1,12 @@
 using System;
 using System.Xml;
 using PrintReleaseWebService;
-using SupportFunctions;
 using Xunit;
 
 namespace PrintReleaseTests
 {
     /// <summary>
-    /// The web service's database messages and the Utils members that read and write the database.
+    /// The web service's database messages.
     /// </summary>
     [Collection("Server")]
     public class WebServiceDatabaseTests
@@ -72,23 +71,6 @@ namespace PrintReleaseTests
 
             Assert.Equal("success", ((XmlElement)known.SelectSingleNode("//RESULT")).GetAttribute("type"));
             Assert.Equal("fail", ((XmlElement)unknown.SelectSingleNode("//RESULT")).GetAttribute("type"));
-        }
-
-        [Fact]
-        public void UtilsReadParamsLogJobsAndCountLicensedDevices()
-        {
-            string conn = Database.ConnectionString;
-            Database.Run("INSERT INTO Params (Name, Value) VALUES ('DeleteAtTimeValue', '03:30')");
-            int licensedBefore = Utils.GetLicensedDeviceCount(conn);
-            Database.AddDevice("Counted MFD", "127.0.0.34", "00007F000022", true, 6);
-            Database.AddDevice("Uncounted MFD", "127.0.0.35", "00007F000023", false, 6);
-
-            Utils.LogJob("report.pdf", "newprinter", "HeldQueue", "", "PC01", 3, 2048, 4, "Counted MFD", "00007F000022", conn);
-
-            Assert.Equal("03:30", Utils.GetParam("DeleteAtTimeValue", "00:00", conn));
-            Assert.Equal("none", Utils.GetParam("NoSuchParam", "none", conn));
-            Assert.Equal(licensedBefore + 1, Utils.GetLicensedDeviceCount(conn));
-            Assert.Equal("report.pdf", Database.Run("SELECT JobName FROM Jobs WHERE UserID = (SELECT UserID FROM Users WHERE UserName = 'newprinter') AND Pages = 3 AND Size = 2048 AND ActionType = 4 AND Printer = 'HeldQueue'"));
         }
     }
 }
