@@ -252,9 +252,10 @@ namespace PrintRelease_DradeVio
                                                 {
                                                     SNMPUsageTracker.SNMPUtility utility = new SNMPUsageTracker.SNMPUtility();
                                                     utility.setIPAddress(di.DeviceIP);
-                                                    //wait until the device is free, a minute at most
-                                                    for (DateTime until = DateTime.Now.AddMinutes(1); DateTime.Now < until && (utility.printerBusy() || utility.scannerBusy()); )
-                                                        System.Threading.Thread.Sleep(250);
+                                                    do 
+                                                    { 
+                                                        //wait until the device is free
+                                                    }while (utility.printerBusy() || utility.scannerBusy());
                                                 }
                                                 catch { }
                                                 try

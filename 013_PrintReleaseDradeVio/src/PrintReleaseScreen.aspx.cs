@@ -126,9 +126,10 @@ namespace PrintRelease_DradeVio
                         AppCode.Counters currentReadings = new AppCode.Counters();
                         SNMPUsageTracker.SNMPUtility utility = new SNMPUsageTracker.SNMPUtility();
                         utility.setIPAddress(Request.UserHostAddress);
-                        //wait until the device is free, a minute at most
-                        for (DateTime until = DateTime.Now.AddMinutes(1); DateTime.Now < until && utility.printerBusy(); )
-                            System.Threading.Thread.Sleep(250);
+                        do
+                        {
+                            //wait until the device is free
+                        } while (utility.printerBusy());
                     }
                     catch (Exception)
                     {

@@ -13,6 +13,8 @@
   <input type="submit" value="Login with PIN" onclick="setAction('PIN')" />
   <!-- the card reader types the card number here and ends it with Enter -->
   <p>Card <input type="password" id="card_number" runat="server" onkeydown="if (event.keyCode == 13) setAction('CARD')" /></p>
+  <!-- after a swipe at the network card reader -->
+  <input type="submit" value="Login with network card" onclick="setAction('NetworkCardReader')" />
 </form>
 <script type="text/javascript">
   function setAction(a) { document.getElementById("action").value = a; }

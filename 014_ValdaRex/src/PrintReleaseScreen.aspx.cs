@@ -65,9 +65,15 @@ namespace ValdaRex
 
         private void Logout()
         {
-            string xmlToSend = XMLCreator.Logout(deviceInfo.DeviceID, deviceInfo.LogonDetails.UserID);
-            WebRequestHandler.SendResponse(xmlToSend, deviceInfo.WebServiceURL);
-            deviceInfo.LogonDetails = new LogonDetails();
+            List<string> capabilities = new List<string>();
+            ApplicationSettings.Capabilities.TryGetValue(MacAddress, out capabilities);
+            // a locked device logs the user out itself (ON_USER_LOGOUT, with the session's counters)
+            if (!capabilities.Contains("DeviceLock"))
+            {
+                string xmlToSend = XMLCreator.Logout(deviceInfo.DeviceID, deviceInfo.LogonDetails.UserID);
+                WebRequestHandler.SendResponse(xmlToSend, deviceInfo.WebServiceURL);
+                deviceInfo.LogonDetails = new LogonDetails();
+            }
             SessionsToDefault();
 
             Random r = new Random();

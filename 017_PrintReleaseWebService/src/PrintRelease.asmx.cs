@@ -1078,7 +1078,7 @@ namespace PrintReleaseWebService
                             if (!string.IsNullOrEmpty(results) && !string.IsNullOrEmpty(cardSerialNumber))
                             {
 
-                                updateUserCardDetails(username, cardSerialNumber);
+                                updateUserCardDetails(results, cardSerialNumber);
 
                                 string fullName = "";
 
@@ -1471,22 +1471,22 @@ namespace PrintReleaseWebService
                                                     {
                                                         if (color.Equals("color", StringComparison.InvariantCultureIgnoreCase))
                                                         {
-                                                            counters.Add(Utils.CounterTypes.ColorCopy, count);
+                                                            counters[Utils.CounterTypes.ColorCopy] = count + (counters.TryGetValue(Utils.CounterTypes.ColorCopy, out int sum) ? sum : 0);
                                                         }
                                                         else if (color.Equals("bw", StringComparison.InvariantCultureIgnoreCase))
                                                         {
-                                                            counters.Add(Utils.CounterTypes.BWCopy, count);
+                                                            counters[Utils.CounterTypes.BWCopy] = count + (counters.TryGetValue(Utils.CounterTypes.BWCopy, out int sum) ? sum : 0);
                                                         }
                                                     }
                                                     else if (action.Equals("Print", StringComparison.InvariantCultureIgnoreCase))
                                                     {
                                                         if (color.Equals("color", StringComparison.InvariantCultureIgnoreCase))
                                                         {
-                                                            counters.Add(Utils.CounterTypes.ColorPrint, count);
+                                                            counters[Utils.CounterTypes.ColorPrint] = count + (counters.TryGetValue(Utils.CounterTypes.ColorPrint, out int sum) ? sum : 0);
                                                         }
                                                         else if (color.Equals("bw", StringComparison.InvariantCultureIgnoreCase))
                                                         {
-                                                            counters.Add(Utils.CounterTypes.BWPrint, count);
+                                                            counters[Utils.CounterTypes.BWPrint] = count + (counters.TryGetValue(Utils.CounterTypes.BWPrint, out int sum) ? sum : 0);
                                                         }
                                                     }
                                                 }

@@ -545,5 +545,24 @@ namespace PrintReleaseTests
             Assert.Contains(">Print Release</option>", page);
             Assert.DoesNotContain("Print Release - Authentication", page);
         }
+
+        [Fact]
+        public void CopiesAreCountedAtACardForceLogout()
+        {
+            Lock(DradeVioFixture.Locked);
+            Activate(DradeVioFixture.Locked, true);
+            string user = AddUser("dradevio-cardcopies", "", "DVCARD5");
+            Panel panel = Start(DradeVioFixture.Locked);
+            Swipe(DradeVioFixture.Locked, "DVCARD5");
+            Until(() => panel.Get(App + "listener.aspx?Source=Login"), r => r == user);
+            Assert.Equal("PrintList", PageMethod(panel, "Login.aspx", "NetworkCardLogin", "{\"ipAddress\":\"\"}"));
+
+            string copy = Path.Combine(fixture.DevicesFolder, DradeVioFixture.Locked + ".copy");
+            File.WriteAllText(copy, "3");
+            Until(() => File.Exists(copy) ? "copying" : "", r => r == "");
+            Swipe(DradeVioFixture.Locked, "DVCARD5");
+
+            Assert.Equal("3", Until(() => Convert.ToString(Database.Run("SELECT SUM(Count) FROM Counters WHERE UserID = (SELECT UserID FROM Users WHERE UserName = @p0)", user)), c => c != ""));
+        }
     }
 }

@@ -447,6 +447,27 @@ namespace PrintReleaseTests
             Assert.Equal("User authentication failed. Please try again.", validate("PIN", "0000").GetElementsByTagName("ShortMessage")[0].InnerText);
             Assert.Equal("obrefen-prompt", validate("PIN", "5250").GetElementsByTagName("NetworkUserName")[0].InnerText);
         }
+
+        [Fact]
+        public void UnderTheLockOnlyTheSessionsCopiesAreRecorded()
+        {
+            Activate(ObrefenFixture.Locked, true);
+            string user = AddUser("obrefen-session", "", "OBRCARD4");
+            string copy = Path.Combine(fixture.DevicesFolder, ObrefenFixture.Locked + ".copy");
+            Func<string> copied = () => File.Exists(copy) ? "copying" : Snmp(ObrefenFixture.Locked, ".1.3.6.1.4.1.253.8.53.3.2.1.5.1");
+            File.WriteAllText(copy, "2");
+            Until(copied, r => r == "503");
+
+            Swipe(ObrefenFixture.Locked, "OBRCARD4");
+            Until(() => DeviceFile(ObrefenFixture.Locked, "smart_auth.user"), u => u == user);
+            File.WriteAllText(copy, "3");
+            Until(copied, r => r == "503");
+            Panel panel = new Panel(ObrefenFixture.Locked);
+            panel.Get("Default.aspx?License=Ok");
+            panel.Click("btnLogout", new Dictionary<string, string>());
+
+            Assert.Equal(3, Convert.ToInt32(Database.Run("SELECT SUM(Count) FROM Counters WHERE UserID = (SELECT UserID FROM Users WHERE UserName = @p0)", user)));
+        }
     }
 
     /// <summary>

@@ -282,5 +282,31 @@ namespace PrintReleaseTests
                 Assert.Contains("PIN", activation.SelectNodes("//ENABLE").Cast<XmlNode>().Select(n => n.InnerText));
             }
         }
+
+        [Fact]
+        public void LogoutRecordsA4AndA3CopiesTogether()
+        {
+            Database.AddUser("ida", "Ida Copies", "", "");
+            int device = Database.AddDevice("Copy MFD", "127.0.0.96", "00007F000060", true, 2);
+
+            new Panel("127.0.0.96").Send(HostingFixture.Url, Encoding.UTF8.GetBytes("<MOMEAI message=\"Logout\" type=\"Request\" deviceid=\"" + device + "\"><USER id=\"ida\"/><SESSIONRESULTS>" +
+                "<COUNTER type=\"Copy\" format=\"A4\" color=\"bw\">3</COUNTER><COUNTER type=\"Copy\" format=\"A3\" color=\"bw\">1</COUNTER></SESSIONRESULTS></MOMEAI>"), "text/xml");
+
+            Assert.Equal(4, Convert.ToInt32(Database.Run("SELECT SUM(Count) FROM Counters WHERE UserID = (SELECT UserID FROM Users WHERE UserName = 'ida')")));
+        }
+
+        [Fact]
+        public void AutoLearnWithADomainUserNameLearnsTheCardForTheUser()
+        {
+            Database.Run("DELETE FROM Users WHERE UserName = 'alice'");
+            Database.AddUser("alice", "Alice", "", "");
+            int device = Database.AddDevice("Learn MFD", "127.0.0.97", "00007F000061", true, 2);
+            Database.Run("UPDATE Devices SET LastCardNumber = 'LEARN9001' WHERE DeviceID = @p0", device);
+
+            new Panel("127.0.0.97").Send(HostingFixture.Url, Encoding.UTF8.GetBytes("<MOMEAI message=\"AutoLearnCardWithCredentials\" type=\"Request\" deviceid=\"" + device + "\" macAddress=\"\">" +
+                "<IDENTIFICATION type=\"UserNamePassword\"><USERNAME>PRINTRELEASE\\alice</USERNAME><PASSWORD>Alice#2026</PASSWORD></IDENTIFICATION></MOMEAI>"), "text/xml");
+
+            Assert.Equal("LEARN9001", Database.Run("SELECT CardSerialNumber FROM Users WHERE UserName = 'alice'"));
+        }
     }
 }

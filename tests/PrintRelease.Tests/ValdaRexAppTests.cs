@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Xml;
@@ -434,6 +435,44 @@ namespace PrintReleaseTests
 
             string answer = Until(() => Log("127.0.0.75").LastOrDefault(l => l.Contains(" Authorize ") && !l.Contains(" Authorize to ")), l => l != null);
             Assert.Contains("<limits sys-name=\"COPY\" color-mode=\"MONOCHROME\">500</limits>", answer);
+        }
+
+        [Fact]
+        public void UnderTheLockThePanelsLogoutLeavesTheCopiesToTheDevice()
+        {
+            Activate("127.0.0.71", true);
+            string user = AddUser("valdarex-panel-logout", "5259", "");
+            Panel panel = new Panel("127.0.0.71");
+            Login(panel, Pin("5259"));
+
+            int jobs = Log("127.0.0.71").Count(l => l.Contains(" Event ON_JOB_COMPLETED"));
+            File.WriteAllText(Path.Combine(fixture.DevicesFolder, "127.0.0.71.copy"), "2");
+            Until(() => Log("127.0.0.71"), l => l.Count(s => s.Contains(" Event ON_JOB_COMPLETED")) > jobs);
+            panel.Send(App + "PrintReleaseScreen.aspx", Encoding.UTF8.GetBytes("action=Logout"), "application/x-www-form-urlencoded");
+            Command("127.0.0.71", "logout");
+
+            Assert.Equal(2, Until(() => Copies(user), c => c > 0));
+        }
+
+        [Fact]
+        public void TheNetworkCardButtonLogsInTheUserSwipedAtTheReader()
+        {
+            Activate("127.0.0.70");
+            AddUser("valdarex-network", "", "VRCARD5");
+            Panel panel = new Panel("127.0.0.70");
+            Dictionary<string, string> network = new Dictionary<string, string> { { "action", "NetworkCardReader" } };
+            Assert.Contains("setAction('NetworkCardReader')", panel.Get(App + "StartupScreen.aspx?License=Ok"));
+            Assert.Contains("Your card is not known.", panel.Click("Login", network));
+
+            panel.Get(App + "StartupScreen.aspx?License=Ok");
+            using (UdpClient reader = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.70"), 0)))
+            {
+                byte[] swipe = Encoding.ASCII.GetBytes("SNVRCARD5,R" + Database.Mac("127.0.0.70"));
+                reader.Send(swipe, swipe.Length, "127.0.0.1", 6320);
+            }
+            Until(() => new Panel("127.0.0.70").Get(App + "PrintReleaseScreen.aspx"), p => p.Contains("ValdaRex valdarex-network"));
+
+            Assert.Contains("AjaxHandler.aspx?Action=PrintJobs", panel.Click("Login", network));
         }
     }
 }

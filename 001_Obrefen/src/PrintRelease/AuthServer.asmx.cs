@@ -108,6 +108,25 @@ namespace PrintRelease
                 return response;
             }
 
+            // the session starts here: the copies counted at logout are those made from now on
+            Counters firstReading = new Counters();
+            try
+            {
+                SNMPUsageTracker.SNMPUtility snmpUtility = new SNMPUsageTracker.SNMPUtility();
+                snmpUtility.setIPAddress(deviceIP);
+
+                firstReading.setCopyColorSingle(snmpUtility.getColorSingleCopyCount());
+                firstReading.setCopyBWSingle(snmpUtility.getBWSingleCopyCount());
+                firstReading.setCopyColorDuplex(snmpUtility.getColorDuplexCopyCount());
+                firstReading.setCopyBWDuplex(snmpUtility.getBWDuplexCopyCount());
+                firstReading.setCopyColorLarge(snmpUtility.getColorLargeCopyCount());
+                firstReading.setCopyBWLarge(snmpUtility.getBWLargeCopyCount());
+            }
+            catch (Exception)
+            {
+            }
+            logonDetails.setFirstReading(firstReading);
+
             response.AccessAllowed = new AccessAllowedType();
             response.AccessAllowed.NetworkUserName = logonDetails.getUserID();
             response.AccessAllowed.EmailAddress = logonDetails.getEmail();

@@ -17,7 +17,8 @@
 //   - LogoutUser: ends the session.
 // The device calls the AuthBrowser application's server (PrimaryServer, a 127.x address, over TLS,
 // taking any certificate): StartupRequest when the application is registered, and CounterNotify
-// with the session's copies (all black, A4) when a session ends, if the application asks for it.
+// with the session's copies (all black, A4) when a session ends, if the application asks for it,
+// before the device answers the LogoutUser that ended it.
 // What the device does is written to <folder>/dradevio.log, one line a step; <folder>/dradevio.user
 // holds the user while one is logged in.
 using System;
@@ -232,8 +233,8 @@ namespace Devices
             File.Delete(Path.Combine(device.Folder, "dradevio.user"));
             if ((string)app.Attribute("Function.UseCounterNotify") == "true")
             {
-                Background(() => Raise(device, app, "CounterNotify",
-                    new XAttribute("MacAddress", device.MacAddress), new XAttribute("Request.Counter.CopyBlack", copies)));
+                Raise(device, app, "CounterNotify",
+                    new XAttribute("MacAddress", device.MacAddress), new XAttribute("Request.Counter.CopyBlack", copies));
             }
         }
 
