@@ -149,17 +149,18 @@ namespace System.DirectoryServices.AccountManagement
         /// </summary>
         private T Use<T>(string kind, Func<LdapConnection, T> operation)
         {
+            string key = kind + " " + server;
             lock (connections)
             {
                 for (int attempt = 0; ; attempt++)
                 {
                     LdapConnection connection;
-                    if (!connections.TryGetValue(kind + " " + server, out connection) || !connection.Connected)
+                    if (!connections.TryGetValue(key, out connection) || !connection.Connected)
                     {
                         string[] address = server.Split(':');
                         connection = new LdapConnection();
                         connection.Connect(address[0], address.Length > 1 ? int.Parse(address[1]) : 389);
-                        connections[kind + " " + server] = connection;
+                        connections[key] = connection;
                     }
 
                     try
@@ -168,7 +169,7 @@ namespace System.DirectoryServices.AccountManagement
                     }
                     catch (LdapException ex) when (attempt == 0 && (ex.ResultCode == LdapException.SERVER_DOWN || ex.ResultCode == LdapException.CONNECT_ERROR))
                     {
-                        connections.Remove(kind + " " + server);
+                        connections.Remove(key);
                     }
                 }
             }

@@ -237,7 +237,7 @@ namespace PrintReleaseTests
             string[] queues = { "Floor" + Guid.NewGuid().ToString("N").Substring(0, 8), "Floor" + Guid.NewGuid().ToString("N").Substring(0, 8) };
             foreach (string queue in queues)
             {
-                Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("PRINTRELEASE_SPOOL") ?? "/var/spool/printrelease", queue));
+                Directory.CreateDirectory(ServerFixture.QueueFolder(queue));
             }
 
             Browser b = LoggedIn();

@@ -30,7 +30,7 @@ namespace PrintReleaseTests
 
         public DradeVioFixture()
         {
-            Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("PRINTRELEASE_SPOOL") ?? "/var/spool/printrelease", Queue));
+            Directory.CreateDirectory(ServerFixture.QueueFolder(Queue));
             if (!ServerFixture.Listening(50001, Startup))
             {
                 started.Add(ServerFixture.StartMono(Path.Combine(Root, "stubs/Devices/bin/Debug/Devices.exe"),

@@ -35,7 +35,7 @@ namespace PrintReleaseTests
             // the web service's pushes (sendMessage) leave their responses unread, so each holds a
             // connection to the app; more connections keep later pushes from this process waiting
             ServicePointManager.FindServicePoint(new Uri("http://127.0.0.1:2506/")).ConnectionLimit = 1000;
-            Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("PRINTRELEASE_SPOOL") ?? "/var/spool/printrelease", Queue));
+            Directory.CreateDirectory(ServerFixture.QueueFolder(Queue));
             Directory.CreateDirectory(Path.Combine(Root, "run/obrefen-home"));
             if (!ServerFixture.Listening(443, Locked))
             {

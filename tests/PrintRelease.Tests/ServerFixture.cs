@@ -44,6 +44,12 @@ namespace PrintReleaseTests
             }
         }
 
+        /// <summary>The spooler stand-in's folder for a queue (a queue exists when its folder does).</summary>
+        public static string QueueFolder(string queue)
+        {
+            return Path.Combine(Environment.GetEnvironmentVariable("PRINTRELEASE_SPOOL") ?? "/var/spool/printrelease", queue);
+        }
+
         public static Process StartMono(string exe, string args)
         {
             ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\" " + args);

@@ -27,7 +27,7 @@ namespace PrintReleaseTests
 
         public ValdaRexFixture()
         {
-            Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("PRINTRELEASE_SPOOL") ?? "/var/spool/printrelease", ValdaRexAppTests.Queue));
+            Directory.CreateDirectory(ServerFixture.QueueFolder(ValdaRexAppTests.Queue));
             if (!ServerFixture.Listening(10080, "127.0.0.70"))
             {
                 started.Add(ServerFixture.StartMono(Path.Combine(Root, "stubs/Devices/bin/Debug/Devices.exe"),
