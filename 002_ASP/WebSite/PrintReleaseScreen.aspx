@@ -12,8 +12,8 @@
   <input type="button" id="btn_up" runat="server" value="&#9650;" onclick="page(-1)" />
   <input type="button" id="btn_down" runat="server" value="&#9660;" onclick="page(1)" />
   <asp:Button ID="btnPrint" runat="server" Text="Print" OnClick="btnPrint_Click" OnClientClick="return submitJobs('PrintAndDelete')" />
-  <input type="button" value="Print and keep" onclick="if (submitJobs('PrintAndKeep')) document.getElementById('btnPrint').click()" />
-  <input type="button" value="Delete" onclick="if (submitJobs('DELETE')) document.getElementById('btnPrint').click()" />
+  <asp:Button ID="btnPrintAndKeep" runat="server" Text="Print and keep" OnClick="btnPrint_Click" OnClientClick="return submitJobs('PrintAndKeep')" />
+  <asp:Button ID="btnDelete" runat="server" Text="Delete" OnClick="btnPrint_Click" OnClientClick="return submitJobs('DELETE')" />
   <asp:Button ID="btnSelectAll" runat="server" Text="Select all" OnClick="btnSelectAll_Click" OnClientClick="selectAll(true); return false;" />
   <asp:Button ID="btnClear" runat="server" Text="Clear" OnClick="btnClear_Click" OnClientClick="selectAll(false); return false;" />
   <asp:Button ID="btnReload" runat="server" Text="Reload" OnClick="btnReload_Click" />

@@ -468,6 +468,27 @@ namespace PrintReleaseTests
 
             Assert.Equal(3, Convert.ToInt32(Database.Run("SELECT SUM(Count) FROM Counters WHERE UserID = (SELECT UserID FROM Users WHERE UserName = @p0)", user)));
         }
+
+        [Fact]
+        public void ASessionTheDeviceEndsRecordsItsCopies()
+        {
+            Activate(ObrefenFixture.Locked, true);
+            string user = AddUser("obrefen-closed", "", "OBRCARD5");
+            string copy = Path.Combine(fixture.DevicesFolder, ObrefenFixture.Locked + ".copy");
+            Swipe(ObrefenFixture.Locked, "OBRCARD5");
+            Until(() => DeviceFile(ObrefenFixture.Locked, "smart_auth.user"), u => u == user);
+            File.WriteAllText(copy, "3");
+            Until(() => File.Exists(copy) ? "copying" : "", r => r == "");
+
+            // the device's logout key: it ends the session it was given and tells the server
+            string session = Regex.Matches(DeviceFile(ObrefenFixture.Locked, "smart_auth.log"), "InitiateLogin (\\S+)").Cast<Match>().Last().Groups[1].Value;
+            new Panel(ObrefenFixture.Locked).Send("http://127.0.0.1:2507/AuthServer.asmx", Encoding.UTF8.GetBytes(
+                "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><CloseSessionRequest xmlns=\"http://www.obrefen.com/webservices/office/smart_auth/1\">"
+                + "<SessionID>" + session + "</SessionID><Reason>xeOther</Reason></CloseSessionRequest></soap:Body></soap:Envelope>"), "text/xml; charset=utf-8");
+
+            Assert.Equal(3, Convert.ToInt32(Database.Run("SELECT SUM(Count) FROM Counters WHERE UserID = (SELECT UserID FROM Users WHERE UserName = @p0)", user)));
+            Assert.Equal("", new Panel(ObrefenFixture.Locked).Get("Listener.aspx?Action=Login"));
+        }
     }
 
     /// <summary>

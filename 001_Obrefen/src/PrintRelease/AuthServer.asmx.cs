@@ -135,7 +135,8 @@ namespace PrintRelease
         }
 
         /// <summary>
-        /// The device ended its session. A user still logged on there is logged out at the server.
+        /// The device ended its session. A user still logged on there is logged out at the server, with
+        /// the copies of the session where the device counts them.
         /// </summary>
         [WebMethod]
         [SoapDocumentMethod("", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Bare)]
@@ -151,7 +152,37 @@ namespace PrintRelease
                     DeviceInformation device;
                     if (ApplicationSettings.devices.TryGetValue(entry.Key, out device) && !String.IsNullOrEmpty(device.getLogonDetails().getUserID()))
                     {
-                        WebRequestHandler.SendRequest(XMLCreator.Logout(device.getDeviceID(), device.getLogonDetails().getUserID()), device.getWebServiceURL());
+                        LogonDetails logonDetails = device.getLogonDetails();
+                        List<string> capabilities;
+                        string logoutXML;
+                        if (ApplicationSettings.capabilities.TryGetValue(entry.Key, out capabilities) && capabilities.Contains("CopyAccounting"))
+                        {
+                            // the copies made in this session: the counters now less the first reading
+                            Counters counter = new Counters();
+                            try
+                            {
+                                SNMPUsageTracker.SNMPUtility snmpUtility = new SNMPUsageTracker.SNMPUtility();
+                                snmpUtility.setIPAddress(device.getDeviceIP());
+                                while (snmpUtility.printerBusy()) ;
+
+                                Counters firstReading = logonDetails.getFirstReading();
+                                counter.setCopyColorSingle(snmpUtility.getColorSingleCopyCount() - firstReading.getCopyColorSingle());
+                                counter.setCopyBWSingle(snmpUtility.getBWSingleCopyCount() - firstReading.getCopyBWSingle());
+                                counter.setCopyColorDuplex(snmpUtility.getColorDuplexCopyCount() - firstReading.getCopyColorDuplex());
+                                counter.setCopyBWDuplex(snmpUtility.getBWDuplexCopyCount() - firstReading.getCopyBWDuplex());
+                                counter.setCopyColorLarge(snmpUtility.getColorLargeCopyCount() - firstReading.getCopyColorLarge());
+                                counter.setCopyBWLarge(snmpUtility.getBWLargeCopyCount() - firstReading.getCopyBWLarge());
+                            }
+                            catch (Exception)
+                            {
+                            }
+                            logoutXML = XMLCreator.LogoutWithCounters(device.getDeviceID(), logonDetails.getUserID(), counter, capabilities);
+                        }
+                        else
+                        {
+                            logoutXML = XMLCreator.Logout(device.getDeviceID(), logonDetails.getUserID());
+                        }
+                        WebRequestHandler.SendRequest(logoutXML, device.getWebServiceURL());
                         device.setLogonDetails(new LogonDetails());
                     }
                     break;
