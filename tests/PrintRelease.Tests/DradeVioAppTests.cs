@@ -25,29 +25,20 @@ namespace PrintReleaseTests
         public const string Queue = "DradeVioHeld";
         public static readonly string Root = ServerFixture.RepoRoot;
         public readonly string DevicesFolder = Path.Combine(Root, "run/dradevio-devices");
-        private readonly List<Process> started = new List<Process>();
+        private readonly DeviceProgram devices;
         private readonly WebApp app;
 
         public DradeVioFixture()
         {
             Directory.CreateDirectory(ServerFixture.QueueFolder(Queue));
-            if (!ServerFixture.Listening(50001, Startup))
-            {
-                started.Add(ServerFixture.StartMono(Path.Combine(Root, "stubs/Devices/bin/Debug/Devices.exe"),
-                    "--folder " + DevicesFolder + " " + string.Join(" ", Panel, Revoked, Locked, Install, Startup)));
-                ServerFixture.WaitFor(50001, Startup);
-            }
+            devices = new DeviceProgram(DevicesFolder, 50001, Panel, Revoked, Locked, Install, Startup);
             app = new WebApp(2526, "013_PrintReleaseDradeVio", "013_PrintReleaseDradeVio/deploy/nginx.conf");
         }
 
         public void Dispose()
         {
             app.Dispose();
-            foreach (Process process in started.Where(p => !p.HasExited))
-            {
-                process.Kill();
-                process.WaitForExit();
-            }
+            devices.Dispose();
         }
     }
 

@@ -27,7 +27,7 @@ namespace PrintReleaseTests
         public const string Queue = "ObrefenHeld";
         public static readonly string Root = ServerFixture.RepoRoot;
         public readonly string DevicesFolder = Path.Combine(Root, "run/obrefen-devices");
-        private readonly List<Process> started = new List<Process>();
+        private readonly DeviceProgram devices;
         private readonly WebApp app;
 
         public ObrefenFixture()
@@ -37,12 +37,7 @@ namespace PrintReleaseTests
             ServicePointManager.FindServicePoint(new Uri("http://127.0.0.1:2506/")).ConnectionLimit = 1000;
             Directory.CreateDirectory(ServerFixture.QueueFolder(Queue));
             Directory.CreateDirectory(Path.Combine(Root, "run/obrefen-home"));
-            if (!ServerFixture.Listening(443, Locked))
-            {
-                started.Add(ServerFixture.StartMono(Path.Combine(Root, "stubs/Devices/bin/Debug/Devices.exe"),
-                    "--folder " + DevicesFolder + " " + Panel + " " + Revoked + " " + Locked));
-                ServerFixture.WaitFor(443, Locked);
-            }
+            devices = new DeviceProgram(DevicesFolder, 443, Panel, Revoked, Locked);
             File.WriteAllText(Path.Combine(Root, "run/obrefen-devices.pem"),
                 string.Concat(Directory.GetFiles(DevicesFolder, "smart_auth.pem", SearchOption.AllDirectories).Select(File.ReadAllText)));
             CertSync(Path.Combine(Root, "run/obrefen-devices.pem"));
@@ -65,11 +60,7 @@ namespace PrintReleaseTests
         public void Dispose()
         {
             app.Dispose();
-            foreach (Process process in started.Where(p => !p.HasExited))
-            {
-                process.Kill();
-                process.WaitForExit();
-            }
+            devices.Dispose();
         }
     }
 
@@ -151,6 +142,14 @@ namespace PrintReleaseTests
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(text);
             return doc;
+        }
+
+        /// <summary>A smart_auth request to the app's authentication server, from the device's address.</summary>
+        private static XmlDocument AuthServer(string address, string request, string fields)
+        {
+            return Xml(new Panel(address).Send("http://127.0.0.1:2507/AuthServer.asmx", Encoding.UTF8.GetBytes(
+                "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><" + request + " xmlns=\"http://www.obrefen.com/webservices/office/smart_auth/1\">"
+                + fields + "</" + request + "></soap:Body></soap:Envelope>"), "text/xml; charset=utf-8"));
         }
 
         private static string Snmp(string address, string oid)
@@ -437,11 +436,8 @@ namespace PrintReleaseTests
         {
             Activate(ObrefenFixture.Locked, true);
             AddUser("obrefen-prompt", "5250", "");
-            Panel device = new Panel(ObrefenFixture.Locked);
-            Func<string, string, XmlDocument> validate = (field, value) => Xml(device.Send("http://127.0.0.1:2507/AuthServer.asmx", Encoding.UTF8.GetBytes(
-                "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><ValidateAndContinueRequest xmlns=\"http://www.obrefen.com/webservices/office/smart_auth/1\">"
-                + "<SessionID>panel-1</SessionID><LastFieldID>" + field + "</LastFieldID><LastFieldValue>" + value + "</LastFieldValue></ValidateAndContinueRequest></soap:Body></soap:Envelope>"),
-                "text/xml; charset=utf-8"));
+            Func<string, string, XmlDocument> validate = (field, value) => AuthServer(ObrefenFixture.Locked, "ValidateAndContinueRequest",
+                "<SessionID>panel-1</SessionID><LastFieldID>" + field + "</LastFieldID><LastFieldValue>" + value + "</LastFieldValue>");
 
             Assert.Equal("Please Enter Your PIN", validate("", "").GetElementsByTagName("ShortMessage")[0].InnerText);
             Assert.Equal("User authentication failed. Please try again.", validate("PIN", "0000").GetElementsByTagName("ShortMessage")[0].InnerText);
@@ -482,9 +478,7 @@ namespace PrintReleaseTests
 
             // the device's logout key: it ends the session it was given and tells the server
             string session = Regex.Matches(DeviceFile(ObrefenFixture.Locked, "smart_auth.log"), "InitiateLogin (\\S+)").Cast<Match>().Last().Groups[1].Value;
-            new Panel(ObrefenFixture.Locked).Send("http://127.0.0.1:2507/AuthServer.asmx", Encoding.UTF8.GetBytes(
-                "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><CloseSessionRequest xmlns=\"http://www.obrefen.com/webservices/office/smart_auth/1\">"
-                + "<SessionID>" + session + "</SessionID><Reason>xeOther</Reason></CloseSessionRequest></soap:Body></soap:Envelope>"), "text/xml; charset=utf-8");
+            AuthServer(ObrefenFixture.Locked, "CloseSessionRequest", "<SessionID>" + session + "</SessionID><Reason>xeOther</Reason>");
 
             Assert.Equal(3, Convert.ToInt32(Database.Run("SELECT SUM(Count) FROM Counters WHERE UserID = (SELECT UserID FROM Users WHERE UserName = @p0)", user)));
             Assert.Equal("", new Panel(ObrefenFixture.Locked).Get("Listener.aspx?Action=Login"));

@@ -26,7 +26,7 @@ namespace PrintReleaseTests
         public const string Panel = "127.0.0.51", Revoked = "127.0.0.52", Queue = "RenreRiaHeld";
         public static readonly string Root = ServerFixture.RepoRoot;
         public readonly string DevicesFolder = Path.Combine(Root, "run/renreria-devices");
-        private readonly List<Process> started = new List<Process>();
+        private readonly DeviceProgram devices;
         private readonly WebApp app;
 
         public RenreRiaFixture()
@@ -34,23 +34,14 @@ namespace PrintReleaseTests
             string spool = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Print\Printers")
                 .GetValue("DefaultSpoolDirectory").ToString();
             Directory.CreateDirectory(Path.Combine(spool, Queue));
-            if (!ServerFixture.Listening(9100, Revoked))
-            {
-                started.Add(ServerFixture.StartMono(Path.Combine(Root, "stubs/Devices/bin/Debug/Devices.exe"),
-                    "--folder " + DevicesFolder + " " + Panel + " " + Revoked));
-                ServerFixture.WaitFor(9100, Revoked);
-            }
+            devices = new DeviceProgram(DevicesFolder, 9100, Panel, Revoked);
             app = new WebApp(2516, "003_RenreRia", "003_RenreRia/deploy/nginx.conf", "/HPService");
         }
 
         public void Dispose()
         {
             app.Dispose();
-            foreach (Process process in started.Where(p => !p.HasExited))
-            {
-                process.Kill();
-                process.WaitForExit();
-            }
+            devices.Dispose();
         }
     }
 

@@ -172,6 +172,36 @@ namespace PrintReleaseTests
         }
     }
 
+    /// <summary>
+    /// The device program (stubs/Devices) simulating the devices at addresses, their files in folder,
+    /// unless the last of them answers on port already; Dispose stops what it started.
+    /// </summary>
+    public sealed class DeviceProgram : IDisposable
+    {
+        private readonly Process devices;
+
+        public DeviceProgram(string folder, int port, params string[] addresses)
+        {
+            string last = addresses[addresses.Length - 1];
+            if (ServerFixture.Listening(port, last))
+            {
+                return;
+            }
+            devices = ServerFixture.StartMono(Path.Combine(ServerFixture.RepoRoot, "stubs/Devices/bin/Debug/Devices.exe"),
+                "--folder " + folder + " " + string.Join(" ", addresses));
+            ServerFixture.WaitFor(port, last);
+        }
+
+        public void Dispose()
+        {
+            if (devices != null && !devices.HasExited)
+            {
+                devices.Kill();
+                devices.WaitForExit();
+            }
+        }
+    }
+
     [CollectionDefinition("Server")]
     public class ServerCollection : ICollectionFixture<ServerFixture>
     {

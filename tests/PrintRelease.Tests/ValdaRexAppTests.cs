@@ -22,29 +22,20 @@ namespace PrintReleaseTests
     {
         public static readonly string Root = ServerFixture.RepoRoot;
         public readonly string DevicesFolder = Path.Combine(Root, "run/valdarex-devices");
-        private readonly List<Process> started = new List<Process>();
+        private readonly DeviceProgram devices;
         private readonly WebApp app;
 
         public ValdaRexFixture()
         {
             Directory.CreateDirectory(ServerFixture.QueueFolder(ValdaRexAppTests.Queue));
-            if (!ServerFixture.Listening(10080, "127.0.0.70"))
-            {
-                started.Add(ServerFixture.StartMono(Path.Combine(Root, "stubs/Devices/bin/Debug/Devices.exe"),
-                    "--folder " + DevicesFolder + " 127.0.0.70 127.0.0.71 127.0.0.72 127.0.0.73 127.0.0.74 127.0.0.75"));
-                ServerFixture.WaitFor(10080, "127.0.0.75");
-            }
+            devices = new DeviceProgram(DevicesFolder, 10080, "127.0.0.70", "127.0.0.71", "127.0.0.72", "127.0.0.73", "127.0.0.74", "127.0.0.75");
             app = new WebApp(2536, "014_ValdaRex/WebSite", "014_ValdaRex/deploy/nginx.conf");
         }
 
         public void Dispose()
         {
             app.Dispose();
-            foreach (Process process in started.Where(p => !p.HasExited))
-            {
-                process.Kill();
-                process.WaitForExit();
-            }
+            devices.Dispose();
         }
     }
 
