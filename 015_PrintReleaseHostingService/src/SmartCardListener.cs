@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using PrintReleaseWebService;
+using SupportFunctions;
 
 namespace PrintReleaseHostingService
 {
@@ -105,7 +106,7 @@ namespace PrintReleaseHostingService
 
                         if (text.StartsWith("SN") && lastCardSwipedTime.AddSeconds(2)< System.DateTime.Now)
                         {
-                            string[] str = text.TrimStart('S', 'N').Split(',');
+                            string[] str = text.Substring(2).Split(',');
                             userName = str[0];
                             action = str[1];
 
@@ -151,16 +152,17 @@ namespace PrintReleaseHostingService
                         if (type == 0)
                         {
                             listener.BeginReceive(new AsyncCallback(ReceiveCallback), s);
-                            
-                            while (this.isActive && !messageReceived)
-                            {
-                                Thread.Sleep(100);
-                            }
+                        }
+
+                        while (this.isActive && !messageReceived)
+                        {
+                            Thread.Sleep(100);
                         }
                     }
                 }
                 catch (Exception ex)
                 {
+                    Utils.ErrorLog("Card reader listener on port " + listenPort + " stopped : " + ex.Message);
                 }
                 finally
                 {

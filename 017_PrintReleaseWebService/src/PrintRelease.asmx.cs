@@ -65,6 +65,7 @@ namespace PrintReleaseWebService
                         {
                             // get message type
                             message = reader1["message"];
+                            deviceId = reader1["deviceid"];
                         }
 
                         // do we have a message type, if so process it
@@ -495,8 +496,9 @@ namespace PrintReleaseWebService
                 stm.Close();
                 req.GetResponse().Close();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Utils.ErrorLog("sendMessage to " + clientURL + " : " + ex.Message);
             }
 
             return result;

@@ -324,6 +324,7 @@ namespace SupportFunctions // PrintRelease Code
                     int cbNeeded1 = System.Runtime.InteropServices.Marshal.SizeOf(pData);
                     IntPtr pJob = IntPtr.Zero;
                     pJob = System.Runtime.InteropServices.Marshal.AllocHGlobal(cbNeeded1);
+                    GCHandle pinned = new GCHandle();
                     try
                     {
                         int cbNeeded;
@@ -359,6 +360,9 @@ namespace SupportFunctions // PrintRelease Code
                             if (cbNeeded > 0)
                             {
                                 buffer = new byte[cbNeeded];
+                                // The records' string pointers point into the buffer itself, so
+                                // it stays pinned until they have been read.
+                                pinned = GCHandle.Alloc(buffer, GCHandleType.Pinned);
                                 nReturned = EnumJobsW(
                                    hPrinter, 
                                    0, 
@@ -402,6 +406,10 @@ namespace SupportFunctions // PrintRelease Code
                     }
                     finally
                     {
+                        if (pinned.IsAllocated)
+                        {
+                            pinned.Free();
+                        }
                         ClosePrinter(hPrinter);
                         Marshal.FreeHGlobal(pPrinter);
                         Marshal.FreeHGlobal(pJob);
@@ -455,8 +463,9 @@ namespace SupportFunctions // PrintRelease Code
                         {
                             pData = (JOB_INFO_2)Marshal.PtrToStructure(pJob, typeof(JOB_INFO_2));
 
-                            // Receives ADDJOB_INFO_1, a path pointer plus a job id. The path
-                            // string itself must also fit in these 100 bytes.
+                            // Receives ADDJOB_INFO_1, a path pointer plus a job id, and the path
+                            // string itself; AddJob is asked again with the size it needs when
+                            // they don't fit in these 100 bytes.
                             IntPtr pBuffer = System.Runtime.InteropServices.Marshal.AllocHGlobal(100);
                             if (OpenPrinter(DestPrinter, out hDestPrinter, ref defaults))
                             {
@@ -466,6 +475,12 @@ namespace SupportFunctions // PrintRelease Code
                                 // returns the spool file path the caller must fill, plus the new
                                 // job id.
                                 int ret = AddJobW(hDestPrinter, 1, pBuffer, 100, ref cbNeeded2);
+                                if (ret == 0 && cbNeeded2 > 100)
+                                {
+                                    Marshal.FreeHGlobal(pBuffer);
+                                    pBuffer = Marshal.AllocHGlobal(cbNeeded2);
+                                    ret = AddJobW(hDestPrinter, 1, pBuffer, cbNeeded2, ref cbNeeded2);
+                                }
                                 if ((int)ret > 0)
                                 {
                                     pAddInfo = (ADDJOB_INFO_1)Marshal.PtrToStructure(pBuffer, typeof(ADDJOB_INFO_1));
@@ -482,7 +497,7 @@ namespace SupportFunctions // PrintRelease Code
                                     }
                                     // Once scheduled, the job belongs to the spooler. The resume
                                     // that follows releases it if it is held.
-                                    ScheduleJob(hDestPrinter, pAddInfo.JobID);
+                                    bRtn = ScheduleJob(hDestPrinter, pAddInfo.JobID) != 0;
                                     if (SetJobW(hDestPrinter, pAddInfo.JobID, 0, (IntPtr) 0, JOB_CONTROL_RESUME) == 0 )
                                     { 
                                         GetLastError();
@@ -497,9 +512,9 @@ namespace SupportFunctions // PrintRelease Code
                             Marshal.FreeHGlobal(pBuffer);
                         }
                     }
-                    // Runs whenever DeleteAfterMove is set, even if the destination job could not
-                    // be created.
-                    if (DeleteAfterMove)
+                    // Runs only when the copy was scheduled on the destination, so a failed move
+                    // keeps the source job.
+                    if (DeleteAfterMove && bRtn)
                     {
                         SetJobW(hSourcePrinter, JobID, 0, (IntPtr) 0, (uint)JOB_CONTROL_DELETE);
                     }
@@ -564,7 +579,7 @@ namespace SupportFunctions // PrintRelease Code
                         if (bRtn)
                         {
                             buffer = (BUFFER)Marshal.PtrToStructure(pPrinter, typeof(BUFFER));
-                            bw.Write(buffer.data);
+                            bw.Write(buffer.data, 0, cbRead);
                         }
                     }
                 }
@@ -686,6 +701,7 @@ namespace SupportFunctions // PrintRelease Code
                                 // QueueName must be a queue spooled locally.
                                 if (PrintFile(spoolDir,Printer))
                                 {
+                                    bRtn = true;
                                     // Action 4 records print-and-delete and action 3 records
                                     // print-and-keep. Both make LogJobDetails look up the device
                                     // by Printer.
@@ -712,9 +728,9 @@ namespace SupportFunctions // PrintRelease Code
                             }
                         }
 
-                        // Runs whenever DeleteAfterPrint is set, whether or not the job info was
-                        // found or the send succeeded.
-                        if (DeleteAfterPrint)
+                        // Runs only when the job was sent, so a job that could not be printed
+                        // stays held.
+                        if (DeleteAfterPrint && bRtn)
                         {
                             SetJobW(hPrinter, JobID, 0, (IntPtr)0, (uint)JOB_CONTROL_DELETE);
                         }
@@ -793,9 +809,9 @@ namespace SupportFunctions // PrintRelease Code
                         if (GetJobW(hPrinter, JobID, 2, pJob, cbNeeded, ref cbNeeded) > 0) 
                         {
                             pData = (JOB_INFO_2)Marshal.PtrToStructure(pJob, typeof(JOB_INFO_2));
-                            // The delete's result is not checked, so the log entry is written even
-                            // if the job remains.
-                            SetJobW(hPrinter, JobID, 0, (IntPtr)0, (uint)JOB_CONTROL_DELETE);
+                            // The log entry is written even if the job remains; the result says
+                            // whether it was deleted.
+                            bRtn = SetJobW(hPrinter, JobID, 0, (IntPtr)0, (uint)JOB_CONTROL_DELETE) != 0;
                             // An empty DestPrinter means the device lookup matches only a row
                             // whose IPAddress is empty, unless ActionType is 1, 2 or 5.
                             LogJobDetails(pData, QueueName, "", ActionType, pData.Submitted);

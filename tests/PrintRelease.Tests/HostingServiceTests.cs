@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Xml;
@@ -34,15 +35,30 @@ namespace PrintReleaseTests
             return File.ReadAllText("/proc/net/udp").Contains(":" + port.ToString("X4") + " ");
         }
 
+        /// <summary>Starts the service under mono-service; returns its process id.</summary>
+        private static string Start()
+        {
+            string lockFile = Path.Combine(Path.GetTempPath(), "printrelease-hosting-" + Guid.NewGuid().ToString("N") + ".lock");
+            Process.Start(new ProcessStartInfo("mono-service", "-l:" + lockFile + " -d:" + HostingFixture.ServiceDir + " PrintReleaseHostingService.exe") { UseShellExecute = false }).WaitForExit();
+            ServerFixture.WaitFor(2505);
+            return File.ReadAllText(lockFile).Trim();
+        }
+
+        private static void Stop(string pid)
+        {
+            // mono-service stops the service on SIGTERM; it is not this process's child.
+            Process.Start("kill", pid).WaitForExit();
+            for (int i = 0; i < 100 && Directory.Exists("/proc/" + pid); i++)
+            {
+                Thread.Sleep(200);
+            }
+        }
+
         [Fact]
         public void ServiceServesTheWebServiceAndClosesItsPortsOnStop()
         {
             Database.AddDevice("Hosted MFD", "127.0.0.64", "00007F000040", true, 2);
-            string dir = Path.Combine(ServerFixture.RepoRoot, "015_PrintReleaseHostingService/bin/Debug");
-            string lockFile = Path.Combine(Path.GetTempPath(), "printrelease-hosting-" + Guid.NewGuid().ToString("N") + ".lock");
-            Process.Start(new ProcessStartInfo("mono-service", "-l:" + lockFile + " -d:" + dir + " PrintReleaseHostingService.exe") { UseShellExecute = false }).WaitForExit();
-            ServerFixture.WaitFor(2505);
-            string pid = File.ReadAllText(lockFile).Trim();
+            string pid = Start();
             try
             {
                 XmlDocument capabilities = Post("<MOMEAI message=\"DeviceCapabilities\" type=\"Request\" deviceid=\"\" macAddress=\"\">" +
@@ -59,17 +75,33 @@ namespace PrintReleaseTests
             }
             finally
             {
-                // mono-service stops the service on SIGTERM; it is not this process's child.
-                Process.Start("kill", pid).WaitForExit();
-                for (int i = 0; i < 100 && Directory.Exists("/proc/" + pid); i++)
-                {
-                    Thread.Sleep(200);
-                }
+                Stop(pid);
             }
 
             Assert.False(Directory.Exists("/proc/" + pid));
             Assert.False(ServerFixture.Listening(2505));
             Assert.False(UdpInUse(6320));
+        }
+
+        [Fact]
+        public void ACardReaderPortInUseIsLogged()
+        {
+            string log = Path.Combine(HostingFixture.ServiceDir, "Logs/PrintRelease.log");
+            long logged = File.Exists(log) ? new FileInfo(log).Length : 0;
+            string added = "";
+            using (Socket taken = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { ExclusiveAddressUse = true })
+            {
+                taken.Bind(new IPEndPoint(IPAddress.Any, 6320));
+                string pid = Start();
+                for (int i = 0; i < 50 && !added.Contains("Card reader"); i++)
+                {
+                    Thread.Sleep(200);
+                    added = File.ReadAllText(log).Substring((int)logged);
+                }
+                Stop(pid);
+            }
+
+            Assert.Contains("Card reader listener on port 6320 stopped", added);
         }
     }
 }

@@ -219,7 +219,7 @@ namespace PrintReleaseTests
         [Fact]
         public void CardSwipeAtANetworkReaderPushesTheUserOrAFailToTheDeviceApp()
         {
-            Database.AddUser("hanna", "Hanna Card", "", "CARD9001");
+            Database.AddUser("hanna", "Hanna Card", "", "SCARD9001");
             int device = Database.AddDevice("Swipe MFD", "127.0.0.94", "00007F00005E", true, 2);
             Database.Run("UPDATE Devices SET ServerIPAddress = '127.0.0.95' WHERE DeviceID = @p0", device);
             string readerMac = "R00007F00005E";
@@ -230,11 +230,11 @@ namespace PrintReleaseTests
                 Thread.Sleep(200);
             }
             Thread.Sleep(2500);
-            using (PushListener app = new PushListener("127.0.0.95", 2506))
+            byte[] known = Encoding.ASCII.GetBytes("SNSCARD9001," + readerMac);
+            byte[] unknown = Encoding.ASCII.GetBytes("SNNOSUCHCARD," + readerMac);
             using (UdpClient reader = new UdpClient())
+            using (PushListener app = new PushListener("127.0.0.95", 2506))
             {
-                byte[] known = Encoding.ASCII.GetBytes("SNCARD9001," + readerMac);
-                byte[] unknown = Encoding.ASCII.GetBytes("SNNOSUCHCARD," + readerMac);
                 reader.Send(known, known.Length, "127.0.0.1", 6320);
                 XmlDocument identified = app.Next();
                 string currentCard = (string)Database.Run("SELECT CurrentCardSerialNumber FROM CardReaders WHERE MACAddress = @p0", readerMac);
@@ -247,10 +247,38 @@ namespace PrintReleaseTests
 
                 Assert.Equal("UserIdentified", identified.DocumentElement.GetAttribute("message"));
                 Assert.Equal("Hanna Card", identified.SelectSingleNode("//USER/NAME").InnerText);
-                Assert.Equal("CARD9001", currentCard);
+                Assert.Equal("SCARD9001", currentCard);
                 Assert.Equal("ForceLogout", loggedOut.DocumentElement.GetAttribute("message"));
                 Assert.Equal("fail", ((XmlElement)failed.SelectSingleNode("//RESULT")).GetAttribute("type"));
             }
+
+            // where no app listens the push fails, and the service says so
+            Database.Run("UPDATE Devices SET ServerIPAddress = '127.0.0.99' WHERE DeviceID = @p0", device);
+            string log = Path.Combine(HostingFixture.ServiceDir, "Logs/PrintRelease.log");
+            long logged = new FileInfo(log).Length;
+            Thread.Sleep(2500);
+            using (UdpClient reader = new UdpClient())
+            {
+                reader.Send(known, known.Length, "127.0.0.1", 6320);
+            }
+            string added = "";
+            for (int i = 0; i < 50 && !added.Contains("sendMessage"); i++)
+            {
+                Thread.Sleep(200);
+                added = File.ReadAllText(log).Substring((int)logged);
+            }
+            Assert.Contains("sendMessage to http://127.0.0.99:2506/Client.aspx", added);
+        }
+
+        [Fact]
+        public void CheckForCardKeepsAnUnknownCardAtTheDevicesReaderForLearning()
+        {
+            int device = Database.AddDevice("Check MFD", "127.0.0.98", "00007F000062", true, 2);
+            Database.Run("UPDATE CardReaders SET CurrentCardSerialNumber = 'CHECK9001' WHERE CardReaderID = (SELECT CardReaderID FROM Devices WHERE DeviceID = @p0)", device);
+
+            new Panel("127.0.0.98").Send(HostingFixture.Url, Encoding.UTF8.GetBytes("<MOMEAI message=\"CheckForCard\" type=\"Request\" deviceid=\"" + device + "\" macAddress=\"\"/>"), "text/xml");
+
+            Assert.Equal("CHECK9001", Database.Run("SELECT LastCardNumber FROM Devices WHERE DeviceID = @p0", device));
         }
 
         [Fact]

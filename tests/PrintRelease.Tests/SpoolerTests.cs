@@ -109,14 +109,63 @@ namespace PrintReleaseTests
     }
 
     /// <summary>
-    /// The one spooler error path no job test reaches: PrintAPI asked for an unknown queue.
+    /// PrintAPI's spooler paths that no job test reaches: an unknown queue, what each action
+    /// reports, and the job kept when a print or move fails.
     /// </summary>
+    [Collection("Server")]
     public class SpoolerTests : IClassFixture<SpoolerFixture>
     {
+        private readonly SpoolerFixture spooler;
+
+        public SpoolerTests(SpoolerFixture spooler)
+        {
+            this.spooler = spooler;
+        }
+
+        private static PrintAPI.JOB_INFO_2[] Jobs(string queue)
+        {
+            PrintAPI api = new PrintAPI();
+            api.GetJobs(queue, null);
+            return api.jobInfoList.Cast<PrintAPI.JOB_INFO_2>().ToArray();
+        }
+
         [Fact]
         public void GetJobsFindsNothingInAnUnknownQueue()
         {
             Assert.False(new PrintAPI().GetJobs("NoSuchQueue", null));
+        }
+
+        [Fact]
+        public void PrintAndDeleteReportTheirResultAndAJobThatCouldNotBeSentStaysHeld()
+        {
+            string queue = spooler.NewQueue();
+            int sent = spooler.Submit(queue, "hugo", "sent.txt", "sent\f");
+            int unsent = spooler.Submit(queue, "hugo", "unsent.txt", "unsent\f");
+            int deleted = spooler.Submit(queue, "hugo", "deleted.txt", "deleted\f");
+            PrintAPI api = new PrintAPI();
+
+            Assert.True(api.PrintJob(queue, SpoolerFixture.Address, sent, true));
+            // nothing listens on this address's print port
+            Assert.False(api.PrintJob(queue, "127.0.0.99", unsent, true));
+            Assert.True(api.DeleteJob(queue, "", deleted, 2));
+            Assert.Equal(new[] { (uint)unsent }, Jobs(queue).Select(j => j.JobId));
+        }
+
+        [Fact]
+        public void MoveCopiesTheJobsDataAndKeepsTheSourceWhenItFails()
+        {
+            string source = spooler.NewQueue();
+            string destination = spooler.NewQueue();
+            int moved = spooler.Submit(source, "ines", "moved.txt", "moved data");
+            int kept = spooler.Submit(source, "ines", "kept.txt", "kept data");
+            PrintAPI api = new PrintAPI();
+
+            Assert.True(api.MovePrintJob(source, destination, moved, true));
+            Assert.False(api.MovePrintJob(source, "NoSuchQueue", kept, true));
+            PrintAPI.JOB_INFO_2 copy = Assert.Single(Jobs(destination));
+            Assert.Equal("moved.txt", copy.pDocument);
+            Assert.Equal("moved data", File.ReadAllText(Path.Combine(spooler.Spool, copy.JobId.ToString("D5") + ".spl")));
+            Assert.Equal(new[] { (uint)kept }, Jobs(source).Select(j => j.JobId));
         }
     }
 }
