@@ -41,6 +41,7 @@ namespace ValdaRex
                 {
                     using (XmlTextReader reader = new XmlTextReader(new StringReader(xmlString)))
                     {
+                        reader.XmlResolver = null;
                         while (reader.Read())
                         {
                             //Get the MOMEAI tag value 

@@ -139,7 +139,8 @@ namespace ValdaRex
                 DeviceInformation deviceInfo = new DeviceInformation();
                 string MacAddress = "";
 
-                ApplicationSettings.DeviceIPs.TryGetValue(ipAddress, out MacAddress);
+                //The device is the one the request comes from, not the address the page passes
+                ApplicationSettings.DeviceIPs.TryGetValue(System.Web.HttpContext.Current.Request.UserHostAddress, out MacAddress);
                 ApplicationSettings.Devices.TryGetValue(MacAddress, out deviceInfo);
 
                 Stack<String> parentIds = (Stack<String>)System.Web.HttpContext.Current.Session["ParentIDs"];
