@@ -178,6 +178,8 @@ namespace ValdaRex
                                     DeviceInformation deviceInfo = new DeviceInformation();
                                     string userId = "";
                                     ApplicationSettings.Devices.TryGetValue(macAddress, out deviceInfo);
+                                    if (deviceInfo == null)
+                                        deviceInfo = new DeviceInformation();//A device not activated yet keeps the user for when it is
                                     while (reader.Read())
                                     {
                                         if (reader.Name.Equals("USER", StringComparison.InvariantCultureIgnoreCase))
@@ -223,7 +225,7 @@ namespace ValdaRex
                                             userID = reader["id"];
                                             DeviceInformation deviceInfo = new DeviceInformation();
                                             ApplicationSettings.Devices.TryGetValue(macAddress, out deviceInfo);
-                                            if (deviceInfo.LogonDetails.UserID.Equals(userID, StringComparison.InvariantCultureIgnoreCase))
+                                            if (deviceInfo != null && userID.Equals(deviceInfo.LogonDetails.UserID, StringComparison.InvariantCultureIgnoreCase))
                                             {
                                                 deviceInfo.LogonDetails = new LogonDetails();
                                                 ApplicationSettings.Devices[macAddress] = deviceInfo;
@@ -240,6 +242,7 @@ namespace ValdaRex
             }
             catch (Exception)
             {
+                throw;//The sender is answered with the error
             }
         }
     }

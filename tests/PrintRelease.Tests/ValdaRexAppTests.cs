@@ -15,7 +15,7 @@ namespace PrintReleaseTests
 {
     /// <summary>
     /// What the ValdaRex app's jobs need, each started here unless it is already listening: the
-    /// device program with the ValdaRex devices (127.0.0.70-75), the hosting service with the web
+    /// device program with the ValdaRex devices (127.0.0.70-76), the hosting service with the web
     /// service on :2505, and the app itself behind nginx on :2536.
     /// </summary>
     public class ValdaRexFixture : IDisposable
@@ -28,7 +28,7 @@ namespace PrintReleaseTests
         public ValdaRexFixture()
         {
             Directory.CreateDirectory(ServerFixture.QueueFolder(ValdaRexAppTests.Queue));
-            devices = new DeviceProgram(DevicesFolder, 10080, "127.0.0.70", "127.0.0.71", "127.0.0.72", "127.0.0.73", "127.0.0.74", "127.0.0.75");
+            devices = new DeviceProgram(DevicesFolder, 10080, "127.0.0.70", "127.0.0.71", "127.0.0.72", "127.0.0.73", "127.0.0.74", "127.0.0.75", "127.0.0.76");
             app = new WebApp(2536, "014_ValdaRex/WebSite", "014_ValdaRex/deploy/nginx.conf");
         }
 
@@ -189,6 +189,16 @@ namespace PrintReleaseTests
             service.ExternalCardReaderEvent("127.0.0.9", "R" + Database.Mac("127.0.0.70"), "VRCARD1");
 
             Assert.Contains("ValdaRex valdarex-reader", panel.Click("Login", new Dictionary<string, string> { { "action", "NetworkCardReader" } }));
+
+            // a swipe at a device the app has not been activated for yet (127.0.0.76) is kept for it
+            Hello("127.0.0.76");
+            int id = Database.AddAppDevice("ValdaRex", "127.0.0.76", 4, Queue);
+            AddUser("valdarex-early", "", "VRCARD6");
+            service.ExternalCardReaderEvent("127.0.0.9", "R" + Database.Mac("127.0.0.76"), "VRCARD6");
+            Push(service.BuildDiscover("", "127.0.0.76"));
+            Push(service.BuildActivateConfigAndLicense(Database.Mac("127.0.0.76"), id.ToString(), true, false, false));
+
+            Assert.Contains("ValdaRex valdarex-early", new Panel("127.0.0.76").Get(App + "PrintReleaseScreen.aspx"));
         }
 
         [Fact]
