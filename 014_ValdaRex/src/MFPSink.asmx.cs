@@ -68,7 +68,7 @@ namespace ValdaRex
             }
             catch (Exception)
             {
-                return;
+                throw;
             }
 
             try
@@ -115,14 +115,16 @@ namespace ValdaRex
                 mfpCoreWS.Subscribe(jobId, E_EVENT_ID_TYPE.ON_JOB_COMPLETED, accessPointType, responseReq, ref generic);
 
 
-                ApplicationSettings.Devices[macAdd].LogonDetails = new LogonDetails();
+                if (ApplicationSettings.Devices.ContainsKey(macAdd))//A device the server has not activated yet has no session to end
+                    ApplicationSettings.Devices[macAdd].LogonDetails = new LogonDetails();
 
 
             }
             catch (Exception)
             {
                 //Exception occurred, this means that the UUID we have in our database is invalid, which means the
-                //device has been reset to original settings.
+                //device has been reset to original settings. The MFP is told that it was not registered.
+                throw;
             }
         }
 
