@@ -29,9 +29,9 @@ namespace ValdaRex
         }
 
         /// <summary>
-        /// Parses ACL XML text into the web-service type. The text is turned into bytes with the
-        /// system default code page, so it must be in a form that code page can carry; malformed
-        /// XML makes the serializer throw, and nothing is caught here.
+        /// Parses ACL XML text into the web-service type. The text is read as text, so an encoding
+        /// named in its declaration does not matter; malformed XML makes the serializer throw, and
+        /// nothing is caught here.
         /// </summary>
         public static ValdaRex.MFPWebService.ACL_DOC_TYPE aclFromString(string data)
         {
@@ -39,8 +39,8 @@ namespace ValdaRex
 
             System.Xml.Serialization.XmlSerializer ser
                 = new System.Xml.Serialization.XmlSerializer(typeof(ValdaRex.MFPWebService.ACL_DOC_TYPE));
-            System.IO.MemoryStream ms = new System.IO.MemoryStream(System.Text.ASCIIEncoding.Default.GetBytes(data));
-            acl = (ValdaRex.MFPWebService.ACL_DOC_TYPE)ser.Deserialize(ms);
+            System.IO.StringReader sr = new System.IO.StringReader(data);
+            acl = (ValdaRex.MFPWebService.ACL_DOC_TYPE)ser.Deserialize(sr);
             return acl;
         }
 
@@ -717,10 +717,9 @@ namespace ValdaRex
 
 
         /// <summary>
-        /// Serializes the document back to XML. Writing uses ASCII while aclFromString reads with
-        /// the default code page, so any non-ASCII character comes out as '?' and does not
-        /// round-trip. GetBuffer is trimmed to ms.Length because the buffer is usually larger than
-        /// the data written.
+        /// Serializes the document back to XML, read back from the UTF-8 the serializer writes.
+        /// GetBuffer is trimmed to ms.Length because the buffer is usually larger than the data
+        /// written.
         /// </summary>
         public override string ToString()
         {
@@ -732,7 +731,7 @@ namespace ValdaRex
                 System.Xml.Serialization.XmlSerializer ser
                     = new System.Xml.Serialization.XmlSerializer(typeof(ValdaRex.MFPWebService.ACL_DOC_TYPE));
                 ser.Serialize(ms, this._xmldocacl);
-                aclstring = System.Text.ASCIIEncoding.ASCII.GetString(ms.GetBuffer(), 0, (int)ms.Length);
+                aclstring = System.Text.Encoding.UTF8.GetString(ms.GetBuffer(), 0, (int)ms.Length);
                 ms.Close();
             }
             catch (System.Exception ex)

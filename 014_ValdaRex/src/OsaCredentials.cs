@@ -1,8 +1,7 @@
 namespace ValdaRex
 {
     /// <summary>
-    /// Carries device credentials to and from XML text in the same way as OsaAcl, with the same
-    /// ASCII-out, default-code-page-in mismatch for non-ASCII characters.
+    /// Carries device credentials to and from XML text in the same way as OsaAcl.
     /// </summary>
     public class OsaCredentials
     {
@@ -22,7 +21,7 @@ namespace ValdaRex
                 System.Xml.Serialization.XmlSerializer ser
                     = new System.Xml.Serialization.XmlSerializer(typeof(ValdaRex.MFPWebService.CREDENTIALS_TYPE));
                 ser.Serialize(ms, this._credentials);
-                credentialsstring = System.Text.ASCIIEncoding.ASCII.GetString(ms.GetBuffer(), 0, (int)ms.Length);
+                credentialsstring = System.Text.Encoding.UTF8.GetString(ms.GetBuffer(), 0, (int)ms.Length);
                 ms.Close();
             }
             catch (System.Exception ex)
@@ -42,8 +41,8 @@ namespace ValdaRex
 
             System.Xml.Serialization.XmlSerializer ser
                 = new System.Xml.Serialization.XmlSerializer(typeof(ValdaRex.MFPWebService.CREDENTIALS_TYPE));
-            System.IO.MemoryStream ms = new System.IO.MemoryStream(System.Text.Encoding.Default.GetBytes(data));
-            credentials = (ValdaRex.MFPWebService.CREDENTIALS_TYPE)ser.Deserialize(ms);
+            System.IO.StringReader sr = new System.IO.StringReader(data);
+            credentials = (ValdaRex.MFPWebService.CREDENTIALS_TYPE)ser.Deserialize(sr);
             return credentials;
         }
     }
