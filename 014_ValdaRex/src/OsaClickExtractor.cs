@@ -154,7 +154,7 @@ namespace ValdaRex {
                 PROPERTY_SET_TYPE prop = (PROPERTY_SET_TYPE)enumerator.Current;
                 // color-mode is a better value to use than papersize
                 if( prop.sysname != "color-mode" ) {
-                    return;
+                    continue;
                 }
                 // xscjp:xsp2 は数字.数字以外だった場合コンバートできず例外が発生する
                 // 単面の場合はsheetcountは0となるらしいので、値が無かったら無視する
