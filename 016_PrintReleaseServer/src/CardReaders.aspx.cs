@@ -23,7 +23,7 @@ namespace PrintReleaseServer
                 // if the user session is not active the redirect to the login page
                 if (bool.Parse(Session["Active"].ToString()) == false)
                 {
-                    Response.Redirect("Login.aspx", false);
+                    Response.Redirect("Login.aspx", true);
                     return;
                 }
 
@@ -38,6 +38,11 @@ namespace PrintReleaseServer
                     wgCardReaders.DataBind();
                     GetDevices();
                 }
+            }
+            catch (System.Threading.ThreadAbortException)
+            {
+                // the redirect to the login page ends the request here
+                throw;
             }
             catch (Exception ex)
             {
@@ -156,6 +161,12 @@ namespace PrintReleaseServer
         [System.Web.Services.WebMethod]
         public static void SaveCardReader(string Description, string IPAddress, string MACAddress, int CurrentDeviceID, int NewDeviceID, int CardReaderID)
         {
+            // as on the page, a caller that is not logged in is sent to the login page and nothing is saved
+            if (bool.Parse(System.Web.HttpContext.Current.Session["Active"].ToString()) == false)
+            {
+                System.Web.HttpContext.Current.Response.Redirect("Login.aspx", true);
+            }
+
             SqlConnection conn = new SqlConnection(System.Web.HttpContext.Current.Application["connectionString"].ToString());
 
             try
@@ -233,6 +244,11 @@ namespace PrintReleaseServer
         [System.Web.Services.WebMethod]
         public static string CheckCardReaderOK(string IPAddress)
         {
+            if (bool.Parse(System.Web.HttpContext.Current.Session["Active"].ToString()) == false)
+            {
+                System.Web.HttpContext.Current.Response.Redirect("Login.aspx", true);
+            }
+
             string returnString = "";
 
             try

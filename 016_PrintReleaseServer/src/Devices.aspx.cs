@@ -38,7 +38,7 @@ namespace PrintReleaseServer
 
                 if (!bool.Parse(Session["Active"].ToString()))
                 {
-                    Response.Redirect("Login.aspx", false);
+                    Response.Redirect("Login.aspx", true);
                 }
                 else
                 {
@@ -76,6 +76,11 @@ namespace PrintReleaseServer
 
 
 
+            }
+            catch (ThreadAbortException)
+            {
+                // the redirect to the login page ends the request here
+                throw;
             }
             catch (Exception err)
             {
@@ -229,6 +234,11 @@ namespace PrintReleaseServer
         [WebMethod]
         public static void SaveDevice(string Name, int InputQueueID, string IPAddress, string MACAddress, bool AllowPINEntry, bool ReleaseAll, bool DeviceLock, bool Licensed, int CardReaderID, string Comments, int EmbeddedPlatform, string ServerIPAddress,int DeviceID)
         {
+            // as on the page, a caller that is not logged in is sent to the login page and nothing is done
+            if (!bool.Parse(HttpContext.Current.Session["Active"].ToString()))
+            {
+                HttpContext.Current.Response.Redirect("Login.aspx", true);
+            }
             
 
             String cnnString = HttpContext.Current.Application["connectionString"].ToString();
@@ -365,6 +375,11 @@ namespace PrintReleaseServer
         [WebMethod]
         public static string CheckDeviceOK(string IPAddress)
         {
+            if (!bool.Parse(HttpContext.Current.Session["Active"].ToString()))
+            {
+                HttpContext.Current.Response.Redirect("Login.aspx", true);
+            }
+
             var orightML = "";
 
             string Model ="";
@@ -464,6 +479,11 @@ namespace PrintReleaseServer
         [WebMethod]
         public static string DiscoverDevice(string ipAddress, string ServeripAddress, int PlatformType)
         {
+            if (!bool.Parse(HttpContext.Current.Session["Active"].ToString()))
+            {
+                HttpContext.Current.Response.Redirect("Login.aspx", true);
+            }
+
             var orightML = "";
 
 

@@ -27,7 +27,7 @@ namespace PrintReleaseServer
                 DateTime cTime;
                 if (!Boolean.Parse(Session["Active"].ToString()))
                 {
-                    Response.Redirect("Login.aspx", false);
+                    Response.Redirect("Login.aspx", true);
                 }
                 else
                 {
@@ -69,6 +69,11 @@ namespace PrintReleaseServer
                     }
 
                 }
+            }
+            catch (System.Threading.ThreadAbortException)
+            {
+                // the redirect to the login page ends the request here
+                throw;
             }
             catch (Exception except)
             {

@@ -21,7 +21,7 @@ namespace PrintReleaseServer
                 Session["Branding"] = "Default";
                 if (!Boolean.Parse(Session["Active"].ToString()))
                 {
-                    Response.Redirect("Login.aspx", false);
+                    Response.Redirect("Login.aspx", true);
                 }
                 else
                 {
@@ -43,6 +43,11 @@ namespace PrintReleaseServer
 
                     }
                 }
+            }
+            catch (System.Threading.ThreadAbortException)
+            {
+                // the redirect to the login page ends the request here
+                throw;
             }
             catch (Exception ex)
             {
@@ -127,6 +132,12 @@ namespace PrintReleaseServer
         [System.Web.Services.WebMethod]
         public static void SaveInputQueue(string InputQueue, bool DeleteAtTime, bool DeleteAfterPeriod, string DeleteAtTimeValue, string DeleteAfterPeriodValue, string Comments, int InputQueueID)
         {
+            // as on the page, a caller that is not logged in is sent to the login page and nothing is saved
+            if (!Boolean.Parse(System.Web.HttpContext.Current.Session["Active"].ToString()))
+            {
+                System.Web.HttpContext.Current.Response.Redirect("Login.aspx", true);
+            }
+
             using (SqlConnection conn = new SqlConnection(System.Web.HttpContext.Current.Application["connectionString"].ToString()))
             {
                 try

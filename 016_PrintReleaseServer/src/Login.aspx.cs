@@ -52,10 +52,13 @@ namespace PrintReleaseServer
                     sUserName = split[1];
                 }
 
-                if (sDomain.Length == 0)
-                    sDomain = Utils.returnDomain(ref bConnected);
+                // only the console's own domain is asked, named in full or by its first label (PRINTRELEASE\user);
+                // a user name given under any other domain is checked as the local admin only
+                string sOwnDomain = Utils.returnDomain(ref bConnected);
+                if (sDomain.Length == 0 || sDomain.Equals(sOwnDomain, StringComparison.OrdinalIgnoreCase) || sDomain.Equals(sOwnDomain.Split('.')[0], StringComparison.OrdinalIgnoreCase))
+                    sDomain = sOwnDomain;
                 else
-                    bConnected = true;
+                    bConnected = false;
 
                 if (bConnected == true)
                 {
@@ -93,6 +96,7 @@ namespace PrintReleaseServer
                     }
                     catch (Exception ex)
                     {
+                        bValidated = false;
                         Utils.ErrorLog("Validating user(Login page): " + ex.Message + " : " + ex.StackTrace);
                     }
                 }
@@ -104,7 +108,7 @@ namespace PrintReleaseServer
                     string sLocalPassword = Utils.GetParam("LocalAdminPassword", "", sConnectionString);
                     Utils.DebugLog(debug, "Local User : " + sLocalUser);
 
-                    if (sLocalUser.Equals(sUserName) & sLocalPassword.Equals(sPassword))
+                    if (sLocalUser.Length > 0 & sLocalUser.Equals(sUserName) & sLocalPassword.Equals(sPassword))
                     {
                         bValidated = true;
                     }

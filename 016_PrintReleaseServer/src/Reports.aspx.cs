@@ -16,10 +16,10 @@ namespace PrintReleaseServer
         {
             try
             {
-                // If the "Active" session key is missing, this throws. The catch logs it and the
-                // page renders without a redirect.
-                if (!bool.Parse(this.Session["Active"].ToString()))
-                    Response.Redirect("Login.aspx", false);
+                // A session that is not logged in (or has no "Active" key) goes to the login page,
+                // and the request ends there: no postback handler runs.
+                if (this.Session["Active"] == null || !bool.Parse(this.Session["Active"].ToString()))
+                    Response.Redirect("Login.aspx", true);
                 else
                 {
                     cmbReports.DropHoverImageUrl = "Branding/" + Session["Branding"].ToString() + "/images/Combobox/drop_hover.gif";
@@ -89,6 +89,11 @@ namespace PrintReleaseServer
                         LoadUsers(0, cmbUserName.DropDownPageSize * 2, "");
                     }
                 }
+            }
+            catch (System.Threading.ThreadAbortException)
+            {
+                // the redirect to the login page ends the request here
+                throw;
             }
             catch (Exception ex)
             {

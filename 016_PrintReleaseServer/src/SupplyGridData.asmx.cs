@@ -68,9 +68,15 @@ namespace PrintReleaseServer
             return ds;
         }
 
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         public ComponentArt.Web.UI.GridWebServiceSelectResponse GetUsers(ComponentArt.Web.UI.GridWebServiceSelectRequest request)
         {
+            // as on the Users page, a caller that is not logged in is sent to the login page and gets no users
+            if (!bool.Parse(Session["Active"].ToString()))
+            {
+                Context.Response.Redirect("Login.aspx", true);
+            }
+
             ComponentArt.Web.UI.GridWebServiceSelectResponse result = new ComponentArt.Web.UI.GridWebServiceSelectResponse();
             
             try

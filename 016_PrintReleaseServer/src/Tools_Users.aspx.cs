@@ -57,7 +57,7 @@ namespace PrintReleaseServer
                 Session["Branding"] = "Default";
                 if (Session["Active"] == null || bool.Parse(Session["Active"].ToString()) == false)
                 {
-                    Response.Redirect("Login.aspx", false);
+                    Response.Redirect("Login.aspx", true);
                 }
                 else
                 {
@@ -75,6 +75,11 @@ namespace PrintReleaseServer
                         GetOUs();
                     }
                 }
+            }
+            catch (System.Threading.ThreadAbortException)
+            {
+                // the redirect to the login page ends the request here
+                throw;
             }
             catch (Exception ex)
             {
@@ -298,6 +303,12 @@ namespace PrintReleaseServer
         [WebMethod]
         public static void SaveUser(string UserName, string FullName, string PIN, string CardSerialNumber, bool IsGroup, Int32 UserID)
         {
+            // as on the page, a caller that is not logged in is sent to the login page and nothing is changed
+            if (HttpContext.Current.Session["Active"] == null || bool.Parse(HttpContext.Current.Session["Active"].ToString()) == false)
+            {
+                HttpContext.Current.Response.Redirect("Login.aspx", true);
+            }
+
             SqlConnection cnPrintRelease = new SqlConnection(HttpContext.Current.Application["connectionString"].ToString());
 
             try
@@ -344,6 +355,11 @@ namespace PrintReleaseServer
         [WebMethod]
         public static void HideUser(Int32 UserID, Boolean Hidden)
         {
+            if (HttpContext.Current.Session["Active"] == null || bool.Parse(HttpContext.Current.Session["Active"].ToString()) == false)
+            {
+                HttpContext.Current.Response.Redirect("Login.aspx", true);
+            }
+
             SqlConnection cnPrintRelease = new SqlConnection(HttpContext.Current.Application["connectionString"].ToString());
 
             string updateString = "UPDATE Users SET Hidden = @Hidden WHERE UserID = @UserID";
@@ -372,6 +388,11 @@ namespace PrintReleaseServer
         [WebMethod]
         public static void DeleteUser(Int32 UserID)
         {
+            if (HttpContext.Current.Session["Active"] == null || bool.Parse(HttpContext.Current.Session["Active"].ToString()) == false)
+            {
+                HttpContext.Current.Response.Redirect("Login.aspx", true);
+            }
+
             SqlConnection cnPrintRelease = new SqlConnection(HttpContext.Current.Application["connectionString"].ToString());
 
             try

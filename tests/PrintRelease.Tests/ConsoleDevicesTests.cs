@@ -107,7 +107,8 @@ namespace PrintReleaseTests
         // A5: a device is added and edited (queue, reader, platform, flags) and listed; the page
         // licenses none past the licence count (none: no AuthCode is valid); a device licensed in
         // the database gets ActivateConfigAndLicense on save, and DeactivateConfigAndLicense once
-        // unlicensed; Discover is pushed; the check reads MAC and description over SNMP; delete.
+        // unlicensed; Discover is pushed; the check reads MAC and description over SNMP; delete,
+        // which needs a login.
         [Fact]
         public void DevicesAreAddedEditedLicensedCheckedAndDeleted()
         {
@@ -152,6 +153,8 @@ namespace PrintReleaseTests
             Assert.Equal("{\"d\":\"" + Mac + "@@Simulated MFD\"}", b.Call("Devices.aspx/CheckDeviceOK", "{\"IPAddress\":\"" + Address + "\"}"));
             Assert.Equal("{\"d\":\"\"}", b.Call("Devices.aspx/CheckDeviceOK", "{\"IPAddress\":\"127.0.0.142\"}"));
 
+            new Browser().Post("Devices.aspx", "__EVENTTARGET", "ctl00$ContentPlaceHolder1$wgDevices", "__EVENTARGUMENT", "delete:" + id);
+            Assert.Equal(1, Convert.ToInt32(Database.Run("SELECT COUNT(*) FROM Devices WHERE DeviceID = @p0", id)));
             Assert.Equal(200, b.Post("Devices.aspx", "__EVENTTARGET", "ctl00$ContentPlaceHolder1$wgDevices", "__EVENTARGUMENT", "delete:" + id));
             Assert.DoesNotContain(name + "</td>", b.Html);
             Assert.Equal(0, Convert.ToInt32(Database.Run("SELECT COUNT(*) FROM Devices WHERE DeviceID = @p0", id)));
@@ -159,9 +162,9 @@ namespace PrintReleaseTests
             Database.Run("DELETE FROM InputQueues WHERE InputQueueID = @p0", queueID);
         }
 
-        // A6: a card reader is added with its MAC stored without colons and assigned to a device,
-        // edited to move to another device, listed, checked (MAC and firmware from the reader
-        // through the GemTag library), and deleted.
+        // A6: a card reader is added with its MAC stored without colons and assigned to a device
+        // (not without a login), edited to move to another device, listed, checked (MAC and firmware
+        // from the reader through the GemTag library), and deleted.
         [Fact]
         public void CardReadersAreAddedMovedCheckedAndDeleted()
         {
@@ -170,6 +173,9 @@ namespace PrintReleaseTests
             int first = Database.AddDevice(name + " first", "127.0.0.142", "00007F00008E", false, 0);
             int second = Database.AddDevice(name + " second", "127.0.0.143", "00007F00008F", false, 0);
             string save = "{{\"Description\":\"{0}\",\"IPAddress\":\"" + Address + "\",\"MACAddress\":\"02:00:7F:00:00:8D\",\"CurrentDeviceID\":{1},\"NewDeviceID\":{2},\"CardReaderID\":{3}}}";
+
+            new Browser().Call("CardReaders.aspx/SaveCardReader", string.Format(save, name, 0, first, 0));
+            Assert.Equal(0, Convert.ToInt32(Database.Run("SELECT COUNT(*) FROM CardReaders WHERE Description = @p0", name)));
 
             Assert.Equal("{\"d\":null}", b.Call("CardReaders.aspx/SaveCardReader", string.Format(save, name, 0, first, 0)));
             int id = Convert.ToInt32(Database.Run("SELECT CardReaderID FROM CardReaders WHERE Description = @p0", name));

@@ -112,7 +112,8 @@ namespace PrintReleaseTests
         }
 
         // A1: only administrators get in (the local admin of Params, or a directory administrator);
-        // pages asked for without a login, or after logout, go to Login.
+        // pages asked for without a login, or after logout, go to Login; with no local admin in
+        // Params, a blank user name and password get no one in.
         [Fact]
         public void LoginAdmitsAdministratorsOnly()
         {
@@ -136,6 +137,9 @@ namespace PrintReleaseTests
             Assert.Equal(302, Login(b, "PRINTRELEASE\\administrator", "Admin#2026"));
             Assert.Equal(200, b.Get("InputQueues.aspx"));
             Assert.Contains(">Logout administrator</a>", b.Html);
+
+            Database.Run("DELETE FROM Params WHERE Name = 'LocalAdminUser' OR Name = 'LocalAdminPassword'");
+            Assert.Equal(200, Login(new Browser(), "", ""));
         }
 
         // A directory administrator may leave out the domain: the console's own domain is used, and shown on General.
@@ -204,7 +208,8 @@ namespace PrintReleaseTests
             }
         }
 
-        // A4: an input queue is added with its next purge time computed, edited, listed and deleted.
+        // A4: an input queue is added with its next purge time computed, edited, listed and deleted;
+        // without a login nothing is added or deleted.
         [Fact]
         public void InputQueuesAreAddedEditedAndDeleted()
         {
@@ -212,6 +217,10 @@ namespace PrintReleaseTests
             string queue = "Queue" + Guid.NewGuid().ToString("N").Substring(0, 8);
             string save = "{{\"InputQueue\":\"" + queue + "\",\"DeleteAtTime\":{0},\"DeleteAfterPeriod\":{1},\"DeleteAtTimeValue\":\"{2}\"," +
                 "\"DeleteAfterPeriodValue\":\"{3}\",\"Comments\":\"{4}\",\"InputQueueID\":{5}}}";
+
+            Browser anonymous = new Browser();
+            anonymous.Call("InputQueues.aspx/SaveInputQueue", string.Format(save, "true", "false", "00:00", "", "added", 0));
+            Assert.Equal(0, Convert.ToInt32(Database.Run("SELECT COUNT(*) FROM InputQueues WHERE InputQueue = @p0", queue)));
 
             Assert.Equal("{\"d\":null}", b.Call("InputQueues.aspx/SaveInputQueue", string.Format(save, "true", "false", "00:00", "", "added", 0)));
             int id = Convert.ToInt32(Database.Run("SELECT InputQueueID FROM InputQueues WHERE InputQueue = @p0", queue));
@@ -224,6 +233,9 @@ namespace PrintReleaseTests
 
             b.Get("InputQueues.aspx");
             Assert.Contains("<td>" + queue + "</td><td>False</td><td></td><td>True</td><td>12</td><td></td><td>edited</td>", b.Html);
+
+            anonymous.Post("InputQueues.aspx", "__EVENTTARGET", "ctl00$ContentPlaceHolder1$wgInputQueues", "__EVENTARGUMENT", "delete:" + id);
+            Assert.Equal(1, Convert.ToInt32(Database.Run("SELECT COUNT(*) FROM InputQueues WHERE InputQueueID = @p0", id)));
 
             Assert.Equal(200, b.Post("InputQueues.aspx", "__EVENTTARGET", "ctl00$ContentPlaceHolder1$wgInputQueues", "__EVENTARGUMENT", "delete:" + id));
             Assert.DoesNotContain(queue, b.Html);

@@ -20,7 +20,8 @@ namespace PrintReleaseTests
 
         // A2: users are listed with their copy counts (hidden ones only when asked), added and edited,
         // hidden and shown again, deleted with their jobs, synchronised from a directory OU and
-        // imported from a CSV file, where unknown users are added only when asked.
+        // imported from a CSV file, where unknown users are added only when asked; without a login
+        // none is listed, changed or imported.
         [Fact]
         public void UsersAreManagedListedSyncedAndImported()
         {
@@ -36,6 +37,13 @@ namespace PrintReleaseTests
             Assert.Equal(name, Database.Run("SELECT FullName FROM Users WHERE UserID = @p0", id));
             b.Call("Users.aspx/SaveUser", string.Format(save, "Dana Doe", "4321", "C-2", "true", id));
             Assert.Equal("Dana Doe|4321|C-2|True", Fields("SELECT FullName, PIN, CardSerialNumber, IsGroup FROM Users WHERE UserID = @p0", id));
+
+            Browser anonymous = new Browser();
+            anonymous.Call("Users.aspx/SaveUser", string.Format(save, "Anon", "0000", "C-3", "false", id));
+            anonymous.Call("Users.aspx/HideUser", "{\"UserID\":" + id + ",\"Hidden\":false}");
+            anonymous.Call("Users.aspx/DeleteUser", "{\"UserID\":" + id + "}");
+            Assert.Equal("Dana Doe|4321|C-2|True|False", Fields("SELECT FullName, PIN, CardSerialNumber, IsGroup, Hidden FROM Users WHERE UserID = @p0", id));
+            Assert.Equal("", ListedUser(anonymous, name, false));
 
             // copies are counter types 1 and 2
             foreach (int[] counter in new[] { new[] { 1, 5 }, new[] { 2, 2 }, new[] { 3, 9 } })
@@ -76,11 +84,16 @@ namespace PrintReleaseTests
             PostFile(b, "Users.aspx", "fiImport", "users.csv", csv, "Container", "rbDefaultUsersContainer", "cbAddNonExistantUsers", "on", "btnImportUsers", "Import");
             Assert.Equal("Al Added|6666|S-2", Fields("SELECT FullName, PIN, CardSerialNumber FROM Users WHERE UserName = @p0", added));
             Assert.Equal(1, Convert.ToInt32(Database.Run("SELECT COUNT(*) FROM Users WHERE UserName = @p0", known)));
+
+            anonymous.Get("Users.aspx");
+            PostFile(anonymous, "Users.aspx", "fiImport", "users.csv", "UserName\r\n" + name + "\r\n", "Container", "rbDefaultUsersContainer", "cbAddNonExistantUsers", "on", "btnImportUsers", "Import");
+            Assert.Null(Database.Run("SELECT UserID FROM Users WHERE UserName = @p0", name));
         }
 
         // A3: the Reports folder's report is listed by its name; its preview counts each user's jobs
         // and pages within the dates (the end date's whole day), the user, the input queue and the
-        // device chosen; clearing the filters empties them and the preview counts every job again.
+        // device chosen; clearing the filters empties them and the preview counts every job again;
+        // without a login the user filter lists no one.
         [Fact]
         public void ReportsPreviewFilteredJobsPerUser()
         {
@@ -92,6 +105,11 @@ namespace PrintReleaseTests
             AddJob(annID, q2, d2, 3, new DateTime(2026, 11, 5, 23, 30, 0));
             AddJob(annID, q1, d1, 4, new DateTime(2026, 11, 20, 10, 0, 0));
             AddJob(benID, q1, d2, 5, new DateTime(2026, 11, 3, 12, 0, 0));
+
+            Browser anonymous = new Browser();
+            anonymous.Get("Reports.aspx");
+            anonymous.Post("Reports.aspx", "cmbUserName$text", ann, "cmbUserName", "");
+            Assert.DoesNotContain(ann, anonymous.Html);
 
             Browser b = LoggedIn();
             Assert.Equal(200, b.Get("Reports.aspx"));
