@@ -148,6 +148,7 @@ namespace PrintReleaseServer
             else
             {
                 Connected = false;
+                ReleaseSession(hSession, 0);
                 return false;
             }
         }
@@ -159,6 +160,7 @@ namespace PrintReleaseServer
             if (Connected == true)
             {
                 DisconnectReader(hSession);
+                ReleaseSession(hSession, 0);
                 Connected = false;
             }
             return true;
@@ -207,7 +209,12 @@ namespace PrintReleaseServer
                 // the earlier allocation.
                 Out_Len = (int)Out_Data_Len_buf;
 
-                ParseConfigData(info, Out_Len);
+                // a failed command or an unreadable reply leaves the configuration not retrieved
+                if (r != 0 || !ParseConfigData(info, Out_Len))
+                {
+                    ConfigRetrieved = false;
+                    return false;
+                }
 
                 ConfigRetrieved = true;
                 return true;

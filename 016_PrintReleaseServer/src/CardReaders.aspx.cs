@@ -233,6 +233,7 @@ namespace PrintReleaseServer
             catch (Exception ex)
             {
                 Utils.ErrorLog("CardReaders:SaveCardReader - " +ex.Message );
+                throw;
             }
             finally
             {

@@ -285,7 +285,7 @@ namespace PrintReleaseServer
                 }
                 else
                 {
-                    strSQL = "INSERT INTO Devices (Name,InputQueueID, IPAddress, MACAddress,  Licensed , ReleaseALL,AllowPinEntry,DeviceLock,CardReaderID,Comments,EmbeddedPlatform, ServerIPAddress )  VALUES (@Name, @InputQueue, @IPAddress, @MACAddress,  @Licensed , @ReleaseALL,@AllowPinEntry, @DeviceLock, @CardReaderID, @Comments ,@EmbeddedPlatform,@ServerIPAddress) ";
+                    strSQL = "INSERT INTO Devices (Name,InputQueueID, IPAddress, MACAddress,  Licensed , ReleaseALL,AllowPinEntry,DeviceLock,CardReaderID,Comments,EmbeddedPlatform, ServerIPAddress )  VALUES (@Name, @InputQueue, @IPAddress, @MACAddress,  @Licensed , @ReleaseALL,@AllowPinEntry, @DeviceLock, @CardReaderID, @Comments ,@EmbeddedPlatform,@ServerIPAddress) ; SELECT SCOPE_IDENTITY();";
                     SqlCommand myCommand = new SqlCommand(strSQL, myConnection);
                     myCommand.Parameters.Add("@Name", SqlDbType.NVarChar).Value = Name;
                     myCommand.Parameters.Add("@InputQueue", SqlDbType.Int).Value = InputQueueID;
@@ -300,7 +300,8 @@ namespace PrintReleaseServer
                     myCommand.Parameters.Add("@EmbeddedPlatform", SqlDbType.Int).Value = EmbeddedPlatform;
                     myCommand.Parameters.Add("@Comments", SqlDbType.NVarChar).Value = Comments;
                     myCommand.Parameters.Add("@ServerIPAddress", SqlDbType.NVarChar).Value = ServerIPAddress;
-                    myCommand.ExecuteNonQuery();
+                    // the new row's identity is the device id its messages carry
+                    DeviceID = int.Parse(myCommand.ExecuteScalar().ToString());
 
                    
                 }
@@ -361,6 +362,7 @@ namespace PrintReleaseServer
             catch (Exception oErr)
             {
                 Utils.ErrorLog("Devices:SaveDevice - " + oErr.Message);
+                throw;
             }
             finally
             {

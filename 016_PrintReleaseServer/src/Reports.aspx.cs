@@ -192,8 +192,9 @@ namespace PrintReleaseServer
                     WebReport1.Prepare();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Utils.ErrorLog("Reports:PreviewReport - " + ex.Message);
             }
         }
 

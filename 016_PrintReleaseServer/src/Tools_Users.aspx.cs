@@ -148,7 +148,8 @@ namespace PrintReleaseServer
 
                     ds.Tables.Add(dt);
                     ds.Tables.Add(dtJobs);
-                    ds.Relations.Add(ds.Tables["Users"].Columns["UserID"], ds.Tables["Jobs"].Columns["UserID"]);
+                    // no constraint: the jobs of users not listed (hidden ones) have no parent row here
+                    ds.Relations.Add("UserJobs", ds.Tables["Users"].Columns["UserID"], ds.Tables["Jobs"].Columns["UserID"], false);
 
                     wgUsers.DataSource = ds;
                     wgUsers.DataBind();

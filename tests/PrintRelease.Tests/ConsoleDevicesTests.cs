@@ -104,11 +104,11 @@ namespace PrintReleaseTests
             Database.Run("INSERT INTO Params (Name, Value, Description) VALUES ('LocalAdminPassword', 'Console#1', '')");
         }
 
-        // A5: a device is added and edited (queue, reader, platform, flags) and listed; the page
-        // licenses none past the licence count (none: no AuthCode is valid); a device licensed in
-        // the database gets ActivateConfigAndLicense on save, and DeactivateConfigAndLicense once
-        // unlicensed; Discover is pushed; the check reads MAC and description over SNMP; delete,
-        // which needs a login.
+        // A5: a device is added (its first push carries its new id) and edited (queue, reader,
+        // platform, flags) and listed; the page licenses none past the licence count (none: no
+        // AuthCode is valid); a device licensed in the database gets ActivateConfigAndLicense on
+        // save, and DeactivateConfigAndLicense once unlicensed; Discover is pushed; the check reads
+        // MAC and description over SNMP; delete, which needs a login.
         [Fact]
         public void DevicesAreAddedEditedLicensedCheckedAndDeleted()
         {
@@ -122,8 +122,10 @@ namespace PrintReleaseTests
                 "\"ReleaseAll\":{2},\"DeviceLock\":{3},\"Licensed\":{4},\"CardReaderID\":{5},\"Comments\":\"{6}\",\"EmbeddedPlatform\":{7}," +
                 "\"ServerIPAddress\":\"" + Address + "\",\"DeviceID\":{8}}}";
 
-            Assert.Equal("{\"d\":null}", b.Call("Devices.aspx/SaveDevice", string.Format(save, 0, "true", "false", "false", "false", 0, "added", 0, 0)));
+            devices.Clear();
+            Assert.Equal("{\"d\":null}", b.Call("Devices.aspx/SaveDevice", string.Format(save, 0, "true", "false", "false", "false", 0, "added", 2, 0)));
             int id = Convert.ToInt32(Database.Run("SELECT DeviceID FROM Devices WHERE Name = @p0", name));
+            Assert.True(devices.Pushed("/Client.aspx", "message=\"DeactivateConfigAndLicense\"", "deviceid=\"" + id + "\""));
 
             devices.Clear();
             b.Call("Devices.aspx/SaveDevice", string.Format(save, queueID, "false", "true", "true", "false", readerID, "edited", 2, id));
@@ -164,7 +166,8 @@ namespace PrintReleaseTests
 
         // A6: a card reader is added with its MAC stored without colons and assigned to a device
         // (not without a login), edited to move to another device, listed, checked (MAC and firmware
-        // from the reader through the GemTag library), and deleted.
+        // from the reader through the GemTag library, each check releasing its reader session), and
+        // deleted.
         [Fact]
         public void CardReadersAreAddedMovedCheckedAndDeleted()
         {
@@ -194,12 +197,37 @@ namespace PrintReleaseTests
             // the firmware text keeps the NULs that pad the library's buffer
             Assert.Matches("^\\{\"d\":\"02:00:7F:00:00:8D@@1\\.5\\.6(\\\\u0000)*\"\\}$", b.Call("CardReaders.aspx/CheckCardReaderOK", "{\"IPAddress\":\"" + Address + "\"}"));
             Assert.Equal("{\"d\":\"\"}", b.Call("CardReaders.aspx/CheckCardReaderOK", "{\"IPAddress\":\"127.0.0.142\"}"));
+            int files = ConsoleFiles();
+            for (int i = 0; i < 20; i++)
+            {
+                b.Call("CardReaders.aspx/CheckCardReaderOK", "{\"IPAddress\":\"" + Address + "\"}");
+                b.Call("CardReaders.aspx/CheckCardReaderOK", "{\"IPAddress\":\"127.0.0.142\"}");
+            }
+            Assert.InRange(ConsoleFiles(), 1, files + 10);
 
             Assert.Equal(200, b.Post("CardReaders.aspx", "__EVENTTARGET", "ctl00$ContentPlaceHolder1$wgCardReaders", "__EVENTARGUMENT", "delete:" + id));
             Assert.DoesNotContain(name + " moved</td>", b.Html);
             Assert.Equal(0, Convert.ToInt32(Database.Run("SELECT COUNT(*) FROM CardReaders WHERE CardReaderID = @p0", id)));
             Database.Run("DELETE FROM Devices WHERE DeviceID IN (@p0, @p1)", first, second);
             Database.Run("DELETE FROM CardReaders WHERE MACAddress IN ('R00007F00008E', 'R00007F00008F')");
+        }
+
+        /// <summary>How many files (sockets among them) this checkout's console process holds open.</summary>
+        private static int ConsoleFiles()
+        {
+            foreach (string process in Directory.GetDirectories("/proc"))
+            {
+                try
+                {
+                    string command = File.ReadAllText(Path.Combine(process, "cmdline"));
+                    if (command.Contains("fastcgi-mono-server4") && command.Contains(Path.Combine(ServerFixture.RepoRoot, "016_PrintReleaseServer")))
+                        return Directory.GetFileSystemEntries(Path.Combine(process, "fd")).Length;
+                }
+                catch (IOException)
+                {
+                }
+            }
+            return 0;
         }
 
         private static Browser LoggedIn()

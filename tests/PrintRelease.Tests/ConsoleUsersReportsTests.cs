@@ -20,8 +20,8 @@ namespace PrintReleaseTests
 
         // A2: users are listed with their copy counts (hidden ones only when asked), added and edited,
         // hidden and shown again, deleted with their jobs, synchronised from a directory OU and
-        // imported from a CSV file, where unknown users are added only when asked; without a login
-        // none is listed, changed or imported.
+        // imported from a CSV file, where unknown users are added only when asked; the grid lists
+        // users while a hidden one has jobs; without a login none is listed, changed or imported.
         [Fact]
         public void UsersAreManagedListedSyncedAndImported()
         {
@@ -76,9 +76,12 @@ namespace PrintReleaseTests
             string known = "known" + Guid.NewGuid().ToString("N").Substring(0, 8);
             string added = "added" + Guid.NewGuid().ToString("N").Substring(0, 8);
             int knownID = Database.AddUser(known, known, "", "");
+            Database.Run("UPDATE Users SET Hidden = 1 WHERE UserID = @p0", knownID);
+            Database.Run("INSERT INTO Jobs (UserID, JobName, Printer, Pages, Size, ActionType, ActionDate) VALUES (@p0, 'doc', 'Queue', 1, 10, 4, @p1)", knownID, DateTime.Now);
             string csv = "UserName,FullName,PIN,SerialNumber\r\n" + known + ",\"Doe, \"\"Jo\"\"\",5555,S-1\r\n" + added + ",Al Added,6666,S-2\r\n";
             b.Get("Users.aspx");
             Assert.Equal(200, PostFile(b, "Users.aspx", "fiImport", "users.csv", csv, "Container", "rbDefaultUsersContainer", "btnImportUsers", "Import"));
+            Assert.Contains("<tr class=\"Row\">", b.Html);
             Assert.Equal("Doe, \"Jo\"|5555|S-1", Fields("SELECT FullName, PIN, CardSerialNumber FROM Users WHERE UserID = @p0", knownID));
             Assert.Null(Database.Run("SELECT UserID FROM Users WHERE UserName = @p0", added));
             PostFile(b, "Users.aspx", "fiImport", "users.csv", csv, "Container", "rbDefaultUsersContainer", "cbAddNonExistantUsers", "on", "btnImportUsers", "Import");
