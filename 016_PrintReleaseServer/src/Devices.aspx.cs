@@ -38,7 +38,7 @@ namespace PrintReleaseServer
 
                 if (!bool.Parse(Session["Active"].ToString()))
                 {
-                    Response.Redirect("Login.aspx", false);
+                    Response.Redirect("Login.aspx", true);
                 }
                 else
                 {
@@ -76,6 +76,11 @@ namespace PrintReleaseServer
 
 
 
+            }
+            catch (ThreadAbortException)
+            {
+                // the redirect to the login page ends the request here
+                throw;
             }
             catch (Exception err)
             {
@@ -229,6 +234,11 @@ namespace PrintReleaseServer
         [WebMethod]
         public static void SaveDevice(string Name, int InputQueueID, string IPAddress, string MACAddress, bool AllowPINEntry, bool ReleaseAll, bool DeviceLock, bool Licensed, int CardReaderID, string Comments, int EmbeddedPlatform, string ServerIPAddress,int DeviceID)
         {
+            // as on the page, a caller that is not logged in is sent to the login page and nothing is done
+            if (!bool.Parse(HttpContext.Current.Session["Active"].ToString()))
+            {
+                HttpContext.Current.Response.Redirect("Login.aspx", true);
+            }
             
 
             String cnnString = HttpContext.Current.Application["connectionString"].ToString();
@@ -275,7 +285,7 @@ namespace PrintReleaseServer
                 }
                 else
                 {
-                    strSQL = "INSERT INTO Devices (Name,InputQueueID, IPAddress, MACAddress,  Licensed , ReleaseALL,AllowPinEntry,DeviceLock,CardReaderID,Comments,EmbeddedPlatform, ServerIPAddress )  VALUES (@Name, @InputQueue, @IPAddress, @MACAddress,  @Licensed , @ReleaseALL,@AllowPinEntry, @DeviceLock, @CardReaderID, @Comments ,@EmbeddedPlatform,@ServerIPAddress) ";
+                    strSQL = "INSERT INTO Devices (Name,InputQueueID, IPAddress, MACAddress,  Licensed , ReleaseALL,AllowPinEntry,DeviceLock,CardReaderID,Comments,EmbeddedPlatform, ServerIPAddress )  VALUES (@Name, @InputQueue, @IPAddress, @MACAddress,  @Licensed , @ReleaseALL,@AllowPinEntry, @DeviceLock, @CardReaderID, @Comments ,@EmbeddedPlatform,@ServerIPAddress) ; SELECT SCOPE_IDENTITY();";
                     SqlCommand myCommand = new SqlCommand(strSQL, myConnection);
                     myCommand.Parameters.Add("@Name", SqlDbType.NVarChar).Value = Name;
                     myCommand.Parameters.Add("@InputQueue", SqlDbType.Int).Value = InputQueueID;
@@ -290,7 +300,8 @@ namespace PrintReleaseServer
                     myCommand.Parameters.Add("@EmbeddedPlatform", SqlDbType.Int).Value = EmbeddedPlatform;
                     myCommand.Parameters.Add("@Comments", SqlDbType.NVarChar).Value = Comments;
                     myCommand.Parameters.Add("@ServerIPAddress", SqlDbType.NVarChar).Value = ServerIPAddress;
-                    myCommand.ExecuteNonQuery();
+                    // the new row's identity is the device id its messages carry
+                    DeviceID = int.Parse(myCommand.ExecuteScalar().ToString());
 
                    
                 }
@@ -351,6 +362,7 @@ namespace PrintReleaseServer
             catch (Exception oErr)
             {
                 Utils.ErrorLog("Devices:SaveDevice - " + oErr.Message);
+                throw;
             }
             finally
             {
@@ -365,6 +377,11 @@ namespace PrintReleaseServer
         [WebMethod]
         public static string CheckDeviceOK(string IPAddress)
         {
+            if (!bool.Parse(HttpContext.Current.Session["Active"].ToString()))
+            {
+                HttpContext.Current.Response.Redirect("Login.aspx", true);
+            }
+
             var orightML = "";
 
             string Model ="";
@@ -464,6 +481,11 @@ namespace PrintReleaseServer
         [WebMethod]
         public static string DiscoverDevice(string ipAddress, string ServeripAddress, int PlatformType)
         {
+            if (!bool.Parse(HttpContext.Current.Session["Active"].ToString()))
+            {
+                HttpContext.Current.Response.Redirect("Login.aspx", true);
+            }
+
             var orightML = "";
 
 
