@@ -40,6 +40,7 @@ namespace PrintRelease_DradeVio
         {
             try
             {
+                ipAddress = HttpContext.Current.Request.UserHostAddress;
                 DeviceInformation deviceInfo = new DeviceInformation();
                 String MAC_ADDRESS = "";
                 List<String> capabilities = new List<string>();

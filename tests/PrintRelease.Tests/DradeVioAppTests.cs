@@ -276,6 +276,7 @@ namespace PrintReleaseTests
             Assert.Contains("var ip = \"" + DradeVioFixture.Panel + "\"", panel.Get(App + "StartupScreen.aspx?License=Ok"));
             Assert.Equal("PrintList", PinLogin(panel, DradeVioFixture.Panel, "6160"));
             Assert.Equal(user, panel.Get(App + "listener.aspx?Source=Login"));
+            Assert.Equal("PrintList", PinLogin(panel, "", "6160"));
         }
 
         [Fact]
@@ -313,7 +314,7 @@ namespace PrintReleaseTests
             Swipe(DradeVioFixture.Panel, "DVNEWCARD");
             Assert.Equal("Card Unknown", Until(() => panel.Get(App + "listener.aspx?Source=Login"), r => r == "Card Unknown"));
             Assert.Equal("PrintList", PageMethod(panel, "AutoLearnCard.aspx", "Authenticate",
-                "{\"userName\":\"carol\",\"password\":\"Carol#2026\",\"ipAddress\":\"" + DradeVioFixture.Panel + "\",\"type\":\"UserNamePassword\"}"));
+                "{\"userName\":\"carol\",\"password\":\"Carol#2026\",\"ipAddress\":\"\",\"type\":\"UserNamePassword\"}"));
 
             Assert.Equal("DVNEWCARD", Database.Run("SELECT CardSerialNumber FROM Users WHERE UserName = 'carol'"));
         }
