@@ -511,14 +511,20 @@ namespace PrintReleaseTests
         {
             Clear(DradeVioFixture.Install);
             Register(DradeVioFixture.Install);
+            Panel admin = InstallPage(DradeVioFixture.Install);
 
-            string info = InstallPage(DradeVioFixture.Install).Click("btnSettings", new Dictionary<string, string> { { "appList", "Print Release" } });
+            Assert.Contains("Please select the Print Release application", admin.Click("btnSettings", new Dictionary<string, string> { { "appList", "Print Release - Authentication" } }));
+            string info = admin.Click("btnSettings", new Dictionary<string, string> { { "appList", "Print Release" } });
 
             Assert.Contains("value=\"" + App + "StartupScreen.aspx\"", info);
             Assert.Contains("value=\"Print Release - Authentication\"", info);
             Assert.Contains("value=\"LoginStatic.htm\"", info);
             Assert.Contains("value=\"127.0.0.1\"", info);
             Assert.Contains("value=\"50005\"", info);
+            Assert.DoesNotContain("Pass=", info);
+            string back = admin.Click("btnOk", new Dictionary<string, string>());
+            Assert.Contains(">Print Release - Authentication</option>", back);
+            Assert.DoesNotContain("Pass=", back);
         }
 
         [Fact]

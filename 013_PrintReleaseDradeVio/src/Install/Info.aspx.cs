@@ -18,7 +18,7 @@ namespace PrintRelease_DradeVio.Install
             try
             {
                 this.ipAddress = Request.QueryString["IP"].ToString();
-                this.password = Request.QueryString["Pass"].ToString();
+                this.password = Session["Pass"].ToString();
                 this.appNo = int.Parse(Request.QueryString["AppNo"].ToString());
                 if (!IsCallback)
                 {
@@ -139,7 +139,7 @@ namespace PrintRelease_DradeVio.Install
 
         protected void btnOk_Click(object sender, EventArgs e)
         {
-            Response.Redirect("/Install/Install.aspx?IP=" + HttpUtility.UrlEncode(this.ipAddress) + "&Pass=" + HttpUtility.UrlEncode(this.password));
+            Response.Redirect("/Install/Install.aspx?IP=" + HttpUtility.UrlEncode(this.ipAddress));
         }
 }
 }

@@ -24,12 +24,15 @@ namespace PrintRelease_DradeVio.Install
             try
             {
                 string ip = Request.QueryString["IP"].ToString();
-                string pw = Request.QueryString["Pass"].ToString();
+                string pw = (Request.QueryString["Pass"] ?? Session["Pass"]).ToString();
                 if (!string.IsNullOrEmpty(ip) && !string.IsNullOrEmpty(pw))
                 {
                     txtIpAddress.Text = ip;
                     txtPassword.Text = pw;
-                    btnGetApps_Click(sender, e);
+                    if (!IsPostBack)
+                    {
+                        btnGetApps_Click(sender, e);
+                    }
                 }
             }
             catch
@@ -453,7 +456,8 @@ namespace PrintRelease_DradeVio.Install
                         ShowMessageBox("Please select the Print Release application and try again");
                         return;
                     }
-                    Response.Redirect("/Install/Info.aspx?IP=" + HttpUtility.UrlEncode(ip) + "&Pass=" + HttpUtility.UrlEncode(pw) + "&AppNo=" + appno);
+                    Session["Pass"] = pw;
+                    Response.Redirect("/Install/Info.aspx?IP=" + HttpUtility.UrlEncode(ip) + "&AppNo=" + appno);
                 }
                 else
                 {
