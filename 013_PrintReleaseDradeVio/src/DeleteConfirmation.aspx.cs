@@ -32,7 +32,7 @@ namespace PrintRelease_DradeVio
                 maxElements = int.Parse(Request.QueryString["MaxElements"].ToString());
                 userID = Request.QueryString["UserID"].ToString();
                 sessionID = Request.QueryString["DeviceID"].ToString();
-                webService = Request.QueryString["WebService"].ToString();
+                webService = ApplicationSettings.Devices[MacAddress].WebServiceURL;
 
                 provider = Application["WebService"].ToString();
                 if (!IsPostBack)
@@ -128,6 +128,7 @@ namespace PrintRelease_DradeVio
 
                 String xml = XMLCreator.Logout(deviceInfo.DeviceID, deviceInfo.LogonDetails.UserID);
                 WebRequestHandler.SendResponse(xml, deviceInfo.WebServiceURL);
+                deviceInfo.LogonDetails = new LogonDetails();
 
                 SessionsToDefault();
 

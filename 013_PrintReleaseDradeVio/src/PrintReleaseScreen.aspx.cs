@@ -135,6 +135,7 @@ namespace PrintRelease_DradeVio
                     {
 
                     }
+                    inputxml = XMLCreator.Logout(di.DeviceID, di.LogonDetails.UserID);
                 }
                 else
                 {

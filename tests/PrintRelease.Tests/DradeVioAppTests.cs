@@ -398,6 +398,9 @@ namespace PrintReleaseTests
             panel.Click("btn_confirm", new Dictionary<string, string> { { "action", "Delete" }, { "selectedjobs", "*" + job + "*" } });
 
             Assert.DoesNotContain("id=\"" + job + "\"", Until(() => JobList(panel, user), r => !r.Contains("id=\"" + job + "\"")));
+            Form(panel, "PrintReleaseScreen.aspx", "action=Delete&selectedJobs=*" + job + "*&totalElements=" + total);
+            panel.Click("btn_confirm", new Dictionary<string, string> { { "action", "Logout" } });
+            Assert.Equal("", panel.Get(App + "listener.aspx?Source=Login"));
         }
 
         [Fact]
@@ -413,6 +416,16 @@ namespace PrintReleaseTests
 
             Assert.Equal("", panel.Get(App + "listener.aspx?Source=Login"));
             Assert.Equal("ForceLogout", panel.Get(App + "listener.aspx?Source=PrintList"));
+
+            // with copy accounting on a device that does not relay its authentication, the server ends the card's session
+            Activate(DradeVioFixture.Panel, true);
+            string card = AddUser("dradevio-logoutcard", "", "DVCARD7");
+            panel = Start(DradeVioFixture.Panel);
+            Swipe(DradeVioFixture.Panel, "DVCARD7");
+            Until(() => panel.Get(App + "listener.aspx?Source=Login"), r => r == card);
+            Assert.Equal("PrintList", PageMethod(panel, "Login.aspx", "NetworkCardLogin", "{\"ipAddress\":\"\"}"));
+            Form(panel, "PrintReleaseScreen.aspx", "action=Logout");
+            Assert.Equal("", Convert.ToString(Database.Run("SELECT CurrentCardSerialNumber FROM CardReaders WHERE MACAddress = @p0", "R" + Database.Mac(DradeVioFixture.Panel))));
         }
 
         [Fact]
