@@ -201,6 +201,10 @@ namespace PrintRelease_DradeVio
                                     DeviceInformation di = new DeviceInformation();
                                     string userId = "";
                                     ApplicationSettings.Devices.TryGetValue(macAddress, out di);
+                                    if (di == null)
+                                    {
+                                        di = new DeviceInformation();
+                                    }
                                     while (xmlr.Read())
                                     {
                                         if (xmlr.Name.Equals("USER", StringComparison.InvariantCultureIgnoreCase))

@@ -100,9 +100,12 @@ namespace PrintRelease_DradeVio
                 if (result.Equals("success", StringComparison.InvariantCultureIgnoreCase))
                 {
                     List<String> capabilities = new List<String>();
-                    // If no capabilities are stored for the device, capabilities becomes null,
-                    // Contains throws, and no redirect happens.
-                    ApplicationSettings.Capabilities.TryGetValue(MacAddress, out capabilities);
+                    // If no capabilities are stored for the device, the list stays empty and the
+                    // redirect still happens.
+                    if (!ApplicationSettings.Capabilities.TryGetValue(MacAddress, out capabilities))
+                    {
+                        capabilities = new List<String>();
+                    }
 
                     //Authentication : Device lock
                     if (capabilities.Contains("DeviceLock"))

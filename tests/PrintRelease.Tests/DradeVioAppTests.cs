@@ -248,6 +248,15 @@ namespace PrintReleaseTests
             Assert.Equal(user, Until(() => panel.Get(App + "listener.aspx?Source=Login"), r => r == user));
             Assert.Equal("PrintList", PageMethod(panel, "Login.aspx", "NetworkCardLogin", "{\"ipAddress\":\"\"}"));
             Assert.Contains("DradeVio dradevio-card", panel.Get(App + "PrintReleaseScreen.aspx"));
+
+            // a card read before the app has been told of the device is kept for its panel
+            string early = AddUser("dradevio-early", "", "DVCARD6");
+            AddDevice(DradeVioFixture.Startup, false);
+            Swipe(DradeVioFixture.Startup, "DVCARD6");
+            Activate(DradeVioFixture.Startup, false);
+            Panel startup = new Panel(DradeVioFixture.Startup);
+            startup.Get(App + "StartupScreen.aspx");
+            Assert.Equal(early, Until(() => startup.Get(App + "listener.aspx?Source=Login"), r => r == early));
         }
 
         [Fact]

@@ -161,7 +161,10 @@ namespace PrintRelease_DradeVio.AppCode
                 string MFP_MacAddress = e.MacAddress.Replace(":","");
                 DeviceInformation deviceInfo = ApplicationSettings.Devices[MFP_MacAddress];
                 List<string> capabilities = new List<string>();
-                ApplicationSettings.Capabilities.TryGetValue(MFP_MacAddress, out capabilities);
+                if (!ApplicationSettings.Capabilities.TryGetValue(MFP_MacAddress, out capabilities))
+                {
+                    capabilities = new List<string>();
+                }
                 Counters counters = new Counters();
                 
                 CounterInfo mfpCounters = e.Request.Counter;
