@@ -117,11 +117,10 @@ namespace PrintRelease_DradeVio
                                     foreach (double _ver in FunctionVersion.Scan.List)
                                     {
                                         double v = (double)_ver;
-                                        // Compares the new value with each stored one. Highest is
-                                        // raised only when a new version is larger than some
-                                        // existing entry.
-                                        if (fv > v)
-                                            FunctionVersion.Scan.Highest = fv;
+                                        // Compares each stored value with the highest so far, so
+                                        // Highest ends as the largest entry whatever the order.
+                                        if (v > FunctionVersion.Scan.Highest)
+                                            FunctionVersion.Scan.Highest = v;
                                     }
                                 }
                                 catch
@@ -142,8 +141,8 @@ namespace PrintRelease_DradeVio
                                     foreach (double _ver in FunctionVersion.PullPrint.List)
                                     {
                                         double v = (double)_ver;
-                                        if (fv > v)
-                                            FunctionVersion.PullPrint.Highest = fv;
+                                        if (v > FunctionVersion.PullPrint.Highest)
+                                            FunctionVersion.PullPrint.Highest = v;
                                     }
                                 }
                                 catch
@@ -163,8 +162,8 @@ namespace PrintRelease_DradeVio
                                     foreach (double _ver in FunctionVersion.Authentication.List)
                                     {
                                         double v = (double)_ver;
-                                        if (fv > v)
-                                            FunctionVersion.Authentication.Highest = fv;
+                                        if (v > FunctionVersion.Authentication.Highest)
+                                            FunctionVersion.Authentication.Highest = v;
                                     }
                                 }
                                 catch
@@ -184,8 +183,8 @@ namespace PrintRelease_DradeVio
                                     foreach (double _ver in FunctionVersion.OtherA.List)
                                     {
                                         double v = (double)_ver;
-                                        if (fv > v)
-                                            FunctionVersion.OtherA.Highest = fv;
+                                        if (v > FunctionVersion.OtherA.Highest)
+                                            FunctionVersion.OtherA.Highest = v;
                                     }
                                 }
                                 catch
@@ -205,8 +204,8 @@ namespace PrintRelease_DradeVio
                                     foreach (double _ver in FunctionVersion.Setup.List)
                                     {
                                         double v = (double)_ver;
-                                        if (fv > v)
-                                            FunctionVersion.Setup.Highest = fv;
+                                        if (v > FunctionVersion.Setup.Highest)
+                                            FunctionVersion.Setup.Highest = v;
                                     }
                                 }
                                 catch
@@ -226,8 +225,8 @@ namespace PrintRelease_DradeVio
                                     foreach (double _ver in FunctionVersion.ScanWithBrowser.List)
                                     {
                                         double v = (double)_ver;
-                                        if (fv > v)
-                                            FunctionVersion.ScanWithBrowser.Highest = fv;
+                                        if (v > FunctionVersion.ScanWithBrowser.Highest)
+                                            FunctionVersion.ScanWithBrowser.Highest = v;
                                     }
                                 }
                                 catch
@@ -247,8 +246,8 @@ namespace PrintRelease_DradeVio
                                     foreach (double _ver in FunctionVersion.PullPrintWithBrowser.List)
                                     {
                                         double v = (double)_ver;
-                                        if (fv > v)
-                                            FunctionVersion.PullPrintWithBrowser.Highest = fv;
+                                        if (v > FunctionVersion.PullPrintWithBrowser.Highest)
+                                            FunctionVersion.PullPrintWithBrowser.Highest = v;
                                     }
                                 }
                                 catch
@@ -268,8 +267,8 @@ namespace PrintRelease_DradeVio
                                     foreach (double _ver in FunctionVersion.AuthenticationWithBrowser.List)
                                     {
                                         double v = (double)_ver;
-                                        if (fv > v)
-                                            FunctionVersion.AuthenticationWithBrowser.Highest = fv;
+                                        if (v > FunctionVersion.AuthenticationWithBrowser.Highest)
+                                            FunctionVersion.AuthenticationWithBrowser.Highest = v;
                                     }
                                 }
                                 catch
@@ -289,8 +288,8 @@ namespace PrintRelease_DradeVio
                                     foreach (double _ver in FunctionVersion.BrowserLauncher.List)
                                     {
                                         double v = (double)_ver;
-                                        if (fv > v)
-                                            FunctionVersion.BrowserLauncher.Highest = fv;
+                                        if (v > FunctionVersion.BrowserLauncher.Highest)
+                                            FunctionVersion.BrowserLauncher.Highest = v;
                                     }
                                 }
                                 catch
@@ -310,8 +309,8 @@ namespace PrintRelease_DradeVio
                                     foreach (double _ver in FunctionVersion.ScreenSaver.List)
                                     {
                                         double v = (double)_ver;
-                                        if (fv > v)
-                                            FunctionVersion.ScreenSaver.Highest = fv;
+                                        if (v > FunctionVersion.ScreenSaver.Highest)
+                                            FunctionVersion.ScreenSaver.Highest = v;
                                     }
                                 }
                                 catch
@@ -331,8 +330,8 @@ namespace PrintRelease_DradeVio
                                     foreach (double _ver in FunctionVersion.JobManagement.List)
                                     {
                                         double v = (double)_ver;
-                                        if (fv > v)
-                                            FunctionVersion.JobManagement.Highest = fv;
+                                        if (v > FunctionVersion.JobManagement.Highest)
+                                            FunctionVersion.JobManagement.Highest = v;
                                     }
                                 }
                                 catch

@@ -34,6 +34,8 @@ namespace SNMPUsageTracker
         public static int colorduplexcopycount = 0;
         public static int bwsinglecopycount = 0;
         public static int bwduplexcopycount = 0;
+        public static int colorlargecopycount = 0;
+        public static int bwlargecopycount = 0;
         public static int colorsingleprintcount = 0;
         public static int colorduplexprintcount = 0;
         public static int colorlargeprintcount = 0;
@@ -505,9 +507,7 @@ namespace SNMPUsageTracker
 
                 snmp = new SimpleSnmp(ipaddress, community);
 
-                // Unlike the other getters, this one reads from the OID family listed in the
-                // comment as Obrefen, not from the 18334 family.
-                Dictionary<Oid, AsnType> result = snmp.Get(SnmpVersion.Ver1, new string[] { ".1.3.6.1.4.1.253.8.53.13.2.1.6.1.20.31" });
+                Dictionary<Oid, AsnType> result = snmp.Get(SnmpVersion.Ver1, new string[] { ".1.3.6.1.4.1.18334.1.1.1.5.7.2.2.1.6.2.2" });
                 if (result == null)
                 {
                     return 0;
@@ -850,6 +850,8 @@ namespace SNMPUsageTracker
                     colorduplexcopycount = getColorDuplexCopyCount();
                     bwsinglecopycount = getBWSingleCopyCount();
                     bwduplexcopycount = getBWDuplexCopyCount();
+                    colorlargecopycount = getColorLargeCopyCount();
+                    bwlargecopycount = getBWLargeCopyCount();
                     colorsingleprintcount = getColorSinglePrintCount();
                     colorduplexprintcount = getColorDuplexPrintCount();
                     colorlargeprintcount = getColorLargePrintCount();
@@ -881,7 +883,7 @@ namespace SNMPUsageTracker
         /// </summary>
         public Dictionary <string, Int32> userLogout()
         {
-            // The dictionary is filled only after all twelve deltas are computed, so an exception
+            // The dictionary is filled only after all fourteen deltas are computed, so an exception
             // during any read returns it empty, never partly filled.
             Dictionary<string,Int32> usageResults = new Dictionary<string,Int32>();
             try
@@ -895,6 +897,8 @@ namespace SNMPUsageTracker
                 Int32 newcolorduplexcopycount = getColorDuplexCopyCount() - colorduplexcopycount;
                 Int32 newbwsinglecopycount = getBWSingleCopyCount() - bwsinglecopycount;
                 Int32 newbwduplexcopycount = getBWDuplexCopyCount() - bwduplexcopycount;
+                Int32 newcolorlargecopycount = getColorLargeCopyCount() - colorlargecopycount;
+                Int32 newbwlargecopycount = getBWLargeCopyCount() - bwlargecopycount;
                 Int32 newcolorsingleprintcount = getColorSinglePrintCount() - colorsingleprintcount;
                 Int32 newcolorduplexprintcount = getColorDuplexPrintCount() - colorduplexprintcount;
                 Int32 newcolorlargeprintcount = getColorLargePrintCount() - colorlargeprintcount;
@@ -911,6 +915,8 @@ namespace SNMPUsageTracker
                 usageResults.Add("ColorDuplexCopyCount", newcolorduplexcopycount);
                 usageResults.Add("B&WSingleCopyCount", newbwsinglecopycount);
                 usageResults.Add("B&WDuplexCopyCount", newbwduplexcopycount);
+                usageResults.Add("ColorLargeCopyCount", newcolorlargecopycount);
+                usageResults.Add("B&WLargeCopyCount", newbwlargecopycount);
                 usageResults.Add("ColorSinglePrintCount", newcolorsingleprintcount);
                 usageResults.Add("ColorDuplexPrintCount", newcolorduplexprintcount);
                 usageResults.Add("ColorLargePrintCount", newcolorlargeprintcount);
