@@ -631,7 +631,7 @@ namespace DRADEVIO.OpenAPISDK.SequenceSetupLibrary.Facade
                 foreach (CommonLibrary.Facade.DeviceInfos.LprQueueInfo lprQueue in source.Print.Function.Protocol.Lpr.Queues)
                 {
                     SequenceSetupLibrary.IF.Common.PrintFunctionInformationNS.Queue queue = new SequenceSetupLibrary.IF.Common.PrintFunctionInformationNS.Queue();
-                    queue.Enable = OAPConvert.OFFON(lprQueue.Enabled);
+                    queue.Enable = OAPConvert.ONOFF(lprQueue.Enabled);
                     queue.Index = lprQueue.Index.ToString();
                     queue.Name = lprQueue.Name;
                     dst.PrintFunctionInformation.PrintProtocol.LprInfo.QueueList.Add(queue);
@@ -649,7 +649,7 @@ namespace DRADEVIO.OpenAPISDK.SequenceSetupLibrary.Facade
                 dst.PrintFunctionInformation.PrintProtocol.IppInfo.Info = source.Print.Function.Protocol.Ipp.PrinterInfomation;
                 dst.PrintFunctionInformation.PrintProtocol.IppInfo.AcceptingJob = OAPConvert.ONOFF(source.Print.Function.Protocol.Ipp.AcceptingJob);
                 dst.PrintFunctionInformation.PrintProtocol.IppInfo.IppAuthentication = new SequenceSetupLibrary.IF.Common.PrintFunctionInformationNS.IppAuthentication();
-                dst.PrintFunctionInformation.PrintProtocol.IppInfo.IppAuthentication.Enable = OAPConvert.ONOFF(source.Print.Function.Protocol.Ipp.IppAuthentication.Enabled);
+                dst.PrintFunctionInformation.PrintProtocol.IppInfo.IppAuthentication.Enable = OAPConvert.OFFON(source.Print.Function.Protocol.Ipp.IppAuthentication.Enabled);
                 // Credentials are written only when IPP authentication is enabled. Otherwise only
                 // its Enable flag is sent.
                 if (source.Print.Function.Protocol.Ipp.IppAuthentication.Enabled)
