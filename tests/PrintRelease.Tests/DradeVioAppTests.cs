@@ -370,7 +370,7 @@ namespace PrintReleaseTests
             Form(panel, "PrintReleaseScreen.aspx", "action=PrintAndKeep&selectedJobs=*" + job + "*&totalElements=1");
 
             Assert.NotNull(Printed(text));
-            Assert.Contains("id=\"" + job + "\"", JobList(panel, user));
+            Assert.Contains("PRINTJOB id=\"" + job + "\"", JobList(panel, user));
         }
 
         [Fact]
@@ -386,7 +386,7 @@ namespace PrintReleaseTests
             Form(panel, "PrintReleaseScreen.aspx", "action=PrintAndDelete&selectedJobs=*" + job + "*&totalElements=1");
 
             Assert.NotNull(Printed(text));
-            Assert.DoesNotContain("id=\"" + job + "\"", Until(() => JobList(panel, user), r => !r.Contains("id=\"" + job + "\"")));
+            Assert.DoesNotContain("PRINTJOB id=\"" + job + "\"", Until(() => JobList(panel, user), r => !r.Contains("PRINTJOB id=\"" + job + "\"")));
         }
 
         [Fact]
@@ -406,7 +406,7 @@ namespace PrintReleaseTests
             Assert.Contains(user + ".txt", confirm);
             panel.Click("btn_confirm", new Dictionary<string, string> { { "action", "Delete" }, { "selectedjobs", "*" + job + "*" } });
 
-            Assert.DoesNotContain("id=\"" + job + "\"", Until(() => JobList(panel, user), r => !r.Contains("id=\"" + job + "\"")));
+            Assert.DoesNotContain("PRINTJOB id=\"" + job + "\"", Until(() => JobList(panel, user), r => !r.Contains("PRINTJOB id=\"" + job + "\"")));
             Form(panel, "PrintReleaseScreen.aspx", "action=Delete&selectedJobs=*" + job + "*&totalElements=" + total);
             panel.Click("btn_confirm", new Dictionary<string, string> { { "action", "Logout" } });
             Assert.Equal("", panel.Get(App + "listener.aspx?Source=Login"));
