@@ -248,6 +248,15 @@ namespace PrintReleaseTests
             Assert.Equal(user, Until(() => panel.Get(App + "listener.aspx?Source=Login"), r => r == user));
             Assert.Equal("PrintList", PageMethod(panel, "Login.aspx", "NetworkCardLogin", "{\"ipAddress\":\"\"}"));
             Assert.Contains("DradeVio dradevio-card", panel.Get(App + "PrintReleaseScreen.aspx"));
+
+            // a card read before the app has been told of the device is kept for its panel
+            string early = AddUser("dradevio-early", "", "DVCARD6");
+            AddDevice(DradeVioFixture.Startup, false);
+            Swipe(DradeVioFixture.Startup, "DVCARD6");
+            Activate(DradeVioFixture.Startup, false);
+            Panel startup = new Panel(DradeVioFixture.Startup);
+            startup.Get(App + "StartupScreen.aspx");
+            Assert.Equal(early, Until(() => startup.Get(App + "listener.aspx?Source=Login"), r => r == early));
         }
 
         [Fact]
@@ -276,6 +285,7 @@ namespace PrintReleaseTests
             Assert.Contains("var ip = \"" + DradeVioFixture.Panel + "\"", panel.Get(App + "StartupScreen.aspx?License=Ok"));
             Assert.Equal("PrintList", PinLogin(panel, DradeVioFixture.Panel, "6160"));
             Assert.Equal(user, panel.Get(App + "listener.aspx?Source=Login"));
+            Assert.Equal("PrintList", PinLogin(panel, "", "6160"));
         }
 
         [Fact]
@@ -313,7 +323,7 @@ namespace PrintReleaseTests
             Swipe(DradeVioFixture.Panel, "DVNEWCARD");
             Assert.Equal("Card Unknown", Until(() => panel.Get(App + "listener.aspx?Source=Login"), r => r == "Card Unknown"));
             Assert.Equal("PrintList", PageMethod(panel, "AutoLearnCard.aspx", "Authenticate",
-                "{\"userName\":\"carol\",\"password\":\"Carol#2026\",\"ipAddress\":\"" + DradeVioFixture.Panel + "\",\"type\":\"UserNamePassword\"}"));
+                "{\"userName\":\"carol\",\"password\":\"Carol#2026\",\"ipAddress\":\"\",\"type\":\"UserNamePassword\"}"));
 
             Assert.Equal("DVNEWCARD", Database.Run("SELECT CardSerialNumber FROM Users WHERE UserName = 'carol'"));
         }
@@ -360,7 +370,7 @@ namespace PrintReleaseTests
             Form(panel, "PrintReleaseScreen.aspx", "action=PrintAndKeep&selectedJobs=*" + job + "*&totalElements=1");
 
             Assert.NotNull(Printed(text));
-            Assert.Contains("id=\"" + job + "\"", JobList(panel, user));
+            Assert.Contains("PRINTJOB id=\"" + job + "\"", JobList(panel, user));
         }
 
         [Fact]
@@ -376,7 +386,7 @@ namespace PrintReleaseTests
             Form(panel, "PrintReleaseScreen.aspx", "action=PrintAndDelete&selectedJobs=*" + job + "*&totalElements=1");
 
             Assert.NotNull(Printed(text));
-            Assert.DoesNotContain("id=\"" + job + "\"", Until(() => JobList(panel, user), r => !r.Contains("id=\"" + job + "\"")));
+            Assert.DoesNotContain("PRINTJOB id=\"" + job + "\"", Until(() => JobList(panel, user), r => !r.Contains("PRINTJOB id=\"" + job + "\"")));
         }
 
         [Fact]
@@ -396,7 +406,10 @@ namespace PrintReleaseTests
             Assert.Contains(user + ".txt", confirm);
             panel.Click("btn_confirm", new Dictionary<string, string> { { "action", "Delete" }, { "selectedjobs", "*" + job + "*" } });
 
-            Assert.DoesNotContain("id=\"" + job + "\"", Until(() => JobList(panel, user), r => !r.Contains("id=\"" + job + "\"")));
+            Assert.DoesNotContain("PRINTJOB id=\"" + job + "\"", Until(() => JobList(panel, user), r => !r.Contains("PRINTJOB id=\"" + job + "\"")));
+            Form(panel, "PrintReleaseScreen.aspx", "action=Delete&selectedJobs=*" + job + "*&totalElements=" + total);
+            panel.Click("btn_confirm", new Dictionary<string, string> { { "action", "Logout" } });
+            Assert.Equal("", panel.Get(App + "listener.aspx?Source=Login"));
         }
 
         [Fact]
@@ -412,6 +425,16 @@ namespace PrintReleaseTests
 
             Assert.Equal("", panel.Get(App + "listener.aspx?Source=Login"));
             Assert.Equal("ForceLogout", panel.Get(App + "listener.aspx?Source=PrintList"));
+
+            // with copy accounting on a device that does not relay its authentication, the server ends the card's session
+            Activate(DradeVioFixture.Panel, true);
+            string card = AddUser("dradevio-logoutcard", "", "DVCARD7");
+            panel = Start(DradeVioFixture.Panel);
+            Swipe(DradeVioFixture.Panel, "DVCARD7");
+            Until(() => panel.Get(App + "listener.aspx?Source=Login"), r => r == card);
+            Assert.Equal("PrintList", PageMethod(panel, "Login.aspx", "NetworkCardLogin", "{\"ipAddress\":\"\"}"));
+            Form(panel, "PrintReleaseScreen.aspx", "action=Logout");
+            Assert.Equal("", Convert.ToString(Database.Run("SELECT CurrentCardSerialNumber FROM CardReaders WHERE MACAddress = @p0", "R" + Database.Mac(DradeVioFixture.Panel))));
         }
 
         [Fact]
@@ -510,14 +533,20 @@ namespace PrintReleaseTests
         {
             Clear(DradeVioFixture.Install);
             Register(DradeVioFixture.Install);
+            Panel admin = InstallPage(DradeVioFixture.Install);
 
-            string info = InstallPage(DradeVioFixture.Install).Click("btnSettings", new Dictionary<string, string> { { "appList", "Print Release" } });
+            Assert.Contains("Please select the Print Release application", admin.Click("btnSettings", new Dictionary<string, string> { { "appList", "Print Release - Authentication" } }));
+            string info = admin.Click("btnSettings", new Dictionary<string, string> { { "appList", "Print Release" } });
 
             Assert.Contains("value=\"" + App + "StartupScreen.aspx\"", info);
             Assert.Contains("value=\"Print Release - Authentication\"", info);
             Assert.Contains("value=\"LoginStatic.htm\"", info);
             Assert.Contains("value=\"127.0.0.1\"", info);
             Assert.Contains("value=\"50005\"", info);
+            Assert.DoesNotContain("Pass=", info);
+            string back = admin.Click("btnOk", new Dictionary<string, string>());
+            Assert.Contains(">Print Release - Authentication</option>", back);
+            Assert.DoesNotContain("Pass=", back);
         }
 
         [Fact]
