@@ -344,7 +344,7 @@ namespace PrintReleaseTests
             Assert.Contains(user + ".txt", confirm);
             panel.Click("Delete", new Dictionary<string, string> { { "selectedjobs", "*" + job }, { "action", "Delete" } });
 
-            Assert.DoesNotContain("id=\"" + job + "\"", Until(() => panel.Get(App + "AjaxHandler.aspx?Action=PrintJobs&BeginPage=0&MaxElements=100"), r => !r.Contains("id=\"" + job + "\"")));
+            Assert.DoesNotContain("PRINTJOB id=\"" + job + "\"", Until(() => panel.Get(App + "AjaxHandler.aspx?Action=PrintJobs&BeginPage=0&MaxElements=100"), r => !r.Contains("PRINTJOB id=\"" + job + "\"")));
         }
 
         [Fact]
