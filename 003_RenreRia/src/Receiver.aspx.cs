@@ -7,6 +7,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.IO;
+using System.Net;
 using System.Text;
 using System.Xml;
 using System.Threading;
@@ -76,7 +77,7 @@ namespace RenreRia
                                             string CallbackUrl = "";
                                             while (reader.Read())
                                             {
-                                                if (reader.Name.Equals("SERVER", StringComparison.InvariantCultureIgnoreCase) && reader["url"] != null)
+                                                if (reader.Name.Equals("SERVER", StringComparison.InvariantCultureIgnoreCase) && reader["url"] != null && IsSenderUrl(reader["url"], remoteAdress))
                                                 {
                                                     CallbackUrl = reader["url"];
 
@@ -183,7 +184,7 @@ namespace RenreRia
                                                                     {
                                                                         CapabilitiesDict.Add(reader.ReadString());
                                                                     }
-                                                                    if (reader.Name.Equals("SERVER", StringComparison.InvariantCultureIgnoreCase) && reader["url"] != null)
+                                                                    if (reader.Name.Equals("SERVER", StringComparison.InvariantCultureIgnoreCase) && reader["url"] != null && IsSenderUrl(reader["url"], remoteAdress))
                                                                     {
                                                                         string CallbackUrl = reader["url"];
 
@@ -723,6 +724,29 @@ namespace RenreRia
                 string MessageChunck = exception.Message + Environment.NewLine + exception.Source + Environment.NewLine + exception.StackTrace + Environment.NewLine + exception.TargetSite;
                 return null;
             }
+        }
+
+        /*
+         * A server url is taken only when its host is the address the message came from, so a
+         * message cannot point the app's requests at another host.
+         */
+        protected bool IsSenderUrl(string url, string sender)
+        {
+            try
+            {
+                foreach (IPAddress address in Dns.GetHostAddresses(new Uri(url).Host))
+                {
+                    if (address.Equals(IPAddress.Parse(sender)))
+                    {
+                        return true;
+                    }
+                }
+            }
+            catch (Exception exception)
+            {
+                string MessageChunck = exception.Message + Environment.NewLine + exception.Source + Environment.NewLine + exception.StackTrace + Environment.NewLine + exception.TargetSite;
+            }
+            return false;
         }
 
         protected void AddToServerByIP(string key, string data)

@@ -94,9 +94,9 @@ namespace PrintReleaseTests
             return deviceID;
         }
 
-        private static string Push(string xml)
+        private static string Push(string xml, string from = "127.0.0.1")
         {
-            return Send("127.0.0.1", "http://127.0.0.1:2516/HPService/Receiver.aspx", Encoding.UTF8.GetBytes(xml), "text/xml");
+            return Send(from, "http://127.0.0.1:2516/HPService/Receiver.aspx", Encoding.UTF8.GetBytes(xml), "text/xml");
         }
 
         /// <summary>Posts a panel form from the device's address with DEVICEID and name, value pairs.</summary>
@@ -210,7 +210,7 @@ namespace PrintReleaseTests
                 return body;
             });
 
-            Push(service.BuildDiscover("", RenreRiaFixture.Panel).Replace(ServiceUrl, "http://127.0.0.59:2516/PrintReleaseFunction"));
+            Push(service.BuildDiscover("", RenreRiaFixture.Panel).Replace(ServiceUrl, "http://127.0.0.59:2516/PrintReleaseFunction"), "127.0.0.59");
             Assert.True(posted.Wait(30000));
             server.Stop();
 
