@@ -398,7 +398,8 @@ namespace RenreRia
                         Application.Lock();
                         tmpTable = (DataTable)Application["PrintList"];
                         DataRow[] foundSelectedRows = tmpTable.Select("userid = '" + trimUserID + "' AND jobid = '" + EscapeFilterValue(jobId) + "'");
-                        foundSelectedRows[0]["jobselected"] = true;
+                        if (foundSelectedRows.Length > 0)
+                            foundSelectedRows[0]["jobselected"] = true;
                         Application["PrintList"] = tmpTable;
                         Application.UnLock();
 
@@ -409,7 +410,8 @@ namespace RenreRia
                     Application.Lock();
                     tmpTable = (DataTable)Application["PrintList"];
                     DataRow[] foundSelectedRows1 = tmpTable.Select("userid = '" + trimUserID + "' AND jobid = '" + EscapeFilterValue(jobId) + "'");
-                    foundSelectedRows1[0]["jobselected"] = true;
+                    if (foundSelectedRows1.Length > 0)
+                        foundSelectedRows1[0]["jobselected"] = true;
                     Application["PrintList"] = tmpTable;
                     Application.UnLock();
                 }
@@ -419,7 +421,8 @@ namespace RenreRia
                     Application.Lock();
                     tmpTable = (DataTable)Application["PrintList"];
                     DataRow[] foundSelectedRows2 = tmpTable.Select("userid = '" + trimUserID + "' AND jobid = '" + EscapeFilterValue(jobId) + "'");
-                    foundSelectedRows2[0]["jobselected"] = true;
+                    if (foundSelectedRows2.Length > 0)
+                        foundSelectedRows2[0]["jobselected"] = true;
                     Application["PrintList"] = tmpTable;
                     Application.UnLock();
                 }

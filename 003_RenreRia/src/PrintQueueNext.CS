@@ -382,7 +382,10 @@ namespace RenreRia
                         Application.Lock();
                         dtstmt = (DataTable)Application["PrintList"];
                         DataRow[] dr = dtstmt.Select("userid = '" + trimUserID + "' AND jobid = '" + jobID.Replace("'", "''") + "'");
-                        dr[0]["jobselected"] = true;
+                        if (dr.Length > 0)
+                        {
+                            dr[0]["jobselected"] = true;
+                        }
                         Application["PrintList"] = dtstmt;
                         Application.UnLock();
                         nextpos = pos;
@@ -392,7 +395,10 @@ namespace RenreRia
                     Application.Lock();
                     dtstmt = (DataTable)Application["PrintList"];
                     DataRow[] dr1 = dtstmt.Select("userid = '" + trimUserID + "' AND jobid = '" + jobID.Replace("'", "''") + "'");
-                    dr1[0]["jobselected"] = true;
+                    if (dr1.Length > 0)
+                    {
+                        dr1[0]["jobselected"] = true;
+                    }
                     Application["PrintList"] = dtstmt;
                     Application.UnLock();
                 }
@@ -402,7 +408,10 @@ namespace RenreRia
                     Application.Lock();
                     dtstmt = (DataTable)Application["PrintList"];
                     DataRow[] dr2 = dtstmt.Select("userid = '" + trimUserID + "' AND jobid = '" + jobID.Replace("'", "''") + "'");
-                    dr2[0]["jobselected"] = true;
+                    if (dr2.Length > 0)
+                    {
+                        dr2[0]["jobselected"] = true;
+                    }
                     Application["PrintList"] = dtstmt;
                     Application.UnLock();
                 }

@@ -625,7 +625,8 @@ namespace RenreRia
 
 						DataRow[] row = printlist.Select("userid = '" + trimUserID + "' AND jobid = '" + jobid.Replace("'", "''") + "'");
 
-						row[0]["jobselected"] = true;
+						if (row.Length > 0)
+							row[0]["jobselected"] = true;
 
 						Application["PrintList"] = printlist;
 
@@ -643,7 +644,8 @@ namespace RenreRia
 
 					DataRow[] row2 = printlist.Select("userid = '" + trimUserID + "' AND jobid = '" + jobid.Replace("'", "''") + "'");
 
-					row2[0]["jobselected"] = true;
+					if (row2.Length > 0)
+						row2[0]["jobselected"] = true;
 
 					Application["PrintList"] = printlist;
 
@@ -658,7 +660,8 @@ namespace RenreRia
 
 					DataRow[] row3 = printlist.Select("userid = '" + trimUserID + "' AND jobid = '" + jobid.Replace("'", "''") + "'");
 
-					row3[0]["jobselected"] = true;
+					if (row3.Length > 0)
+						row3[0]["jobselected"] = true;
 
 					Application["PrintList"] = printlist;
 

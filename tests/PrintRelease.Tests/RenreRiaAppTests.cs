@@ -379,6 +379,12 @@ namespace PrintReleaseTests
 
             Assert.True(Printed("printed job " + tag + "\f"));
             Assert.DoesNotContain("rr-print.txt", Until(() => At(RenreRiaFixture.Panel, "PrintQueue.aspx"), r => !r.Contains("rr-print.txt")));
+
+            // A screen from before still lists the printed job beside a new one.
+            string next = Submit("rr-print-" + tag, "rr-print2.txt", "next job " + tag + "\f");
+            At(RenreRiaFixture.Panel, "PrintQueue.aspx");
+            At(RenreRiaFixture.Panel, "Result.aspx", "ACTIONTYPE", "PRINTDELETE", "PRINTJOBS", id + ";" + next, "SELECTALL", "FALSE", "PAGENO", "1");
+            Assert.True(Printed("next job " + tag + "\f"));
         }
 
         [Fact]
@@ -394,6 +400,11 @@ namespace PrintReleaseTests
 
             Assert.DoesNotContain("rr-delete.txt", Until(() => At(RenreRiaFixture.Panel, "PrintQueue.aspx"), r => !r.Contains("rr-delete.txt")));
             Assert.False(Printed("deleted job " + tag + "\f"));
+
+            // A screen from before still lists the deleted job beside a new one.
+            string next = Submit("rr-delete-" + tag, "rr-delete2.txt", "next job");
+            At(RenreRiaFixture.Panel, "PrintQueue.aspx");
+            Assert.Contains("<li>rr-delete2.txt</li>", At(RenreRiaFixture.Panel, "Confirmation.aspx", "ACTIONTYPE", "DELETE", "PRINTJOBS", id + ";" + next, "SELECTALL", "FALSE", "PAGENO", "1"));
         }
 
         [Fact]
