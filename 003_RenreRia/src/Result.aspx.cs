@@ -316,6 +316,11 @@ namespace RenreRia
 				
 				catch(Exception ex) {
 					string error =  ex.Message + Environment.NewLine + ex.Source + Environment.NewLine + ex.StackTrace + Environment.NewLine + ex.TargetSite;
+
+					// Tell the panel, which waits for OK and then quits
+					Dictionary<string,string> pars = new Dictionary<string,string>(0);
+					pars.Add("DEVICEID", Request.Form["DEVICEID"]);
+					Response.Write(ContentBuilder.CreateProgressDialog(Request.ServerVariables["SERVER_NAME"], "Quit.aspx", "Error: " + ex.Message, "03", pars));
 				}
 		}
 		

@@ -418,6 +418,8 @@ namespace PrintReleaseTests
             Assert.Equal("Quit.aspx", Action(logout));
             Assert.Contains("window.close()", At(RenreRiaFixture.Panel, "Quit.aspx"));
             Assert.Equal("Login.aspx", Action(At(RenreRiaFixture.Panel, "Configuration.aspx", "LANG", "en-US")));
+            // Print on a list still shown after the logout is answered, not left blank.
+            Assert.Equal("Quit.aspx", Action(At(RenreRiaFixture.Panel, "Result.aspx", "ACTIONTYPE", "PRINTKEEP", "PRINTJOBS", "1", "SELECTALL", "FALSE", "PAGENO", "1")));
         }
 
         [Fact]
