@@ -265,6 +265,13 @@ namespace RenreRia
                                     string progressScreen = ContentBuilder.CreateProgressDialog(servername, "PrintQueue.aspx", langstrings["45025"], "01", ddic);
                                     Response.Write(progressScreen);
                                 }
+                                else
+                                {
+                                    Dictionary<string, string> ddic = new Dictionary<string, string>(0);
+                                    ddic.Add("DEVICEID", deviceid);
+                                    string progresserror = ContentBuilder.CreateProgressDialog(servername, "Login.aspx", langstrings["45052"], "02", ddic);
+                                    Response.Write(progresserror);
+                                }
                             }
                         }
                         else
@@ -330,6 +337,13 @@ namespace RenreRia
                                     ddic.Add("DEVICEID", deviceid);
                                     string progressScreen = ContentBuilder.CreateProgressDialog(servername, "PrintQueue.aspx", langstrings["45025"], "01", ddic);
                                     Response.Write(progressScreen);
+                                }
+                                else
+                                {
+                                    Dictionary<string, string> ddic = new Dictionary<string, string>(0);
+                                    ddic.Add("DEVICEID", deviceid);
+                                    string progresserror = ContentBuilder.CreateProgressDialog(servername, "Login.aspx", langstrings["45052"], "02", ddic);
+                                    Response.Write(progresserror);
                                 }
                             }
                         }

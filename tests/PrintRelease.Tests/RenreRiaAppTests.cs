@@ -329,6 +329,11 @@ namespace PrintReleaseTests
 
             string learn = At(RenreRiaFixture.Panel, Action(start), "USERUNKNOWN", "TRUE");
             Assert.Equal("USERLEARN", Hidden(learn, "LOGINTYPE"));
+            // bob is in the directory but not a user here, so his login after learning fails.
+            Database.Run("DELETE FROM Users WHERE UserName = @p0", "bob");
+            string refused = At(RenreRiaFixture.Panel, "Login.aspx", "LOGINTYPE", "USERLEARN", "USERNAME", "bob", "PASSWORD", "Bob#2026");
+            Assert.Contains("The login failed", refused);
+            Assert.Equal("Login.aspx", Action(refused));
             string login = At(RenreRiaFixture.Panel, "Login.aspx", "LOGINTYPE", "USERLEARN", "USERNAME", "carol", "PASSWORD", "Carol#2026");
 
             Assert.Equal("PrintQueue.aspx", Action(login));
