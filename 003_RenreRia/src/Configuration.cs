@@ -80,6 +80,7 @@ namespace RenreRia {
                         {
                             string strProgressDialog = RenreRia.ContentBuilder.CreateProgressDialog(host, "Quit.aspx", "Unable to retrieve MAC Address", "02", parameters);
                             this.Response.Write(strProgressDialog);
+                            return;
                         }
                     }
                     
@@ -104,8 +105,8 @@ namespace RenreRia {
                         try
                         {
                             // A status other than "OK" sends the panel back to this page with
-                            // RETRIES=1. If the device is then still not found, the retry branch
-                            // below quits.
+                            // RETRIES=1. If the status is still not "OK" on that retry, the app
+                            // quits, as the retry branch below does for a device not found.
                             if (device[0].ToUpper().Equals("OK"))
                             {
                                 
@@ -224,6 +225,11 @@ namespace RenreRia {
                                         string strProgressDialog = RenreRia.ContentBuilder.CreateProgressDialog(host, "Login.aspx", dicLang["45025"], "01", parameters);
                                         this.Response.Write(strProgressDialog);
                                     }
+                            }
+                            else if (nretries > 0)
+                            {
+                                string download = RenreRia.ContentBuilder.QuitApp();
+                                this.Response.Write(download);
                             }
                             else
                             {

@@ -251,6 +251,14 @@ namespace PrintReleaseTests
             Assert.Equal("Configuration.aspx", Action(start));
             Assert.Equal("1", Hidden(start, "RETRIES"));
             Assert.DoesNotContain("<form", At(RenreRiaFixture.Revoked, "Login.aspx"));
+            // The retry finds it still revoked and quits.
+            Assert.Contains("window.close()", At(RenreRiaFixture.Revoked, "Configuration.aspx", "LANG", "en-US", "RETRIES", "1"));
+
+            // No device answers at .53: one dialog, on to Quit.
+            string unknown = At("127.0.0.53", "Configuration.aspx", "LANG", "en-US");
+            Assert.Contains("Unable to retrieve MAC Address", unknown);
+            Assert.Equal(1, Regex.Matches(unknown, "<form").Count);
+            Assert.Equal("Quit.aspx", Action(unknown));
         }
 
         [Fact]
