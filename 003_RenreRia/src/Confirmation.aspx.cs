@@ -110,7 +110,7 @@ namespace RenreRia
                     {
                         if (!string.IsNullOrEmpty(printjobs))
                         {
-                            if (activeUsers["selectall"].Equals(true))
+                            if (activeUsers["selectall"].Equals("true"))
                             {
                                 if (selectAll.Equals("FALSE"))
                                 {

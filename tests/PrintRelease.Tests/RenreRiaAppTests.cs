@@ -85,11 +85,11 @@ namespace PrintReleaseTests
         }
 
         /// <summary>Discover and activate (PIN allowed) as the server does, and clear the panel.</summary>
-        private string Activate(string address)
+        private string Activate(string address, bool releaseAll = false)
         {
             deviceID = AddDevice(address).ToString();
             Push(service.BuildDiscover("", address));
-            Push(service.BuildActivateConfigAndLicense(Database.Mac(address), deviceID, true, false, false));
+            Push(service.BuildActivateConfigAndLicense(Database.Mac(address), deviceID, true, releaseAll, false));
             At(address, "Confirmation.aspx", "ACTIONTYPE", "LOGOUT");
             return deviceID;
         }
@@ -185,10 +185,10 @@ namespace PrintReleaseTests
         }
 
         /// <summary>Logs in at the panel with the test's PIN and opens the job list.</summary>
-        private string PinLogin(string user)
+        private string PinLogin(string user, bool releaseAll = false)
         {
             AddUser(user, pin, null);
-            Activate(RenreRiaFixture.Panel);
+            Activate(RenreRiaFixture.Panel, releaseAll);
             At(RenreRiaFixture.Panel, "Configuration.aspx", "LANG", "en-US");
             Assert.Equal("PrintQueue.aspx", Action(At(RenreRiaFixture.Panel, "Login.aspx", "LOGINTYPE", "PINONLY", "PIN", pin)));
             return At(RenreRiaFixture.Panel, "PrintQueue.aspx");
@@ -367,6 +367,24 @@ namespace PrintReleaseTests
             Assert.Contains("var others = '" + ids[0] + "'", next);
             Assert.Equal("TRUE", Hidden(all, "SELECTALL"));
             Assert.Equal(ids.Take(5), Ticked(all));
+        }
+
+        [Fact]
+        public void AJobUntickedBeforeADeleteStaysUnticked()
+        {
+            // The device selects every job at login; the sixth is on the second screen.
+            string[] ids = Enumerable.Range(1, 6).Select(i => Submit("rr-untick-" + tag, "rr-untick" + i + ".txt", "untick job " + i)).ToArray();
+            PinLogin("rr-untick-" + tag, true);
+            string kept = string.Join(";", ids.Take(5));
+
+            // Unticked on the second screen, Delete, then Cancel back to the first and Next page.
+            At(RenreRiaFixture.Panel, "Confirmation.aspx", "ACTIONTYPE", "DELETE", "PRINTJOBS", kept, "SELECTALL", "FALSE", "PAGENO", "2");
+            string first = At(RenreRiaFixture.Panel, "PrintQueue.aspx", "POSTRESULT", "TRUE");
+            string second = At(RenreRiaFixture.Panel, "PrintQueueNext.aspx", "ACTIONTYPE", "NEXT", "PRINTJOBS", kept,
+                                "SELECTALL", Hidden(first, "SELECTALL"), "PAGENO", "1", "PAGES", "2");
+
+            Assert.Contains("rr-untick6.txt", second);
+            Assert.Empty(Ticked(second));
         }
 
         [Fact]
