@@ -681,8 +681,8 @@ namespace RenreRia
          
         /// <summary>
         /// Parses a later page and appends its rows to the cache without clearing anything first.
-        /// Unlike the first-page parser, only FORMAT (always empty from the back end) may be an
-        /// empty element, and its exceptions reach the caller's catch.
+        /// ReadElementString takes a child's text whether or not the element is empty. Unlike the
+        /// first-page parser, its exceptions reach the caller's catch.
         /// </summary>
         protected void GetMoreJobListResult(String inputXML, string userID)
         {
@@ -738,14 +738,12 @@ namespace RenreRia
                                     {
                                         if (reader.Name.Equals("USER", StringComparison.InvariantCultureIgnoreCase))
                                         {
-                                            strUser = reader.ReadString();
-                                            reader.ReadEndElement();
+                                            strUser = reader.ReadElementString();
 
                                         }
                                         if (reader.Name.Equals("NAME", StringComparison.InvariantCultureIgnoreCase))
                                         {
-                                            strName = reader.ReadString();
-                                            reader.ReadEndElement();
+                                            strName = reader.ReadElementString();
                                         }
                                         if (reader.Name.Equals("FORMAT", StringComparison.InvariantCultureIgnoreCase))
                                         {
@@ -755,21 +753,18 @@ namespace RenreRia
 
                                         if (reader.Name.Equals("PAGES", StringComparison.InvariantCultureIgnoreCase))
                                         {
-                                            strPages = reader.ReadString();
-                                            reader.ReadEndElement();
+                                            strPages = reader.ReadElementString();
                                         }
 
 
                                         if (reader.Name.Equals("COLOR", StringComparison.InvariantCultureIgnoreCase))
                                         {
-                                            strColor = reader.ReadString();
-                                            reader.ReadEndElement();
+                                            strColor = reader.ReadElementString();
                                         }
 
                                         if (reader.Name.Equals("PRICE", StringComparison.InvariantCultureIgnoreCase))
                                         {
-                                            strPrice = reader.ReadString();
-                                            reader.ReadEndElement();
+                                            strPrice = reader.ReadElementString();
                                         }
 
                                         DataRow productrow = printJobTable.NewRow();

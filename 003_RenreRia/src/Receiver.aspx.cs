@@ -284,16 +284,19 @@ namespace RenreRia
                                                     usergjobs = reader["id"];
                                                     userinfos.Add("userid", usergjobs);
 
-                                                    if (reader.Name.Equals("NAME", StringComparison.InvariantCultureIgnoreCase))
+                                                    while (reader.Read())
                                                     {
-                                                        string displayname = reader.ReadString();
-                                                        userinfos.Add("displayname", displayname);
-                                                    }
+                                                        if (reader.Name.Equals("NAME", StringComparison.InvariantCultureIgnoreCase))
+                                                        {
+                                                            string displayname = reader.ReadString();
+                                                            userinfos.Add("displayname", displayname);
+                                                        }
 
-                                                    if (reader.Name.Equals("EMAIL", StringComparison.InvariantCultureIgnoreCase))
-                                                    {
-                                                        string email = reader.ReadString();
-                                                        userinfos.Add("email", email);
+                                                        if (reader.Name.Equals("EMAIL", StringComparison.InvariantCultureIgnoreCase))
+                                                        {
+                                                            string email = reader.ReadString();
+                                                            userinfos.Add("email", email);
+                                                        }
                                                     }
 
                                                     AddToActiveUsers(macAddress, userinfos);
@@ -331,7 +334,10 @@ namespace RenreRia
 
                                                             while (reader.Read())
                                                             {
-
+                                                                if (reader.NodeType == XmlNodeType.EndElement && reader.Name.Equals("PRINTJOB", StringComparison.InvariantCultureIgnoreCase))
+                                                                {
+                                                                    break;
+                                                                }
 
                                                                 if (reader.Name.Equals("USER", StringComparison.InvariantCultureIgnoreCase))
                                                                 {
@@ -358,10 +364,9 @@ namespace RenreRia
 
 
                                                                 }
-
-                                                                printoutlist.Add(jobid, printDetails);
-                                                                printDetails.Clear();
                                                             }
+
+                                                            printoutlist.Add(jobid, printDetails);
                                                         }
                                                     }
                                                 }
