@@ -516,7 +516,6 @@ namespace RenreRia {
                 
                 this.Application.Lock();
                 Dictionary<string, Dictionary<string, string>> dic = (Dictionary<string, Dictionary<string, string>>)this.Application["ActiveUsers"];
-                this.Application.UnLock();
                 // An empty map and a missing key both give null, so callers cannot tell the two
                 // apart.
                 if (dic.Count > 0)
@@ -539,6 +538,10 @@ namespace RenreRia {
             {
                 string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
                 return null;
+            }
+            finally
+            {
+                this.Application.UnLock();
             }
         }
 

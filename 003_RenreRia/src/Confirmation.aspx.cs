@@ -220,7 +220,6 @@ namespace RenreRia
 
                 Application.Lock();
                 Dictionary<string, Dictionary<string, string>> tmpDict = (Dictionary<string, Dictionary<string, string>>)Application["ActiveUsers"];
-                Application.UnLock();
 
                 if (tmpDict.ContainsKey(key))
                     tmpHash = (Dictionary<string, string>)tmpDict[key];
@@ -230,6 +229,10 @@ namespace RenreRia
             catch (Exception eex)
             {
                 return null;
+            }
+            finally
+            {
+                Application.UnLock();
             }
         }
 

@@ -835,7 +835,6 @@ namespace RenreRia
                 Dictionary<string, string> userids = new Dictionary<string, string>();
                 Application.Lock();
                 Dictionary<string, Dictionary<string, string>> activeusers = (Dictionary<string, Dictionary<string, string>>)Application["ActiveUsers"];
-                Application.UnLock();
                 if (activeusers.ContainsKey(key))
                 {
                     userids = activeusers[key];
@@ -845,6 +844,10 @@ namespace RenreRia
             catch (Exception)
             {
                 return null;
+            }
+            finally
+            {
+                Application.UnLock();
             }
         }
 

@@ -62,8 +62,10 @@ namespace RenreRia
                             // every lookup against PrintList must trim the same way.
                             char[] charsToTrim = { '{', '}' };
                             string trimUserID = strXmlUserId.Trim(charsToTrim);
+                            // The rows are copied under the lock, so the filtering below does not
+                            // race another request's parser adding or deleting rows.
                             Application.Lock();
-                            printDataTable = (DataTable)Application["PrintList"];
+                            printDataTable = ((DataTable)Application["PrintList"]).Copy();
                             Application.UnLock();
                             // Single quotes are doubled so that the id stays one string literal
                             // inside the DataTable filter expression. For example, O'Neil becomes
@@ -149,7 +151,7 @@ namespace RenreRia
                             // The table is read again after the loop because the page parsers add
                             // rows to it under the application lock.
                             Application.Lock();
-                            printDataTable = (DataTable)Application["PrintList"];
+                            printDataTable = ((DataTable)Application["PrintList"]).Copy();
                             Application.UnLock();
                             strContentString = ContentBuilder.CreatePrintJobListRefer(deviceID, trimUserID, activeUserDetails["displayname"].ToString(), bAutoSelect, langDict, printDataTable);
                             Response.Write(strContentString);
@@ -157,7 +159,7 @@ namespace RenreRia
                         else if (totalElements == numberOfelements && totalElements != 0)
                         {
                             Application.Lock();
-                            printDataTable = (DataTable)Application["PrintList"];
+                            printDataTable = ((DataTable)Application["PrintList"]).Copy();
                             Application.UnLock();
                             strContentString = ContentBuilder.CreatePrintJobListRefer(deviceID, trimUserID, activeUserDetails["displayname"].ToString(), bAutoSelect, langDict, printDataTable);
 
@@ -267,7 +269,6 @@ namespace RenreRia
                 Dictionary<string, string> userDetails = new Dictionary<string, string>();
                 Application.Lock();
                 Dictionary<string, Dictionary<string, string>> xmlDetails = (Dictionary<string, Dictionary<string, string>>)Application["ActiveUsers"];
-                Application.UnLock();
                 if (xmlDetails.ContainsKey(key))
                 {
                     userDetails = xmlDetails[key];
@@ -281,6 +282,10 @@ namespace RenreRia
                             Environment.NewLine + exception.StackTrace +
                             Environment.NewLine + exception.TargetSite;
                 return null;
+            }
+            finally
+            {
+                Application.UnLock();
             }
         }
 

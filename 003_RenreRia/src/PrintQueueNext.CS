@@ -192,7 +192,6 @@ namespace RenreRia
                 Dictionary<string, string> value = new Dictionary<string, string>();
                 Application.Lock();
                 Dictionary<string, Dictionary<string, string>> activeUsers = (Dictionary<string, Dictionary<string, string>>)Application["ActiveUsers"];
-                Application.UnLock();
                 if (activeUsers.ContainsKey(key))
                 {
                     value = activeUsers[key];
@@ -202,6 +201,10 @@ namespace RenreRia
             catch (Exception Exp)
             {
                 return null;
+            }
+            finally
+            {
+                Application.UnLock();
             }
         }
 

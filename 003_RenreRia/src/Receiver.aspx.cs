@@ -1062,8 +1062,6 @@ namespace RenreRia
                 Application.Lock();
                 Dictionary<string, Dictionary<string, string>> ActiveUsers = (Dictionary<string, Dictionary<string, string>>)Application["ActiveUsers"];
 
-                Application.UnLock();
-
                 if (ActiveUsers.ContainsKey(key))
                 {
                     data = ActiveUsers[key];
@@ -1076,6 +1074,10 @@ namespace RenreRia
             {
                 string MessageChunck = exception.Message + Environment.NewLine + exception.Source + Environment.NewLine + exception.StackTrace + Environment.NewLine + exception.TargetSite;
                 return null;
+            }
+            finally
+            {
+                Application.UnLock();
             }
         }
 

@@ -390,8 +390,6 @@ namespace RenreRia
 
 				Dictionary<string,Dictionary<string,string>> dict = (Dictionary<string,Dictionary<string,string>>)Application["ActiveUsers"];
 
-				Application.UnLock();
-
 				if (dict.Count > 0) {
 
 					if (dict.ContainsKey(key))
@@ -406,6 +404,9 @@ namespace RenreRia
 
 				string error =  ex.Message + Environment.NewLine + ex.Source + Environment.NewLine + ex.StackTrace + Environment.NewLine + ex.TargetSite;
 
+			} finally {
+
+				Application.UnLock();
 			}
 
 			return null;
