@@ -110,7 +110,7 @@ namespace RenreRia
                     {
                         if (!string.IsNullOrEmpty(printjobs))
                         {
-                            if (activeUsers["selectall"].Equals(true))
+                            if (activeUsers["selectall"].Equals("true"))
                             {
                                 if (selectAll.Equals("FALSE"))
                                 {
@@ -220,7 +220,6 @@ namespace RenreRia
 
                 Application.Lock();
                 Dictionary<string, Dictionary<string, string>> tmpDict = (Dictionary<string, Dictionary<string, string>>)Application["ActiveUsers"];
-                Application.UnLock();
 
                 if (tmpDict.ContainsKey(key))
                     tmpHash = (Dictionary<string, string>)tmpDict[key];
@@ -230,6 +229,10 @@ namespace RenreRia
             catch (Exception eex)
             {
                 return null;
+            }
+            finally
+            {
+                Application.UnLock();
             }
         }
 
@@ -398,7 +401,8 @@ namespace RenreRia
                         Application.Lock();
                         tmpTable = (DataTable)Application["PrintList"];
                         DataRow[] foundSelectedRows = tmpTable.Select("userid = '" + trimUserID + "' AND jobid = '" + EscapeFilterValue(jobId) + "'");
-                        foundSelectedRows[0]["jobselected"] = true;
+                        if (foundSelectedRows.Length > 0)
+                            foundSelectedRows[0]["jobselected"] = true;
                         Application["PrintList"] = tmpTable;
                         Application.UnLock();
 
@@ -409,7 +413,8 @@ namespace RenreRia
                     Application.Lock();
                     tmpTable = (DataTable)Application["PrintList"];
                     DataRow[] foundSelectedRows1 = tmpTable.Select("userid = '" + trimUserID + "' AND jobid = '" + EscapeFilterValue(jobId) + "'");
-                    foundSelectedRows1[0]["jobselected"] = true;
+                    if (foundSelectedRows1.Length > 0)
+                        foundSelectedRows1[0]["jobselected"] = true;
                     Application["PrintList"] = tmpTable;
                     Application.UnLock();
                 }
@@ -419,7 +424,8 @@ namespace RenreRia
                     Application.Lock();
                     tmpTable = (DataTable)Application["PrintList"];
                     DataRow[] foundSelectedRows2 = tmpTable.Select("userid = '" + trimUserID + "' AND jobid = '" + EscapeFilterValue(jobId) + "'");
-                    foundSelectedRows2[0]["jobselected"] = true;
+                    if (foundSelectedRows2.Length > 0)
+                        foundSelectedRows2[0]["jobselected"] = true;
                     Application["PrintList"] = tmpTable;
                     Application.UnLock();
                 }

@@ -192,7 +192,6 @@ namespace RenreRia
                 Dictionary<string, string> value = new Dictionary<string, string>();
                 Application.Lock();
                 Dictionary<string, Dictionary<string, string>> activeUsers = (Dictionary<string, Dictionary<string, string>>)Application["ActiveUsers"];
-                Application.UnLock();
                 if (activeUsers.ContainsKey(key))
                 {
                     value = activeUsers[key];
@@ -202,6 +201,10 @@ namespace RenreRia
             catch (Exception Exp)
             {
                 return null;
+            }
+            finally
+            {
+                Application.UnLock();
             }
         }
 
@@ -382,7 +385,10 @@ namespace RenreRia
                         Application.Lock();
                         dtstmt = (DataTable)Application["PrintList"];
                         DataRow[] dr = dtstmt.Select("userid = '" + trimUserID + "' AND jobid = '" + jobID.Replace("'", "''") + "'");
-                        dr[0]["jobselected"] = true;
+                        if (dr.Length > 0)
+                        {
+                            dr[0]["jobselected"] = true;
+                        }
                         Application["PrintList"] = dtstmt;
                         Application.UnLock();
                         nextpos = pos;
@@ -392,7 +398,10 @@ namespace RenreRia
                     Application.Lock();
                     dtstmt = (DataTable)Application["PrintList"];
                     DataRow[] dr1 = dtstmt.Select("userid = '" + trimUserID + "' AND jobid = '" + jobID.Replace("'", "''") + "'");
-                    dr1[0]["jobselected"] = true;
+                    if (dr1.Length > 0)
+                    {
+                        dr1[0]["jobselected"] = true;
+                    }
                     Application["PrintList"] = dtstmt;
                     Application.UnLock();
                 }
@@ -402,7 +411,10 @@ namespace RenreRia
                     Application.Lock();
                     dtstmt = (DataTable)Application["PrintList"];
                     DataRow[] dr2 = dtstmt.Select("userid = '" + trimUserID + "' AND jobid = '" + jobID.Replace("'", "''") + "'");
-                    dr2[0]["jobselected"] = true;
+                    if (dr2.Length > 0)
+                    {
+                        dr2[0]["jobselected"] = true;
+                    }
                     Application["PrintList"] = dtstmt;
                     Application.UnLock();
                 }

@@ -7,6 +7,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.IO;
+using System.Net;
 using System.Text;
 using System.Xml;
 using System.Threading;
@@ -76,7 +77,7 @@ namespace RenreRia
                                             string CallbackUrl = "";
                                             while (reader.Read())
                                             {
-                                                if (reader.Name.Equals("SERVER", StringComparison.InvariantCultureIgnoreCase) && reader["url"] != null)
+                                                if (reader.Name.Equals("SERVER", StringComparison.InvariantCultureIgnoreCase) && reader["url"] != null && IsSenderUrl(reader["url"], remoteAdress))
                                                 {
                                                     CallbackUrl = reader["url"];
 
@@ -183,7 +184,7 @@ namespace RenreRia
                                                                     {
                                                                         CapabilitiesDict.Add(reader.ReadString());
                                                                     }
-                                                                    if (reader.Name.Equals("SERVER", StringComparison.InvariantCultureIgnoreCase) && reader["url"] != null)
+                                                                    if (reader.Name.Equals("SERVER", StringComparison.InvariantCultureIgnoreCase) && reader["url"] != null && IsSenderUrl(reader["url"], remoteAdress))
                                                                     {
                                                                         string CallbackUrl = reader["url"];
 
@@ -283,16 +284,19 @@ namespace RenreRia
                                                     usergjobs = reader["id"];
                                                     userinfos.Add("userid", usergjobs);
 
-                                                    if (reader.Name.Equals("NAME", StringComparison.InvariantCultureIgnoreCase))
+                                                    while (reader.Read())
                                                     {
-                                                        string displayname = reader.ReadString();
-                                                        userinfos.Add("displayname", displayname);
-                                                    }
+                                                        if (reader.Name.Equals("NAME", StringComparison.InvariantCultureIgnoreCase))
+                                                        {
+                                                            string displayname = reader.ReadString();
+                                                            userinfos.Add("displayname", displayname);
+                                                        }
 
-                                                    if (reader.Name.Equals("EMAIL", StringComparison.InvariantCultureIgnoreCase))
-                                                    {
-                                                        string email = reader.ReadString();
-                                                        userinfos.Add("email", email);
+                                                        if (reader.Name.Equals("EMAIL", StringComparison.InvariantCultureIgnoreCase))
+                                                        {
+                                                            string email = reader.ReadString();
+                                                            userinfos.Add("email", email);
+                                                        }
                                                     }
 
                                                     AddToActiveUsers(macAddress, userinfos);
@@ -330,7 +334,10 @@ namespace RenreRia
 
                                                             while (reader.Read())
                                                             {
-
+                                                                if (reader.NodeType == XmlNodeType.EndElement && reader.Name.Equals("PRINTJOB", StringComparison.InvariantCultureIgnoreCase))
+                                                                {
+                                                                    break;
+                                                                }
 
                                                                 if (reader.Name.Equals("USER", StringComparison.InvariantCultureIgnoreCase))
                                                                 {
@@ -357,10 +364,9 @@ namespace RenreRia
 
 
                                                                 }
-
-                                                                printoutlist.Add(jobid, printDetails);
-                                                                printDetails.Clear();
                                                             }
+
+                                                            printoutlist.Add(jobid, printDetails);
                                                         }
                                                     }
                                                 }
@@ -725,6 +731,29 @@ namespace RenreRia
             }
         }
 
+        /*
+         * A server url is taken only when its host is the address the message came from, so a
+         * message cannot point the app's requests at another host.
+         */
+        protected bool IsSenderUrl(string url, string sender)
+        {
+            try
+            {
+                foreach (IPAddress address in Dns.GetHostAddresses(new Uri(url).Host))
+                {
+                    if (address.Equals(IPAddress.Parse(sender)))
+                    {
+                        return true;
+                    }
+                }
+            }
+            catch (Exception exception)
+            {
+                string MessageChunck = exception.Message + Environment.NewLine + exception.Source + Environment.NewLine + exception.StackTrace + Environment.NewLine + exception.TargetSite;
+            }
+            return false;
+        }
+
         protected void AddToServerByIP(string key, string data)
         {
             Application.Lock();
@@ -1033,8 +1062,6 @@ namespace RenreRia
                 Application.Lock();
                 Dictionary<string, Dictionary<string, string>> ActiveUsers = (Dictionary<string, Dictionary<string, string>>)Application["ActiveUsers"];
 
-                Application.UnLock();
-
                 if (ActiveUsers.ContainsKey(key))
                 {
                     data = ActiveUsers[key];
@@ -1047,6 +1074,10 @@ namespace RenreRia
             {
                 string MessageChunck = exception.Message + Environment.NewLine + exception.Source + Environment.NewLine + exception.StackTrace + Environment.NewLine + exception.TargetSite;
                 return null;
+            }
+            finally
+            {
+                Application.UnLock();
             }
         }
 

@@ -316,6 +316,11 @@ namespace RenreRia
 				
 				catch(Exception ex) {
 					string error =  ex.Message + Environment.NewLine + ex.Source + Environment.NewLine + ex.StackTrace + Environment.NewLine + ex.TargetSite;
+
+					// Tell the panel, which waits for OK and then quits
+					Dictionary<string,string> pars = new Dictionary<string,string>(0);
+					pars.Add("DEVICEID", Request.Form["DEVICEID"]);
+					Response.Write(ContentBuilder.CreateProgressDialog(Request.ServerVariables["SERVER_NAME"], "Quit.aspx", "Error: " + ex.Message, "03", pars));
 				}
 		}
 		
@@ -385,8 +390,6 @@ namespace RenreRia
 
 				Dictionary<string,Dictionary<string,string>> dict = (Dictionary<string,Dictionary<string,string>>)Application["ActiveUsers"];
 
-				Application.UnLock();
-
 				if (dict.Count > 0) {
 
 					if (dict.ContainsKey(key))
@@ -401,6 +404,9 @@ namespace RenreRia
 
 				string error =  ex.Message + Environment.NewLine + ex.Source + Environment.NewLine + ex.StackTrace + Environment.NewLine + ex.TargetSite;
 
+			} finally {
+
+				Application.UnLock();
 			}
 
 			return null;
@@ -625,7 +631,8 @@ namespace RenreRia
 
 						DataRow[] row = printlist.Select("userid = '" + trimUserID + "' AND jobid = '" + jobid.Replace("'", "''") + "'");
 
-						row[0]["jobselected"] = true;
+						if (row.Length > 0)
+							row[0]["jobselected"] = true;
 
 						Application["PrintList"] = printlist;
 
@@ -643,7 +650,8 @@ namespace RenreRia
 
 					DataRow[] row2 = printlist.Select("userid = '" + trimUserID + "' AND jobid = '" + jobid.Replace("'", "''") + "'");
 
-					row2[0]["jobselected"] = true;
+					if (row2.Length > 0)
+						row2[0]["jobselected"] = true;
 
 					Application["PrintList"] = printlist;
 
@@ -658,7 +666,8 @@ namespace RenreRia
 
 					DataRow[] row3 = printlist.Select("userid = '" + trimUserID + "' AND jobid = '" + jobid.Replace("'", "''") + "'");
 
-					row3[0]["jobselected"] = true;
+					if (row3.Length > 0)
+						row3[0]["jobselected"] = true;
 
 					Application["PrintList"] = printlist;
 

@@ -85,18 +85,18 @@ namespace PrintReleaseTests
         }
 
         /// <summary>Discover and activate (PIN allowed) as the server does, and clear the panel.</summary>
-        private string Activate(string address)
+        private string Activate(string address, bool releaseAll = false)
         {
             deviceID = AddDevice(address).ToString();
             Push(service.BuildDiscover("", address));
-            Push(service.BuildActivateConfigAndLicense(Database.Mac(address), deviceID, true, false, false));
+            Push(service.BuildActivateConfigAndLicense(Database.Mac(address), deviceID, true, releaseAll, false));
             At(address, "Confirmation.aspx", "ACTIONTYPE", "LOGOUT");
             return deviceID;
         }
 
-        private static string Push(string xml)
+        private static string Push(string xml, string from = "127.0.0.1")
         {
-            return Send("127.0.0.1", "http://127.0.0.1:2516/HPService/Receiver.aspx", Encoding.UTF8.GetBytes(xml), "text/xml");
+            return Send(from, "http://127.0.0.1:2516/HPService/Receiver.aspx", Encoding.UTF8.GetBytes(xml), "text/xml");
         }
 
         /// <summary>Posts a panel form from the device's address with DEVICEID and name, value pairs.</summary>
@@ -185,10 +185,10 @@ namespace PrintReleaseTests
         }
 
         /// <summary>Logs in at the panel with the test's PIN and opens the job list.</summary>
-        private string PinLogin(string user)
+        private string PinLogin(string user, bool releaseAll = false)
         {
             AddUser(user, pin, null);
-            Activate(RenreRiaFixture.Panel);
+            Activate(RenreRiaFixture.Panel, releaseAll);
             At(RenreRiaFixture.Panel, "Configuration.aspx", "LANG", "en-US");
             Assert.Equal("PrintQueue.aspx", Action(At(RenreRiaFixture.Panel, "Login.aspx", "LOGINTYPE", "PINONLY", "PIN", pin)));
             return At(RenreRiaFixture.Panel, "PrintQueue.aspx");
@@ -210,7 +210,7 @@ namespace PrintReleaseTests
                 return body;
             });
 
-            Push(service.BuildDiscover("", RenreRiaFixture.Panel).Replace(ServiceUrl, "http://127.0.0.59:2516/PrintReleaseFunction"));
+            Push(service.BuildDiscover("", RenreRiaFixture.Panel).Replace(ServiceUrl, "http://127.0.0.59:2516/PrintReleaseFunction"), "127.0.0.59");
             Assert.True(posted.Wait(30000));
             server.Stop();
 
@@ -251,6 +251,14 @@ namespace PrintReleaseTests
             Assert.Equal("Configuration.aspx", Action(start));
             Assert.Equal("1", Hidden(start, "RETRIES"));
             Assert.DoesNotContain("<form", At(RenreRiaFixture.Revoked, "Login.aspx"));
+            // The retry finds it still revoked and quits.
+            Assert.Contains("window.close()", At(RenreRiaFixture.Revoked, "Configuration.aspx", "LANG", "en-US", "RETRIES", "1"));
+
+            // No device answers at .53: one dialog, on to Quit.
+            string unknown = At("127.0.0.53", "Configuration.aspx", "LANG", "en-US");
+            Assert.Contains("Unable to retrieve MAC Address", unknown);
+            Assert.Equal(1, Regex.Matches(unknown, "<form").Count);
+            Assert.Equal("Quit.aspx", Action(unknown));
         }
 
         [Fact]
@@ -329,6 +337,11 @@ namespace PrintReleaseTests
 
             string learn = At(RenreRiaFixture.Panel, Action(start), "USERUNKNOWN", "TRUE");
             Assert.Equal("USERLEARN", Hidden(learn, "LOGINTYPE"));
+            // bob is in the directory but not a user here, so his login after learning fails.
+            Database.Run("DELETE FROM Users WHERE UserName = @p0", "bob");
+            string refused = At(RenreRiaFixture.Panel, "Login.aspx", "LOGINTYPE", "USERLEARN", "USERNAME", "bob", "PASSWORD", "Bob#2026");
+            Assert.Contains("The login failed", refused);
+            Assert.Equal("Login.aspx", Action(refused));
             string login = At(RenreRiaFixture.Panel, "Login.aspx", "LOGINTYPE", "USERLEARN", "USERNAME", "carol", "PASSWORD", "Carol#2026");
 
             Assert.Equal("PrintQueue.aspx", Action(login));
@@ -357,6 +370,24 @@ namespace PrintReleaseTests
         }
 
         [Fact]
+        public void AJobUntickedBeforeADeleteStaysUnticked()
+        {
+            // The device selects every job at login; the sixth is on the second screen.
+            string[] ids = Enumerable.Range(1, 6).Select(i => Submit("rr-untick-" + tag, "rr-untick" + i + ".txt", "untick job " + i)).ToArray();
+            PinLogin("rr-untick-" + tag, true);
+            string kept = string.Join(";", ids.Take(5));
+
+            // Unticked on the second screen, Delete, then Cancel back to the first and Next page.
+            At(RenreRiaFixture.Panel, "Confirmation.aspx", "ACTIONTYPE", "DELETE", "PRINTJOBS", kept, "SELECTALL", "FALSE", "PAGENO", "2");
+            string first = At(RenreRiaFixture.Panel, "PrintQueue.aspx", "POSTRESULT", "TRUE");
+            string second = At(RenreRiaFixture.Panel, "PrintQueueNext.aspx", "ACTIONTYPE", "NEXT", "PRINTJOBS", kept,
+                                "SELECTALL", Hidden(first, "SELECTALL"), "PAGENO", "1", "PAGES", "2");
+
+            Assert.Contains("rr-untick6.txt", second);
+            Assert.Empty(Ticked(second));
+        }
+
+        [Fact]
         public void PrintAndKeepSendsTheJobToTheDeviceAndKeepsIt()
         {
             string id = Submit("rr-keep-" + tag, "rr-keep.txt", "kept job " + tag + "\f");
@@ -379,6 +410,12 @@ namespace PrintReleaseTests
 
             Assert.True(Printed("printed job " + tag + "\f"));
             Assert.DoesNotContain("rr-print.txt", Until(() => At(RenreRiaFixture.Panel, "PrintQueue.aspx"), r => !r.Contains("rr-print.txt")));
+
+            // A screen from before still lists the printed job beside a new one.
+            string next = Submit("rr-print-" + tag, "rr-print2.txt", "next job " + tag + "\f");
+            At(RenreRiaFixture.Panel, "PrintQueue.aspx");
+            At(RenreRiaFixture.Panel, "Result.aspx", "ACTIONTYPE", "PRINTDELETE", "PRINTJOBS", id + ";" + next, "SELECTALL", "FALSE", "PAGENO", "1");
+            Assert.True(Printed("next job " + tag + "\f"));
         }
 
         [Fact]
@@ -394,6 +431,11 @@ namespace PrintReleaseTests
 
             Assert.DoesNotContain("rr-delete.txt", Until(() => At(RenreRiaFixture.Panel, "PrintQueue.aspx"), r => !r.Contains("rr-delete.txt")));
             Assert.False(Printed("deleted job " + tag + "\f"));
+
+            // A screen from before still lists the deleted job beside a new one.
+            string next = Submit("rr-delete-" + tag, "rr-delete2.txt", "next job");
+            At(RenreRiaFixture.Panel, "PrintQueue.aspx");
+            Assert.Contains("<li>rr-delete2.txt</li>", At(RenreRiaFixture.Panel, "Confirmation.aspx", "ACTIONTYPE", "DELETE", "PRINTJOBS", id + ";" + next, "SELECTALL", "FALSE", "PAGENO", "1"));
         }
 
         [Fact]
@@ -407,6 +449,8 @@ namespace PrintReleaseTests
             Assert.Equal("Quit.aspx", Action(logout));
             Assert.Contains("window.close()", At(RenreRiaFixture.Panel, "Quit.aspx"));
             Assert.Equal("Login.aspx", Action(At(RenreRiaFixture.Panel, "Configuration.aspx", "LANG", "en-US")));
+            // Print on a list still shown after the logout is answered, not left blank.
+            Assert.Equal("Quit.aspx", Action(At(RenreRiaFixture.Panel, "Result.aspx", "ACTIONTYPE", "PRINTKEEP", "PRINTJOBS", "1", "SELECTALL", "FALSE", "PAGENO", "1")));
         }
 
         [Fact]
