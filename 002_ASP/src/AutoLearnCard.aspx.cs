@@ -64,7 +64,10 @@ public partial class AutoLearnCard : System.Web.UI.Page
 
             String macIP = "";
             PrintRelease.ApplicationSettings.deviceIPs.TryGetValue(Request.UserHostAddress, out macIP);
-            PrintRelease.ApplicationSettings.capabilities.TryGetValue(macIP, out capabilities);
+            if (!PrintRelease.ApplicationSettings.capabilities.TryGetValue(macIP, out capabilities))
+            {
+                capabilities = new List<string>();
+            }
         }
         catch (Exception)
         { 
@@ -98,7 +101,8 @@ public partial class AutoLearnCard : System.Web.UI.Page
 
             String macIP = "";
             PrintRelease.ApplicationSettings.deviceIPs.TryGetValue(Request.UserHostAddress, out macIP);
-            if (username != "fail")
+            // no identification (another login type) or one that gave no user fails as well
+            if (username != "fail" && username != "")
             {
                 DeviceInformation deviceINFO = new DeviceInformation();
                 PrintRelease.ApplicationSettings.devices.TryGetValue(macIP, out deviceINFO);
@@ -109,6 +113,9 @@ public partial class AutoLearnCard : System.Web.UI.Page
                     copyColorLarge = 0, copyBWLarge = 0;
 
                 Counters firstReading = new Counters();
+                // counters the device does not give (-1, or an SNMP failure) are no first reading: none is
+                // stored, and the logout counts no copies rather than all the device has made
+                bool firstReadingTaken = true;
 
                 if (capabilities.Contains("CopyAccounting"))
                 {
@@ -125,8 +132,9 @@ public partial class AutoLearnCard : System.Web.UI.Page
 
                         copyColorLarge = oSNMP.getColorLargeCopyCount();
                         copyBWLarge = oSNMP.getBWLargeCopyCount();
+                        firstReadingTaken = copyColorSingle >= 0 && copyBWSingle >= 0 && copyColorDuplex >= 0 && copyBWDuplex >= 0 && copyColorLarge >= 0 && copyBWLarge >= 0;
                     }
-                    catch (Exception) { }
+                    catch (Exception) { firstReadingTaken = false; }
                 }
 
                 if (capabilities.Contains("CostCenterSelection"))
@@ -160,7 +168,7 @@ public partial class AutoLearnCard : System.Web.UI.Page
                                 firstReading.setCopyBWLarge(copyBWLarge);
                                 try
                                 {
-                                    PrintRelease.ApplicationSettings.devices[macIP].getLogonDetails().setFirstReading(firstReading);
+                                    PrintRelease.ApplicationSettings.devices[macIP].getLogonDetails().setFirstReading(firstReadingTaken ? firstReading : null);
                                 }
                                 catch { } 
 
@@ -197,7 +205,7 @@ public partial class AutoLearnCard : System.Web.UI.Page
 
                             try
                             {
-                                PrintRelease.ApplicationSettings.devices[macIP].getLogonDetails().setFirstReading(firstReading);
+                                PrintRelease.ApplicationSettings.devices[macIP].getLogonDetails().setFirstReading(firstReadingTaken ? firstReading : null);
                             }
                             catch { }
 

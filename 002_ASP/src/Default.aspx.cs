@@ -119,7 +119,10 @@ public class _Default : System.Web.UI.Page
                 if (!string.IsNullOrEmpty(logonDetails.getUserID()))
                 {
                     List<string> capabilities = new List<string>();
-                    ApplicationSettings.capabilities.TryGetValue(deviceIP, out capabilities);
+                    if (!ApplicationSettings.capabilities.TryGetValue(deviceIP, out capabilities))
+                    {
+                        capabilities = new List<string>();
+                    }
 
                     if (capabilities.Contains("CostCenterSelection"))
                     {

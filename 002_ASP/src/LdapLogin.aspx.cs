@@ -64,7 +64,10 @@ public class LdapLogin : System.Web.UI.Page
 
             string deviceIP = "";
             ApplicationSettings.deviceIPs.TryGetValue(Request.UserHostAddress, out deviceIP);
-            ApplicationSettings.capabilities.TryGetValue(deviceIP, out capabilities);
+            if (!ApplicationSettings.capabilities.TryGetValue(deviceIP, out capabilities))
+            {
+                capabilities = new List<string>();
+            }
         }
         catch(Exception)
         {
@@ -94,7 +97,8 @@ public class LdapLogin : System.Web.UI.Page
             string deviceIP = "";
             ApplicationSettings.deviceIPs.TryGetValue(Request.UserHostAddress, out deviceIP);
 
-            if (userId != "fail")
+            // no identification (another login type) or one that gave no user fails as well
+            if (userId != "fail" && userId != "")
             {
                 DeviceInformation information = new DeviceInformation();
                 ApplicationSettings.devices.TryGetValue(deviceIP, out information);
@@ -112,6 +116,9 @@ public class LdapLogin : System.Web.UI.Page
                 int copyBWLarge = 0;
 
                 Counters firstReading = new Counters();
+                // counters the device does not give (-1, or an SNMP failure) are no first reading: none is
+                // stored, and the logout counts no copies rather than all the device has made
+                bool firstReadingTaken = true;
 
                 if (capabilities.Contains("CopyAccounting"))
                 {
@@ -126,9 +133,11 @@ public class LdapLogin : System.Web.UI.Page
                         copyBWDuplex = snmpUtility.getBWDuplexCopyCount();
                         copyColorLarge = snmpUtility.getColorLargeCopyCount();
                         copyBWLarge = snmpUtility.getBWLargeCopyCount();
+                        firstReadingTaken = copyColorSingle >= 0 && copyBWSingle >= 0 && copyColorDuplex >= 0 && copyBWDuplex >= 0 && copyColorLarge >= 0 && copyBWLarge >= 0;
                     }
                     catch(Exception)
                     {
+                        firstReadingTaken = false;
                     }
                 }
 
@@ -163,7 +172,7 @@ public class LdapLogin : System.Web.UI.Page
 
                                 try
                                 {
-                                    ApplicationSettings.devices[deviceIP].getLogonDetails().setFirstReading(firstReading);
+                                    ApplicationSettings.devices[deviceIP].getLogonDetails().setFirstReading(firstReadingTaken ? firstReading : null);
                                 }
                                 catch
                                 { }
@@ -201,7 +210,7 @@ public class LdapLogin : System.Web.UI.Page
 
                             try
                             {
-                                ApplicationSettings.devices[deviceIP].getLogonDetails().setFirstReading(firstReading);
+                                ApplicationSettings.devices[deviceIP].getLogonDetails().setFirstReading(firstReadingTaken ? firstReading : null);
                             }
                             catch
                             { }
@@ -248,6 +257,9 @@ public class LdapLogin : System.Web.UI.Page
             int copyBWLarge = 0;
 
             Counters firstReading = new Counters();
+            // counters the device does not give (-1, or an SNMP failure) are no first reading: none is
+            // stored, and the logout counts no copies rather than all the device has made
+            bool firstReadingTaken = true;
 
             if (capabilities.Contains("CopyAccounting"))
             {
@@ -262,9 +274,11 @@ public class LdapLogin : System.Web.UI.Page
                     copyBWDuplex = snmpUtility.getBWDuplexCopyCount();
                     copyColorLarge = snmpUtility.getColorLargeCopyCount();
                     copyBWLarge = snmpUtility.getBWLargeCopyCount();
+                    firstReadingTaken = copyColorSingle >= 0 && copyBWSingle >= 0 && copyColorDuplex >= 0 && copyBWDuplex >= 0 && copyColorLarge >= 0 && copyBWLarge >= 0;
                 }
                 catch (Exception)
                 {
+                    firstReadingTaken = false;
                 }
             }
 
@@ -301,7 +315,7 @@ public class LdapLogin : System.Web.UI.Page
 
                             try
                             {
-                                ApplicationSettings.devices[deviceIP].getLogonDetails().setFirstReading(firstReading);
+                                ApplicationSettings.devices[deviceIP].getLogonDetails().setFirstReading(firstReadingTaken ? firstReading : null);
                             }
                             catch
                             { }
@@ -339,7 +353,7 @@ public class LdapLogin : System.Web.UI.Page
 
                         try
                         {
-                            ApplicationSettings.devices[deviceIP].getLogonDetails().setFirstReading(firstReading);
+                            ApplicationSettings.devices[deviceIP].getLogonDetails().setFirstReading(firstReadingTaken ? firstReading : null);
                         }
                         catch
                         { }

@@ -391,6 +391,26 @@ namespace PrintReleaseTests
         }
 
         [Fact]
+        public void ALoginWithoutTheDevicesCountersRecordsNoCopies()
+        {
+            const string address = "127.0.0.44";
+            string user = AddUser("obrefen-unread", "6160", "");
+            using (new DeviceProgram(fixture.DevicesFolder, 443, address))
+            {
+                Activate(address, true);
+            }
+            // the device's SNMP agent is away at the login and back for the logout
+            Panel panel = new Panel(address);
+            PinLogin(panel, "6160");
+            using (new DeviceProgram(fixture.DevicesFolder, 443, address))
+            {
+                panel.Click("btnLogout", new Dictionary<string, string>());
+            }
+
+            Assert.Equal(0, Convert.ToInt32(Database.Run("SELECT COUNT(*) FROM Counters WHERE UserID = (SELECT UserID FROM Users WHERE UserName = @p0)", user)));
+        }
+
+        [Fact]
         public void ListenerAnswersThePanelsPolls()
         {
             Activate(ObrefenFixture.Panel, false);

@@ -126,6 +126,9 @@ namespace ASP
                     int colorLargeCopyCount = 0;
                     int bWLargeCopyCount = 0;
                     Counters counters = new Counters();
+                    // counters the device does not give (-1, or an SNMP failure) are no first reading: none is
+                    // stored, and the logout counts no copies rather than all the device has made
+                    bool firstReadingTaken = true;
                     try
                     {
                         SNMPUsageTracker.SNMPUtility utility = new SNMPUsageTracker.SNMPUtility();
@@ -136,9 +139,11 @@ namespace ASP
                         bWDuplexCopyCount = utility.getBWDuplexCopyCount();
                         colorLargeCopyCount = utility.getColorLargeCopyCount();
                         bWLargeCopyCount = utility.getBWLargeCopyCount();
+                        firstReadingTaken = colorSingleCopyCount >= 0 && bWSingleCopyCount >= 0 && colorDuplexCopyCount >= 0 && bWDuplexCopyCount >= 0 && colorLargeCopyCount >= 0 && bWLargeCopyCount >= 0;
                     }
                     catch (Exception)
                     {
+                        firstReadingTaken = false;
                     }
                     counters.setPrintColor(printColor);
                     counters.setPrintBW(printBW);
@@ -150,7 +155,7 @@ namespace ASP
                     counters.setCopyBWLarge(bWLargeCopyCount);
                     try
                     {
-                        ApplicationSettings.devices[key].getLogonDetails().setFirstReading(counters);
+                        ApplicationSettings.devices[key].getLogonDetails().setFirstReading(firstReadingTaken ? counters : null);
                     }
                     catch
                     {
