@@ -168,7 +168,7 @@ public partial class Install_Install : System.Web.UI.Page
                 return TrustExpirBox.Checked;
             }
 
-            return false;
+            return sslPolicyErrors == SslPolicyErrors.None;
         }
         catch (Exception)
         {

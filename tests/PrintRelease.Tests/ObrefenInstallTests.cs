@@ -59,11 +59,16 @@ namespace PrintReleaseTests
         private readonly Panel browser = new Panel("127.0.0.1");
         private readonly string name = "Release" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
-        private string Connect(string device, string password)
+        private string Connect(string device, string password, bool ssl = false)
         {
             browser.Get("Install/Install.aspx");
-            return browser.Click("ConnectButton", new Dictionary<string, string>
-                { { "DevAddrBox", device }, { "UsernameBox", "admin" }, { "PasswordBox", password } });
+            Dictionary<string, string> fields = new Dictionary<string, string>
+                { { "DevAddrBox", device }, { "UsernameBox", "admin" }, { "PasswordBox", password } };
+            if (ssl)
+            {
+                fields.Add("chkSSL", "on");
+            }
+            return browser.Click("ConnectButton", fields);
         }
 
         /// <summary>New, then the form filled in and created; returns the list page it ends on.</summary>
@@ -102,6 +107,11 @@ namespace PrintReleaseTests
 
             string page = Connect(ObrefenInstallFixture.Device, "12345678");
             Assert.Contains("http://127.0.0.81/webservices/office/cuiregistration/1/", page);
+            Assert.Contains("Registration API Version:  1.0.0", page);
+
+            // over SSL to a device whose certificate the app trusts (ObrefenFixture's)
+            page = Connect(ObrefenFixture.Panel, "12345678", true);
+            Assert.Contains("https://127.0.0.41/webservices/office/cuiregistration/1/", page);
             Assert.Contains("Registration API Version:  1.0.0", page);
         }
 

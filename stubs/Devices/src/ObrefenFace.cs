@@ -5,7 +5,9 @@
 //     session: the device asks the external authentication server it was given over SNMP
 //     (Settings: address "<ip>.<port>" or name, and path) ValidateAndContinue, from its own address,
 //     and is unlocked when the answer is AccessAllowed; ForceLogout ends the session, locks the
-//     device and tells the server CloseSession.
+//     device and tells the server CloseSession;
+//   - on the same HTTPS port, the registration service (ObrefenRegistrationFace) under
+//     /webservices/office/cuiregistration/1/.
 // The TLS certificate is made at start with openssl (self-signed, for the device's address) and
 // kept as <folder>/smart_auth.pem and .pfx; a client trusts the device by adding the .pem to its
 // trust store. What the device does is written to <folder>/smart_auth.log, one line a step, and
@@ -85,7 +87,7 @@ namespace Devices
                 {
                     stream.AuthenticateAsServer(certificate, false, SslProtocols.Tls12, false);
                     int length = 0;
-                    string line;
+                    string line, target = ReadLine(stream);
                     while ((line = ReadLine(stream)) != "")
                     {
                         if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
@@ -104,7 +106,8 @@ namespace Devices
                         if (n <= 0) break;
                         read += n;
                     }
-                    string reply = Answer(device, Encoding.UTF8.GetString(body));
+                    string reply = target.Contains(" /webservices/office/cuiregistration/1/") ? ObrefenRegistrationFace.Answer(device, Encoding.UTF8.GetString(body))
+                        : Answer(device, Encoding.UTF8.GetString(body));
                     byte[] bytes = Encoding.UTF8.GetBytes(reply);
                     Write(stream, (reply.Contains(":Fault>") ? "HTTP/1.1 500 Internal Server Error" : "HTTP/1.1 200 OK")
                         + "\r\nContent-Type: text/xml; charset=utf-8\r\nContent-Length: " + bytes.Length + "\r\nConnection: close\r\n\r\n");

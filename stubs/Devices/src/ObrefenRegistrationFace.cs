@@ -5,7 +5,8 @@
 // (OASIS UsernameToken Profile 1.0) for the device's admin account: user "admin", password
 // Settings["AdminPassword"], sent as a digest (Base64(SHA1(nonce + created + password))) or as text.
 // Each registration has a checksum of its content; an update or delete must give the current one.
-// Registrations last as long as the device program runs.
+// Registrations last as long as the device program runs. The service answers over HTTPS as well,
+// on the device's TLS port (ObrefenFace).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,10 +26,15 @@ namespace Devices
         private const string Wsu = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd";
         private const string AdminUser = "admin";
 
+        // the registrations of each device, by its address: the entry element of each, by name
+        private static readonly Dictionary<string, SortedDictionary<string, string>> Kept = new Dictionary<string, SortedDictionary<string, string>>();
+
         public static void Start(Device device)
         {
-            // the entry element of each registration, by name
-            SortedDictionary<string, string> registrations = new SortedDictionary<string, string>(StringComparer.Ordinal);
+            lock (Kept)
+            {
+                Kept[device.Address] = new SortedDictionary<string, string>(StringComparer.Ordinal);
+            }
             HttpListener http = new HttpListener();
             http.Prefixes.Add("http://" + device.Address + ":80/webservices/office/cuiregistration/1/");
             http.Start();
@@ -40,11 +46,7 @@ namespace Devices
                     string reply;
                     using (StreamReader reader = new StreamReader(context.Request.InputStream))
                     {
-                        string request = reader.ReadToEnd();
-                        lock (registrations)
-                        {
-                            reply = Answer(device, registrations, request);
-                        }
+                        reply = Answer(device, reader.ReadToEnd());
                     }
                     byte[] body = Encoding.UTF8.GetBytes(reply);
                     context.Response.StatusCode = reply.Contains(":Fault>") ? 500 : 200;
@@ -54,6 +56,22 @@ namespace Devices
                     context.Response.Close();
                 }
             }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// Answers a request to the device's registration service, over HTTP or HTTPS.
+        /// </summary>
+        public static string Answer(Device device, string request)
+        {
+            SortedDictionary<string, string> registrations;
+            lock (Kept)
+            {
+                registrations = Kept[device.Address];
+            }
+            lock (registrations)
+            {
+                return Answer(device, registrations, request);
+            }
         }
 
         /// <summary>
