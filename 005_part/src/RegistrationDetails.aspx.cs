@@ -52,7 +52,10 @@ public partial class Install_RegistrationDetails : System.Web.UI.Page
                         {
                             ActionButton.Text = "Create";
                             this.btnLoadSave.Visible = false;
-                            ProvidesSvcBox.Checked = true;
+                            if (!IsPostBack)
+                            {
+                                ProvidesSvcBox.Checked = true;
+                            }
                             IsNativeCheckBox.Enabled = false;
                             break;
                         }

@@ -71,15 +71,20 @@ namespace PrintReleaseTests
             return browser.Click("ConnectButton", fields);
         }
 
-        /// <summary>New, then the form filled in and created; returns the list page it ends on.</summary>
-        private string Add(string vendor)
+        /// <summary>New, then the form filled in (the service box left checked or unchecked) and created; returns the list page it ends on.</summary>
+        private string Add(string vendor, bool service = true)
         {
             browser.Click("NewRegButton", new Dictionary<string, string>());
-            return browser.Click("ActionButton", new Dictionary<string, string>
+            Dictionary<string, string> fields = new Dictionary<string, string>
             {
                 { "RegNameBox", name }, { "RegUrlBox", "http://127.0.0.1:2506/Default.aspx" }, { "VendorBox", vendor },
-                { "RegEnabledBox", "on" }, { "ProvidesSvcBox", "on" }, { "ProvidesAuthentBox", "on" }, { "ProvidesAuthentOptionalBox", "on" }
-            });
+                { "RegEnabledBox", "on" }, { "ProvidesAuthentBox", "on" }, { "ProvidesAuthentOptionalBox", "on" }
+            };
+            if (service)
+            {
+                fields.Add("ProvidesSvcBox", "on");
+            }
+            return browser.Click("ActionButton", fields);
         }
 
         private string Select(string button)
@@ -196,12 +201,13 @@ namespace PrintReleaseTests
         public void ARegistrationIsSavedAsXmlAndDownloaded()
         {
             Connect(ObrefenInstallFixture.Device, "12345678");
-            Add("BITS");
+            Add("BITS", false);
             Select("ViewRegButton");
             string file = browser.Click("btnLoadSave", new Dictionary<string, string>());
             try
             {
                 XmlDocumentAssert(file, "BITS");
+                Assert.DoesNotContain("<Type>xeSERVICE</Type>", file);
                 Assert.Equal(file, browser.Get("Install/SaveFile.aspx"));
             }
             finally
