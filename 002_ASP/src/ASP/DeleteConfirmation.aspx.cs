@@ -62,34 +62,45 @@ namespace ASP
         
         protected void btnOk_Click(object sender, EventArgs e)
         {
+            bool sent = false;
             try
             {
-                this.StoreSelectedJobs();
-                string action = "";
-                string selectAll = "";
-                ArrayList list = new ArrayList();
-                list = (ArrayList)this.Session["DeleteSelectedJobs"];
-                action = this.Request.Form["action"].ToString();
-                selectAll = this.Request.Form["selectAll"].ToString();
-                string deviceKey = "";
-                ApplicationSettings.deviceIPs.TryGetValue(this.Request.UserHostAddress, out deviceKey);
-                DeviceInformation information = new DeviceInformation();
-                ApplicationSettings.devices.TryGetValue(deviceKey, out information);
-                string xml = XMLCreator.ReleaseJobList(information.getDeviceID(), action, list, false);
-                WebRequestHandler.SendResponse(xml, information.getWebServiceURL());
-                // only once the jobs are sent are the selections cleared and the job list shown; a
-                // request that fails stays on this page with its selection
-                this.Session["SelectAll"] = selectAll;
-                this.Session["SelectedJobsInfo"] = new List<ApplicationSettings.JOB_INFO>();
-                this.Session["CurrPageDelete"] = 0;
-                this.Session["SelectAll"] = "";
-                this.Session["SelectedJobs"] = new ArrayList();
-                this.Session["DeleteSelectedJobs"] = new ArrayList();
-                this.Session["CurrPage"] = 0;
-                base.Server.Transfer("PrintReleaseScreen.aspx");
+                try
+                {
+                    this.StoreSelectedJobs();
+                    string action = "";
+                    string selectAll = "";
+                    ArrayList list = new ArrayList();
+                    list = (ArrayList)this.Session["DeleteSelectedJobs"];
+                    action = this.Request.Form["action"].ToString();
+                    selectAll = this.Request.Form["selectAll"].ToString();
+                    string deviceKey = "";
+                    ApplicationSettings.deviceIPs.TryGetValue(this.Request.UserHostAddress, out deviceKey);
+                    DeviceInformation information = new DeviceInformation();
+                    ApplicationSettings.devices.TryGetValue(deviceKey, out information);
+                    string xml = XMLCreator.ReleaseJobList(information.getDeviceID(), action, list, false);
+                    WebRequestHandler.SendResponse(xml, information.getWebServiceURL());
+                    // only once the jobs are sent are the selections cleared and the job list shown; a
+                    // request that fails stays on this page with its selection
+                    this.Session["SelectAll"] = selectAll;
+                    this.Session["SelectedJobsInfo"] = new List<ApplicationSettings.JOB_INFO>();
+                    this.Session["CurrPageDelete"] = 0;
+                    this.Session["SelectAll"] = "";
+                    this.Session["SelectedJobs"] = new ArrayList();
+                    this.Session["DeleteSelectedJobs"] = new ArrayList();
+                    this.Session["CurrPage"] = 0;
+                    sent = true;
+                }
+                catch (Exception)
+                {
+                }
             }
-            catch (Exception)
+            finally
             {
+                if (sent)
+                {
+                    base.Server.Transfer("PrintReleaseScreen.aspx");
+                }
             }
         }
         
