@@ -59,22 +59,32 @@ namespace PrintReleaseTests
         private readonly Panel browser = new Panel("127.0.0.1");
         private readonly string name = "Release" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
-        private string Connect(string device, string password)
+        private string Connect(string device, string password, bool ssl = false)
         {
             browser.Get("Install/Install.aspx");
-            return browser.Click("ConnectButton", new Dictionary<string, string>
-                { { "DevAddrBox", device }, { "UsernameBox", "admin" }, { "PasswordBox", password } });
+            Dictionary<string, string> fields = new Dictionary<string, string>
+                { { "DevAddrBox", device }, { "UsernameBox", "admin" }, { "PasswordBox", password } };
+            if (ssl)
+            {
+                fields.Add("chkSSL", "on");
+            }
+            return browser.Click("ConnectButton", fields);
         }
 
-        /// <summary>New, then the form filled in and created; returns the list page it ends on.</summary>
-        private string Add(string vendor)
+        /// <summary>New, then the form filled in (the service box left checked or unchecked) and created; returns the list page it ends on.</summary>
+        private string Add(string vendor, bool service = true)
         {
             browser.Click("NewRegButton", new Dictionary<string, string>());
-            return browser.Click("ActionButton", new Dictionary<string, string>
+            Dictionary<string, string> fields = new Dictionary<string, string>
             {
                 { "RegNameBox", name }, { "RegUrlBox", "http://127.0.0.1:2506/Default.aspx" }, { "VendorBox", vendor },
-                { "RegEnabledBox", "on" }, { "ProvidesSvcBox", "on" }, { "ProvidesAuthentBox", "on" }, { "ProvidesAuthentOptionalBox", "on" }
-            });
+                { "RegEnabledBox", "on" }, { "ProvidesAuthentBox", "on" }, { "ProvidesAuthentOptionalBox", "on" }
+            };
+            if (service)
+            {
+                fields.Add("ProvidesSvcBox", "on");
+            }
+            return browser.Click("ActionButton", fields);
         }
 
         private string Select(string button)
@@ -102,6 +112,11 @@ namespace PrintReleaseTests
 
             string page = Connect(ObrefenInstallFixture.Device, "12345678");
             Assert.Contains("http://127.0.0.81/webservices/office/cuiregistration/1/", page);
+            Assert.Contains("Registration API Version:  1.0.0", page);
+
+            // over SSL to a device whose certificate the app trusts (ObrefenFixture's)
+            page = Connect(ObrefenFixture.Panel, "12345678", true);
+            Assert.Contains("https://127.0.0.41/webservices/office/cuiregistration/1/", page);
             Assert.Contains("Registration API Version:  1.0.0", page);
         }
 
@@ -186,12 +201,13 @@ namespace PrintReleaseTests
         public void ARegistrationIsSavedAsXmlAndDownloaded()
         {
             Connect(ObrefenInstallFixture.Device, "12345678");
-            Add("BITS");
+            Add("BITS", false);
             Select("ViewRegButton");
             string file = browser.Click("btnLoadSave", new Dictionary<string, string>());
             try
             {
                 XmlDocumentAssert(file, "BITS");
+                Assert.DoesNotContain("<Type>xeSERVICE</Type>", file);
                 Assert.Equal(file, browser.Get("Install/SaveFile.aspx"));
             }
             finally

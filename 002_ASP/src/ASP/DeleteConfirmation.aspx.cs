@@ -62,6 +62,7 @@ namespace ASP
         
         protected void btnOk_Click(object sender, EventArgs e)
         {
+            bool sent = false;
             try
             {
                 try
@@ -73,6 +74,14 @@ namespace ASP
                     list = (ArrayList)this.Session["DeleteSelectedJobs"];
                     action = this.Request.Form["action"].ToString();
                     selectAll = this.Request.Form["selectAll"].ToString();
+                    string deviceKey = "";
+                    ApplicationSettings.deviceIPs.TryGetValue(this.Request.UserHostAddress, out deviceKey);
+                    DeviceInformation information = new DeviceInformation();
+                    ApplicationSettings.devices.TryGetValue(deviceKey, out information);
+                    string xml = XMLCreator.ReleaseJobList(information.getDeviceID(), action, list, false);
+                    WebRequestHandler.SendResponse(xml, information.getWebServiceURL());
+                    // only once the jobs are sent are the selections cleared and the job list shown; a
+                    // request that fails stays on this page with its selection
                     this.Session["SelectAll"] = selectAll;
                     this.Session["SelectedJobsInfo"] = new List<ApplicationSettings.JOB_INFO>();
                     this.Session["CurrPageDelete"] = 0;
@@ -80,12 +89,7 @@ namespace ASP
                     this.Session["SelectedJobs"] = new ArrayList();
                     this.Session["DeleteSelectedJobs"] = new ArrayList();
                     this.Session["CurrPage"] = 0;
-                    string deviceKey = "";
-                    ApplicationSettings.deviceIPs.TryGetValue(this.Request.UserHostAddress, out deviceKey);
-                    DeviceInformation information = new DeviceInformation();
-                    ApplicationSettings.devices.TryGetValue(deviceKey, out information);
-                    string xml = XMLCreator.ReleaseJobList(information.getDeviceID(), action, list, false);
-                    WebRequestHandler.SendResponse(xml, information.getWebServiceURL());
+                    sent = true;
                 }
                 catch (Exception)
                 {
@@ -93,7 +97,10 @@ namespace ASP
             }
             finally
             {
-                base.Server.Transfer("PrintReleaseScreen.aspx");
+                if (sent)
+                {
+                    base.Server.Transfer("PrintReleaseScreen.aspx");
+                }
             }
         }
         
