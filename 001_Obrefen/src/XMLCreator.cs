@@ -27,8 +27,8 @@ public class XMLCreator
 	
 	/// <summary>
 	/// Builds the DeviceCapabilities request for one device, looked up by IP. The result is an
-	/// empty string whenever the lookup succeeds but building the XML throws, and also when the
-	/// device information is null, because that branch discards its string.
+	/// empty string whenever the lookup succeeds but building the XML throws; when the device
+	/// information is null it describes a simulator.
 	/// </summary>
 	public static String DeviceCapabilities(String ClientURL, String DeviceIP)
 	{
@@ -48,20 +48,23 @@ public class XMLCreator
 
 				info = (Dictionary<string, Obrefen.EIPSDK.DeviceInfoSchema.DeviceInformation>)System.Web.HttpRuntime.Cache["DeviceInformation"];
 
-				// The dictionary is shared by all requests without locking, so two first requests
-				// for the same IP can both reach Add; the second throws on the duplicate key and
-				// lands in the catch below.
-				if (info.ContainsKey(DeviceIP))
-					deviceInfo = info[DeviceIP];
-				else
+				// The dictionary is shared by all requests, so each one looks up and adds under its
+				// lock.
+				lock (info)
 				{
-					deviceInfo = PrintRelease.ApplicationSettings.getDeviceInfo(DeviceIP);
-					// A null result is cached too, so a device that failed to answer keeps getting
-					// the simulator branch until the cache entry expires.
-					info.Add(DeviceIP, deviceInfo);
-					// Insert replaces the entry with the same dictionary instance, which restarts
-					// the 12-hour sliding window.
-					System.Web.HttpRuntime.Cache.Insert("DeviceInformation", info, null, System.Web.Caching.Cache.NoAbsoluteExpiration, TimeSpan.FromHours(12));
+					if (info.ContainsKey(DeviceIP))
+						deviceInfo = info[DeviceIP];
+					else
+					{
+						deviceInfo = PrintRelease.ApplicationSettings.getDeviceInfo(DeviceIP);
+						// A null result is not cached, so a device that failed to answer is asked
+						// again on its next request.
+						if (deviceInfo != null)
+							info.Add(DeviceIP, deviceInfo);
+						// Insert replaces the entry with the same dictionary instance, which restarts
+						// the 12-hour sliding window.
+						System.Web.HttpRuntime.Cache.Insert("DeviceInformation", info, null, System.Web.Caching.Cache.NoAbsoluteExpiration, TimeSpan.FromHours(12));
+					}
 				}
 			}
 			catch (Exception o)
@@ -309,7 +312,7 @@ public class XMLCreator
 			xw.Flush();
 			xw.Close();
 			
-			sXMLBuilder.ToString();
+			result = sXMLBuilder.ToString();
 		}
 		
 		// Clearing the local has no effect beyond this method; the cached dictionary still holds

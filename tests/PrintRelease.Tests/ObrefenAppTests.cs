@@ -198,6 +198,14 @@ namespace PrintReleaseTests
             Assert.Equal("http://127.0.0.1:2506/Client.aspx", answer.SelectSingleNode("//URL").InnerText);
             Assert.Contains("PrintJobRelease", answer.SelectNodes("//IMPLEMENTS").Cast<XmlNode>().Select(n => n.InnerText));
             Assert.Equal("Licensed", service.CheckConnection(answer.OuterXml).SelectSingleNode("/MOMEAI/RESULT").InnerText);
+
+            // a device that does not answer yet is described as the simulator, and as itself once it answers
+            const string late = "127.0.0.44";
+            Assert.Equal("Simulator", Xml(Push(service.BuildDiscover("", late))).SelectSingleNode("//MODEL").InnerText);
+            using (new DeviceProgram(Path.Combine(ObrefenFixture.Root, "run/obrefen-late-device"), 443, late))
+            {
+                Assert.Equal(Database.Mac(late), Xml(Push(service.BuildDiscover("", late))).SelectSingleNode("//MACADDRESS").InnerText);
+            }
         }
 
         [Fact]
