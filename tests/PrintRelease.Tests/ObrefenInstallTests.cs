@@ -100,6 +100,10 @@ namespace PrintReleaseTests
             // the page catches only a WebException: the device's SOAP fault ends it in an error page
             Assert.Contains("<h1>System.Web.Services.Protocols.SoapException</h1>", refused.Message);
 
+            // a mistyped address is named as such, not taken for a device without the service
+            WebException malformed = Assert.Throws<WebException>(() => Connect(ObrefenInstallFixture.Device + ":99999", "12345678"));
+            Assert.Contains("Invalid URI: Invalid port specified.", malformed.Message);
+
             string page = Connect(ObrefenInstallFixture.Device, "12345678");
             Assert.Contains("http://127.0.0.81/webservices/office/cuiregistration/1/", page);
             Assert.Contains("Registration API Version:  1.0.0", page);

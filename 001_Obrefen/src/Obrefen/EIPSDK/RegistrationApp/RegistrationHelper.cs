@@ -31,8 +31,8 @@ namespace Obrefen.EIPSDK.RegistrationApp
         /// </summary>
         public RegistrationHelper(string deviceAddr, string username, string password, bool useSSL)
         {
-            // Failures while building the client are swallowed. Url returns an empty string only
-            // while _proxy is still null.
+            // A failure while building the client (a malformed device address, say) reaches the
+            // caller, so no half-built helper is left to fail later for another reason.
             try
             {
                 _proxy = new CUIRegistrationService();
@@ -52,6 +52,7 @@ namespace Obrefen.EIPSDK.RegistrationApp
             }
             catch (Exception)
             {
+                throw;
             }
         }
         public string Url
