@@ -6,8 +6,10 @@ namespace SNMPUsageTracker
 {
     public class SNMPUtility
     {
-        static string ipaddress = "127.0.0.1";
+        string ipaddress = "127.0.0.1";
         static string community = "public"; 
+        // the community that settings are written with: appSettings SnmpWriteCommunity, else "private"
+        static string writeCommunity = System.Configuration.ConfigurationManager.AppSettings["SnmpWriteCommunity"] ?? "private";
         static bool userloggedin = false;
         static string snmpVer3UserName = "";
         static string snmpVer3AuthPass = "";
@@ -635,25 +637,36 @@ namespace SNMPUsageTracker
 
         #region User Logon & Logout
 
+        /// <summary>A count for userLogin and userLogout: a reading the device did not give (below 0) throws, so
+        /// that userLogin returns false and userLogout an empty result instead of wrong differences.</summary>
+        private int readCount(int count)
+        {
+            if (count < 0)
+            {
+                throw new InvalidOperationException("No count from " + ipaddress);
+            }
+            return count;
+        }
+
         public bool userLogin()
         {
             if (!userloggedin)
             {
                 try
                 {
-                    totalpagecount = getTotalPageCount();
-                    colorsinglecopycount = getColorSingleCopyCount();
-                    colorduplexcopycount = getColorDuplexCopyCount();
-                    bwsinglecopycount = getBWSingleCopyCount();
-                    bwduplexcopycount = getBWDuplexCopyCount();
-                    colorsingleprintcount = getColorSinglePrintCount();
-                    colorduplexprintcount = getColorDuplexPrintCount();
-                    colorlargeprintcount = getColorLargePrintCount();
-                    bwsingleprintcount = getBWSinglePrintCount();
-                    bwduplexprintcount = getBWDuplexPrintCount();
-                    bwlargeprintcount = getBWLargePrintCount();
-                    faxcount = getFaxCount();
-                    scancount = getScanCount();
+                    totalpagecount = readCount(getTotalPageCount());
+                    colorsinglecopycount = readCount(getColorSingleCopyCount());
+                    colorduplexcopycount = readCount(getColorDuplexCopyCount());
+                    bwsinglecopycount = readCount(getBWSingleCopyCount());
+                    bwduplexcopycount = readCount(getBWDuplexCopyCount());
+                    colorsingleprintcount = readCount(getColorSinglePrintCount());
+                    colorduplexprintcount = readCount(getColorDuplexPrintCount());
+                    colorlargeprintcount = readCount(getColorLargePrintCount());
+                    bwsingleprintcount = readCount(getBWSinglePrintCount());
+                    bwduplexprintcount = readCount(getBWDuplexPrintCount());
+                    bwlargeprintcount = readCount(getBWLargePrintCount());
+                    faxcount = readCount(getFaxCount());
+                    scancount = readCount(getScanCount());
                     return true;
                 }
                 catch (Exception e)
@@ -672,56 +685,56 @@ namespace SNMPUsageTracker
 
             try
             {
-                    count = getTotalPageCount();
+                    count = readCount(getTotalPageCount());
                     count_start = totalpagecount;
                     int iTotalpagecount = count - count_start;
 
-                    count = getColorSingleCopyCount();
+                    count = readCount(getColorSingleCopyCount());
                     count_start = colorsinglecopycount;
                     int iColorsinglecopycount = count - count_start;
 
-                    count = getColorDuplexCopyCount();
+                    count = readCount(getColorDuplexCopyCount());
                     count_start = colorduplexcopycount;
                     int iColorduplexcopycount = count - count_start;
 
-                    count = getBWSingleCopyCount();
+                    count = readCount(getBWSingleCopyCount());
                     count_start = bwsinglecopycount;
                     int iBWsinglecopycount = count - count_start;
 
-                    count = getBWDuplexCopyCount();
+                    count = readCount(getBWDuplexCopyCount());
                     count_start = bwduplexcopycount;
                     int iBWduplexcopycount = count - count_start;
 
 
-                    count = getColorSinglePrintCount();
+                    count = readCount(getColorSinglePrintCount());
                     count_start = colorsingleprintcount;
                     int iColorsingleprintcount = count - count_start;
 
-                    count = getColorDuplexPrintCount();
+                    count = readCount(getColorDuplexPrintCount());
                     count_start = colorduplexprintcount;
                     int iColorduplexprintcount = count - count_start;
 
-                    count = getColorLargePrintCount();
+                    count = readCount(getColorLargePrintCount());
                     count_start = colorlargeprintcount;
                     int iColorlargeprintcount = count - count_start;
 
-                    count = getBWSinglePrintCount();
+                    count = readCount(getBWSinglePrintCount());
                     count_start = bwsingleprintcount;
                     int iBWsingleprintcount = count - count_start;
 
-                    count = getBWDuplexPrintCount();
+                    count = readCount(getBWDuplexPrintCount());
                     count_start = bwduplexprintcount;
                     int iBWduplexprintcount = count - count_start;
 
-                    count = getBWLargePrintCount();
+                    count = readCount(getBWLargePrintCount());
                     count_start = bwlargeprintcount;
                     int iBWlargeprintcount = count - count_start;
                     
-                    count = getFaxCount();
+                    count = readCount(getFaxCount());
                     count_start = faxcount;
                     int iFaxcount = count - count_start;
 
-                    count = getScanCount();
+                    count = readCount(getScanCount());
                     count_start = scancount;
                     int iScancount = count - count_start;
 
@@ -867,7 +880,7 @@ namespace SNMPUsageTracker
             {
                 try
                 {
-                    SimpleSnmp snmp1 = new SimpleSnmp(ipaddress, "private");
+                    SimpleSnmp snmp1 = new SimpleSnmp(ipaddress, writeCommunity);
                     Dictionary<Oid, AsnType> result1 = snmp1.Set(SnmpVersion.Ver2, new Vb[] { new Vb(Oid_enableauth, new Integer32(iEnable)) });
 
                     if (result1 == null)
@@ -886,7 +899,7 @@ namespace SNMPUsageTracker
 
                 try
                 {
-                    SimpleSnmp snmp2 = new SimpleSnmp(ipaddress, "private"); 
+                    SimpleSnmp snmp2 = new SimpleSnmp(ipaddress, writeCommunity); 
                     Dictionary<Oid, AsnType> result2 = snmp2.Set(SnmpVersion.Ver2, new Vb[] { new Vb(Oid_serverip, new OctetString(serverIP)) });
 
                     if (result2 == null)
@@ -905,7 +918,7 @@ namespace SNMPUsageTracker
 
                 try
                 {
-                    SimpleSnmp snmp3 = new SimpleSnmp(ipaddress, "private"); 
+                    SimpleSnmp snmp3 = new SimpleSnmp(ipaddress, writeCommunity); 
                     Dictionary<Oid, AsnType> result3 = snmp3.Set(SnmpVersion.Ver2, new Vb[] { new Vb(Oid_servername, new OctetString(serverName)) });
 
                     if (result3 == null)
@@ -924,7 +937,7 @@ namespace SNMPUsageTracker
 
                 try
                 {
-                    SimpleSnmp snmp4 = new SimpleSnmp(ipaddress, "private");
+                    SimpleSnmp snmp4 = new SimpleSnmp(ipaddress, writeCommunity);
                     Dictionary<Oid, AsnType> result4 = snmp4.Set(SnmpVersion.Ver2, new Vb[] { new Vb(Oid_serverpath, new OctetString(serverPath)) });
 
                     if (result4 == null)
@@ -947,7 +960,7 @@ namespace SNMPUsageTracker
             {
                 try
                 {
-                    SimpleSnmp snmp1 = new SimpleSnmp(ipaddress, "private");
+                    SimpleSnmp snmp1 = new SimpleSnmp(ipaddress, writeCommunity);
 
                     Dictionary<Oid, AsnType> result1 = snmp1.Set(SnmpVersion.Ver2, new Vb[] { new Vb(Oid_enableauth2, new OctetString(sEnable)) });
 
@@ -968,7 +981,7 @@ namespace SNMPUsageTracker
                 try
                 {
 
-                    SimpleSnmp snmp2 = new SimpleSnmp(ipaddress, "private");
+                    SimpleSnmp snmp2 = new SimpleSnmp(ipaddress, writeCommunity);
 
                     Dictionary<Oid, AsnType> result2 = snmp2.Set(SnmpVersion.Ver2, new Vb[] { new Vb(Oid_serverip, new OctetString(serverIP)) });
 
@@ -988,7 +1001,7 @@ namespace SNMPUsageTracker
 
                 try
                 {
-                    SimpleSnmp snmp3 = new SimpleSnmp(ipaddress, "private");
+                    SimpleSnmp snmp3 = new SimpleSnmp(ipaddress, writeCommunity);
 
                     Dictionary<Oid, AsnType> result3 = snmp3.Set(SnmpVersion.Ver2, new Vb[] { new Vb(Oid_servername, new OctetString(serverName)) });
 
@@ -1008,7 +1021,7 @@ namespace SNMPUsageTracker
 
                 try
                 {
-                    SimpleSnmp snmp4 = new SimpleSnmp(ipaddress, "private");
+                    SimpleSnmp snmp4 = new SimpleSnmp(ipaddress, writeCommunity);
 
                     Dictionary<Oid, AsnType> result4 = snmp4.Set(SnmpVersion.Ver2, new Vb[] { new Vb(Oid_serverpath, new OctetString(serverPath)) });
 
@@ -1104,7 +1117,7 @@ namespace SNMPUsageTracker
             {
                 //Update external authentication settings
 
-                SimpleSnmp snmp1 = new SimpleSnmp(ipaddress, "private");
+                SimpleSnmp snmp1 = new SimpleSnmp(ipaddress, writeCommunity);
 
                 Dictionary<Oid, AsnType> result1 = snmp1.Set(SnmpVersion.Ver2, new Vb[] { new Vb(BeaMessageID, new OctetString(message)) });
                 if (result1 == null)
@@ -1119,7 +1132,7 @@ namespace SNMPUsageTracker
             
             try 
 	        {	        
-		        SimpleSnmp snmp2 = new SimpleSnmp(ipaddress, "private");
+		        SimpleSnmp snmp2 = new SimpleSnmp(ipaddress, writeCommunity);
                 Dictionary<Oid, AsnType> result2 = snmp2.Set(SnmpVersion.Ver2, new Vb[] { new Vb(BeaTitleID, new OctetString(title)) });
                 if (result2 == null)
                 {
@@ -1200,7 +1213,7 @@ namespace SNMPUsageTracker
             {
                 //Update local logon settings
 
-                SimpleSnmp snmp1 = new SimpleSnmp(ipaddress, "private");
+                SimpleSnmp snmp1 = new SimpleSnmp(ipaddress, writeCommunity);
                 Dictionary<Oid, AsnType> result1 = snmp1.Set(SnmpVersion.Ver2, new Vb[] { new Vb(LocalLogonUserSelectedEnabled, new Integer32(2225)), new Vb(LocalLogonValue, new OctetString("SA=LocalLogon:VL=true:")) , new Vb(AdminPassword, new OctetString(adminPassword))});
 
                 if (result1 == null)
@@ -1285,7 +1298,7 @@ namespace SNMPUsageTracker
             {
                 //Update features access settings
 
-                SimpleSnmp snmp1 = new SimpleSnmp(ipaddress, "private");
+                SimpleSnmp snmp1 = new SimpleSnmp(ipaddress, writeCommunity);
                 Dictionary<Oid, AsnType> result1 = snmp1.Set(SnmpVersion.Ver2, new Vb[] { new Vb(LocalLogonUserSelectedEnabled, new Integer32(2225)), new Vb(LocalLogonValue, new OctetString("OI=1.3.6.1.4.1.253.8.74.6.2.1.9.6.101.137.13:OV=secure:")) , new Vb(AdminPassword, new OctetString(adminPassword))});
 
                 if (result1 == null)
@@ -1323,7 +1336,7 @@ namespace SNMPUsageTracker
             {
                 //Update features access settings
 
-                SimpleSnmp snmp1 = new SimpleSnmp(ipaddress, "private");
+                SimpleSnmp snmp1 = new SimpleSnmp(ipaddress, writeCommunity);
                 Dictionary<Oid, AsnType> result1 = snmp1.Set(SnmpVersion.Ver2, new Vb[] { new Vb(LocalLogonUserSelectedEnabled, new Integer32(2225)), new Vb(LocalLogonValue, new OctetString("OI=1.3.6.1.4.1.253.8.74.6.2.1.9.6.101.137.13:OV=non-secure:")) , new Vb(AdminPassword, new OctetString(adminPassword))});
 
                 if (result1 == null)
