@@ -23,7 +23,8 @@ namespace xrxDevice
             if ((remoteCertificateValidationCallback == null)) {
                 remoteCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(CheckValidationResult);
             }
-            System.Net.ServicePointManager.ServerCertificateValidationCallback = ((System.Net.Security.RemoteCertificateValidationCallback)(System.Delegate.Combine(t, remoteCertificateValidationCallback)));
+            // taken out before it is added, so the callback is in the global list once however many clients are made
+            System.Net.ServicePointManager.ServerCertificateValidationCallback = ((System.Net.Security.RemoteCertificateValidationCallback)(System.Delegate.Combine(System.Delegate.Remove(t, remoteCertificateValidationCallback), remoteCertificateValidationCallback)));
         }
 
         /// <remarks/>
