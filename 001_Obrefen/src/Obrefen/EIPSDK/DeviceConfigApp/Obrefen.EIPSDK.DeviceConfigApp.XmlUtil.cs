@@ -10,6 +10,31 @@ namespace Obrefen.EIPSDK.DeviceConfigApp
     /// </summary>
     public class XmlUtil
     {
+        /// <summary>
+        /// A serializer made with extra types builds an assembly that is never unloaded, so each one
+        /// is made once, for its type and extra types, and kept.
+        /// </summary>
+        private static readonly System.Collections.Hashtable serializers = new System.Collections.Hashtable();
+
+        private static XmlSerializer GetSerializer(Type type, Type[] extraTypes)
+        {
+            string key = type.AssemblyQualifiedName;
+            foreach (Type extraType in extraTypes ?? new Type[0])
+            {
+                key += ";" + extraType.AssemblyQualifiedName;
+            }
+            lock (serializers)
+            {
+                XmlSerializer serializer = (XmlSerializer)serializers[key];
+                if (serializer == null)
+                {
+                    serializer = new XmlSerializer(type, extraTypes);
+                    serializers[key] = serializer;
+                }
+                return serializer;
+            }
+        }
+
         #region Deserialize
 
         /// <summary>
@@ -17,8 +42,7 @@ namespace Obrefen.EIPSDK.DeviceConfigApp
         /// </summary>
         public static object Deserialize(XmlElement elem, Type type, Type[] extraTypes)
         {
-            // A new XmlSerializer with extra types is built on each call.
-            XmlSerializer serializer = new XmlSerializer(type, extraTypes);
+            XmlSerializer serializer = GetSerializer(type, extraTypes);
             XmlNodeReader reader = null;
 
             try
@@ -44,7 +68,7 @@ namespace Obrefen.EIPSDK.DeviceConfigApp
         /// </summary>
         public static XmlElement Serialize(object obj, Type type, Type[] extraTypes)
         {
-            XmlSerializer serializer = new XmlSerializer(type, extraTypes);
+            XmlSerializer serializer = GetSerializer(type, extraTypes);
             StringWriter writer = new StringWriter();
             serializer.Serialize(writer, obj);
             // The text stays available after Close, so writer.ToString below still returns it.
