@@ -14,8 +14,8 @@ namespace RegClient
     {
         private ArrayList IPList; //List of IPs
         /// <summary>
-        /// When the list is full, Add removes the entry at index MAXITEMS - 1 before appending, so
-        /// a full list keeps its length. An address already present is neither added again nor
+        /// When the list is full, Add removes the oldest entry (index 0) before appending, so a
+        /// full list keeps its length. An address already present is neither added again nor
         /// moved.
         /// </summary>
         private int MAXITEMS = 20;  //Max items we want to hold in the list
@@ -27,7 +27,7 @@ namespace RegClient
         public LastIPUsed()
         {
             // Any failure opening or deserializing the file is swallowed, so a bad file never
-            // stops construction.
+            // stops construction; the list then starts empty.
             try
             {
                 //If file exists
@@ -52,6 +52,7 @@ namespace RegClient
             }
             catch (Exception)
             {
+                IPList = new ArrayList();
             }
         }
 
@@ -94,9 +95,9 @@ namespace RegClient
             //Check if the IPAddress already exists in the IP List, if it does, dont add
             if (!IPList.Contains(ipAddress))
             {
-                //Check if the ipList is full, if so delete the last time in the list before adding
+                //Check if the ipList is full, if so delete the oldest item in the list before adding
                 if (IPList.Count >= MAXITEMS)
-                    IPList.RemoveAt(MAXITEMS - 1);
+                    IPList.RemoveAt(0);
 
                 //Add the new IPAddress
                 IPList.Add(ipAddress);
