@@ -49,10 +49,15 @@ public class XMLParser
                                     String name = "";
                                     String email = "";
                                     string forceccselection = ""; // String to hold info from MoMEAI message.
-                                    // This loop reads to the end of the document, so a Result
-                                    // element after User is never reached by the outer loop.
+                                    // This loop reads to the end of the User element, so a
+                                    // Result element after it is still seen below.
                                     while (reader.Read())
                                     {
+                                        if (reader.NodeType == XmlNodeType.EndElement && reader.Name.Equals("User", StringComparison.InvariantCultureIgnoreCase))
+                                        {
+                                            break;
+                                        }
+
                                         if (reader.Name.Equals("name", StringComparison.InvariantCultureIgnoreCase))
                                         {
                                             name = reader.ReadString();
