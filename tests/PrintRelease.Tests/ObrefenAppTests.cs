@@ -200,7 +200,7 @@ namespace PrintReleaseTests
             Assert.Equal("Licensed", service.CheckConnection(answer.OuterXml).SelectSingleNode("/MOMEAI/RESULT").InnerText);
 
             // a device that does not answer yet is described as the simulator, and as itself once it answers
-            const string late = "127.0.0.44";
+            const string late = "127.0.0.45";
             Assert.Equal("Simulator", Xml(Push(service.BuildDiscover("", late))).SelectSingleNode("//MODEL").InnerText);
             using (new DeviceProgram(Path.Combine(ObrefenFixture.Root, "run/obrefen-late-device"), 443, late))
             {
