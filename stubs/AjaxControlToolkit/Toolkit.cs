@@ -1,4 +1,4 @@
-// Stand-in for AjaxControlToolkit (not served here), with what 016's pages use:
+// Stand-in for AjaxControlToolkit (not served here), with what the console's pages use:
 // ToolkitScriptManager is ASP.NET's ScriptManager with page methods on; the extenders set the
 // HTML attributes on their target text box that make the browser check and hint its input.
 using System.Text;

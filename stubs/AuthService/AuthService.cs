@@ -1,4 +1,4 @@
-// Stand-in for PrintReleaseServer.AuthService, 016's generated web-reference proxy to the maker's
+// Stand-in for PrintReleaseServer.AuthService, the console's generated web-reference proxy to the maker's
 // licence server, which can't be reached here. It refuses every serial number: its answer is in
 // the server's "<status>:<text>" form, where only status 0 carries an AuthCode.
 using CodeValidator;

@@ -1,4 +1,4 @@
-// Stand-in for the Cassini sample web server that 015 hosts 017 with (Cassini.Server).
+// Stand-in for the Cassini sample web server that the hosting service hosts the web service with (Cassini.Server).
 // It listens on http://127.0.0.1:<port>/ with HttpListener and hands each request to
 // ASP.NET (System.Web.Hosting) in an application domain made for the physical folder.
 // That domain loads Cassini.dll from the folder's bin/, so the build copies it there.

@@ -1,5 +1,5 @@
 // Stand-in for ComponentArt.Web.UI's Grid (a commercial control, not served here), with the
-// members 016's pages call. It renders the first table of its DataSource as an HTML table: one
+// members the console's pages call. It renders the first table of its DataSource as an HTML table: one
 // page of rows, sortable headings and pager links that post back and raise PageIndexChanged and
 // SortCommand, cells filled from ClientTemplates, and a client object whose deleteItem(key) posts
 // back and raises DeleteCommand with that row. After each of its postbacks it asks the page for

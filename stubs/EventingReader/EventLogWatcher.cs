@@ -1,5 +1,5 @@
 // Stand-in for System.Diagnostics.Eventing.Reader (Windows event channels), which Mono's
-// System.Core does not have: without it 015's HostingService cannot even load. Only what 015
+// System.Core does not have: without it the hosting service cannot even load. Only what the hosting service
 // names. There are no event channels on this system, so a watcher, once enabled, has nothing to
 // read and raises no EventRecordWritten.
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for FastReport's Report (a commercial reporting library, not served here), with the
-// members 016's Reports page calls. A report file (.frx, XML) is read for its name and description
+// members the console's Reports page calls. A report file (.frx, XML) is read for its name and description
 // (the root's ReportInfo.Name and ReportInfo.Description), its parameters (Dictionary/Parameter)
 // and its data: Dictionary/MsSqlDataConnection/TableDataSource with a SelectCommand whose
 // CommandParameters (Name, DataType as a SqlDbType number, Expression "[Parameter]") take the

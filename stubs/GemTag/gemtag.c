@@ -1,5 +1,5 @@
 /*
- * Stand-in for the GemTag card-reader library (GemTagAPI.DLL), as 016's CardReader.cs calls it;
+ * Stand-in for the GemTag card-reader library (GemTagAPI.DLL), as the console's CardReader.cs calls it;
  * Mono's dllmap in PrintReleaseServer.dll.config points it at this library (libGemTagAPI.so).
  * Only the TCP interface (8) is known: a session is a TCP connection to the network reader at
  * "address:port" (port 6320 when left out). The simulated readers are in the device program

@@ -1,5 +1,5 @@
 // Stand-in for LumenWorks.Framework.IO.Csv.CsvReader (LumenWorks' CSV reader, not served here),
-// with the members 016's user import calls. Reads comma separated records: a field in double
+// with the members the console's user import calls. Reads comma separated records: a field in double
 // quotes may hold commas, line breaks and doubled quotes; the first record may name the fields,
 // which are then looked up by name, ignoring case. Unquoted fields are trimmed; blank lines are skipped.
 using System;

@@ -1,6 +1,6 @@
 /*
  * Stand-in for the Windows print spooler (winspool.drv) and for kernel32's GetLastError, as
- * SupportFunctions.PrintAPI (021) calls them; Mono's dllmap in SupportFunctions.dll.config
+ * SupportFunctions.PrintAPI calls them; Mono's dllmap in SupportFunctions.dll.config
  * points both at this library (libwinspool.so). As libcups.so.2 it also lists the queues to
  * Mono's System.Drawing (the end of this file).
  *

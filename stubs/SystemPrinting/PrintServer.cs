@@ -1,7 +1,7 @@
 // Stand-in for System.Printing (WPF's print server API), which Mono does not have.
-// Only what 015 calls: new PrintServer() and its EventLog setting. The setting is kept in this
+// Only what the hosting service calls: new PrintServer() and its EventLog setting. The setting is kept in this
 // process only (starting at LogPrintingErrorEvents, the spooler's default); nothing is written
-// to a spooler. 015 never calls Commit, so it is not here.
+// to a spooler. The hosting service never calls Commit, so it is not here.
 namespace System.Printing
 {
     public enum PrintServerEventLoggingTypes

@@ -1,5 +1,5 @@
 // Stand-in for WMI's System.Management.ManagementObject (Windows Management Instrumentation), which
-// Mono cannot answer (its Get() throws NotImplementedException). Only what 004's Install page calls:
+// Mono cannot answer (its Get() throws NotImplementedException). Only what RenreRia's Install page calls:
 // the Win32_ComputerSystem entry of this machine, keyed by its host name, with the values read
 // from this machine: Name (the host name) and Domain (the DNS domain of its fully qualified name,
 // empty when it has none).

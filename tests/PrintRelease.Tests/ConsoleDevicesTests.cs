@@ -220,7 +220,7 @@ namespace PrintReleaseTests
                 try
                 {
                     string command = File.ReadAllText(Path.Combine(process, "cmdline"));
-                    if (command.Contains("fastcgi-mono-server4") && command.Contains(Path.Combine(ServerFixture.RepoRoot, "016_PrintReleaseServer")))
+                    if (command.Contains("fastcgi-mono-server4") && command.Contains(Path.Combine(ServerFixture.RepoRoot, "PrintReleaseServer")))
                         return Directory.GetFileSystemEntries(Path.Combine(process, "fd")).Length;
                 }
                 catch (IOException)

@@ -11,13 +11,13 @@ using Xunit;
 namespace PrintReleaseTests
 {
     /// <summary>
-    /// Serves the admin console (016) on :2500 through nginx and Mono's fastcgi server, as
-    /// 016_PrintReleaseServer/deploy/nginx.conf says, unless something listens there already.
+    /// Serves the admin console on :2500 through nginx and Mono's fastcgi server, as
+    /// PrintReleaseServer/deploy/nginx.conf says, unless something listens there already.
     /// </summary>
     public class ConsoleFixture : IDisposable
     {
         // the input queues it lists come from the spooler stand-in's libcups, as scripts/start.sh gives it
-        private readonly WebApp console = new WebApp(2500, "016_PrintReleaseServer", "016_PrintReleaseServer/deploy/nginx.conf", libraryPath: "stubs/Spooler/bin/cups");
+        private readonly WebApp console = new WebApp(2500, "PrintReleaseServer", "PrintReleaseServer/deploy/nginx.conf", libraryPath: "stubs/Spooler/bin/cups");
 
         public void Dispose()
         {

@@ -32,7 +32,7 @@ namespace PrintReleaseTests
         {
             Directory.CreateDirectory(ServerFixture.QueueFolder(Queue));
             devices = new DeviceProgram(DevicesFolder, 50001, Panel, Revoked, Locked, Install, Startup);
-            app = new WebApp(2526, "013_PrintReleaseDradeVio", "013_PrintReleaseDradeVio/deploy/nginx.conf");
+            app = new WebApp(2526, "PrintReleaseDradeVio", "PrintReleaseDradeVio/deploy/nginx.conf");
         }
 
         public void Dispose()
@@ -43,7 +43,7 @@ namespace PrintReleaseTests
     }
 
     /// <summary>
-    /// The DradeVio device app (013) served on :2526, tried the way it is used: the web service's own
+    /// The DradeVio device app served on :2526, tried the way it is used: the web service's own
     /// builders and card-reader event push to Client.aspx; the panel's pages and page methods are
     /// asked from the device's own address (the app tells devices apart by it) with the panel's
     /// session cookie; the app reaches the device through the SDK stand-in, and the device calls the

@@ -11,7 +11,7 @@ using Xunit;
 namespace PrintReleaseTests
 {
     /// <summary>
-    /// The hosting service (015) started and stopped under mono-service, as the README does.
+    /// The hosting service started and stopped under mono-service, as the README does.
     /// </summary>
     [Collection("Server")]
     public class HostingServiceTests

@@ -42,7 +42,7 @@ namespace PrintReleaseTests
                 string.Concat(Directory.GetFiles(DevicesFolder, "smart_auth.pem", SearchOption.AllDirectories).Select(File.ReadAllText)));
             CertSync(Path.Combine(Root, "run/obrefen-devices.pem"));
 
-            app = new WebApp(2506, "002_ASP/WebSite", "002_ASP/deploy/nginx.conf", home: Path.Combine(Root, "run/obrefen-home"));
+            app = new WebApp(2506, "PrintReleaseObrefen/WebSite", "PrintReleaseObrefen/deploy/nginx.conf", home: Path.Combine(Root, "run/obrefen-home"));
         }
 
         /// <summary>Trusts the devices' certificates in the app's own store (HOME=run/obrefen-home).</summary>
@@ -65,7 +65,7 @@ namespace PrintReleaseTests
     }
 
     /// <summary>
-    /// The Obrefen device app (001 + 002) served on :2506, tried the way it is used: the web service's
+    /// The Obrefen device app served on :2506, tried the way it is used: the web service's
     /// own builders and card-reader event push to Client.aspx, and the panel's requests come from the
     /// device's own address (the app tells devices apart by it), with the panel's session cookie.
     /// The web service answers on :2505 from the same database the test writes to.

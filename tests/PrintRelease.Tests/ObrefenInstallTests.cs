@@ -48,9 +48,9 @@ namespace PrintReleaseTests
     }
 
     /// <summary>
-    /// The Obrefen app's Install pages (005) served on :2506, used as an administrator's browser
+    /// The Obrefen app's Install pages served on :2506, used as an administrator's browser
     /// does (form posts with the page's hidden fields and the session cookie): they reach the
-    /// device's registration service through 001's RegistrationHelper with the device's admin
+    /// device's registration service through the Obrefen app's RegistrationHelper with the device's admin
     /// account, and lock the device over SNMP after a registration.
     /// </summary>
     [Collection("Server")]
@@ -216,7 +216,7 @@ namespace PrintReleaseTests
             }
             finally
             {
-                File.Delete(Path.Combine(ServerFixture.RepoRoot, "002_ASP/WebSite/Install", name + ".xml"));
+                File.Delete(Path.Combine(ServerFixture.RepoRoot, "PrintReleaseObrefen/WebSite/Install", name + ".xml"));
                 Connect(ObrefenInstallFixture.Device, "12345678");
                 browser.Click("ListButton", new Dictionary<string, string>());
                 Select("DeleteRegButton");

@@ -19,7 +19,7 @@ namespace PrintReleaseTests
     public class HostingFixture : IDisposable
     {
         public const string Url = "http://127.0.0.1:2505/PrintReleaseWebService/PrintRelease.asmx/PrintReleaseFunction";
-        public static readonly string ServiceDir = Path.Combine(ServerFixture.RepoRoot, "015_PrintReleaseHostingService/bin/Debug");
+        public static readonly string ServiceDir = Path.Combine(ServerFixture.RepoRoot, "PrintReleaseHostingService/bin/Debug");
         private readonly string lockFile;
 
         public HostingFixture()

@@ -18,7 +18,7 @@ namespace PrintReleaseTests
     /// What the RenreRia app's jobs need, each started here unless it is listening already: the
     /// device program with .51 (the panel device) and .52 (one whose licence is revoked), the
     /// hosting service with the web service on :2505, and the app itself at :2516/HPService
-    /// (fastcgi-mono-server4 behind nginx, as 003_RenreRia/deploy/nginx.conf says). Jobs wait in
+    /// (fastcgi-mono-server4 behind nginx, as RenreRia/deploy/nginx.conf says). Jobs wait in
     /// the spool folder's queue RenreRiaHeld.
     /// </summary>
     public class RenreRiaFixture : IDisposable
@@ -35,7 +35,7 @@ namespace PrintReleaseTests
                 .GetValue("DefaultSpoolDirectory").ToString();
             Directory.CreateDirectory(Path.Combine(spool, Queue));
             devices = new DeviceProgram(DevicesFolder, 9100, Panel, Revoked);
-            app = new WebApp(2516, "003_RenreRia", "003_RenreRia/deploy/nginx.conf", "/HPService");
+            app = new WebApp(2516, "RenreRia", "RenreRia/deploy/nginx.conf", "/HPService");
         }
 
         public void Dispose()
@@ -46,7 +46,7 @@ namespace PrintReleaseTests
     }
 
     /// <summary>
-    /// The RenreRia device app (003 + 004) served at :2516/HPService, tried the way it is used: the
+    /// The RenreRia device app served at :2516/HPService, tried the way it is used: the
     /// web service's own builders and card-reader event push to Receiver.aspx, the panel's requests
     /// come from the device's own address (the app tells devices apart by it, and reads the
     /// device's MAC from it over SNMP), and the web service answers on :2505 from the database the

@@ -25,7 +25,7 @@ namespace PrintReleaseTests
             {
                 db = Path.Combine(Path.GetTempPath(), "printrelease-tests-" + Guid.NewGuid().ToString("N") + ".db");
                 sqlServer = StartMono(Path.Combine(RepoRoot, "stubs/SqlServer/bin/Debug/SqlServer.exe"),
-                    "--port 1433 --db " + db + " --schema " + Path.Combine(RepoRoot, "021_SupportFunctions/Database/PrintRelease.sql"));
+                    "--port 1433 --db " + db + " --schema " + Path.Combine(RepoRoot, "SupportFunctions/Database/PrintRelease.sql"));
                 WaitFor(1433);
             }
             // a first connection that fails makes the pool refuse the next ones for a while

@@ -29,7 +29,7 @@ namespace PrintReleaseTests
         {
             Directory.CreateDirectory(ServerFixture.QueueFolder(ValdaRexAppTests.Queue));
             devices = new DeviceProgram(DevicesFolder, 10080, "127.0.0.70", "127.0.0.71", "127.0.0.72", "127.0.0.73", "127.0.0.74", "127.0.0.75", "127.0.0.76");
-            app = new WebApp(2536, "014_ValdaRex/WebSite", "014_ValdaRex/deploy/nginx.conf");
+            app = new WebApp(2536, "ValdaRex/WebSite", "ValdaRex/deploy/nginx.conf");
         }
 
         public void Dispose()
@@ -40,7 +40,7 @@ namespace PrintReleaseTests
     }
 
     /// <summary>
-    /// The ValdaRex device app (014) served on :2536, tried the way it is used: the web service's own
+    /// The ValdaRex device app served on :2536, tried the way it is used: the web service's own
     /// builders and card-reader events push to Client.asmx/Receiver, the panel's requests come from
     /// the device's own address with the panel's session cookie, and the simulated devices call
     /// MFPSink.asmx when told to (a command in run/valdarex-devices/ADDRESS.osa, their steps in

@@ -1,5 +1,5 @@
 // The network card reader beside a simulated device (stand-in for the reader's own firmware), on
-// <address>:6320 (TCP), as 016's CheckCardReaderOK reaches it through the GemTag library stand-in
+// <address>:6320 (TCP), as the console's CheckCardReaderOK reaches it through the GemTag library stand-in
 // (stubs/GemTag, whose top comment gives the wire format: frames of code, 2-byte big-endian
 // length, data). The reader has firmware 1.5.6 and the device's MAC with the locally administered
 // bit set (02:00:7F:...); it answers 0x65 (firmware details) and 0xC1 (its configuration block,

@@ -1,7 +1,7 @@
 // The registration service of a simulated Obrefen device (stand-in for the device's own
 // cuiregistration service, http://<address>/webservices/office/cuiregistration/1/): the extensible
-// service registrations the device keeps, which 005's Install pages list, read, add, update and
-// delete through 001's RegistrationHelper. Every request must carry a WS-Security UsernameToken
+// service registrations the device keeps, which the Obrefen app's Install pages list, read, add, update and
+// delete through the Obrefen app's RegistrationHelper. Every request must carry a WS-Security UsernameToken
 // (OASIS UsernameToken Profile 1.0) for the device's admin account: user "admin", password
 // Settings["AdminPassword"], sent as a digest (Base64(SHA1(nonce + created + password))) or as text.
 // Each registration has a checksum of its content; an update or delete must give the current one.

@@ -1,12 +1,12 @@
 // The SNMP agent of a simulated device (stand-in for the MFD's own agent). It answers SNMP v1 and
 // v2c Get, GetNext and Set on <address>:161 (UDP); community "public" reads, "private" reads and
 // writes, any other gets no answer. It serves:
-//   - the MIB-II and host-resources values 016 reads: ifPhysAddress.1 (the MAC bytes) and
+//   - the MIB-II and host-resources values the console reads: ifPhysAddress.1 (the MAC bytes) and
 //     hrDeviceDescr.1 (Description);
-//   - the printer status and counters 001's and 013's SNMPUtility read, from Busy, PrintCount and
+//   - the printer status and counters the Obrefen and DradeVio apps' SNMPUtility read, from Busy, PrintCount and
 //     CopyCount (this black-and-white, one-sided device counts no colour, duplex, large, fax or
 //     scan pages);
-//   - the settings 001's SNMPUtility reads and sets, kept in Settings under their OID, and its
+//   - the settings the Obrefen app's SNMPUtility reads and sets, kept in Settings under their OID, and its
 //     jobs (type 2225, "SA=LocalLogon:VL=true:" or "OI=<oid>:OV=<value>:", admin password), run
 //     when the password is Settings["AdminPassword"] (12345678 unless set).
 // Copying: writing a page count to the file <folder>/<address>.copy, e.g.

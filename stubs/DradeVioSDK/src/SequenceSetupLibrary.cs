@@ -1,4 +1,4 @@
-// Stand-in for the DRADEVIO OpenAPI SDK's setup library (see Wire.cs): the setup facade 013's
+// Stand-in for the DRADEVIO OpenAPI SDK's setup library (see Wire.cs): the setup facade the DradeVio app's
 // pages use to read a device's information and to register, read and delete its applications.
 using System;
 using System.Collections.Generic;
@@ -325,7 +325,7 @@ namespace DRADEVIO.OpenAPISDK.SequenceSetupLibrary.IF.ConnectionErrorNS
 
 namespace DRADEVIO.OpenAPISDK.SequenceSetupLibrary.IF.DeviceInfoNS
 {
-    /// <summary>The parts of the device information 013 reads.</summary>
+    /// <summary>The parts of the device information the DradeVio app reads.</summary>
     public class DeviceInfo
     {
         public NetworkInformation NetworkInformation = new NetworkInformation();

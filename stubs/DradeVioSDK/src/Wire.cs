@@ -1,6 +1,6 @@
-// Stand-in for the DRADEVIO OpenAPI SDK, the maker's library through which 013 talks to DradeVio
+// Stand-in for the DRADEVIO OpenAPI SDK, the maker's library through which the DradeVio app talks to DradeVio
 // devices (setup, device information, authentication) and serves their authentication-browser
-// callbacks. Only the members 013 calls, in the namespaces it imports. Instead of the device's
+// callbacks. Only the members the DradeVio app calls, in the namespaces it imports. Instead of the device's
 // OpenAPI it speaks a plain protocol with the simulated devices (stubs/Devices/src/DradeVioFace.cs):
 //   app -> device: TCP to <device>:50001 (the port the device description names), one line of XML
 //     in and one line out, then the connection closes:

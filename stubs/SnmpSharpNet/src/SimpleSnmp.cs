@@ -1,4 +1,4 @@
-// Stand-in for SnmpSharpNet, the SNMP library 001's and 013's SNMPUtility and 016's Devices page
+// Stand-in for SnmpSharpNet, the SNMP library the Obrefen and DradeVio apps' SNMPUtility and the console's Devices page
 // use, which no package registry here serves. Only the members they call: SimpleSnmp Get and Set
 // over SNMP v1 and v2c on UDP port 161, and the value types they pass and read.
 using System;

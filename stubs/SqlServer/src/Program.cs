@@ -2,7 +2,7 @@
 // A TDS listener on 127.0.0.1 that runs each batch and each sp_executesql call on SQLite
 // through Mono.Data.Sqlite, so that Mono's own System.Data.SqlClient talks to it unchanged.
 // On first start (no database file) it creates the database from the project's T-SQL script.
-//   mono SqlServer.exe [--port 1433] [--db printrelease.db] [--schema 021_SupportFunctions/Database/PrintRelease.sql]
+//   mono SqlServer.exe [--port 1433] [--db printrelease.db] [--schema SupportFunctions/Database/PrintRelease.sql]
 using System;
 using System.IO;
 using System.Net;
@@ -17,7 +17,7 @@ namespace SqlServer
         {
             int port = 1433;
             string db = "printrelease.db";
-            string schema = "021_SupportFunctions/Database/PrintRelease.sql";
+            string schema = "SupportFunctions/Database/PrintRelease.sql";
             for (int i = 0; i < args.Length; i += 2)
             {
                 string value = i + 1 < args.Length ? args[i + 1] : null;

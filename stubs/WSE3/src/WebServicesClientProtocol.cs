@@ -1,5 +1,5 @@
 // Stand-in for WSE 3.0's client protocol (Microsoft.Web.Services3.dll, Microsoft Web Services
-// Enhancements 3.0), with the addressing, policy and token members 001's RegistrationHelper calls.
+// Enhancements 3.0), with the addressing, policy and token members the Obrefen app's RegistrationHelper calls.
 // A proxy derived from WebServicesClientProtocol sends its SOAP requests to Destination; when its
 // policy holds a UsernameOverTransportAssertion, each request carries a WS-Security header
 // (OASIS WSS 1.0) with the client's UsernameToken, the password sent as a digest:
