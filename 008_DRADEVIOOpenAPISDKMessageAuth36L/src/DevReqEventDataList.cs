@@ -71,13 +71,13 @@ namespace DRADEVIO.OpenAPISDK.MessageAuth3_6Library
             int msgInfoArrayCnt = 0;
             // Every element is cast to DevReqEventData here, so only items added through Add may
             // be stored in this list.
-            foreach (DevReqEventData msgInfo in List)
+            foreach (DevReqEventData eventData in List)
             {
                 // Each entry gets a new MessageInfo, so later edits to the returned array do not
                 // change the stored items; the handler object is not carried over.
                 MessageInfo tmpMsgInfo = new MessageInfo();
-                tmpMsgInfo.MessageName = msgInfo.MessageName;
-                tmpMsgInfo.MessageType = msgInfo.MessageType;
+                tmpMsgInfo.MessageName = eventData.MessageName;
+                tmpMsgInfo.MessageType = eventData.MessageType;
                 msgInfoArray[msgInfoArrayCnt++] = tmpMsgInfo;
             }
             return msgInfoArray;
