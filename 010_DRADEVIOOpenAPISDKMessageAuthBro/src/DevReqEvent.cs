@@ -63,12 +63,12 @@ namespace DRADEVIO.OpenAPISDK.MessageAuthBrowser1_5Library
             // never null.
             MessageInfo[] devreqEvents = new MessageInfo[base.List.Count];
             int index = 0;
-            foreach (DevReqEventData detReqEvent in base.List)
+            foreach (DevReqEventData eventData in base.List)
             {
                 // Only the name and type are copied; the handler object is left out of the result.
                 MessageInfo newEvent = new MessageInfo();
-                newEvent.MessageName = detReqEvent.MessageName;
-                newEvent.MessageType = detReqEvent.MessageType;
+                newEvent.MessageName = eventData.MessageName;
+                newEvent.MessageType = eventData.MessageType;
                 devreqEvents[index++] = newEvent;
             }
 
