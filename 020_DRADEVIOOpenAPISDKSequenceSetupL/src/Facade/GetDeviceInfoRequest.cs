@@ -314,10 +314,10 @@ namespace DRADEVIO.OpenAPISDK.SequenceSetupLibrary.Facade
                 {
                     if (source.PrintFunctionInformation.PrintProtocol.RawPortInfoList != null && source.PrintFunctionInformation.PrintProtocol.RawPortInfoList.RawPortInfo != null)
                     {
-                        foreach (SequenceSetupLibrary.IF.Common.PrintFunctionInformationNS.RawPortInfo rawInfo in source.PrintFunctionInformation.PrintProtocol.RawPortInfoList.RawPortInfo)
+                        foreach (SequenceSetupLibrary.IF.Common.PrintFunctionInformationNS.RawPortInfo rawPort in source.PrintFunctionInformation.PrintProtocol.RawPortInfoList.RawPortInfo)
                         {
-                            CommonLibrary.Facade.DeviceInfos.RawInfo rawPort = new CommonLibrary.Facade.DeviceInfos.RawInfo(int.Parse(rawInfo.Index), OAPConvert.OFFON(rawInfo.Enable), int.Parse(rawInfo.PortNo));
-                            dst.Print.Function.Protocol.Raws.Add(rawPort);
+                            CommonLibrary.Facade.DeviceInfos.RawInfo rawInfo = new CommonLibrary.Facade.DeviceInfos.RawInfo(int.Parse(rawPort.Index), OAPConvert.OFFON(rawPort.Enable), int.Parse(rawPort.PortNo));
+                            dst.Print.Function.Protocol.Raws.Add(rawInfo);
                         }
                     }
 
