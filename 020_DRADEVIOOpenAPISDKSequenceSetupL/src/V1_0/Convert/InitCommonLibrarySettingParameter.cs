@@ -17,11 +17,10 @@ namespace DRADEVIO.OpenAPISDK.SequenceSetupLibrary.V1_0.Convert
         {
             // Each row pairs a source path with its destination path; both sides use the same
             // names here.
-            string[,] listTable = new string[,]{
+            this.ParameterTable = new string[,]{
                 {"CommonLibrarySetting.LogInfo" , "CommonLibrarySetting.LogInfo"},
                 {"CommonLibrarySetting.CheckDataInfo" , "CommonLibrarySetting.CheckDataInfo"},
             };
-            this.ParameterTable = listTable;
         }
 
         public MessageSetup1_0Library.IF.CommonLibrarySettingNS.CommonLibrarySetting ToMessage(SequenceSetupLibrary.IF.CommonLibrarySettingNS.CommonLibrarySetting input)
