@@ -26,7 +26,7 @@ namespace ValdaRex
             Session["TotalElements"] = 0;
             Session["ParentIDs"] = new Stack<String>();
 
-            string ip = "";
+            string macAddress = "";
             DeviceInformation deviceInfo = new DeviceInformation();
 
             try
@@ -34,22 +34,22 @@ namespace ValdaRex
                 if (!ApplicationSettings.DeviceIPs.ContainsKey(Request.UserHostAddress))
                     ApplicationSettings.DeviceIPs.Add(Request.UserHostAddress, ApplicationSettings.GetDeviceInfo(Request.UserHostAddress).mac_address.Replace(":", ""));
 
-                ApplicationSettings.DeviceIPs.TryGetValue(Request.UserHostAddress, out ip);
+                ApplicationSettings.DeviceIPs.TryGetValue(Request.UserHostAddress, out macAddress);
             }
             catch (Exception) { }
 
             try
             {
-                ApplicationSettings.Devices.TryGetValue(ip, out deviceInfo);
+                ApplicationSettings.Devices.TryGetValue(macAddress, out deviceInfo);
 
                 if (deviceInfo.LicenseStatus.Equals("Ok", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    ApplicationSettings.Devices.TryGetValue(ip, out deviceInfo);
+                    ApplicationSettings.Devices.TryGetValue(macAddress, out deviceInfo);
 
                     try
                     {
                         capabilities = new List<string>();
-                        ApplicationSettings.Capabilities.TryGetValue(ip, out capabilities);
+                        ApplicationSettings.Capabilities.TryGetValue(macAddress, out capabilities);
 
                         if (!capabilities.Contains("DeviceLock"))
                         {
@@ -57,20 +57,20 @@ namespace ValdaRex
 
                             if (String.IsNullOrEmpty(userId))
                             {
-                                ApplicationSettings.Devices[ip].LogonDetails = new LogonDetails();
+                                ApplicationSettings.Devices[macAddress].LogonDetails = new LogonDetails();
                             }
                             else
                             {
                                 string xmlToSend = XMLCreator.Logout(deviceInfo.DeviceID, deviceInfo.LogonDetails.UserID);
                                 WebRequestHandler.SendResponse(xmlToSend, deviceInfo.WebServiceURL);
 
-                                ApplicationSettings.Devices[ip].LogonDetails = new LogonDetails();
+                                ApplicationSettings.Devices[macAddress].LogonDetails = new LogonDetails();
                             }
                         }
                     }
                     catch
                     {
-                        ApplicationSettings.Devices[ip].LogonDetails = new LogonDetails();
+                        ApplicationSettings.Devices[macAddress].LogonDetails = new LogonDetails();
                     }
 
                     string language = "";
