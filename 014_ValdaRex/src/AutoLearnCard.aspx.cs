@@ -63,7 +63,7 @@ namespace ValdaRex
                         // The random query value only makes each redirect URL unique; nothing
                         // reads it as a number.
                         Random r = new Random();
-                        int timeSpan = r.Next();
+                        int randomKey = r.Next();
 
                         if (sReturnValue.Equals("PrintList", StringComparison.InvariantCultureIgnoreCase))
                         {
@@ -78,7 +78,7 @@ namespace ValdaRex
                                 }
                                 else
                                 {
-                                    Response.Redirect("PrintReleaseScreen.aspx?Random=" + timeSpan.ToString(),false);
+                                    Response.Redirect("PrintReleaseScreen.aspx?Random=" + randomKey.ToString(),false);
                                 }
                             }
                             catch
@@ -89,11 +89,11 @@ namespace ValdaRex
                         // at most one branch runs.
                         if (sReturnValue.Equals("CostCentres", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            Response.Redirect("CostCentres.aspx?Random=" + timeSpan.ToString(),false);
+                            Response.Redirect("CostCentres.aspx?Random=" + randomKey.ToString(),false);
                         }
                         else if (sReturnValue.Equals("Fail", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            Response.Redirect("ErrorScreen.aspx?previousPage=AutoLearnCard&Random=" + timeSpan.ToString(),false);
+                            Response.Redirect("ErrorScreen.aspx?previousPage=AutoLearnCard&Random=" + randomKey.ToString(),false);
                         }
                     }
                 }
