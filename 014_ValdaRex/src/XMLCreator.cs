@@ -39,12 +39,12 @@ namespace ValdaRex
 
                     StringBuilder sb = new StringBuilder();
 
-                    XmlWriterSettings endcoding = new XmlWriterSettings();
-                    endcoding.Encoding = Encoding.UTF8;
+                    XmlWriterSettings settings = new XmlWriterSettings();
+                    settings.Encoding = Encoding.UTF8;
                     // Because the writer targets a StringBuilder, the Encoding setting does not
                     // govern the output. The XML declaration reflects the UTF-16 .NET string, not
                     // UTF-8.
-                    XmlWriter writer = XmlWriter.Create(sb, endcoding);
+                    XmlWriter writer = XmlWriter.Create(sb, settings);
 
                     writer.WriteStartDocument();
                     {
@@ -198,9 +198,9 @@ namespace ValdaRex
             {
                 StringBuilder sb = new StringBuilder();
 
-                XmlWriterSettings endcoding = new XmlWriterSettings();
-                endcoding.Encoding = Encoding.UTF8;
-                XmlWriter writer = XmlWriter.Create(sb, endcoding);
+                XmlWriterSettings settings = new XmlWriterSettings();
+                settings.Encoding = Encoding.UTF8;
+                XmlWriter writer = XmlWriter.Create(sb, settings);
 
                 writer.WriteStartDocument();
                 {
@@ -262,9 +262,9 @@ namespace ValdaRex
             {
                 StringBuilder sb = new StringBuilder();
 
-                XmlWriterSettings endcoding = new XmlWriterSettings();
-                endcoding.Encoding = Encoding.UTF8;
-                XmlWriter writer = XmlWriter.Create(sb, endcoding);
+                XmlWriterSettings settings = new XmlWriterSettings();
+                settings.Encoding = Encoding.UTF8;
+                XmlWriter writer = XmlWriter.Create(sb, settings);
 
                 writer.WriteStartDocument();
                 {
@@ -301,9 +301,9 @@ namespace ValdaRex
             {
                 StringBuilder sb = new StringBuilder();
 
-                XmlWriterSettings endcoding = new XmlWriterSettings();
-                endcoding.Encoding = Encoding.UTF8;
-                XmlWriter writer = XmlWriter.Create(sb, endcoding);
+                XmlWriterSettings settings = new XmlWriterSettings();
+                settings.Encoding = Encoding.UTF8;
+                XmlWriter writer = XmlWriter.Create(sb, settings);
 
                 writer.WriteStartDocument();
                 {
@@ -349,9 +349,9 @@ namespace ValdaRex
             {
                 StringBuilder sb = new StringBuilder();
 
-                XmlWriterSettings endcoding = new XmlWriterSettings();
-                endcoding.Encoding = Encoding.UTF8;
-                XmlWriter writer = XmlWriter.Create(sb, endcoding);
+                XmlWriterSettings settings = new XmlWriterSettings();
+                settings.Encoding = Encoding.UTF8;
+                XmlWriter writer = XmlWriter.Create(sb, settings);
 
                 writer.WriteStartDocument();
                 {
@@ -417,9 +417,9 @@ namespace ValdaRex
             {
                 StringBuilder sb = new StringBuilder();
 
-                XmlWriterSettings endcoding = new XmlWriterSettings();
-                endcoding.Encoding = Encoding.UTF8;
-                XmlWriter writer = XmlWriter.Create(sb, endcoding);
+                XmlWriterSettings settings = new XmlWriterSettings();
+                settings.Encoding = Encoding.UTF8;
+                XmlWriter writer = XmlWriter.Create(sb, settings);
 
                 writer.WriteStartDocument();
                 {
@@ -468,9 +468,9 @@ namespace ValdaRex
             {
                 StringBuilder sb = new StringBuilder();
 
-                XmlWriterSettings endcoding = new XmlWriterSettings();
-                endcoding.Encoding = Encoding.UTF8;
-                XmlWriter writer = XmlWriter.Create(sb, endcoding);
+                XmlWriterSettings settings = new XmlWriterSettings();
+                settings.Encoding = Encoding.UTF8;
+                XmlWriter writer = XmlWriter.Create(sb, settings);
 
                 writer.WriteStartDocument();
                 {
@@ -516,9 +516,9 @@ namespace ValdaRex
             {
                 StringBuilder sb = new StringBuilder();
 
-                XmlWriterSettings endcoding = new XmlWriterSettings();
-                endcoding.Encoding = Encoding.UTF8;
-                XmlWriter writer = XmlWriter.Create(sb, endcoding);
+                XmlWriterSettings settings = new XmlWriterSettings();
+                settings.Encoding = Encoding.UTF8;
+                XmlWriter writer = XmlWriter.Create(sb, settings);
 
                 writer.WriteStartDocument();
                 {
@@ -577,9 +577,9 @@ namespace ValdaRex
             {
                 StringBuilder sb = new StringBuilder();
 
-                XmlWriterSettings endcoding = new XmlWriterSettings();
-                endcoding.Encoding = Encoding.UTF8;
-                XmlWriter writer = XmlWriter.Create(sb, endcoding);
+                XmlWriterSettings settings = new XmlWriterSettings();
+                settings.Encoding = Encoding.UTF8;
+                XmlWriter writer = XmlWriter.Create(sb, settings);
 
                 writer.WriteStartDocument();
                 {
@@ -614,9 +614,9 @@ namespace ValdaRex
             {
                 StringBuilder sb = new StringBuilder();
 
-                XmlWriterSettings endcoding = new XmlWriterSettings();
-                endcoding.Encoding = Encoding.UTF8;
-                XmlWriter writer = XmlWriter.Create(sb, endcoding);
+                XmlWriterSettings settings = new XmlWriterSettings();
+                settings.Encoding = Encoding.UTF8;
+                XmlWriter writer = XmlWriter.Create(sb, settings);
 
                 writer.WriteStartDocument();
                 {
@@ -695,9 +695,9 @@ namespace ValdaRex
             {
                 StringBuilder sb = new StringBuilder();
 
-                XmlWriterSettings endcoding = new XmlWriterSettings();
-                endcoding.Encoding = Encoding.UTF8;
-                XmlWriter writer = XmlWriter.Create(sb, endcoding);
+                XmlWriterSettings settings = new XmlWriterSettings();
+                settings.Encoding = Encoding.UTF8;
+                XmlWriter writer = XmlWriter.Create(sb, settings);
 
                 writer.WriteStartDocument();
                 {
