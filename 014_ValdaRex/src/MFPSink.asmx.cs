@@ -239,7 +239,7 @@ namespace ValdaRex
                             MFPCoreWS mfpCoreWS = Helper.GetConfiguredMfpCoreWs(deviceAddress, CredSaver.GetSavedCredentials());
                             COUNTER_TYPE[] allCounters = mfpCoreWS.GetTotalCounters(ref generic);
 
-                            Counters updatedCounters = new Counters();
+                            Counters sessionUsage = new Counters();
                             
                             Counters oldCounters = ApplicationSettings.SessionStartCounters[deviceMac];
 
@@ -247,17 +247,17 @@ namespace ValdaRex
 
                             if (thisDeviceCapabilities.Contains("CopyAccounting"))
                             {
-                                updatedCounters.copyBW = newCounters.copyBW - oldCounters.copyBW;
-                                updatedCounters.copyColor = newCounters.copyColor - oldCounters.copyColor;
+                                sessionUsage.copyBW = newCounters.copyBW - oldCounters.copyBW;
+                                sessionUsage.copyColor = newCounters.copyColor - oldCounters.copyColor;
                             }
 
                             if (thisDeviceCapabilities.Contains("PrintAccounting"))
                             {
-                                updatedCounters.printBW = newCounters.printBW - oldCounters.printBW;
-                                updatedCounters.printColor = newCounters.printColor - oldCounters.printColor;
+                                sessionUsage.printBW = newCounters.printBW - oldCounters.printBW;
+                                sessionUsage.printColor = newCounters.printColor - oldCounters.printColor;
                             }
 
-                            passingmessage = XMLCreator.LogoutWithCounters(thisDevice.DeviceID, thisDevice.LogonDetails.UserID, updatedCounters, thisDeviceCapabilities);
+                            passingmessage = XMLCreator.LogoutWithCounters(thisDevice.DeviceID, thisDevice.LogonDetails.UserID, sessionUsage, thisDeviceCapabilities);
 
                             string url = thisDevice.WebServiceURL;
                             WebRequestHandler.SendResponse(passingmessage, url);
