@@ -132,7 +132,7 @@ namespace ValdaRex
         [WebMethod(EnableSession = true)]
         public static string Authenticate(string currentId, string ipAddress)
         {
-            String strSelectedCostCentre = "";
+            String result = "";
             try
             {
                 
@@ -175,9 +175,9 @@ namespace ValdaRex
                 
             }
             catch (Exception)
-            { strSelectedCostCentre = "Fail"; }
+            { result = "Fail"; }
 
-            return strSelectedCostCentre;
+            return result;
         }
     }
 }
