@@ -293,7 +293,7 @@ namespace ValdaRex
                 {
                     DETAILS_ON_JOB_COMPLETED_TYPE eventDetails = (DETAILS_ON_JOB_COMPLETED_TYPE)eventdata.details;
 
-                    JOB_RESULTS_BASE_TYPE jobDetails = ((JOB_RESULTS_BASE_TYPE)eventDetails.JobResults);
+                    JOB_RESULTS_BASE_TYPE jobDetails = eventDetails.JobResults;
 
                     string currJobID = ((OSA_JOB_ID_TYPE)jobDetails.mfpjobid.Item).uid;
 
@@ -391,7 +391,7 @@ namespace ValdaRex
                 string xmlFile="";
                 try
                 {
-                xmlFile = System.IO.File.ReadAllText(Path.Combine(Context.Request.PhysicalApplicationPath, "data", "AclDocType.xml")).ToString();
+                xmlFile = System.IO.File.ReadAllText(Path.Combine(Context.Request.PhysicalApplicationPath, "data", "AclDocType.xml"));
                 }
                 catch
                 {}
