@@ -19,10 +19,7 @@ namespace ValdaRex {
 
         public DEVICE_INFO_TYPE deviceinfo {
             get {
-                // The hard cast throws InvalidCastException if JobResults is not a
-                // JOB_RESULTS_BASE_TYPE. The jobmode and status getters below cast the same way
-                // and share this rule.
-                JOB_RESULTS_BASE_TYPE jo = (JOB_RESULTS_BASE_TYPE)_jobCompletedDetails.JobResults;
+                JOB_RESULTS_BASE_TYPE jo = _jobCompletedDetails.JobResults;
                 return jo.deviceinfo;
             }
         }
@@ -32,7 +29,7 @@ namespace ValdaRex {
 
         public JOB_MODE_TYPE jobmode {
             get {
-                JOB_RESULTS_BASE_TYPE jo = (JOB_RESULTS_BASE_TYPE)_jobCompletedDetails.JobResults;
+                JOB_RESULTS_BASE_TYPE jo = _jobCompletedDetails.JobResults;
                 return jo.jobmode;
             }
         }
@@ -40,7 +37,7 @@ namespace ValdaRex {
         // Success and Error were not enough...
         public E_JOB_STATUS_TYPE status {
             get {
-                JOB_RESULTS_BASE_TYPE jo = (JOB_RESULTS_BASE_TYPE)_jobCompletedDetails.JobResults;
+                JOB_RESULTS_BASE_TYPE jo = _jobCompletedDetails.JobResults;
                 return jo.jobstatus.status;
             }
         }
@@ -61,7 +58,7 @@ namespace ValdaRex {
         public bool limitsViolation {
             get {
                 bool rval = false;
-                JOB_RESULTS_BASE_TYPE jo = (JOB_RESULTS_BASE_TYPE)_jobCompletedDetails.JobResults;
+                JOB_RESULTS_BASE_TYPE jo = _jobCompletedDetails.JobResults;
                 if( jo.jobstatus.status == E_JOB_STATUS_TYPE.ERROR ) {
                     // Under ERROR the details are expected to be the error variant. A different
                     // details type throws here, and a null errorList throws in the loop below.
