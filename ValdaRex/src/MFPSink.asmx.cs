@@ -239,7 +239,7 @@ namespace ValdaRex
                             MFPCoreWS mfpCoreWS = Helper.GetConfiguredMfpCoreWs(deviceAddress, CredSaver.GetSavedCredentials());
                             COUNTER_TYPE[] allCounters = mfpCoreWS.GetTotalCounters(ref generic);
 
-                            Counters updatedCounters = new Counters();
+                            Counters sessionUsage = new Counters();
                             
                             Counters oldCounters = ApplicationSettings.SessionStartCounters[deviceMac];
 
@@ -247,17 +247,17 @@ namespace ValdaRex
 
                             if (thisDeviceCapabilities.Contains("CopyAccounting"))
                             {
-                                updatedCounters.copyBW = newCounters.copyBW - oldCounters.copyBW;
-                                updatedCounters.copyColor = newCounters.copyColor - oldCounters.copyColor;
+                                sessionUsage.copyBW = newCounters.copyBW - oldCounters.copyBW;
+                                sessionUsage.copyColor = newCounters.copyColor - oldCounters.copyColor;
                             }
 
                             if (thisDeviceCapabilities.Contains("PrintAccounting"))
                             {
-                                updatedCounters.printBW = newCounters.printBW - oldCounters.printBW;
-                                updatedCounters.printColor = newCounters.printColor - oldCounters.printColor;
+                                sessionUsage.printBW = newCounters.printBW - oldCounters.printBW;
+                                sessionUsage.printColor = newCounters.printColor - oldCounters.printColor;
                             }
 
-                            passingmessage = XMLCreator.LogoutWithCounters(thisDevice.DeviceID, thisDevice.LogonDetails.UserID, updatedCounters, thisDeviceCapabilities);
+                            passingmessage = XMLCreator.LogoutWithCounters(thisDevice.DeviceID, thisDevice.LogonDetails.UserID, sessionUsage, thisDeviceCapabilities);
 
                             string url = thisDevice.WebServiceURL;
                             WebRequestHandler.SendResponse(passingmessage, url);
@@ -293,7 +293,7 @@ namespace ValdaRex
                 {
                     DETAILS_ON_JOB_COMPLETED_TYPE eventDetails = (DETAILS_ON_JOB_COMPLETED_TYPE)eventdata.details;
 
-                    JOB_RESULTS_BASE_TYPE jobDetails = ((JOB_RESULTS_BASE_TYPE)eventDetails.JobResults);
+                    JOB_RESULTS_BASE_TYPE jobDetails = eventDetails.JobResults;
 
                     string currJobID = ((OSA_JOB_ID_TYPE)jobDetails.mfpjobid.Item).uid;
 
@@ -391,7 +391,7 @@ namespace ValdaRex
                 string xmlFile="";
                 try
                 {
-                xmlFile = System.IO.File.ReadAllText(Path.Combine(Context.Request.PhysicalApplicationPath, "data", "AclDocType.xml")).ToString();
+                xmlFile = System.IO.File.ReadAllText(Path.Combine(Context.Request.PhysicalApplicationPath, "data", "AclDocType.xml"));
                 }
                 catch
                 {}
