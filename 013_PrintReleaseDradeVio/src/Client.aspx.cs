@@ -66,9 +66,9 @@ namespace PrintRelease_DradeVio
                                         }
                                         if (!string.IsNullOrEmpty(serverURL) && !string.IsNullOrEmpty(ipAddress))
                                         {
-                                            string deviceid = "";
+                                            string deviceMacAddress = "";
                                             string appURL = "http://" + Request.ServerVariables["SERVER_NAME"] + ":2526/Client.aspx";
-                                            string inputxml = XMLCreator.DeviceCapabilities(appURL, ipAddress, out deviceid);
+                                            string inputxml = XMLCreator.DeviceCapabilities(appURL, ipAddress, out deviceMacAddress);
 
                                             byte[] outputbyte = Encoding.UTF8.GetBytes(inputxml);
                                             HttpContext.Current.Response.Clear();
@@ -81,11 +81,11 @@ namespace PrintRelease_DradeVio
                                             HttpContext.Current.Response.Flush();
                                             HttpContext.Current.Response.Close();
 
-                                            if (!ApplicationSettings.Devices.ContainsKey(deviceid))
+                                            if (!ApplicationSettings.Devices.ContainsKey(deviceMacAddress))
                                             {
                                                 DeviceInformation di = new DeviceInformation();
                                                 di.DeviceIP = ipAddress;
-                                                ApplicationSettings.Devices.Add(deviceid, di);
+                                                ApplicationSettings.Devices.Add(deviceMacAddress, di);
                                             }
                                             break;
                                         }

@@ -27,7 +27,7 @@ namespace PrintRelease_DradeVio
             Session["TotalElements"] = 0;
             Session["ParentIDs"] = new Stack<string>();
 
-            String key = "";
+            String macAddress = "";
 
             DeviceInformation di = new DeviceInformation();
 
@@ -37,11 +37,11 @@ namespace PrintRelease_DradeVio
             try
             {
                 // The device MAC address with colons removed is the key into Devices. If the
-                // device lookup fails, key stays empty and the later lookups fail silently.
+                // device lookup fails, macAddress stays empty and the later lookups fail silently.
                 if (!ApplicationSettings.DeviceIPs.ContainsKey(Request.UserHostAddress))
                     ApplicationSettings.DeviceIPs.Add(Request.UserHostAddress,
                         mmf.DeviceInfo.NetworkInformation.MacAddress.Replace(":", ""));
-                ApplicationSettings.DeviceIPs.TryGetValue(Request.UserHostAddress, out key);
+                ApplicationSettings.DeviceIPs.TryGetValue(Request.UserHostAddress, out macAddress);
             }
             catch (Exception ex)
             {
@@ -54,7 +54,7 @@ namespace PrintRelease_DradeVio
                 string previousPage = Request.QueryString["previousPage"].ToString();
                 if (previousPage.Equals("LoginStatic", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    ApplicationSettings.Devices[key].LogonDetails = new LogonDetails();
+                    ApplicationSettings.Devices[macAddress].LogonDetails = new LogonDetails();
                 }
                     
             }
@@ -64,7 +64,7 @@ namespace PrintRelease_DradeVio
 
             try
             {
-                ApplicationSettings.Devices.TryGetValue(key, out di);
+                ApplicationSettings.Devices.TryGetValue(macAddress, out di);
 
                 // If the device is missing, di is null and the catch below shows the
                 // not-configured message.
@@ -150,18 +150,18 @@ namespace PrintRelease_DradeVio
                             string logoutUser = di.LogonDetails.UserID;
                             if (string.IsNullOrEmpty(logoutUser))
                             {
-                                ApplicationSettings.Devices[key].LogonDetails = new LogonDetails();
+                                ApplicationSettings.Devices[macAddress].LogonDetails = new LogonDetails();
                             }
                             else
                             {
                                 string requestS = XMLCreator.Logout(di.DeviceID, di.LogonDetails.UserID);
                                 WebRequestHandler.SendResponse(requestS, di.WebServiceURL);
-                                ApplicationSettings.Devices[key].LogonDetails = new LogonDetails();
+                                ApplicationSettings.Devices[macAddress].LogonDetails = new LogonDetails();
                             }
                         }
                         catch
                         {
-                            ApplicationSettings.Devices[key].LogonDetails = new LogonDetails();
+                            ApplicationSettings.Devices[macAddress].LogonDetails = new LogonDetails();
                         }
                         Response.Redirect("Login.aspx?RandomKey=" + randomKey, false);
                     }

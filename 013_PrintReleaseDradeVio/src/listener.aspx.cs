@@ -20,12 +20,12 @@ namespace PrintRelease_DradeVio
 
                 if (source.Equals("Startup", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    string deviceID = "";
-                    ApplicationSettings.DeviceIPs.TryGetValue(Request.UserHostAddress, out deviceID);
-                    if (!string.IsNullOrEmpty(deviceID))
+                    string macAddress = "";
+                    ApplicationSettings.DeviceIPs.TryGetValue(Request.UserHostAddress, out macAddress);
+                    if (!string.IsNullOrEmpty(macAddress))
                     {
                         DeviceInformation di = new DeviceInformation();
-                        ApplicationSettings.Devices.TryGetValue(deviceID, out di);
+                        ApplicationSettings.Devices.TryGetValue(macAddress, out di);
                         if (di.LicenseStatus.Equals("Ok", StringComparison.InvariantCultureIgnoreCase))
                         {
                             Response.Write("Ok");
