@@ -36,9 +36,9 @@ namespace PrintRelease_DradeVio
                     }
 
                     string strInputXML = XMLCreator.GetJobList(deviceID, userID, beginPage, maxElements, maxElements);
-                    string sysInfoRes = WebRequestHandler.SendRequest(strInputXML, webService);
+                    string jobListRes = WebRequestHandler.SendRequest(strInputXML, webService);
                     Response.Clear();
-                    Response.Write(sysInfoRes);
+                    Response.Write(jobListRes);
                 }
                 else if (action.Equals("CostCentres", StringComparison.InvariantCultureIgnoreCase))
                 {

@@ -78,12 +78,12 @@ namespace PrintRelease_DradeVio
         /// </summary>
         private void Authenticate()
         {
-            String errorToDisplay = "";
+            String selectedCCs = "";
             ArrayList selectedIds = new ArrayList();
             try
             {
-                errorToDisplay = Request.Form["selectedCCs"].ToString();
-                foreach (string s in errorToDisplay.Split(new char[] { '*' }, StringSplitOptions.RemoveEmptyEntries))
+                selectedCCs = Request.Form["selectedCCs"].ToString();
+                foreach (string s in selectedCCs.Split(new char[] { '*' }, StringSplitOptions.RemoveEmptyEntries))
                 {
                     if (!selectedIds.Contains(s))
                         selectedIds.Add(s);

@@ -26,19 +26,19 @@ namespace PrintRelease_DradeVio
                 int startPosition = 0;
                 int maxElements = 0;
                 String userID = "";
-                String sessionID = "";
+                String deviceID = "";
                 String webService = "";
 
                 maxElements = int.Parse(Request.QueryString["MaxElements"].ToString());
                 userID = Request.QueryString["UserID"].ToString();
-                sessionID = Request.QueryString["DeviceID"].ToString();
+                deviceID = Request.QueryString["DeviceID"].ToString();
                 webService = ApplicationSettings.Devices[MacAddress].WebServiceURL;
 
                 provider = Application["WebService"].ToString();
                 if (!IsPostBack)
                 {
                     System.Collections.ArrayList jobs = (System.Collections.ArrayList)Session["SelectedJobs"];
-                    String xml = XMLCreator.GetJobList(sessionID, userID, startPosition, maxElements, maxElements);
+                    String xml = XMLCreator.GetJobList(deviceID, userID, startPosition, maxElements, maxElements);
                     String response = WebRequestHandler.SendRequest(xml, webService);
 
                     List<ApplicationSettings.JOB_INFO> jobList1 = new List<ApplicationSettings.JOB_INFO>();
@@ -69,7 +69,7 @@ namespace PrintRelease_DradeVio
                             {
                                 StoreSelectJobs();
 
-                                String xml = XMLCreator.ReleaseJobList(sessionID, "Delete", (System.Collections.ArrayList)Session["DeleteSelectedJobs"], false);
+                                String xml = XMLCreator.ReleaseJobList(deviceID, "Delete", (System.Collections.ArrayList)Session["DeleteSelectedJobs"], false);
                                 WebRequestHandler.SendRequest(xml, webService);
 
                                 SessionsToDefault();

@@ -138,23 +138,23 @@ namespace PrintRelease_DradeVio.Install
 
                         if (cRes == ConnectionResult.Success)
                         {
-                            string jsPath = AppDomain.CurrentDomain.BaseDirectory;
+                            string basePath = AppDomain.CurrentDomain.BaseDirectory;
 
                             // Upload Content to the Target Device
-                            if (File.Exists(jsPath + "LoginStatic.htm"))
+                            if (File.Exists(basePath + "LoginStatic.htm"))
                             {
-                                string html = File.ReadAllText(jsPath + "LoginStatic.htm", System.Text.Encoding.UTF8);
+                                string html = File.ReadAllText(basePath + "LoginStatic.htm", System.Text.Encoding.UTF8);
                                 html = html.Replace("[KM_Client_URL]", url);
 
                                 UTF8Encoding encoding = new UTF8Encoding();
-                                MemoryStream ms_js = new MemoryStream(encoding.GetBytes(html));
+                                MemoryStream htmlStream = new MemoryStream(encoding.GetBytes(html));
 
                                 mcmFacade.InitDeviceContentsSetting(false, 60000);
 
-                                HttpResultInfo httpresultInfo = mcmFacade.UploadContent(iRADHBrowserAuthObj.ID, iRADHBrowserAuthObj.Browser.FolderID, "LoginStatic.htm", ms_js);
-                                ms_js.Close();
-                                httpresultInfo = mcmFacade.UploadContent(iRADHBrowserAuthObj.ID, iRADHBrowserAuthObj.Browser.FolderID, jsPath + "MidPageStyle.css"); //Upload CSS File
-                                httpresultInfo = mcmFacade.UploadContent(iRADHBrowserAuthObj.ID, iRADHBrowserAuthObj.Browser.FolderID, jsPath + "Images/logo.gif"); //Upload Image   
+                                HttpResultInfo httpresultInfo = mcmFacade.UploadContent(iRADHBrowserAuthObj.ID, iRADHBrowserAuthObj.Browser.FolderID, "LoginStatic.htm", htmlStream);
+                                htmlStream.Close();
+                                httpresultInfo = mcmFacade.UploadContent(iRADHBrowserAuthObj.ID, iRADHBrowserAuthObj.Browser.FolderID, basePath + "MidPageStyle.css"); //Upload CSS File
+                                httpresultInfo = mcmFacade.UploadContent(iRADHBrowserAuthObj.ID, iRADHBrowserAuthObj.Browser.FolderID, basePath + "Images/logo.gif"); //Upload Image   
 
                                 if (httpresultInfo.TotalStatus == true)
                                 {
