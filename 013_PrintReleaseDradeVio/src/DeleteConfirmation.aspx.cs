@@ -41,16 +41,16 @@ namespace PrintRelease_DradeVio
                     String xml = XMLCreator.GetJobList(deviceID, userID, startPosition, maxElements, maxElements);
                     String response = WebRequestHandler.SendRequest(xml, webService);
 
-                    List<ApplicationSettings.JOB_INFO> jobList1 = new List<ApplicationSettings.JOB_INFO>();
-                    jobList1 = XMLParser.GetJobListResult(response, out maxElements);
+                    List<ApplicationSettings.JOB_INFO> serverJobs = new List<ApplicationSettings.JOB_INFO>();
+                    serverJobs = XMLParser.GetJobListResult(response, out maxElements);
 
                     for (int i = 0; i < jobs.Count; i++)
                     {
-                        for (int j = 0; j < jobList1.Count; j++)
+                        for (int j = 0; j < serverJobs.Count; j++)
                         {
-                            if (jobs[i].ToString().Equals(jobList1[j].JobId, StringComparison.InvariantCultureIgnoreCase))
+                            if (jobs[i].ToString().Equals(serverJobs[j].JobId, StringComparison.InvariantCultureIgnoreCase))
                             {
-                                jobList.Add(jobList1[j]);
+                                jobList.Add(serverJobs[j]);
                             }
                         }
                     }

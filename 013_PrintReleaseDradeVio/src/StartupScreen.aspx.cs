@@ -79,15 +79,15 @@ namespace PrintRelease_DradeVio
                     }
                     catch { }
 
-                    List<int> l = new List<int>();
-                    List<int> l2 = new List<int>();
+                    List<int> rangeFrom = new List<int>();
+                    List<int> rangeTo = new List<int>();
 
                     // The bounds 45000 and 45100 are passed to the language-string request as a
                     // pair. The error screen reads its keys from within this range.
-                    l.Add(45000);
-                    l2.Add(45100);
+                    rangeFrom.Add(45000);
+                    rangeTo.Add(45100);
 
-                    String requestString = XMLCreator.GetLanguageStrings(di.DeviceID, language, l, l2);
+                    String requestString = XMLCreator.GetLanguageStrings(di.DeviceID, language, rangeFrom, rangeTo);
 
                     string response = WebRequestHandler.SendRequest(requestString, di.WebServiceURL);
                     XMLParser.SendLanguageStrings(response);

@@ -71,43 +71,43 @@ namespace PrintRelease_DradeVio.Install
 
                     MainControlManagerFacade mcmFacade = Common.CreateSetupManager(mCfg, true);
 
-                    //Create an instance of iR-ADH browser object.
-                    BrowserLauncherApplicationSetting iRADHBrowObj = new BrowserLauncherApplicationSetting();
-                    iRADHBrowObj.AutoNumbering = true;
-                    iRADHBrowObj.FunctionVersion = new FunctionVersion(ApplicationType.BrowserLauncher, aCfg.FunctionVersionMajor.ToString(), aCfg.FunctionVersionMinor.ToString());
-                    iRADHBrowObj.ID = aCfg.ID;
-                    iRADHBrowObj.Name = aCfg.Name;   //Add the application name here 
-                    iRADHBrowObj.Url = u;
-                    iRADHBrowObj.ShowToolBar = false;
-                    iRADHBrowObj.ShowStatusBar = false;
-                    iRADHBrowObj.Node = "Device";
+                    //Create the Browser Launcher application setting.
+                    BrowserLauncherApplicationSetting browserLauncherSetting = new BrowserLauncherApplicationSetting();
+                    browserLauncherSetting.AutoNumbering = true;
+                    browserLauncherSetting.FunctionVersion = new FunctionVersion(ApplicationType.BrowserLauncher, aCfg.FunctionVersionMajor.ToString(), aCfg.FunctionVersionMinor.ToString());
+                    browserLauncherSetting.ID = aCfg.ID;
+                    browserLauncherSetting.Name = aCfg.Name;   //Add the application name here 
+                    browserLauncherSetting.Url = u;
+                    browserLauncherSetting.ShowToolBar = false;
+                    browserLauncherSetting.ShowStatusBar = false;
+                    browserLauncherSetting.Node = "Device";
 
-                    AuthBrowserApplicationSetting iRADHBrowserAuthObj = new AuthBrowserApplicationSetting();
-                    iRADHBrowserAuthObj.AutoNumbering = false;
-                    iRADHBrowserAuthObj.No = 10; // Set App No such that it appears at the end of the list
-                    iRADHBrowserAuthObj.FunctionVersion = new FunctionVersion(ApplicationType.AuthBrowser, aCfg.FunctionVersionMajor.ToString(), aCfg.FunctionVersionMinor.ToString());
-                    iRADHBrowserAuthObj.ID = "BITSAuth";
-                    iRADHBrowserAuthObj.Name = aCfg.Name + " - Authentication";   //Add the application name here 
-                    iRADHBrowserAuthObj.Node = aCfg.Name;
+                    AuthBrowserApplicationSetting authBrowserSetting = new AuthBrowserApplicationSetting();
+                    authBrowserSetting.AutoNumbering = false;
+                    authBrowserSetting.No = 10; // Set App No such that it appears at the end of the list
+                    authBrowserSetting.FunctionVersion = new FunctionVersion(ApplicationType.AuthBrowser, aCfg.FunctionVersionMajor.ToString(), aCfg.FunctionVersionMinor.ToString());
+                    authBrowserSetting.ID = "BITSAuth";
+                    authBrowserSetting.Name = aCfg.Name + " - Authentication";   //Add the application name here 
+                    authBrowserSetting.Node = aCfg.Name;
 
-                    iRADHBrowserAuthObj.Browser.EnableStatusBar = false;
-                    iRADHBrowserAuthObj.Browser.Timeout = 60;
-                    iRADHBrowserAuthObj.Browser.Cookie = CookieType.Secure;
-                    iRADHBrowserAuthObj.Browser.PrimaryLocalContents = "LoginStatic.htm";
-                    iRADHBrowserAuthObj.Browser.SecondaryLocalContents = "LoginStatic.htm";
-                    iRADHBrowserAuthObj.Browser.FolderID = "BITSAuth";
+                    authBrowserSetting.Browser.EnableStatusBar = false;
+                    authBrowserSetting.Browser.Timeout = 60;
+                    authBrowserSetting.Browser.Cookie = CookieType.Secure;
+                    authBrowserSetting.Browser.PrimaryLocalContents = "LoginStatic.htm";
+                    authBrowserSetting.Browser.SecondaryLocalContents = "LoginStatic.htm";
+                    authBrowserSetting.Browser.FolderID = "BITSAuth";
 
-                    iRADHBrowserAuthObj.PrimaryServer.Address = u.Host;
-                    iRADHBrowserAuthObj.PrimaryServer.Port = 50005;
-                    iRADHBrowserAuthObj.PrimaryServer.Timeout = 60;
+                    authBrowserSetting.PrimaryServer.Address = u.Host;
+                    authBrowserSetting.PrimaryServer.Port = 50005;
+                    authBrowserSetting.PrimaryServer.Timeout = 60;
 
-                    iRADHBrowserAuthObj.SecondaryServer.Address = u.Host;
-                    iRADHBrowserAuthObj.SecondaryServer.Port = 50005;
-                    iRADHBrowserAuthObj.SecondaryServer.Timeout = 60;
+                    authBrowserSetting.SecondaryServer.Address = u.Host;
+                    authBrowserSetting.SecondaryServer.Port = 50005;
+                    authBrowserSetting.SecondaryServer.Timeout = 60;
 
-                    iRADHBrowserAuthObj.Function.UseAuthentication = true;
-                    iRADHBrowserAuthObj.Function.UseDefaultApplication = true;
-                    iRADHBrowserAuthObj.Function.UseCounterNotify = true;
+                    authBrowserSetting.Function.UseAuthentication = true;
+                    authBrowserSetting.Function.UseDefaultApplication = true;
+                    authBrowserSetting.Function.UseCounterNotify = true;
 
                     int applicationNo, authnumber;
                     ConnectionResult cRes;
@@ -118,7 +118,7 @@ namespace PrintRelease_DradeVio.Install
                         throw new Exception("Failed to log in to MFP");
                     }
 
-                    cRes = mcmFacade.SetApplication(iRADHBrowObj, out applicationNo);
+                    cRes = mcmFacade.SetApplication(browserLauncherSetting, out applicationNo);
 
                     if (cRes == ConnectionResult.Success)
                     {
@@ -134,7 +134,7 @@ namespace PrintRelease_DradeVio.Install
                             }
                         }
 
-                        cRes = mcmFacade.SetApplication(iRADHBrowserAuthObj, out authnumber);
+                        cRes = mcmFacade.SetApplication(authBrowserSetting, out authnumber);
 
                         if (cRes == ConnectionResult.Success)
                         {
@@ -151,10 +151,10 @@ namespace PrintRelease_DradeVio.Install
 
                                 mcmFacade.InitDeviceContentsSetting(false, 60000);
 
-                                HttpResultInfo httpresultInfo = mcmFacade.UploadContent(iRADHBrowserAuthObj.ID, iRADHBrowserAuthObj.Browser.FolderID, "LoginStatic.htm", htmlStream);
+                                HttpResultInfo httpresultInfo = mcmFacade.UploadContent(authBrowserSetting.ID, authBrowserSetting.Browser.FolderID, "LoginStatic.htm", htmlStream);
                                 htmlStream.Close();
-                                httpresultInfo = mcmFacade.UploadContent(iRADHBrowserAuthObj.ID, iRADHBrowserAuthObj.Browser.FolderID, basePath + "MidPageStyle.css"); //Upload CSS File
-                                httpresultInfo = mcmFacade.UploadContent(iRADHBrowserAuthObj.ID, iRADHBrowserAuthObj.Browser.FolderID, basePath + "Images/logo.gif"); //Upload Image   
+                                httpresultInfo = mcmFacade.UploadContent(authBrowserSetting.ID, authBrowserSetting.Browser.FolderID, basePath + "MidPageStyle.css"); //Upload CSS File
+                                httpresultInfo = mcmFacade.UploadContent(authBrowserSetting.ID, authBrowserSetting.Browser.FolderID, basePath + "Images/logo.gif"); //Upload Image   
 
                                 if (httpresultInfo.TotalStatus == true)
                                 {
