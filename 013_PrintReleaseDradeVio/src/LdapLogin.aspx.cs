@@ -63,7 +63,7 @@ namespace PrintRelease_DradeVio
 
                 if (!String.IsNullOrEmpty(sResponse))
                 {
-                    String userIdentifyResult = XMLParser.UserIdentificatoinResult(sResponse, deviceInfo);
+                    String userIdentifyResult = XMLParser.UserIdentificationResult(sResponse, deviceInfo);
 
                     if (userIdentifyResult.Equals("fail", StringComparison.InvariantCultureIgnoreCase))
                     {

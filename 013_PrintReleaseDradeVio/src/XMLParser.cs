@@ -14,7 +14,7 @@ namespace PrintRelease_DradeVio
         /// Puts the identified user into the device's logon details and returns "success"; returns
         /// "fail" and leaves them as they are when the server does not know the user.
         /// </summary>
-        public static string UserIdentificatoinResult(string input, DeviceInformation deviceInfo)
+        public static string UserIdentificationResult(string input, DeviceInformation deviceInfo)
         {
             return Identified(input, "UserIdentificationResult", deviceInfo);
         }
