@@ -264,7 +264,7 @@ namespace PrintRelease_DradeVio
                                                 catch { }
                                                 try
                                                 {
-                                                    bool handlerClosed = AppCode.Authentication.RequestLogout(10, "BITSAuth", di.DeviceIP);
+                                                    AppCode.Authentication.RequestLogout(10, "BITSAuth", di.DeviceIP);
                                                 }
                                                 catch (Exception) { }
                                                 di.LogonDetails = new LogonDetails();

@@ -124,7 +124,7 @@ namespace PrintRelease_DradeVio
         {
             try
             {
-                DeviceInformation deviceInfo = (DeviceInformation)ApplicationSettings.Devices[MacAddress];
+                DeviceInformation deviceInfo = ApplicationSettings.Devices[MacAddress];
 
                 String xml = XMLCreator.Logout(deviceInfo.DeviceID, deviceInfo.LogonDetails.UserID);
                 WebRequestHandler.SendResponse(xml, deviceInfo.WebServiceURL);

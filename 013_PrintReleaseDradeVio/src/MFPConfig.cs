@@ -114,9 +114,8 @@ namespace PrintRelease_DradeVio
                                     if (!FunctionVersion.Scan.List.Contains(fv))
                                         FunctionVersion.Scan.List.Add(fv);
                                     // find highest
-                                    foreach (double _ver in FunctionVersion.Scan.List)
+                                    foreach (double v in FunctionVersion.Scan.List)
                                     {
-                                        double v = (double)_ver;
                                         // Compares each stored value with the highest so far, so
                                         // Highest ends as the largest entry whatever the order.
                                         if (v > FunctionVersion.Scan.Highest)
@@ -138,9 +137,8 @@ namespace PrintRelease_DradeVio
                                     if (!FunctionVersion.PullPrint.List.Contains(fv))
                                         FunctionVersion.PullPrint.List.Add(fv);
                                     // find highest
-                                    foreach (double _ver in FunctionVersion.PullPrint.List)
+                                    foreach (double v in FunctionVersion.PullPrint.List)
                                     {
-                                        double v = (double)_ver;
                                         if (v > FunctionVersion.PullPrint.Highest)
                                             FunctionVersion.PullPrint.Highest = v;
                                     }
@@ -159,9 +157,8 @@ namespace PrintRelease_DradeVio
                                     if (!FunctionVersion.Authentication.List.Contains(fv))
                                         FunctionVersion.Authentication.List.Add(fv);
                                     // find highest
-                                    foreach (double _ver in FunctionVersion.Authentication.List)
+                                    foreach (double v in FunctionVersion.Authentication.List)
                                     {
-                                        double v = (double)_ver;
                                         if (v > FunctionVersion.Authentication.Highest)
                                             FunctionVersion.Authentication.Highest = v;
                                     }
@@ -180,9 +177,8 @@ namespace PrintRelease_DradeVio
                                     if (!FunctionVersion.OtherA.List.Contains(fv))
                                         FunctionVersion.OtherA.List.Add(fv);
                                     // find highest
-                                    foreach (double _ver in FunctionVersion.OtherA.List)
+                                    foreach (double v in FunctionVersion.OtherA.List)
                                     {
-                                        double v = (double)_ver;
                                         if (v > FunctionVersion.OtherA.Highest)
                                             FunctionVersion.OtherA.Highest = v;
                                     }
@@ -201,9 +197,8 @@ namespace PrintRelease_DradeVio
                                     if (!FunctionVersion.Setup.List.Contains(fv))
                                         FunctionVersion.Setup.List.Add(fv);
                                     // find highest
-                                    foreach (double _ver in FunctionVersion.Setup.List)
+                                    foreach (double v in FunctionVersion.Setup.List)
                                     {
-                                        double v = (double)_ver;
                                         if (v > FunctionVersion.Setup.Highest)
                                             FunctionVersion.Setup.Highest = v;
                                     }
@@ -222,9 +217,8 @@ namespace PrintRelease_DradeVio
                                     if (!FunctionVersion.ScanWithBrowser.List.Contains(fv))
                                         FunctionVersion.ScanWithBrowser.List.Add(fv);
                                     // find highest
-                                    foreach (double _ver in FunctionVersion.ScanWithBrowser.List)
+                                    foreach (double v in FunctionVersion.ScanWithBrowser.List)
                                     {
-                                        double v = (double)_ver;
                                         if (v > FunctionVersion.ScanWithBrowser.Highest)
                                             FunctionVersion.ScanWithBrowser.Highest = v;
                                     }
@@ -243,9 +237,8 @@ namespace PrintRelease_DradeVio
                                     if (!FunctionVersion.PullPrintWithBrowser.List.Contains(fv))
                                         FunctionVersion.PullPrintWithBrowser.List.Add(fv);
                                     // find highest
-                                    foreach (double _ver in FunctionVersion.PullPrintWithBrowser.List)
+                                    foreach (double v in FunctionVersion.PullPrintWithBrowser.List)
                                     {
-                                        double v = (double)_ver;
                                         if (v > FunctionVersion.PullPrintWithBrowser.Highest)
                                             FunctionVersion.PullPrintWithBrowser.Highest = v;
                                     }
@@ -264,9 +257,8 @@ namespace PrintRelease_DradeVio
                                     if (!FunctionVersion.AuthenticationWithBrowser.List.Contains(fv))
                                         FunctionVersion.AuthenticationWithBrowser.List.Add(fv);
                                     // find highest
-                                    foreach (double _ver in FunctionVersion.AuthenticationWithBrowser.List)
+                                    foreach (double v in FunctionVersion.AuthenticationWithBrowser.List)
                                     {
-                                        double v = (double)_ver;
                                         if (v > FunctionVersion.AuthenticationWithBrowser.Highest)
                                             FunctionVersion.AuthenticationWithBrowser.Highest = v;
                                     }
@@ -285,9 +277,8 @@ namespace PrintRelease_DradeVio
                                     if (!FunctionVersion.BrowserLauncher.List.Contains(fv))
                                         FunctionVersion.BrowserLauncher.List.Add(fv);
                                     // find highest
-                                    foreach (double _ver in FunctionVersion.BrowserLauncher.List)
+                                    foreach (double v in FunctionVersion.BrowserLauncher.List)
                                     {
-                                        double v = (double)_ver;
                                         if (v > FunctionVersion.BrowserLauncher.Highest)
                                             FunctionVersion.BrowserLauncher.Highest = v;
                                     }
@@ -306,9 +297,8 @@ namespace PrintRelease_DradeVio
                                     if (!FunctionVersion.ScreenSaver.List.Contains(fv))
                                         FunctionVersion.ScreenSaver.List.Add(fv);
                                     // find highest
-                                    foreach (double _ver in FunctionVersion.ScreenSaver.List)
+                                    foreach (double v in FunctionVersion.ScreenSaver.List)
                                     {
-                                        double v = (double)_ver;
                                         if (v > FunctionVersion.ScreenSaver.Highest)
                                             FunctionVersion.ScreenSaver.Highest = v;
                                     }
@@ -327,9 +317,8 @@ namespace PrintRelease_DradeVio
                                     if (!FunctionVersion.JobManagement.List.Contains(fv))
                                         FunctionVersion.JobManagement.List.Add(fv);
                                     // find highest
-                                    foreach (double _ver in FunctionVersion.JobManagement.List)
+                                    foreach (double v in FunctionVersion.JobManagement.List)
                                     {
-                                        double v = (double)_ver;
                                         if (v > FunctionVersion.JobManagement.Highest)
                                             FunctionVersion.JobManagement.Highest = v;
                                     }
@@ -356,9 +345,8 @@ namespace PrintRelease_DradeVio
                         //first test
                         if (!mm.IsSupportedFunctionVersion(ffversion))
                         {
-                            foreach (double _ver in FunctionVersion.Setup.List)
+                            foreach (double v in FunctionVersion.Setup.List)
                             {
-                                double v = (double)_ver;
                                 // "{0:0.0}" uses the current culture, which is why the split below
                                 // uses szSep rather than a dot. For example, 3.1 becomes "3,1"
                                 // under a comma culture, giving major "3" and minor "1".
