@@ -26,31 +26,31 @@ namespace PrintRelease_DradeVio
                 int startPosition = 0;
                 int maxElements = 0;
                 String userID = "";
-                String sessionID = "";
+                String deviceID = "";
                 String webService = "";
 
                 maxElements = int.Parse(Request.QueryString["MaxElements"].ToString());
                 userID = Request.QueryString["UserID"].ToString();
-                sessionID = Request.QueryString["DeviceID"].ToString();
+                deviceID = Request.QueryString["DeviceID"].ToString();
                 webService = ApplicationSettings.Devices[MacAddress].WebServiceURL;
 
                 provider = Application["WebService"].ToString();
                 if (!IsPostBack)
                 {
                     System.Collections.ArrayList jobs = (System.Collections.ArrayList)Session["SelectedJobs"];
-                    String xml = XMLCreator.GetJobList(sessionID, userID, startPosition, maxElements, maxElements);
+                    String xml = XMLCreator.GetJobList(deviceID, userID, startPosition, maxElements, maxElements);
                     String response = WebRequestHandler.SendRequest(xml, webService);
 
-                    List<ApplicationSettings.JOB_INFO> jobList1 = new List<ApplicationSettings.JOB_INFO>();
-                    jobList1 = XMLParser.GetJobListResult(response, out maxElements);
+                    List<ApplicationSettings.JOB_INFO> serverJobs = new List<ApplicationSettings.JOB_INFO>();
+                    serverJobs = XMLParser.GetJobListResult(response, out maxElements);
 
                     for (int i = 0; i < jobs.Count; i++)
                     {
-                        for (int j = 0; j < jobList1.Count; j++)
+                        for (int j = 0; j < serverJobs.Count; j++)
                         {
-                            if (jobs[i].ToString().Equals(jobList1[j].JobId, StringComparison.InvariantCultureIgnoreCase))
+                            if (jobs[i].ToString().Equals(serverJobs[j].JobId, StringComparison.InvariantCultureIgnoreCase))
                             {
-                                jobList.Add(jobList1[j]);
+                                jobList.Add(serverJobs[j]);
                             }
                         }
                     }
@@ -69,7 +69,7 @@ namespace PrintRelease_DradeVio
                             {
                                 StoreSelectJobs();
 
-                                String xml = XMLCreator.ReleaseJobList(sessionID, "Delete", (System.Collections.ArrayList)Session["DeleteSelectedJobs"], false);
+                                String xml = XMLCreator.ReleaseJobList(deviceID, "Delete", (System.Collections.ArrayList)Session["DeleteSelectedJobs"], false);
                                 WebRequestHandler.SendRequest(xml, webService);
 
                                 SessionsToDefault();
@@ -124,7 +124,7 @@ namespace PrintRelease_DradeVio
         {
             try
             {
-                DeviceInformation deviceInfo = (DeviceInformation)ApplicationSettings.Devices[MacAddress];
+                DeviceInformation deviceInfo = ApplicationSettings.Devices[MacAddress];
 
                 String xml = XMLCreator.Logout(deviceInfo.DeviceID, deviceInfo.LogonDetails.UserID);
                 WebRequestHandler.SendResponse(xml, deviceInfo.WebServiceURL);
