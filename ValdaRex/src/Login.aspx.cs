@@ -110,7 +110,7 @@ namespace ValdaRex
                 LogonDetails userInfo = new LogonDetails();
                 if (!string.IsNullOrEmpty(identifyUserResponse))
                 {
-                    string identifyResult = XMLParser.UserIdentificatoinResult(identifyUserResponse, deviceInfo);
+                    string identifyResult = XMLParser.UserIdentificationResult(identifyUserResponse, deviceInfo);
                     if (identifyResult.Equals("fail", StringComparison.InvariantCultureIgnoreCase))
                     {
                         return "Fail";

@@ -14,7 +14,7 @@ namespace ValdaRex
         /// Puts the identified user into the device's logon details and returns the user's id, or
         /// the RESULT type ("fail") when the user is not known.
         /// </summary>
-        public static string UserIdentificatoinResult(string input, DeviceInformation deviceInfo)
+        public static string UserIdentificationResult(string input, DeviceInformation deviceInfo)
         {
             try
             {
@@ -45,7 +45,7 @@ namespace ValdaRex
         /// </summary>
         public static string AutoLearnResults(string input, DeviceInformation deviceInfo)
         {
-            return UserIdentificatoinResult(input, deviceInfo);
+            return UserIdentificationResult(input, deviceInfo);
         }
 
         /// <summary>
