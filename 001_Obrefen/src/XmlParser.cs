@@ -137,15 +137,12 @@ public class XMLParser
                         #region Message_Specific
                         if (message.Equals("LoginResultWithBudget", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            String typeLogOnResult = "";
-
                             while (reader.Read())
                             {
                                 //If result is other than SUCCESS Break and return with the result type
                                 if (reader.Name.Equals("Result", StringComparison.InvariantCultureIgnoreCase))
                                 {
-                                    typeLogOnResult = reader["type"];
-                                    return typeLogOnResult;
+                                    return reader["type"];
                                 }
                             }
                         }
@@ -347,8 +344,7 @@ public class XMLParser
                         while (reader.Read()) {
                             if (reader.Name.Equals("Result", StringComparison.InvariantCultureIgnoreCase))
                             {
-                                String type1 = reader["type"];
-                                return type1;
+                                return reader["type"];
                             }
                         }
                     }
