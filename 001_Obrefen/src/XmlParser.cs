@@ -92,9 +92,9 @@ public class XMLParser
                                 //If result is other than SUCCESS Break and return with the result type
                                 if (reader.Name.Equals("Result", StringComparison.InvariantCultureIgnoreCase))
                                 {
-                                    string type1 = reader["type"];
+                                    string resultType = reader["type"];
                                     logondetails.setErrorMsg(reader.ReadString());
-                                    return type1;
+                                    return resultType;
                                 }
                             }                            
                         }
