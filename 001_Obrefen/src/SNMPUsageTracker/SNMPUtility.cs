@@ -301,7 +301,7 @@ namespace SNMPUsageTracker
 
         public int getColorSinglePrintCount()
         {
-            int totalpagecount = -1;
+            int result = -1;
             Dictionary<Oid, AsnType> snmpdata = null;
 
             try
@@ -318,7 +318,7 @@ namespace SNMPUsageTracker
 
                 foreach (KeyValuePair<Oid, AsnType> entry in snmpdata)
                 {
-                    totalpagecount = int.Parse(entry.Value.ToString());
+                    result = int.Parse(entry.Value.ToString());
                 }
             }
             catch (Exception e)
@@ -326,13 +326,13 @@ namespace SNMPUsageTracker
                 e.GetBaseException();
 
             }
-            return totalpagecount;
+            return result;
         }
 
 
         public int getColorDuplexPrintCount()
         {
-            int totalpagecount = -1;
+            int result = -1;
             Dictionary<Oid, AsnType> snmpdata = null;
 
             try
@@ -350,7 +350,7 @@ namespace SNMPUsageTracker
 
                 foreach (KeyValuePair<Oid, AsnType> entry in snmpdata)
                 {
-                    totalpagecount = int.Parse(entry.Value.ToString());
+                    result = int.Parse(entry.Value.ToString());
                 }
             }
             catch (Exception e)
@@ -358,12 +358,12 @@ namespace SNMPUsageTracker
                 e.GetBaseException();
 
             }
-            return totalpagecount;
+            return result;
         }
 
         public int getColorLargePrintCount()
         {
-            int totalpagecount = -1;
+            int result = -1;
             Dictionary<Oid, AsnType> snmpdata = null;
 
             try
@@ -381,7 +381,7 @@ namespace SNMPUsageTracker
 
                 foreach (KeyValuePair<Oid, AsnType> entry in snmpdata)
                 {
-                    totalpagecount = int.Parse(entry.Value.ToString());
+                    result = int.Parse(entry.Value.ToString());
                 }
             }
             catch (Exception e)
@@ -389,12 +389,12 @@ namespace SNMPUsageTracker
                 e.GetBaseException();
 
             }
-            return totalpagecount;
+            return result;
         }
 
         public int getBWSinglePrintCount()
         {
-            int totalpagecount = -1;
+            int result = -1;
             Dictionary<Oid, AsnType> snmpdata = null;
 
             try
@@ -413,7 +413,7 @@ namespace SNMPUsageTracker
 
                 foreach (KeyValuePair<Oid, AsnType> entry in snmpdata)
                 {
-                      totalpagecount = int.Parse(entry.Value.ToString());
+                      result = int.Parse(entry.Value.ToString());
                 }
             }
             catch (Exception e)
@@ -421,12 +421,12 @@ namespace SNMPUsageTracker
                 e.GetBaseException();
 
             }
-            return totalpagecount;
+            return result;
         }
 
         public int getBWDuplexPrintCount()
         {
-            int totalpagecount = -1;
+            int result = -1;
             Dictionary<Oid, AsnType> snmpdata = null;
 
             try
@@ -445,7 +445,7 @@ namespace SNMPUsageTracker
 
                 foreach (KeyValuePair<Oid, AsnType> entry in snmpdata)
                 {
-                    totalpagecount = int.Parse(entry.Value.ToString());
+                    result = int.Parse(entry.Value.ToString());
                 }
             }
             catch (Exception e)
@@ -453,12 +453,12 @@ namespace SNMPUsageTracker
                 e.GetBaseException();
 
             }
-            return totalpagecount;
+            return result;
         }
 
         public int getBWLargePrintCount()
         {
-            int totalpagecount = -1;
+            int result = -1;
             Dictionary<Oid, AsnType> snmpdata = null;
 
             try
@@ -476,7 +476,7 @@ namespace SNMPUsageTracker
 
                 foreach (KeyValuePair<Oid, AsnType> entry in snmpdata)
                 {
-                    totalpagecount = int.Parse(entry.Value.ToString());
+                    result = int.Parse(entry.Value.ToString());
                 }
             }
             catch (Exception e)
@@ -484,13 +484,13 @@ namespace SNMPUsageTracker
                 e.GetBaseException();
 
             }
-            return totalpagecount;
+            return result;
         }
 
 
         public int getDuplexTotalPrintCount()
         {
-            int totalpagecount = -1;
+            int result = -1;
             Dictionary<Oid, AsnType> snmpdata = null;
 
             try
@@ -508,7 +508,7 @@ namespace SNMPUsageTracker
 
                 foreach (KeyValuePair<Oid, AsnType> entry in snmpdata)
                 {
-                    totalpagecount = int.Parse(entry.Value.ToString());
+                    result = int.Parse(entry.Value.ToString());
                 }
             }
             catch (Exception e)
@@ -516,12 +516,12 @@ namespace SNMPUsageTracker
                 e.GetBaseException();
 
             }
-            return totalpagecount;
+            return result;
         }
 
         public int getFaxCount()
         {
-            int totalpagecount = -1;
+            int result = -1;
             Dictionary<Oid, AsnType> snmpdata = null;
 
             try
@@ -539,7 +539,7 @@ namespace SNMPUsageTracker
 
                 foreach (KeyValuePair<Oid, AsnType> entry in snmpdata)
                 {
-                    totalpagecount = int.Parse(entry.Value.ToString());
+                    result = int.Parse(entry.Value.ToString());
                 }
             }
             catch (Exception e)
@@ -547,12 +547,12 @@ namespace SNMPUsageTracker
                 e.GetBaseException();
 
             }
-            return totalpagecount;
+            return result;
         }
 
         public int getScanCount()
         {
-            int totalpagecount = -1;
+            int result = -1;
             Dictionary<Oid, AsnType> snmpdata = null;
 
             try
@@ -571,7 +571,7 @@ namespace SNMPUsageTracker
 
                 foreach (KeyValuePair<Oid, AsnType> entry in snmpdata)
                 {
-                    totalpagecount = int.Parse(entry.Value.ToString());
+                    result = int.Parse(entry.Value.ToString());
                 }
             }
             catch (Exception e)
@@ -579,7 +579,7 @@ namespace SNMPUsageTracker
                 e.GetBaseException();
 
             }
-            return totalpagecount;
+            return result;
         }
 
         #endregion
