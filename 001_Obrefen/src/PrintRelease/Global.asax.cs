@@ -13,7 +13,7 @@ namespace PrintRelease
         {
             try
             {
-                ApplicationSettings initRestServer = new ApplicationSettings();
+                new ApplicationSettings();
 
                 //add webservice handler to a local variable
                 String webService = ConfigurationManager.AppSettings["WebService"].ToString();
