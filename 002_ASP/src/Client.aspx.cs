@@ -540,15 +540,15 @@ public partial class Client : System.Web.UI.Page
         {
             SNMPUsageTracker.SNMPUtility oSNMP = new SNMPUsageTracker.SNMPUtility();
             oSNMP.setIPAddress(deviceIP);
-            bool allowRemoteConnection = false;
-            bool minPasswordLength = false;
-            bool userCodeCaseSensitive = false;
-            System.Collections.Generic.List<String> ldapConnections = new System.Collections.Generic.List<String>();
+            bool deviceSupported = false;
+            bool authenticationEnabled = false;
+            bool legacyDevice = false;
+            System.Collections.Generic.List<String> serverSettings = new System.Collections.Generic.List<String>();
 
-            bool result = oSNMP.GetAuthenticationSettings(out allowRemoteConnection, out minPasswordLength, out userCodeCaseSensitive, out ldapConnections);
+            bool result = oSNMP.GetAuthenticationSettings(out deviceSupported, out authenticationEnabled, out legacyDevice, out serverSettings);
             if (result)
             {
-                if (allowRemoteConnection)
+                if (deviceSupported)
                 {
                     if (lockDevice)
                     {
@@ -557,11 +557,11 @@ public partial class Client : System.Web.UI.Page
 
                         if (IPAddress.TryParse(serverName, out serverIP))
                         {
-                            result = oSNMP.SetAuthenticationSettings(serverName + ".2507", "", "/AuthServer.asmx", true, userCodeCaseSensitive, out ldapConnections);
+                            result = oSNMP.SetAuthenticationSettings(serverName + ".2507", "", "/AuthServer.asmx", true, legacyDevice, out serverSettings);
                         }
                         else
                         {
-                            result = oSNMP.SetAuthenticationSettings("0.0.0.0" + ".2507", serverName + "", "/AuthServer.asmx", true, userCodeCaseSensitive, out ldapConnections);
+                            result = oSNMP.SetAuthenticationSettings("0.0.0.0" + ".2507", serverName + "", "/AuthServer.asmx", true, legacyDevice, out serverSettings);
                         }
 
                         if (cardReader)
@@ -575,7 +575,7 @@ public partial class Client : System.Web.UI.Page
                     }
                     else
                     {
-                        result = oSNMP.SetAuthenticationSettings("", "", "", false, userCodeCaseSensitive, out ldapConnections);
+                        result = oSNMP.SetAuthenticationSettings("", "", "", false, legacyDevice, out serverSettings);
                     }
                 }
             }
