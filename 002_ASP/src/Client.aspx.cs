@@ -119,7 +119,7 @@ public partial class Client : System.Web.UI.Page
 
                                 #region userIdentified
 
-                                if ((object)PrintRelease.ApplicationSettings.server == null)
+                                if (PrintRelease.ApplicationSettings.server == null)
                                 {
                                     PrintRelease.ApplicationSettings.server = new PrintRelease.AuthServer();
                                 }
@@ -487,7 +487,7 @@ public partial class Client : System.Web.UI.Page
                                                         logout.sMessageToUser = complete;
                                                     }
                                                     logout.sResidualText = "";
-                                                    if ((object)PrintRelease.ApplicationSettings.server == null)
+                                                    if (PrintRelease.ApplicationSettings.server == null)
                                                     {
                                                         PrintRelease.ApplicationSettings.server = new PrintRelease.AuthServer();
                                                     }
@@ -504,7 +504,7 @@ public partial class Client : System.Web.UI.Page
                                                     logout.sLoggedReason = "";
                                                     logout.sMessageToUser = "Logout";
                                                     logout.sResidualText = "";
-                                                    if ((object)PrintRelease.ApplicationSettings.server == null)
+                                                    if (PrintRelease.ApplicationSettings.server == null)
                                                     {
                                                         PrintRelease.ApplicationSettings.server = new PrintRelease.AuthServer();
                                                     }
