@@ -62,9 +62,9 @@ public class LdapLogin : System.Web.UI.Page
                 Session["SearchText"] = "";
             }
 
-            string deviceIP = "";
-            ApplicationSettings.deviceIPs.TryGetValue(Request.UserHostAddress, out deviceIP);
-            if (!ApplicationSettings.capabilities.TryGetValue(deviceIP, out capabilities))
+            string macAddress = "";
+            ApplicationSettings.deviceIPs.TryGetValue(Request.UserHostAddress, out macAddress);
+            if (!ApplicationSettings.capabilities.TryGetValue(macAddress, out capabilities))
             {
                 capabilities = new List<string>();
             }
@@ -94,14 +94,14 @@ public class LdapLogin : System.Web.UI.Page
                 userId = IdentifyUser("UserNamePassword", null, userName, sessionPassword);
             }
 
-            string deviceIP = "";
-            ApplicationSettings.deviceIPs.TryGetValue(Request.UserHostAddress, out deviceIP);
+            string macAddress = "";
+            ApplicationSettings.deviceIPs.TryGetValue(Request.UserHostAddress, out macAddress);
 
             // no identification (another login type) or one that gave no user fails as well
             if (userId != "fail" && userId != "")
             {
                 DeviceInformation information = new DeviceInformation();
-                ApplicationSettings.devices.TryGetValue(deviceIP, out information);
+                ApplicationSettings.devices.TryGetValue(macAddress, out information);
 
                 LogonDetails logonDetails = information.getLogonDetails();
 
@@ -172,7 +172,7 @@ public class LdapLogin : System.Web.UI.Page
 
                                 try
                                 {
-                                    ApplicationSettings.devices[deviceIP].getLogonDetails().setFirstReading(firstReadingTaken ? firstReading : null);
+                                    ApplicationSettings.devices[macAddress].getLogonDetails().setFirstReading(firstReadingTaken ? firstReading : null);
                                 }
                                 catch
                                 { }
@@ -210,7 +210,7 @@ public class LdapLogin : System.Web.UI.Page
 
                             try
                             {
-                                ApplicationSettings.devices[deviceIP].getLogonDetails().setFirstReading(firstReadingTaken ? firstReading : null);
+                                ApplicationSettings.devices[macAddress].getLogonDetails().setFirstReading(firstReadingTaken ? firstReading : null);
                             }
                             catch
                             { }
@@ -237,12 +237,12 @@ public class LdapLogin : System.Web.UI.Page
     {
         try
         {
-            string deviceIP = "";
-            ApplicationSettings.deviceIPs.TryGetValue(Request.UserHostAddress, out deviceIP);
+            string macAddress = "";
+            ApplicationSettings.deviceIPs.TryGetValue(Request.UserHostAddress, out macAddress);
             cardNumber = Request.Form["btnCard"].ToString();
 
             DeviceInformation information = new DeviceInformation();
-            ApplicationSettings.devices.TryGetValue(deviceIP, out information);
+            ApplicationSettings.devices.TryGetValue(macAddress, out information);
 
             LogonDetails logonDetails = information.getLogonDetails();
 
@@ -315,7 +315,7 @@ public class LdapLogin : System.Web.UI.Page
 
                             try
                             {
-                                ApplicationSettings.devices[deviceIP].getLogonDetails().setFirstReading(firstReadingTaken ? firstReading : null);
+                                ApplicationSettings.devices[macAddress].getLogonDetails().setFirstReading(firstReadingTaken ? firstReading : null);
                             }
                             catch
                             { }
@@ -353,7 +353,7 @@ public class LdapLogin : System.Web.UI.Page
 
                         try
                         {
-                            ApplicationSettings.devices[deviceIP].getLogonDetails().setFirstReading(firstReadingTaken ? firstReading : null);
+                            ApplicationSettings.devices[macAddress].getLogonDetails().setFirstReading(firstReadingTaken ? firstReading : null);
                         }
                         catch
                         { }
@@ -375,13 +375,13 @@ public class LdapLogin : System.Web.UI.Page
     {
         try
         {
-            string deviceIP = "";
-            ApplicationSettings.deviceIPs.TryGetValue(Request.UserHostAddress, out deviceIP);
+            string macAddress = "";
+            ApplicationSettings.deviceIPs.TryGetValue(Request.UserHostAddress, out macAddress);
 
             DeviceInformation information = new DeviceInformation();
-            ApplicationSettings.devices.TryGetValue(deviceIP, out information);
+            ApplicationSettings.devices.TryGetValue(macAddress, out information);
 
-            string request = XMLCreator.IdentifyUser(information.getDeviceID(), deviceIP, type, data, userName, sessionPassword);
+            string request = XMLCreator.IdentifyUser(information.getDeviceID(), macAddress, type, data, userName, sessionPassword);
             string response = WebRequestHandler.SendRequest(request, information.getWebServiceURL());
             string result = XMLParser.UserIdentificationResult(response);
 

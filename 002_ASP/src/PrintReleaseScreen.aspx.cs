@@ -53,11 +53,11 @@ public class PrintReleaseScreen : System.Web.UI.Page
     {
         try
         {
-            string deviceIP = "";
-            ApplicationSettings.deviceIPs.TryGetValue(Request.UserHostAddress, out deviceIP);
+            string macAddress = "";
+            ApplicationSettings.deviceIPs.TryGetValue(Request.UserHostAddress, out macAddress);
 
             DeviceInformation information = new DeviceInformation();
-            ApplicationSettings.devices.TryGetValue(deviceIP, out information);
+            ApplicationSettings.devices.TryGetValue(macAddress, out information);
 
             LogonDetails logonDetails = information.getLogonDetails();
             name = logonDetails.getFullName();
@@ -134,13 +134,13 @@ public class PrintReleaseScreen : System.Web.UI.Page
     {
         try
         {
-            string ip_address = "";
-            ApplicationSettings.deviceIPs.TryGetValue(Request.UserHostAddress, out ip_address);
+            string macAddress = "";
+            ApplicationSettings.deviceIPs.TryGetValue(Request.UserHostAddress, out macAddress);
             DeviceInformation device = new DeviceInformation();
-            ApplicationSettings.devices.TryGetValue(ip_address, out device);
+            ApplicationSettings.devices.TryGetValue(macAddress, out device);
             LogonDetails logon_details = device.getLogonDetails();
 
-            List<string> capabilities = ApplicationSettings.capabilities[ip_address];
+            List<string> capabilities = ApplicationSettings.capabilities[macAddress];
 
             string response = "";
             if (capabilities.Contains("CopyAccounting"))
@@ -193,8 +193,8 @@ public class PrintReleaseScreen : System.Web.UI.Page
             WebRequestHandler.SendRequest(response, device.getWebServiceURL());
 
             device.setLogonDetails(new LogonDetails());
-            ApplicationSettings.devices.Remove(ip_address);
-            ApplicationSettings.devices.Add(ip_address, device);
+            ApplicationSettings.devices.Remove(macAddress);
+            ApplicationSettings.devices.Add(macAddress, device);
 
             Session["CurrPage"] = 0;
             Session["ListSize"] = 0;
@@ -210,11 +210,11 @@ public class PrintReleaseScreen : System.Web.UI.Page
                 try
                 {
                     ApplicationSettings.AuthInfo authInfo = new ApplicationSettings.AuthInfo();
-                    ApplicationSettings.AuthStuff.TryGetValue(ip_address, out authInfo);
+                    ApplicationSettings.AuthStuff.TryGetValue(macAddress, out authInfo);
 
                     AuthServer.ForceLogoutRequest request = new AuthServer.ForceLogoutRequest();
                     request.sSessionID = authInfo.sessionID;
-                    request.sMacAddress = ip_address;
+                    request.sMacAddress = macAddress;
                     request.sLoggedReason = "";
                     request.sMessageToUser = ((Dictionary<string, string>)Session["Strings"])["45031"].ToString();
                     request.sResidualText = "";
@@ -225,11 +225,11 @@ public class PrintReleaseScreen : System.Web.UI.Page
                 catch (Exception)
                 {
                     ApplicationSettings.AuthInfo authInfo = new ApplicationSettings.AuthInfo();
-                    ApplicationSettings.AuthStuff.TryGetValue(ip_address, out authInfo);
+                    ApplicationSettings.AuthStuff.TryGetValue(macAddress, out authInfo);
 
                     AuthServer.ForceLogoutRequest request = new AuthServer.ForceLogoutRequest();
                     request.sSessionID = authInfo.sessionID;
-                    request.sMacAddress = ip_address;
+                    request.sMacAddress = macAddress;
                     request.sLoggedReason = "";
                     request.sMessageToUser = "Logout";
                     request.sResidualText = "";
