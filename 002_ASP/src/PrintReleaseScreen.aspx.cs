@@ -66,17 +66,17 @@ public class PrintReleaseScreen : System.Web.UI.Page
             webService = information.getWebServiceURL();
             provider = Application["WebService"].ToString();
 
-            int deviceWidth = 0;
+            int screenHeight = 0;
             try
             {
-                deviceWidth = int.Parse(this.Request.Headers["device-ui-resolution"].Substring(4, 3));
+                screenHeight = int.Parse(this.Request.Headers["device-ui-resolution"].Substring(4, 3));
             }
             catch (Exception)
             {
-                deviceWidth = int.Parse("800x480".Substring(4, 3));
+                screenHeight = int.Parse("800x480".Substring(4, 3));
             }
 
-            if (deviceWidth == 600)
+            if (screenHeight == 600)
             {
                 this.pagesize = 10;
                 this.listsize = 9;
@@ -89,7 +89,7 @@ public class PrintReleaseScreen : System.Web.UI.Page
                 btnHeight = "55px";
                 btnWidth = "105px";
             }
-            else if (deviceWidth < 600 && deviceWidth >= 480)
+            else if (screenHeight < 600 && screenHeight >= 480)
             {
                 this.pagesize = 7;
                 this.listsize = 7;
@@ -102,7 +102,7 @@ public class PrintReleaseScreen : System.Web.UI.Page
                 btnHeight = "55px";
                 btnWidth = "110px";
             }
-            else if (deviceWidth < 480)
+            else if (screenHeight < 480)
             {
                 this.pagesize = 3;
                 this.listsize = 3;
