@@ -194,9 +194,8 @@ namespace ASP
                     this.btnWidth = "100px";
                 }
             }
-            catch (Exception exception1)
+            catch (Exception)
             {
-                string message = exception1.Message;
             }
         }
         
