@@ -74,10 +74,10 @@ namespace ASP
                 {
                     string key = "";
                     ApplicationSettings.deviceIPs.TryGetValue(this.Request.UserHostAddress, out key);
-                    DeviceInformation information3 = new DeviceInformation();
-                    ApplicationSettings.devices.TryGetValue(key, out information3);
-                    LogonDetails details2 = information3.getLogonDetails();
-                    if (string.IsNullOrEmpty(details2.getUserID()))
+                    DeviceInformation information = new DeviceInformation();
+                    ApplicationSettings.devices.TryGetValue(key, out information);
+                    LogonDetails logonDetails = information.getLogonDetails();
+                    if (string.IsNullOrEmpty(logonDetails.getUserID()))
                     {
                         this.Response.Write("ForceLogout");
                     }
