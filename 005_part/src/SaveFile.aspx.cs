@@ -9,7 +9,7 @@ using System.Web.UI.HtmlControls;
 public partial class Install_SaveFile : System.Web.UI.Page
 {
     /// <summary>
-    /// Sends the registration RegistrationDetails saved under ~/Install/ as a download.
+    /// Sends the registration file that RegistrationDetails saved under ~/Install/ as a download.
     /// </summary>
     protected void Page_Load(object sender, EventArgs e)
     {
