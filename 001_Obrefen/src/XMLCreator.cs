@@ -67,7 +67,7 @@ public class XMLCreator
 					}
 				}
 			}
-			catch (Exception o)
+			catch (Exception)
 			{
 				// Any cache failure falls back to a direct, uncached lookup so the request can
 				// still be answered.
