@@ -119,8 +119,8 @@ namespace PrintReleaseHostingService
                             Utils.ErrorLog("Error - Adding Registry key for Print Logging : " + ex.Message);
                         }
 
-                        EventLogQuery query2 = new EventLogQuery("Microsoft-Windows-PrintService/Operational", PathType.LogName);
-                        this.watcher = new EventLogWatcher(query2);
+                        EventLogQuery query = new EventLogQuery("Microsoft-Windows-PrintService/Operational", PathType.LogName);
+                        this.watcher = new EventLogWatcher(query);
                         this.watcher.EventRecordWritten += new EventHandler<EventRecordWrittenEventArgs>(this.EventLogEventRead);
                         // Records arrive on thread-pool threads, so the handler catches every
                         // exception itself.
@@ -435,19 +435,19 @@ namespace PrintReleaseHostingService
                             // pause on this timer thread before activation.
                             if (embeddedPlatform.Equals((int)Utils.Platforms.Obrefen) || embeddedPlatform.Equals((int)Utils.Platforms.HP_5))
                             {
-                                string myReceive = myPrintRelease.BuildDiscover("", myDeviceIPAddress);
+                                string myDiscoverMessage = myPrintRelease.BuildDiscover("", myDeviceIPAddress);
                                 if (!string.IsNullOrEmpty(myUriString))
                                 {
-                                    myPrintRelease.sendMessage(myReceive, myUriString);
+                                    myPrintRelease.sendMessage(myDiscoverMessage, myUriString);
                                 }
                                 Thread.Sleep(1000);
                             }
 
-                            string validatePinString = myPrintRelease.BuildActivateConfigAndLicense(myMacAddress.ToString(), myDeviceId, pinCode, releaseAll, pinLogon);
+                            string myActivateMessage = myPrintRelease.BuildActivateConfigAndLicense(myMacAddress.ToString(), myDeviceId, pinCode, releaseAll, pinLogon);
 
                             if (!string.IsNullOrEmpty(myUriString))
                             {
-                                myPrintRelease.sendMessage(validatePinString, myUriString);
+                                myPrintRelease.sendMessage(myActivateMessage, myUriString);
                             }
                         }
                     }
@@ -471,8 +471,8 @@ namespace PrintReleaseHostingService
             {
                 // ProductType ServerNT means a server edition and WinNT a client. Any other value
                 // changes nothing, and a missing key is logged below.
-                string my = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\ProductOptions").GetValue("ProductType").ToString();
-                if (my.Equals("ServerNT", StringComparison.InvariantCultureIgnoreCase))
+                string productType = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\ProductOptions").GetValue("ProductType").ToString();
+                if (productType.Equals("ServerNT", StringComparison.InvariantCultureIgnoreCase))
                 {
                     RegistryKey myRegKey = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Control\Print");
                     // Written as DWORD 1. It takes effect with the spooler restart below, which
@@ -495,7 +495,7 @@ namespace PrintReleaseHostingService
                         Utils.ErrorLog("Error Restarting Print Spooler : " + ex.Message);
                     }
                 }
-                else if (my.Equals("WinNT", StringComparison.InvariantCultureIgnoreCase))
+                else if (productType.Equals("WinNT", StringComparison.InvariantCultureIgnoreCase))
                 {
                     //ignore - client OS
                 }
