@@ -399,7 +399,7 @@ namespace PrintReleaseHostingService
                         // bool.Parse accepts only True or False text. A NULL column becomes an
                         // empty string and throws, which ends the pass for all remaining rows.
                         bool pinCode = bool.Parse(myReader["AllowPinEntry"].ToString());
-                        object myMacAddress = myReader["MacAddress"].ToString();
+                        string myMacAddress = myReader["MacAddress"].ToString();
                         string myDeviceId = myReader["DeviceID"].ToString();
                         bool releaseAll = bool.Parse(myReader["ReleaseAll"].ToString());
                         bool pinLogon = bool.Parse(myReader["DeviceLock"].ToString());
@@ -443,7 +443,7 @@ namespace PrintReleaseHostingService
                                 Thread.Sleep(1000);
                             }
 
-                            string myActivateMessage = myPrintRelease.BuildActivateConfigAndLicense(myMacAddress.ToString(), myDeviceId, pinCode, releaseAll, pinLogon);
+                            string myActivateMessage = myPrintRelease.BuildActivateConfigAndLicense(myMacAddress, myDeviceId, pinCode, releaseAll, pinLogon);
 
                             if (!string.IsNullOrEmpty(myUriString))
                             {
