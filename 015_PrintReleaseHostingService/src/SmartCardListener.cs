@@ -91,8 +91,8 @@ namespace PrintReleaseHostingService
                 IPEndPoint e;
 
                 string text = "";
-                string userName = "";
-                string action = "";
+                string cardSerialNumber = "";
+                string readerMacAddress = "";
 
                 try
                 {
@@ -107,13 +107,13 @@ namespace PrintReleaseHostingService
                         if (text.StartsWith("SN") && lastCardSwipedTime.AddSeconds(2)< System.DateTime.Now)
                         {
                             string[] str = text.Substring(2).Split(',');
-                            userName = str[0];
-                            action = str[1];
+                            cardSerialNumber = str[0];
+                            readerMacAddress = str[1];
 
                             try
                             {
                                 PrintRelease pr = new PrintRelease();
-                                pr.ExternalCardReaderEvent(e.Address.ToString(), action, userName);
+                                pr.ExternalCardReaderEvent(e.Address.ToString(), readerMacAddress, cardSerialNumber);
                                 lastCardSwipedTime = System.DateTime.Now;
                             }                          
                             catch
