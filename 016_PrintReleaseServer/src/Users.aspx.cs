@@ -216,9 +216,9 @@ namespace PrintReleaseServer
         {
             SqlConnection cnPrintRelease = new SqlConnection(Application["connectionString"].ToString());
 
-            string CheckDeviceString = "SELECT UserID FROM Users WHERE UserName= @USerName";
-            SqlCommand CheckDeviceCommand = new SqlCommand(CheckDeviceString, cnPrintRelease);
-            CheckDeviceCommand.Parameters.Add("@UserName", SqlDbType.NVarChar);
+            string CheckUserString = "SELECT UserID FROM Users WHERE UserName= @USerName";
+            SqlCommand CheckUserCommand = new SqlCommand(CheckUserString, cnPrintRelease);
+            CheckUserCommand.Parameters.Add("@UserName", SqlDbType.NVarChar);
 
             string updateString = "UPDATE Users SET FullName = @FullName WHERE UserID = @UserID";
             SqlCommand updateCommand = new SqlCommand(updateString, cnPrintRelease);
@@ -257,8 +257,8 @@ namespace PrintReleaseServer
                             foreach (var result in ADUsers.FindAll())
                             {
                                 // Find this user in the table
-                                CheckDeviceCommand.Parameters["@UserName"].Value = ((UserPrincipal)result).SamAccountName;
-                                var UserExists = CheckDeviceCommand.ExecuteScalar();
+                                CheckUserCommand.Parameters["@UserName"].Value = ((UserPrincipal)result).SamAccountName;
+                                var UserExists = CheckUserCommand.ExecuteScalar();
 
                                 string FullName;
                                 if (((UserPrincipal)result).DisplayName != null)
@@ -473,9 +473,9 @@ namespace PrintReleaseServer
                                 UpdateCardSerialNumber = true;
                             }
 
-                            string CheckDeviceString = "SELECT UserID FROM Users WHERE UserName= @USerName";
-                            SqlCommand CheckDeviceCommand = new SqlCommand(CheckDeviceString, cnPrintRelease);
-                            CheckDeviceCommand.Parameters.Add("@UserName", SqlDbType.NVarChar);
+                            string CheckUserString = "SELECT UserID FROM Users WHERE UserName= @USerName";
+                            SqlCommand CheckUserCommand = new SqlCommand(CheckUserString, cnPrintRelease);
+                            CheckUserCommand.Parameters.Add("@UserName", SqlDbType.NVarChar);
                             // remove the final comma
                             if (updateString.LastIndexOf(",") >= 0)
                                 updateString = updateString.Remove(updateString.LastIndexOf(","));
@@ -509,8 +509,8 @@ namespace PrintReleaseServer
                                 while (csv.ReadNextRecord())
                                 {
                                     // Find this user in the table
-                                    CheckDeviceCommand.Parameters["@UserName"].Value = csv["UserName"];
-                                    var UserExists = CheckDeviceCommand.ExecuteScalar();
+                                    CheckUserCommand.Parameters["@UserName"].Value = csv["UserName"];
+                                    var UserExists = CheckUserCommand.ExecuteScalar();
                                     if (UserExists != null && Update)
                                     {
                                         if (UpdateName)
