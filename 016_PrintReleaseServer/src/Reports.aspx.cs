@@ -103,7 +103,6 @@ namespace PrintReleaseServer
 
         private void LoadInputQueuesAndOutputDevices()
         {
-            string PRConnStr = Application["connectionString"].ToString();
             SqlConnection conn = new SqlConnection(HttpContext.Current.Application["connectionString"].ToString());
             try
             {
@@ -268,7 +267,6 @@ namespace PrintReleaseServer
 
         private DataTable LoadUserNames()
         {
-            string PRConnStr = Application["connectionString"].ToString();
             SqlConnection conn = new SqlConnection(HttpContext.Current.Application["connectionString"].ToString());
             DataTable ds = new DataTable();
 

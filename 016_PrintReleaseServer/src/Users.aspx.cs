@@ -284,9 +284,8 @@ namespace PrintReleaseServer
                     }
                 }
             }
-            catch (System.Security.Authentication.AuthenticationException ex)
+            catch (System.Security.Authentication.AuthenticationException)
             {
-                string message = ex.Message;
                 ShowMessageBox("You do not have permission to Synchronise the Domain");
             }
             catch (Exception ex)
