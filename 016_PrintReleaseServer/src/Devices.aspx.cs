@@ -382,10 +382,10 @@ namespace PrintReleaseServer
                 HttpContext.Current.Response.Redirect("Login.aspx", true);
             }
 
-            var orightML = "";
+            var returnString = "";
 
             string Model ="";
-            string Serial ="";
+            string MacAddress ="";
 
             try
             {
@@ -398,13 +398,13 @@ namespace PrintReleaseServer
                 {
 
                     Dictionary<Oid, AsnType> result = snmp.Get(SnmpVersion.Ver1, new string[] { ".1.3.6.1.2.1.2.2.1.6.1", ".1.3.6.1.2.1.25.3.2.1.3.1" });
-                    if (orightML != null)
+                    if (returnString != null)
                     {
                         foreach (KeyValuePair<Oid, AsnType> kvp in result)
                         {
                             if (kvp.Key.Equals(new Oid(".1.3.6.1.2.1.2.2.1.6.1")))
                             {
-                                Serial = kvp.Value.ToString();
+                                MacAddress = kvp.Value.ToString();
 
                             }
 
@@ -416,9 +416,9 @@ namespace PrintReleaseServer
 
                         }
 
-                        Serial = Serial.Replace(" ", "");
+                        MacAddress = MacAddress.Replace(" ", "");
 
-                        orightML = Serial + "@@" + Model;
+                        returnString = MacAddress + "@@" + Model;
 
                        
                     }
@@ -429,7 +429,7 @@ namespace PrintReleaseServer
             catch
             {
             }
-            return orightML;
+            return returnString;
 
         }//CheckDeviceOK
 
@@ -486,7 +486,7 @@ namespace PrintReleaseServer
                 HttpContext.Current.Response.Redirect("Login.aspx", true);
             }
 
-            var orightML = "";
+            var returnString = "";
 
 
             try
@@ -536,7 +536,7 @@ namespace PrintReleaseServer
             {
                 Utils.ErrorLog("Devices:DiscoverDevice - " + oErr.Message);
             }
-            return orightML;
+            return returnString;
 
         }//DiscoverDevice
     }
