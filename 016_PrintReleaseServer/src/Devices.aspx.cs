@@ -60,7 +60,7 @@ namespace PrintReleaseServer
                         {
                             li = new ListItem();
                             li.Value = ((int)o).ToString();
-                            li.Text = ((Enum)o).ToDescription();
+                            li.Text = o.ToDescription();
 
                             cmbEmbeddedPlatform.Items.Add(li);
                         }
