@@ -83,49 +83,49 @@ namespace PrintReleaseServer
             {
                 if (request.CustomParameter.Length > 0)
                 {
-                    bool onlyActive = bool.Parse(request.CustomParameter);
+                    bool showHidden = bool.Parse(request.CustomParameter);
 
 
-                    DataSet data = LoadUsers(onlyActive);
+                    DataSet data = LoadUsers(showHidden);
 
-                    DataView ordersView = data.Tables[0].DefaultView;
+                    DataView usersView = data.Tables[0].DefaultView;
 
                     if (request.SortField != "")
                     {
-                        ordersView.Sort = request.SortField + " " + request.SortOrder;
+                        usersView.Sort = request.SortField + " " + request.SortOrder;
                     }
 
                     List<Users> users = new List<Users>();
                   
 
-                    int endOffRecord;
+                    int firstRecord;
 
                     int PageSize = request.PageSize;
 
               
-                    endOffRecord = request.CurrentPageIndex*PageSize;
-                    for (int i = endOffRecord; i < Math.Min(endOffRecord + PageSize, ordersView.Count); i++)
+                    firstRecord = request.CurrentPageIndex*PageSize;
+                    for (int i = firstRecord; i < Math.Min(firstRecord + PageSize, usersView.Count); i++)
                     {
                         Users user = new Users();
-                        user.UserID = (Int32)ordersView[i]["UserID"];
-                        user.UserName = ordersView[i]["UserName"].ToString();
-                        user.PIN = ordersView[i]["PIN"].ToString();
-                        user.CardSerialNumber = ordersView[i]["CardSerialNumber"].ToString();
-                        user.IsGroup = (bool)ordersView[i]["IsGroup"];
-                        user.PagesPrinted = (Int32)ordersView[i]["PagesPrinted"];
-                        user.JobsPrinted = (Int32)ordersView[i]["JobsPrinted"];
+                        user.UserID = (Int32)usersView[i]["UserID"];
+                        user.UserName = usersView[i]["UserName"].ToString();
+                        user.PIN = usersView[i]["PIN"].ToString();
+                        user.CardSerialNumber = usersView[i]["CardSerialNumber"].ToString();
+                        user.IsGroup = (bool)usersView[i]["IsGroup"];
+                        user.PagesPrinted = (Int32)usersView[i]["PagesPrinted"];
+                        user.JobsPrinted = (Int32)usersView[i]["JobsPrinted"];
                         try
                         {
-                            user.CopyCount = (Int32)ordersView[i]["CopyCount"];
+                            user.CopyCount = (Int32)usersView[i]["CopyCount"];
                         }
                         catch (Exception)
                         {
                             user.CopyCount = 0;
                         }
                        
-                        user.FullName = ordersView[i]["FullName"].ToString();
-                        user.LastPrintDate = ordersView[i]["LastPrintDate"].ToString();
-                        user.Hidden = (bool)ordersView[i]["Hidden"];
+                        user.FullName = usersView[i]["FullName"].ToString();
+                        user.LastPrintDate = usersView[i]["LastPrintDate"].ToString();
+                        user.Hidden = (bool)usersView[i]["Hidden"];
                         
 
                         users.Add(user);
@@ -134,7 +134,7 @@ namespace PrintReleaseServer
                     result.Items = users;
 
                     // Set the total record count
-                    result.RecordCount = ordersView.Count;
+                    result.RecordCount = usersView.Count;
                 }
                 else
                 {
