@@ -64,55 +64,55 @@ namespace PrintReleaseServer
                 stylelink.Attributes["rel"] = "stylesheet";
                 stylelink.Attributes["type"] = "text/css";
 
-                this.Page.Header.Controls.Add((System.Web.UI.Control)stylelink);
+                this.Page.Header.Controls.Add(stylelink);
 
                 stylelink = new HtmlLink();
                 stylelink.Href = "Branding/" + this.Session["Branding"].ToString() + "/Style/GridStyle.css";
                 stylelink.Attributes["rel"] = "stylesheet";
                 stylelink.Attributes["type"] = "text/css";
-                this.Page.Header.Controls.Add((System.Web.UI.Control)stylelink);
+                this.Page.Header.Controls.Add(stylelink);
 
                 stylelink = new HtmlLink();
                 stylelink.Href = "Branding/" + this.Session["Branding"].ToString() + "/Style/MainStyle.css";
                 stylelink.Attributes["rel"] = "stylesheet";
                 stylelink.Attributes["type"] = "text/css";
-                this.Page.Header.Controls.Add((System.Web.UI.Control)stylelink);
+                this.Page.Header.Controls.Add(stylelink);
 
                 stylelink = new HtmlLink();
                 stylelink.Href = "Branding/" + this.Session["Branding"].ToString() + "/Style/MenuStyle.css";
                 stylelink.Attributes["rel"] = "stylesheet";
                 stylelink.Attributes["type"] = "text/css";
-                this.Page.Header.Controls.Add((System.Web.UI.Control)stylelink);
+                this.Page.Header.Controls.Add(stylelink);
 
                 stylelink = new HtmlLink();
                 stylelink.Href = "Branding/" + this.Session["Branding"].ToString() + "/Style/MultiPage.css";
                 stylelink.Attributes["rel"] = "stylesheet";
                 stylelink.Attributes["type"] = "text/css";
-                this.Page.Header.Controls.Add((System.Web.UI.Control)stylelink);
+                this.Page.Header.Controls.Add(stylelink);
 
                 stylelink = new HtmlLink();
                 stylelink.Href = "Branding/" + this.Session["Branding"].ToString() + "/Style/tabStyle.css";
                 stylelink.Attributes["rel"] = "stylesheet";
                 stylelink.Attributes["type"] = "text/css";
-                this.Page.Header.Controls.Add((System.Web.UI.Control)stylelink);
+                this.Page.Header.Controls.Add(stylelink);
 
                 stylelink = new HtmlLink();
                 stylelink.Href = "Branding/" + this.Session["Branding"].ToString() + "/Style/treeStyle.css";
                 stylelink.Attributes["rel"] = "stylesheet";
                 stylelink.Attributes["type"] = "text/css";
-                this.Page.Header.Controls.Add((System.Web.UI.Control)stylelink);
+                this.Page.Header.Controls.Add(stylelink);
 
                 stylelink = new HtmlLink();
                 stylelink.Href = "Branding/" + this.Session["Branding"].ToString() + "/Style/toolbar.css";
                 stylelink.Attributes["rel"] = "stylesheet";
                 stylelink.Attributes["type"] = "text/css";
-                this.Page.Header.Controls.Add((System.Web.UI.Control)stylelink);
+                this.Page.Header.Controls.Add(stylelink);
 
                 stylelink = new HtmlLink();
                 stylelink.Href = "Branding/" + this.Session["Branding"].ToString() + "/Style/dialog.css";
                 stylelink.Attributes["rel"] = "stylesheet";
                 stylelink.Attributes["type"] = "text/css";
-                this.Page.Header.Controls.Add((System.Web.UI.Control)stylelink);
+                this.Page.Header.Controls.Add(stylelink);
 
             }
             catch (Exception ex)
