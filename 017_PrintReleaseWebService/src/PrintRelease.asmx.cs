@@ -155,7 +155,7 @@ namespace PrintReleaseWebService
             string inputQueue = "";
             string current_cardSN = "";
             int readerID = 0;
-            int dev_embedded = 0;
+            int deviceID = 0;
             int embeddedType = 0;
             bool releaseAll = false;
             string deviceMAC = "";
@@ -212,7 +212,7 @@ namespace PrintReleaseWebService
                     myReader3 = myCommand1.ExecuteReader();
                     if (myReader3.Read())
                     {
-                        dev_embedded = int.Parse(myReader3["DeviceID"].ToString());
+                        deviceID = int.Parse(myReader3["DeviceID"].ToString());
                         inputQueue = myReader3["InputQueue"].ToString();
                         releaseAll = bool.Parse(myReader3["ReleaseAll"].ToString());
                         clientIPAddress = myReader3["IPaddress"].ToString();
@@ -223,7 +223,7 @@ namespace PrintReleaseWebService
                     }
                     myReader3.Close();
 
-                    if (dev_embedded != 0)
+                    if (deviceID != 0)
                     {
                         switch (embeddedType)
                         {
@@ -266,7 +266,7 @@ namespace PrintReleaseWebService
                                 }
                                 else
                                 {
-                                    xmlDoc = createUserIdentifiedXML(dev_embedded.ToString(), deviceMAC, userName);
+                                    xmlDoc = createUserIdentifiedXML(deviceID.ToString(), deviceMAC, userName);
 
                                     myCommand4.Parameters["@CurrentCardSerialNumber"].Value = cardSN;
                                     myCommand4.Parameters["@CardReaderID"].Value = readerID;
@@ -279,7 +279,7 @@ namespace PrintReleaseWebService
                                 myCommand4.Parameters["@CardReaderID"].Value = readerID;
                                 myCommand4.ExecuteNonQuery();
 
-                                xmlDoc = createForceLogoutXML(dev_embedded.ToString(), deviceMAC, userName);
+                                xmlDoc = createForceLogoutXML(deviceID.ToString(), deviceMAC, userName);
                             }
                             else
                             {
@@ -297,7 +297,7 @@ namespace PrintReleaseWebService
                                 myCommand4.Parameters["@CardReaderID"].Value = readerID;
                                 myCommand4.ExecuteNonQuery();
 
-                                xmlDoc = createForceLogoutXML(dev_embedded.ToString(), deviceMAC, currentUserName);
+                                xmlDoc = createForceLogoutXML(deviceID.ToString(), deviceMAC, currentUserName);
                                 this.sendMessage(xmlDoc, clientURL);
                                 Thread.Sleep(3000);
 
@@ -309,7 +309,7 @@ namespace PrintReleaseWebService
                                 }
                                 else
                                 {
-                                    xmlDoc = createUserIdentifiedXML(dev_embedded.ToString(), deviceMAC, userName);
+                                    xmlDoc = createUserIdentifiedXML(deviceID.ToString(), deviceMAC, userName);
 
                                     myCommand4.Parameters["@CurrentCardSerialNumber"].Value = cardSN;
                                     myCommand4.Parameters["@CardReaderID"].Value = readerID;
@@ -338,7 +338,7 @@ namespace PrintReleaseWebService
                                 }
                                 myReader3.Close();
 
-                                xmlDoc = createForceLogoutXML(dev_embedded.ToString(), deviceMAC, currentUserName);
+                                xmlDoc = createForceLogoutXML(deviceID.ToString(), deviceMAC, currentUserName);
                                 this.sendMessage(xmlDoc, clientURL);
                                 Thread.Sleep(3000);
                             }
@@ -348,7 +348,7 @@ namespace PrintReleaseWebService
                             myCommand4.Parameters["@CurrentCardSerialNumber"].Value = cardSN;
                             myCommand4.Parameters["@CardReaderID"].Value = readerID;
                             myCommand4.ExecuteNonQuery();
-                            xmlDoc = createUserIdentifiedXML(dev_embedded.ToString(), deviceMAC, "");
+                            xmlDoc = createUserIdentifiedXML(deviceID.ToString(), deviceMAC, "");
                         }
 
                         this.sendMessage(xmlDoc, clientURL);
