@@ -48,10 +48,6 @@ namespace PrintReleaseWebService
                 var reader = new StreamReader(this.Context.Request.InputStream, encode);
                 var input = reader.ReadToEnd();
 
-                // create a string builder to return the result
-                var builder = new StringBuilder();
-                XmlWriter.Create(builder);
-
                 // store header data
                 var message = string.Empty;
                 var deviceId = string.Empty;
@@ -519,7 +515,6 @@ namespace PrintReleaseWebService
             {
                 // create a string builder to return the result
                 var builder = new StringBuilder();
-                new XmlWriterSettings();
                 var writer = XmlWriter.Create(builder);
 
                 // store header data
@@ -641,7 +636,6 @@ namespace PrintReleaseWebService
                                     string y = job.Submitted.wYear.ToString();
 
                                     DateTime formattedDateTime = formattedDate(h, mi, s, d, mo, y);
-                                    formattedDateTime.ToString();
                                     writer.WriteStartElement("SUBMITTED");
 
                                     writer.WriteValue(
@@ -723,7 +717,6 @@ namespace PrintReleaseWebService
                                     string y = job.Submitted.wYear.ToString();
 
                                     DateTime formattedDateTime = formattedDate(h, mi, s, d, mo, y);
-                                    formattedDateTime.ToString();
                                     writer.WriteStartElement("SUBMITTED");
 
                                     writer.WriteValue(
