@@ -562,7 +562,7 @@ namespace PrintReleaseWebService
 
                             // get the input queue on the server for this device
                             var queue = getInputQueue(deviceId);
-                            var ja1 = new ArrayList();
+                            var pageJobs = new ArrayList();
                             var print1 = new PrintAPI();
                             bool grp = this.isGroup(userName);
 
@@ -582,11 +582,11 @@ namespace PrintReleaseWebService
 
                                     if (total.Count - (beginPage * maxElements) > maxElements)
                                     {
-                                        ja1 = total.GetRange(beginPage * maxElements, maxElements);
+                                        pageJobs = total.GetRange(beginPage * maxElements, maxElements);
                                     }
                                     else
                                     {
-                                        ja1 = total.GetRange(beginPage * maxElements, total.Count - (beginPage * maxElements));
+                                        pageJobs = total.GetRange(beginPage * maxElements, total.Count - (beginPage * maxElements));
                                     }
                                 }
 
@@ -608,10 +608,10 @@ namespace PrintReleaseWebService
 
                                 writer.WriteStartElement("PRINTJOBS");
                                 writer.WriteAttributeString("numElements",
-                                                            ja1.Count.ToString());
+                                                            pageJobs.Count.ToString());
                                 writer.WriteAttributeString("totalElements",
                                                             total.Count.ToString());
-                                foreach (PrintAPI.JOB_INFO_2 job in ja1)
+                                foreach (PrintAPI.JOB_INFO_2 job in pageJobs)
                                 {
                                     writer.WriteStartElement("PRINTJOB");
                                     writer.WriteAttributeString(
@@ -655,11 +655,11 @@ namespace PrintReleaseWebService
 
                                 if (print1.jobInfoList.Count - (beginPage * maxElements) > maxElements)
                                 {
-                                    ja1 = print1.jobInfoList.GetRange(beginPage * maxElements, maxElements);
+                                    pageJobs = print1.jobInfoList.GetRange(beginPage * maxElements, maxElements);
                                 }
                                 else
                                 {
-                                    ja1 =
+                                    pageJobs =
                                         print1.jobInfoList.GetRange(beginPage * maxElements,
                                                                     print1.jobInfoList.Count - (beginPage * maxElements));
                                 }
@@ -682,10 +682,10 @@ namespace PrintReleaseWebService
 
                                 writer.WriteStartElement("PRINTJOBS");
                                 writer.WriteAttributeString("numElements",
-                                                            ja1.Count.ToString());
+                                                            pageJobs.Count.ToString());
                                 writer.WriteAttributeString("totalElements",
                                                             print1.jobInfoList.Count.ToString());
-                                foreach (PrintAPI.JOB_INFO_2 job in ja1)
+                                foreach (PrintAPI.JOB_INFO_2 job in pageJobs)
                                 {
                                     // Ignore job if owner not specified user.
                                     if (!job.pUserName.Equals(userName,
