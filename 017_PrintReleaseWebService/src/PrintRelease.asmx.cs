@@ -2056,14 +2056,12 @@ namespace PrintReleaseWebService
 
                 s1 = d + mo + y + h + mi + s;
 
-                DateTime output1 = DateTime.ParseExact(s1, "ddMMyyyyHHmmss",
+                return DateTime.ParseExact(s1, "ddMMyyyyHHmmss",
                                                                 new CultureInfo("en-US", true));
-                return output1;
             }
             catch (Exception)
             {
-                DateTime output2 = new DateTime();
-                return output2;
+                return new DateTime();
             }
         }
 
