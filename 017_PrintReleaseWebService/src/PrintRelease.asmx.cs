@@ -870,7 +870,7 @@ namespace PrintReleaseWebService
                                 }
                             }
 
-                            string results = performLogin(loginType, username, password, data, deviceId);
+                            string identifiedUser = performLogin(loginType, username, password, data, deviceId);
 
                             // start response doc
                             writer.WriteStartDocument();
@@ -885,14 +885,14 @@ namespace PrintReleaseWebService
                             }
                             writer.WriteAttributeString("macAddress", macAddress);
 
-                            if (!string.IsNullOrEmpty(results))
+                            if (!string.IsNullOrEmpty(identifiedUser))
                             {
                                 string fullName = "";
                                 string cardNumber = "";
 
                                 try
                                 {
-                                    userDetails = this.getUserDetails(results);
+                                    userDetails = this.getUserDetails(identifiedUser);
                                     userDetails.TryGetValue("FullName", out fullName);
                                     userDetails.TryGetValue("CardSerialNumber", out cardNumber);
 
@@ -905,12 +905,12 @@ namespace PrintReleaseWebService
                                 }
 
                                 writer.WriteStartElement("USER");
-                                writer.WriteAttributeString("id", results);
+                                writer.WriteAttributeString("id", identifiedUser);
                                 writer.WriteStartElement("NAME");
                                 writer.WriteValue(fullName);
                                 writer.WriteEndElement();
 
-                                string emailAddress = getEmailAddress(results);
+                                string emailAddress = getEmailAddress(identifiedUser);
                                 if (!string.IsNullOrEmpty(emailAddress))
                                 {
                                     writer.WriteStartElement("EMAIL");
@@ -1055,7 +1055,7 @@ namespace PrintReleaseWebService
 
                             string cardSerialNumber = getLastCardNumber(deviceId);
 
-                            string results = performLogin(loginType, username, password, data, deviceId);
+                            string identifiedUser = performLogin(loginType, username, password, data, deviceId);
 
                             // start response doc
                             writer.WriteStartDocument();
@@ -1070,21 +1070,21 @@ namespace PrintReleaseWebService
                             }
                             writer.WriteAttributeString("macAddress", macAddress);
 
-                            if (!string.IsNullOrEmpty(results) && !string.IsNullOrEmpty(cardSerialNumber))
+                            if (!string.IsNullOrEmpty(identifiedUser) && !string.IsNullOrEmpty(cardSerialNumber))
                             {
 
-                                updateUserCardDetails(results, cardSerialNumber);
+                                updateUserCardDetails(identifiedUser, cardSerialNumber);
 
                                 string fullName = "";
 
-                                this.getUserDetails(results).TryGetValue("FullName", out fullName);
+                                this.getUserDetails(identifiedUser).TryGetValue("FullName", out fullName);
                                 writer.WriteStartElement("USER");
-                                writer.WriteAttributeString("id", results);
+                                writer.WriteAttributeString("id", identifiedUser);
                                 writer.WriteStartElement("NAME");
                                 writer.WriteValue(fullName);
                                 writer.WriteEndElement();
 
-                                string emailAddress = getEmailAddress(results);
+                                string emailAddress = getEmailAddress(identifiedUser);
                                 if (!string.IsNullOrEmpty(emailAddress))
                                 {
                                     writer.WriteStartElement("EMAIL");
