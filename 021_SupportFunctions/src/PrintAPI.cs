@@ -272,7 +272,7 @@ namespace SupportFunctions // PrintRelease Code
                         // First call passes no buffer only to learn the required size in cbNeeded.
                         // Its return value is ignored on purpose.
                         GetPrinter(hPrinter, 2, IntPtr.Zero, 0, out cbNeeded);
-                        if ((int)cbNeeded > 0)
+                        if (cbNeeded > 0)
                         {
                             pPrinter = Marshal.AllocHGlobal(cbNeeded);
                             int returncode;
@@ -330,10 +330,10 @@ namespace SupportFunctions // PrintRelease Code
                         int cbNeeded;
                         GetPrinter(hPrinter, 2, IntPtr.Zero, 0, out cbNeeded);
                         int ret;
-                        if ((int)cbNeeded > 0)
+                        if (cbNeeded > 0)
                         {
                             pPrinter = Marshal.AllocHGlobal(cbNeeded);
-                            if (GetPrinter(hPrinter, 2, pPrinter,(int) cbNeeded, out ret))
+                            if (GetPrinter(hPrinter, 2, pPrinter, cbNeeded, out ret))
                             {
                                 p = (PRINTER_INFO_2)Marshal.PtrToStructure(pPrinter, typeof(PRINTER_INFO_2));
                             }
@@ -369,7 +369,7 @@ namespace SupportFunctions // PrintRelease Code
                                    totalJobs, 
                                    2, 
                                    buffer,
-                                   (int)cbNeeded, 
+                                   cbNeeded, 
                                    ref cbNeeded, 
                                    ref cByteNeeded);
 
@@ -455,7 +455,7 @@ namespace SupportFunctions // PrintRelease Code
                     int cbNeeded = 0;
                     // Size query: pJob is still IntPtr.Zero here, and cbNeeded gets the size of
                     // the job record including its strings.
-                    GetJobW(hSourcePrinter, JobID, (int)2, pJob, 0, ref cbNeeded);
+                    GetJobW(hSourcePrinter, JobID, 2, pJob, 0, ref cbNeeded);
                     if (cbNeeded > 0)
                     {
                         pJob = System.Runtime.InteropServices.Marshal.AllocHGlobal(cbNeeded);
@@ -481,7 +481,7 @@ namespace SupportFunctions // PrintRelease Code
                                     pBuffer = Marshal.AllocHGlobal(cbNeeded2);
                                     ret = AddJobW(hDestPrinter, 1, pBuffer, cbNeeded2, ref cbNeeded2);
                                 }
-                                if ((int)ret > 0)
+                                if (ret > 0)
                                 {
                                     pAddInfo = (ADDJOB_INFO_1)Marshal.PtrToStructure(pBuffer, typeof(ADDJOB_INFO_1));
                                     
@@ -516,7 +516,7 @@ namespace SupportFunctions // PrintRelease Code
                     // keeps the source job.
                     if (DeleteAfterMove && bRtn)
                     {
-                        SetJobW(hSourcePrinter, JobID, 0, (IntPtr) 0, (uint)JOB_CONTROL_DELETE);
+                        SetJobW(hSourcePrinter, JobID, 0, (IntPtr) 0, JOB_CONTROL_DELETE);
                     }
                 }
                 catch (Exception ex)
@@ -690,7 +690,7 @@ namespace SupportFunctions // PrintRelease Code
                     try
                     {
                         int cbNeeded = 0;
-                        GetJobW(hPrinter, JobID, (int) 2, pJob, 0, ref cbNeeded);
+                        GetJobW(hPrinter, JobID, 2, pJob, 0, ref cbNeeded);
                         if (cbNeeded > 0)
                         {
                             pJob = System.Runtime.InteropServices.Marshal.AllocHGlobal(cbNeeded);
@@ -732,7 +732,7 @@ namespace SupportFunctions // PrintRelease Code
                         // stays held.
                         if (DeleteAfterPrint && bRtn)
                         {
-                            SetJobW(hPrinter, JobID, 0, (IntPtr)0, (uint)JOB_CONTROL_DELETE);
+                            SetJobW(hPrinter, JobID, 0, (IntPtr)0, JOB_CONTROL_DELETE);
                         }
                     }
                     catch (Exception ex)
@@ -802,7 +802,7 @@ namespace SupportFunctions // PrintRelease Code
                 try
                 {
                     int cbNeeded = 0;
-                    GetJobW(hPrinter, JobID, (int)2, pJob, 0, ref cbNeeded);
+                    GetJobW(hPrinter, JobID, 2, pJob, 0, ref cbNeeded);
                     if (cbNeeded > 0)
                     {
                         pJob = System.Runtime.InteropServices.Marshal.AllocHGlobal(cbNeeded);
@@ -811,7 +811,7 @@ namespace SupportFunctions // PrintRelease Code
                             pData = (JOB_INFO_2)Marshal.PtrToStructure(pJob, typeof(JOB_INFO_2));
                             // The log entry is written even if the job remains; the result says
                             // whether it was deleted.
-                            bRtn = SetJobW(hPrinter, JobID, 0, (IntPtr)0, (uint)JOB_CONTROL_DELETE) != 0;
+                            bRtn = SetJobW(hPrinter, JobID, 0, (IntPtr)0, JOB_CONTROL_DELETE) != 0;
                             // An empty DestPrinter means the device lookup matches only a row
                             // whose IPAddress is empty, unless ActionType is 1, 2 or 5.
                             LogJobDetails(pData, QueueName, "", ActionType, pData.Submitted);
