@@ -344,8 +344,8 @@ namespace SupportFunctions // PrintRelease Code
                         int totalJobs = (int)p.cJobs;
                         if (totalJobs > 0)
                         {
-                            int cByteNeeded = 0;
-                            int nReturned = 0;
+                            int jobsReturned = 0;
+                            int enumResult = 0;
                             // Sizing call with a zero-length buffer: cbNeeded receives the byte
                             // count the second call needs.
                             EnumJobsW(
@@ -356,14 +356,14 @@ namespace SupportFunctions // PrintRelease Code
                                      buffer,
                                      0, 
                                      ref cbNeeded, 
-                                     ref cByteNeeded);
+                                     ref jobsReturned);
                             if (cbNeeded > 0)
                             {
                                 buffer = new byte[cbNeeded];
                                 // The records' string pointers point into the buffer itself, so
                                 // it stays pinned until they have been read.
                                 pinned = GCHandle.Alloc(buffer, GCHandleType.Pinned);
-                                nReturned = EnumJobsW(
+                                enumResult = EnumJobsW(
                                    hPrinter, 
                                    0, 
                                    totalJobs, 
@@ -371,14 +371,13 @@ namespace SupportFunctions // PrintRelease Code
                                    buffer,
                                    cbNeeded, 
                                    ref cbNeeded, 
-                                   ref cByteNeeded);
+                                   ref jobsReturned);
 
-                                if (nReturned > 0)
+                                if (enumResult > 0)
                                 {
                                     // The last EnumJobs argument (pcReturned) lands in
-                                    // cByteNeeded, so despite its name this is the number of jobs
-                                    // returned.
-                                    for (int i = 0; i < cByteNeeded; i++)
+                                    // jobsReturned, the number of jobs returned.
+                                    for (int i = 0; i < jobsReturned; i++)
                                     {
                                         // EnumJobs packs the fixed-size JOB_INFO_2 records one
                                         // after another at the start of the buffer, with their
