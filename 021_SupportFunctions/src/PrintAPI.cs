@@ -321,9 +321,9 @@ namespace SupportFunctions // PrintRelease Code
                     IntPtr pPrinter = IntPtr.Zero;
                     PRINTER_INFO_2 p = new PRINTER_INFO_2();
                     JOB_INFO_2 pData = new JOB_INFO_2();
-                    int cbNeeded1 = System.Runtime.InteropServices.Marshal.SizeOf(pData);
+                    int cbData = System.Runtime.InteropServices.Marshal.SizeOf(pData);
                     IntPtr pJob = IntPtr.Zero;
-                    pJob = System.Runtime.InteropServices.Marshal.AllocHGlobal(cbNeeded1);
+                    pJob = System.Runtime.InteropServices.Marshal.AllocHGlobal(cbData);
                     GCHandle pinned = new GCHandle();
                     try
                     {
@@ -381,10 +381,10 @@ namespace SupportFunctions // PrintRelease Code
                                     {
                                         // EnumJobs packs the fixed-size JOB_INFO_2 records one
                                         // after another at the start of the buffer, with their
-                                        // strings after them. Record i starts at i * cbNeeded1;
+                                        // strings after them. Record i starts at i * cbData;
                                         // for example, at 0, 160, 320 if the struct were 160
                                         // bytes.
-                                        System.Runtime.InteropServices.Marshal.Copy(buffer, i *cbNeeded1, pJob, cbNeeded1);
+                                        System.Runtime.InteropServices.Marshal.Copy(buffer, i *cbData, pJob, cbData);
                                         pData = (JOB_INFO_2)Marshal.PtrToStructure(pJob, typeof(JOB_INFO_2));
                                         // Owner match uses the current culture and ignores case.
                                         if ((userName == null) || (pData.pUserName.Equals(userName,
