@@ -48,10 +48,6 @@ namespace PrintReleaseWebService
                 var reader = new StreamReader(this.Context.Request.InputStream, encode);
                 var input = reader.ReadToEnd();
 
-                // create a string builder to return the result
-                var builder = new StringBuilder();
-                XmlWriter.Create(builder);
-
                 // store header data
                 var message = string.Empty;
                 var deviceId = string.Empty;
@@ -155,7 +151,7 @@ namespace PrintReleaseWebService
             string inputQueue = "";
             string current_cardSN = "";
             int readerID = 0;
-            int dev_embedded = 0;
+            int deviceID = 0;
             int embeddedType = 0;
             bool releaseAll = false;
             string deviceMAC = "";
@@ -212,7 +208,7 @@ namespace PrintReleaseWebService
                     myReader3 = myCommand1.ExecuteReader();
                     if (myReader3.Read())
                     {
-                        dev_embedded = int.Parse(myReader3["DeviceID"].ToString());
+                        deviceID = int.Parse(myReader3["DeviceID"].ToString());
                         inputQueue = myReader3["InputQueue"].ToString();
                         releaseAll = bool.Parse(myReader3["ReleaseAll"].ToString());
                         clientIPAddress = myReader3["IPaddress"].ToString();
@@ -223,7 +219,7 @@ namespace PrintReleaseWebService
                     }
                     myReader3.Close();
 
-                    if (dev_embedded != 0)
+                    if (deviceID != 0)
                     {
                         switch (embeddedType)
                         {
@@ -266,7 +262,7 @@ namespace PrintReleaseWebService
                                 }
                                 else
                                 {
-                                    xmlDoc = createUserIdentifiedXML(dev_embedded.ToString(), deviceMAC, userName);
+                                    xmlDoc = createUserIdentifiedXML(deviceID.ToString(), deviceMAC, userName);
 
                                     myCommand4.Parameters["@CurrentCardSerialNumber"].Value = cardSN;
                                     myCommand4.Parameters["@CardReaderID"].Value = readerID;
@@ -279,7 +275,7 @@ namespace PrintReleaseWebService
                                 myCommand4.Parameters["@CardReaderID"].Value = readerID;
                                 myCommand4.ExecuteNonQuery();
 
-                                xmlDoc = createForceLogoutXML(dev_embedded.ToString(), deviceMAC, userName);
+                                xmlDoc = createForceLogoutXML(deviceID.ToString(), deviceMAC, userName);
                             }
                             else
                             {
@@ -297,7 +293,7 @@ namespace PrintReleaseWebService
                                 myCommand4.Parameters["@CardReaderID"].Value = readerID;
                                 myCommand4.ExecuteNonQuery();
 
-                                xmlDoc = createForceLogoutXML(dev_embedded.ToString(), deviceMAC, currentUserName);
+                                xmlDoc = createForceLogoutXML(deviceID.ToString(), deviceMAC, currentUserName);
                                 this.sendMessage(xmlDoc, clientURL);
                                 Thread.Sleep(3000);
 
@@ -309,7 +305,7 @@ namespace PrintReleaseWebService
                                 }
                                 else
                                 {
-                                    xmlDoc = createUserIdentifiedXML(dev_embedded.ToString(), deviceMAC, userName);
+                                    xmlDoc = createUserIdentifiedXML(deviceID.ToString(), deviceMAC, userName);
 
                                     myCommand4.Parameters["@CurrentCardSerialNumber"].Value = cardSN;
                                     myCommand4.Parameters["@CardReaderID"].Value = readerID;
@@ -338,7 +334,7 @@ namespace PrintReleaseWebService
                                 }
                                 myReader3.Close();
 
-                                xmlDoc = createForceLogoutXML(dev_embedded.ToString(), deviceMAC, currentUserName);
+                                xmlDoc = createForceLogoutXML(deviceID.ToString(), deviceMAC, currentUserName);
                                 this.sendMessage(xmlDoc, clientURL);
                                 Thread.Sleep(3000);
                             }
@@ -348,7 +344,7 @@ namespace PrintReleaseWebService
                             myCommand4.Parameters["@CurrentCardSerialNumber"].Value = cardSN;
                             myCommand4.Parameters["@CardReaderID"].Value = readerID;
                             myCommand4.ExecuteNonQuery();
-                            xmlDoc = createUserIdentifiedXML(dev_embedded.ToString(), deviceMAC, "");
+                            xmlDoc = createUserIdentifiedXML(deviceID.ToString(), deviceMAC, "");
                         }
 
                         this.sendMessage(xmlDoc, clientURL);
@@ -519,7 +515,6 @@ namespace PrintReleaseWebService
             {
                 // create a string builder to return the result
                 var builder = new StringBuilder();
-                new XmlWriterSettings();
                 var writer = XmlWriter.Create(builder);
 
                 // store header data
@@ -567,7 +562,7 @@ namespace PrintReleaseWebService
 
                             // get the input queue on the server for this device
                             var queue = getInputQueue(deviceId);
-                            var ja1 = new ArrayList();
+                            var pageJobs = new ArrayList();
                             var print1 = new PrintAPI();
                             bool grp = this.isGroup(userName);
 
@@ -587,11 +582,11 @@ namespace PrintReleaseWebService
 
                                     if (total.Count - (beginPage * maxElements) > maxElements)
                                     {
-                                        ja1 = total.GetRange(beginPage * maxElements, maxElements);
+                                        pageJobs = total.GetRange(beginPage * maxElements, maxElements);
                                     }
                                     else
                                     {
-                                        ja1 = total.GetRange(beginPage * maxElements, total.Count - (beginPage * maxElements));
+                                        pageJobs = total.GetRange(beginPage * maxElements, total.Count - (beginPage * maxElements));
                                     }
                                 }
 
@@ -613,10 +608,10 @@ namespace PrintReleaseWebService
 
                                 writer.WriteStartElement("PRINTJOBS");
                                 writer.WriteAttributeString("numElements",
-                                                            ja1.Count.ToString());
+                                                            pageJobs.Count.ToString());
                                 writer.WriteAttributeString("totalElements",
                                                             total.Count.ToString());
-                                foreach (PrintAPI.JOB_INFO_2 job in ja1)
+                                foreach (PrintAPI.JOB_INFO_2 job in pageJobs)
                                 {
                                     writer.WriteStartElement("PRINTJOB");
                                     writer.WriteAttributeString(
@@ -641,7 +636,6 @@ namespace PrintReleaseWebService
                                     string y = job.Submitted.wYear.ToString();
 
                                     DateTime formattedDateTime = formattedDate(h, mi, s, d, mo, y);
-                                    formattedDateTime.ToString();
                                     writer.WriteStartElement("SUBMITTED");
 
                                     writer.WriteValue(
@@ -661,11 +655,11 @@ namespace PrintReleaseWebService
 
                                 if (print1.jobInfoList.Count - (beginPage * maxElements) > maxElements)
                                 {
-                                    ja1 = print1.jobInfoList.GetRange(beginPage * maxElements, maxElements);
+                                    pageJobs = print1.jobInfoList.GetRange(beginPage * maxElements, maxElements);
                                 }
                                 else
                                 {
-                                    ja1 =
+                                    pageJobs =
                                         print1.jobInfoList.GetRange(beginPage * maxElements,
                                                                     print1.jobInfoList.Count - (beginPage * maxElements));
                                 }
@@ -688,10 +682,10 @@ namespace PrintReleaseWebService
 
                                 writer.WriteStartElement("PRINTJOBS");
                                 writer.WriteAttributeString("numElements",
-                                                            ja1.Count.ToString());
+                                                            pageJobs.Count.ToString());
                                 writer.WriteAttributeString("totalElements",
                                                             print1.jobInfoList.Count.ToString());
-                                foreach (PrintAPI.JOB_INFO_2 job in ja1)
+                                foreach (PrintAPI.JOB_INFO_2 job in pageJobs)
                                 {
                                     // Ignore job if owner not specified user.
                                     if (!job.pUserName.Equals(userName,
@@ -723,7 +717,6 @@ namespace PrintReleaseWebService
                                     string y = job.Submitted.wYear.ToString();
 
                                     DateTime formattedDateTime = formattedDate(h, mi, s, d, mo, y);
-                                    formattedDateTime.ToString();
                                     writer.WriteStartElement("SUBMITTED");
 
                                     writer.WriteValue(
@@ -877,7 +870,7 @@ namespace PrintReleaseWebService
                                 }
                             }
 
-                            string results = performLogin(loginType, username, password, data, deviceId);
+                            string identifiedUser = performLogin(loginType, username, password, data, deviceId);
 
                             // start response doc
                             writer.WriteStartDocument();
@@ -892,14 +885,14 @@ namespace PrintReleaseWebService
                             }
                             writer.WriteAttributeString("macAddress", macAddress);
 
-                            if (!string.IsNullOrEmpty(results))
+                            if (!string.IsNullOrEmpty(identifiedUser))
                             {
                                 string fullName = "";
                                 string cardNumber = "";
 
                                 try
                                 {
-                                    userDetails = this.getUserDetails(results);
+                                    userDetails = this.getUserDetails(identifiedUser);
                                     userDetails.TryGetValue("FullName", out fullName);
                                     userDetails.TryGetValue("CardSerialNumber", out cardNumber);
 
@@ -912,12 +905,12 @@ namespace PrintReleaseWebService
                                 }
 
                                 writer.WriteStartElement("USER");
-                                writer.WriteAttributeString("id", results);
+                                writer.WriteAttributeString("id", identifiedUser);
                                 writer.WriteStartElement("NAME");
                                 writer.WriteValue(fullName);
                                 writer.WriteEndElement();
 
-                                string emailAddress = getEmailAddress(results);
+                                string emailAddress = getEmailAddress(identifiedUser);
                                 if (!string.IsNullOrEmpty(emailAddress))
                                 {
                                     writer.WriteStartElement("EMAIL");
@@ -1062,7 +1055,7 @@ namespace PrintReleaseWebService
 
                             string cardSerialNumber = getLastCardNumber(deviceId);
 
-                            string results = performLogin(loginType, username, password, data, deviceId);
+                            string identifiedUser = performLogin(loginType, username, password, data, deviceId);
 
                             // start response doc
                             writer.WriteStartDocument();
@@ -1077,21 +1070,21 @@ namespace PrintReleaseWebService
                             }
                             writer.WriteAttributeString("macAddress", macAddress);
 
-                            if (!string.IsNullOrEmpty(results) && !string.IsNullOrEmpty(cardSerialNumber))
+                            if (!string.IsNullOrEmpty(identifiedUser) && !string.IsNullOrEmpty(cardSerialNumber))
                             {
 
-                                updateUserCardDetails(results, cardSerialNumber);
+                                updateUserCardDetails(identifiedUser, cardSerialNumber);
 
                                 string fullName = "";
 
-                                this.getUserDetails(results).TryGetValue("FullName", out fullName);
+                                this.getUserDetails(identifiedUser).TryGetValue("FullName", out fullName);
                                 writer.WriteStartElement("USER");
-                                writer.WriteAttributeString("id", results);
+                                writer.WriteAttributeString("id", identifiedUser);
                                 writer.WriteStartElement("NAME");
                                 writer.WriteValue(fullName);
                                 writer.WriteEndElement();
 
-                                string emailAddress = getEmailAddress(results);
+                                string emailAddress = getEmailAddress(identifiedUser);
                                 if (!string.IsNullOrEmpty(emailAddress))
                                 {
                                     writer.WriteStartElement("EMAIL");
@@ -2063,14 +2056,12 @@ namespace PrintReleaseWebService
 
                 s1 = d + mo + y + h + mi + s;
 
-                DateTime output1 = DateTime.ParseExact(s1, "ddMMyyyyHHmmss",
+                return DateTime.ParseExact(s1, "ddMMyyyyHHmmss",
                                                                 new CultureInfo("en-US", true));
-                return output1;
             }
             catch (Exception)
             {
-                DateTime output2 = new DateTime();
-                return output2;
+                return new DateTime();
             }
         }
 

@@ -272,7 +272,7 @@ namespace SupportFunctions // PrintRelease Code
                         // First call passes no buffer only to learn the required size in cbNeeded.
                         // Its return value is ignored on purpose.
                         GetPrinter(hPrinter, 2, IntPtr.Zero, 0, out cbNeeded);
-                        if ((int)cbNeeded > 0)
+                        if (cbNeeded > 0)
                         {
                             pPrinter = Marshal.AllocHGlobal(cbNeeded);
                             int returncode;
@@ -321,19 +321,19 @@ namespace SupportFunctions // PrintRelease Code
                     IntPtr pPrinter = IntPtr.Zero;
                     PRINTER_INFO_2 p = new PRINTER_INFO_2();
                     JOB_INFO_2 pData = new JOB_INFO_2();
-                    int cbNeeded1 = System.Runtime.InteropServices.Marshal.SizeOf(pData);
+                    int cbData = System.Runtime.InteropServices.Marshal.SizeOf(pData);
                     IntPtr pJob = IntPtr.Zero;
-                    pJob = System.Runtime.InteropServices.Marshal.AllocHGlobal(cbNeeded1);
+                    pJob = System.Runtime.InteropServices.Marshal.AllocHGlobal(cbData);
                     GCHandle pinned = new GCHandle();
                     try
                     {
                         int cbNeeded;
                         GetPrinter(hPrinter, 2, IntPtr.Zero, 0, out cbNeeded);
                         int ret;
-                        if ((int)cbNeeded > 0)
+                        if (cbNeeded > 0)
                         {
                             pPrinter = Marshal.AllocHGlobal(cbNeeded);
-                            if (GetPrinter(hPrinter, 2, pPrinter,(int) cbNeeded, out ret))
+                            if (GetPrinter(hPrinter, 2, pPrinter, cbNeeded, out ret))
                             {
                                 p = (PRINTER_INFO_2)Marshal.PtrToStructure(pPrinter, typeof(PRINTER_INFO_2));
                             }
@@ -344,8 +344,8 @@ namespace SupportFunctions // PrintRelease Code
                         int totalJobs = (int)p.cJobs;
                         if (totalJobs > 0)
                         {
-                            int cByteNeeded = 0;
-                            int nReturned = 0;
+                            int jobsReturned = 0;
+                            int enumResult = 0;
                             // Sizing call with a zero-length buffer: cbNeeded receives the byte
                             // count the second call needs.
                             EnumJobsW(
@@ -356,36 +356,35 @@ namespace SupportFunctions // PrintRelease Code
                                      buffer,
                                      0, 
                                      ref cbNeeded, 
-                                     ref cByteNeeded);
+                                     ref jobsReturned);
                             if (cbNeeded > 0)
                             {
                                 buffer = new byte[cbNeeded];
                                 // The records' string pointers point into the buffer itself, so
                                 // it stays pinned until they have been read.
                                 pinned = GCHandle.Alloc(buffer, GCHandleType.Pinned);
-                                nReturned = EnumJobsW(
+                                enumResult = EnumJobsW(
                                    hPrinter, 
                                    0, 
                                    totalJobs, 
                                    2, 
                                    buffer,
-                                   (int)cbNeeded, 
+                                   cbNeeded, 
                                    ref cbNeeded, 
-                                   ref cByteNeeded);
+                                   ref jobsReturned);
 
-                                if (nReturned > 0)
+                                if (enumResult > 0)
                                 {
                                     // The last EnumJobs argument (pcReturned) lands in
-                                    // cByteNeeded, so despite its name this is the number of jobs
-                                    // returned.
-                                    for (int i = 0; i < cByteNeeded; i++)
+                                    // jobsReturned, the number of jobs returned.
+                                    for (int i = 0; i < jobsReturned; i++)
                                     {
                                         // EnumJobs packs the fixed-size JOB_INFO_2 records one
                                         // after another at the start of the buffer, with their
-                                        // strings after them. Record i starts at i * cbNeeded1;
+                                        // strings after them. Record i starts at i * cbData;
                                         // for example, at 0, 160, 320 if the struct were 160
                                         // bytes.
-                                        System.Runtime.InteropServices.Marshal.Copy(buffer, i *cbNeeded1, pJob, cbNeeded1);
+                                        System.Runtime.InteropServices.Marshal.Copy(buffer, i *cbData, pJob, cbData);
                                         pData = (JOB_INFO_2)Marshal.PtrToStructure(pJob, typeof(JOB_INFO_2));
                                         // Owner match uses the current culture and ignores case.
                                         if ((userName == null) || (pData.pUserName.Equals(userName,
@@ -455,7 +454,7 @@ namespace SupportFunctions // PrintRelease Code
                     int cbNeeded = 0;
                     // Size query: pJob is still IntPtr.Zero here, and cbNeeded gets the size of
                     // the job record including its strings.
-                    GetJobW(hSourcePrinter, JobID, (int)2, pJob, 0, ref cbNeeded);
+                    GetJobW(hSourcePrinter, JobID, 2, pJob, 0, ref cbNeeded);
                     if (cbNeeded > 0)
                     {
                         pJob = System.Runtime.InteropServices.Marshal.AllocHGlobal(cbNeeded);
@@ -481,7 +480,7 @@ namespace SupportFunctions // PrintRelease Code
                                     pBuffer = Marshal.AllocHGlobal(cbNeeded2);
                                     ret = AddJobW(hDestPrinter, 1, pBuffer, cbNeeded2, ref cbNeeded2);
                                 }
-                                if ((int)ret > 0)
+                                if (ret > 0)
                                 {
                                     pAddInfo = (ADDJOB_INFO_1)Marshal.PtrToStructure(pBuffer, typeof(ADDJOB_INFO_1));
                                     
@@ -516,7 +515,7 @@ namespace SupportFunctions // PrintRelease Code
                     // keeps the source job.
                     if (DeleteAfterMove && bRtn)
                     {
-                        SetJobW(hSourcePrinter, JobID, 0, (IntPtr) 0, (uint)JOB_CONTROL_DELETE);
+                        SetJobW(hSourcePrinter, JobID, 0, (IntPtr) 0, JOB_CONTROL_DELETE);
                     }
                 }
                 catch (Exception ex)
@@ -690,7 +689,7 @@ namespace SupportFunctions // PrintRelease Code
                     try
                     {
                         int cbNeeded = 0;
-                        GetJobW(hPrinter, JobID, (int) 2, pJob, 0, ref cbNeeded);
+                        GetJobW(hPrinter, JobID, 2, pJob, 0, ref cbNeeded);
                         if (cbNeeded > 0)
                         {
                             pJob = System.Runtime.InteropServices.Marshal.AllocHGlobal(cbNeeded);
@@ -732,7 +731,7 @@ namespace SupportFunctions // PrintRelease Code
                         // stays held.
                         if (DeleteAfterPrint && bRtn)
                         {
-                            SetJobW(hPrinter, JobID, 0, (IntPtr)0, (uint)JOB_CONTROL_DELETE);
+                            SetJobW(hPrinter, JobID, 0, (IntPtr)0, JOB_CONTROL_DELETE);
                         }
                     }
                     catch (Exception ex)
@@ -802,7 +801,7 @@ namespace SupportFunctions // PrintRelease Code
                 try
                 {
                     int cbNeeded = 0;
-                    GetJobW(hPrinter, JobID, (int)2, pJob, 0, ref cbNeeded);
+                    GetJobW(hPrinter, JobID, 2, pJob, 0, ref cbNeeded);
                     if (cbNeeded > 0)
                     {
                         pJob = System.Runtime.InteropServices.Marshal.AllocHGlobal(cbNeeded);
@@ -811,7 +810,7 @@ namespace SupportFunctions // PrintRelease Code
                             pData = (JOB_INFO_2)Marshal.PtrToStructure(pJob, typeof(JOB_INFO_2));
                             // The log entry is written even if the job remains; the result says
                             // whether it was deleted.
-                            bRtn = SetJobW(hPrinter, JobID, 0, (IntPtr)0, (uint)JOB_CONTROL_DELETE) != 0;
+                            bRtn = SetJobW(hPrinter, JobID, 0, (IntPtr)0, JOB_CONTROL_DELETE) != 0;
                             // An empty DestPrinter means the device lookup matches only a row
                             // whose IPAddress is empty, unless ActionType is 1, 2 or 5.
                             LogJobDetails(pData, QueueName, "", ActionType, pData.Submitted);
