@@ -47,9 +47,9 @@ namespace RenreRia {
             try {
                 string physicalAppPath = this.Request.PhysicalApplicationPath;
                 try {
-                    // This holds the caller's IP address, not a MAC. It is the key into the
-                    // application-wide "MacByIP" map.
-                    string macAddress = this.Request.UserHostAddress;
+                    // The caller's IP address is the key into the application-wide "MacByIP"
+                    // map.
+                    string ipAddress = this.Request.UserHostAddress;
                     string MACADDRESS = "";
                     string retries = this.Request.Form["RETRIES"];
                     string lang = this.Request.Form["LANG"];
@@ -72,10 +72,10 @@ namespace RenreRia {
                     
                     // The cached IP-to-MAC map is tried first. InfoCollecter is asked only when
                     // the map has no entry.
-                    MACADDRESS = this.GetMacByIP(macAddress);
+                    MACADDRESS = this.GetMacByIP(ipAddress);
                     if (string.IsNullOrEmpty(MACADDRESS))
                     {
-                        MACADDRESS = InfoCollecter.GetDeviceMac(macAddress);
+                        MACADDRESS = InfoCollecter.GetDeviceMac(ipAddress);
                         if (string.IsNullOrEmpty(MACADDRESS))
                         {
                             string strProgressDialog = RenreRia.ContentBuilder.CreateProgressDialog(host, "Quit.aspx", "Unable to retrieve MAC Address", "02", parameters);
