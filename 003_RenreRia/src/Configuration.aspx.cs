@@ -280,13 +280,13 @@ namespace RenreRia {
                         }
                         catch (System.Exception _e)
                         {
-                            string vbcrlf = _e.Message + System.Environment.NewLine + _e.Source + System.Environment.NewLine + _e.StackTrace + System.Environment.NewLine + _e.TargetSite;
+                            string error = _e.Message + System.Environment.NewLine + _e.Source + System.Environment.NewLine + _e.StackTrace + System.Environment.NewLine + _e.TargetSite;
                         }
                     }
                 }
                 catch (System.Exception e)
                 {
-                    string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                    string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
                 }
                 
 
@@ -295,7 +295,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
             }
         }
 
@@ -340,7 +340,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
             }
         }
 
@@ -399,7 +399,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
             }
         }
 
@@ -425,7 +425,7 @@ namespace RenreRia {
             catch (Exception ex)
             {
                 upper = "EN";
-                string vbcrlf = ex.Message + System.Environment.NewLine + ex.Source + System.Environment.NewLine + ex.StackTrace + System.Environment.NewLine + ex.TargetSite;
+                string error = ex.Message + System.Environment.NewLine + ex.Source + System.Environment.NewLine + ex.StackTrace + System.Environment.NewLine + ex.TargetSite;
             }
         }
 
@@ -447,7 +447,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
                 return null;
             }
         }
@@ -477,7 +477,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
                 return null;
             }
         }
@@ -503,7 +503,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
                 return null;
             }
         }
@@ -536,7 +536,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
                 return null;
             }
             finally
@@ -564,7 +564,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
             }
             finally
             {
@@ -597,7 +597,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
             }
             finally
             {
@@ -626,7 +626,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
                 return null;
             }
         }
@@ -651,7 +651,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
                 return null;
             }
         }
@@ -680,7 +680,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
             }
             finally
             {
@@ -708,7 +708,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
                 return null;
             }
         }
