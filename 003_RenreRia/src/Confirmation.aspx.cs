@@ -37,24 +37,24 @@ namespace RenreRia
                 string selectAll = Request.Form["SELECTALL"];
                 string pageNo = Request.Form["PAGENO"];
 
-                string authURL = "";
+                string macAddress = "";
                 deviceID = Request.Form["DEVICEID"];
                 string userID = "";
                 char[] charsToTrim = { '{', '}' };
                 string trimUserID = "";
 
                 //find a mac address with IP
-                authURL = GetMacByIP(Request.UserHostAddress);
-                if (string.IsNullOrEmpty(authURL))
-                    authURL = GetMacByID(deviceID);
-                if (string.IsNullOrEmpty(authURL))
-                    authURL = InfoCollecter.GetDeviceMac(Request.UserHostAddress);
+                macAddress = GetMacByIP(Request.UserHostAddress);
+                if (string.IsNullOrEmpty(macAddress))
+                    macAddress = GetMacByID(deviceID);
+                if (string.IsNullOrEmpty(macAddress))
+                    macAddress = InfoCollecter.GetDeviceMac(Request.UserHostAddress);
 
                 //Get the active users for current mac address
-                Dictionary<string, string> activeUsers = GetActiveUsers(authURL);
+                Dictionary<string, string> activeUsers = GetActiveUsers(macAddress);
 
                 //Get the device information from Device List
-                List<string> deviceList = GetDeviceList(authURL);
+                List<string> deviceList = GetDeviceList(macAddress);
 
                 //Get the language from the deviceID
                 string lang = GetLangByID(deviceID);
@@ -91,7 +91,7 @@ namespace RenreRia
                         Application["PrintList"] = oTable;
                         Application.UnLock();
 
-                        RemoveActiveUsers(authURL);
+                        RemoveActiveUsers(macAddress);
 
                         Dictionary<string, string> logoutHidParams = new Dictionary<string, string>(0);
                         logoutHidParams.Add("DEVICEID", deviceID);
@@ -125,7 +125,7 @@ namespace RenreRia
                                     Application["PrintList"] = oTable;
                                     Application.UnLock();
                                     activeUsers["selectall"] = "false";
-                                    AddToActiveUsers(authURL, activeUsers);
+                                    AddToActiveUsers(macAddress, activeUsers);
                                     ParsePrintJobs(printjobs, trimUserID);
                                 }
                                 else
