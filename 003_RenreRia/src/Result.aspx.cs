@@ -34,15 +34,15 @@ namespace RenreRia
 				
 				string mac = "";
 				
-				string deviceip = Request.Form["DEVICEID"];
+				string deviceID = Request.Form["DEVICEID"];
 				
 				// get device mac
-				mac = GetMacByID(deviceip);
+				mac = GetMacByID(deviceID);
 				
 				DataTable printlist;
 				
-				// Get devices lanauge from device ip
-				string devlang = GetLangByID(deviceip);
+				// Get devices lanauge from device id
+				string devlang = GetLangByID(deviceID);
 				
 				// Get devices language strings from device language ID.
 				Dictionary<string,string> dictLangStrings = GetLangString(devlang);
@@ -131,12 +131,12 @@ namespace RenreRia
 		
 								string reqStr;
 		
-								reqStr = ContentBuilder.CreateReleaseJobList(trimUserID, deviceip, actiontype, printlist);
+								reqStr = ContentBuilder.CreateReleaseJobList(trimUserID, deviceID, actiontype, printlist);
 								WebRequestHandler.SendResponse(reqStr, xCapabilities[2]);
 		
 								Dictionary<string,string> ProgressPars = new Dictionary<string,string>(0);
 								
-								ProgressPars.Add("DEVICEID", deviceip);
+								ProgressPars.Add("DEVICEID", deviceID);
 		
 								string ResultInfoStr = ContentBuilder.CreateProgressDialog(serverAdd,
 		                                          "PrintQueue.aspx",
@@ -150,7 +150,7 @@ namespace RenreRia
 								
 								Dictionary<string,string> pars = new Dictionary<string,string>(0);
 								
-								pars.Add("DEVICEID", deviceip);
+								pars.Add("DEVICEID", deviceID);
 								
 								//Handle no document selected error in printing
 								string ErrInfoStr = ContentBuilder.CreateProgressDialog(Request.ServerVariables["SERVER_NAME"],
@@ -224,7 +224,7 @@ namespace RenreRia
 								
 										string reqStr;
 								
-										reqStr = ContentBuilder.CreateReleaseJobList(trimUserID,deviceip,actiontype,printlist);
+										reqStr = ContentBuilder.CreateReleaseJobList(trimUserID,deviceID,actiontype,printlist);
 										WebRequestHandler.SendResponse(reqStr,xCapabilities[2]);
 										
 										Application.Lock();
@@ -244,7 +244,7 @@ namespace RenreRia
 										Dictionary<string,string> ProgressPars = new Dictionary<string,string>(0);
 										
 										ProgressPars.Add("POSTRESULT", "TRUE");
-										ProgressPars.Add("DEVICEID", deviceip);
+										ProgressPars.Add("DEVICEID", deviceID);
 
 										string ResultInfoStr = ContentBuilder.CreateProgressDialog(serverAdd,
 					                                          "PrintQueue.aspx",
@@ -260,7 +260,7 @@ namespace RenreRia
 										
 										Dictionary<string,string> pars = new Dictionary<string,string>(0);
 										
-										pars.Add("DEVICEID", deviceip);
+										pars.Add("DEVICEID", deviceID);
 										string ErrInfoStr = ContentBuilder.CreateProgressDialog(Request.ServerVariables["SERVER_NAME"],
 						                                          "PrintQueue.aspx",
 						                                          dictLangStrings["45055"] + dictLangStrings["45056"],
@@ -279,7 +279,7 @@ namespace RenreRia
 						
 									string reqStr;
 									
-									reqStr = ContentBuilder.CreateReleaseJobList(trimUserID,deviceip,actiontype,printlist);
+									reqStr = ContentBuilder.CreateReleaseJobList(trimUserID,deviceID,actiontype,printlist);
 						
 									// Delete Request
 									WebRequestHandler.SendRequest(reqStr,xCapabilities[2]);
@@ -300,7 +300,7 @@ namespace RenreRia
 									Dictionary<string,string> ProgressPars = new Dictionary<string,string>(0);
 							
 									ProgressPars.Add("POSTRESULT", "TRUE");
-									ProgressPars.Add("DEVICEID", deviceip);
+									ProgressPars.Add("DEVICEID", deviceID);
 									string ResultInfoStr = ContentBuilder.CreateProgressDialog(serverAdd,
 				                                          "PrintQueue.aspx",
 				                                          dictLangStrings["45033"] + " " + dictLangStrings["45040"],
@@ -580,7 +580,7 @@ namespace RenreRia
 		}
 
 
-        // Gets the Mac id from Device IP
+        // Gets the Mac id from Device ID
         protected string GetMacByID(string key)
 		{
 			try {
