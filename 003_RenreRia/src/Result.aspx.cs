@@ -50,7 +50,7 @@ namespace RenreRia
 				// Printjobs
 				string printjobs = Request.Form["PRINTJOBS"];
 				
-				List<String> xCapabilities = GetDeviceList(mac);
+				List<String> deviceList = GetDeviceList(mac);
 				
 				
 				Dictionary<string, string> dict = GetActiveUsers(mac);
@@ -132,7 +132,7 @@ namespace RenreRia
 								string reqStr;
 		
 								reqStr = ContentBuilder.CreateReleaseJobList(trimUserID, deviceID, actiontype, printlist);
-								WebRequestHandler.SendResponse(reqStr, xCapabilities[2]);
+								WebRequestHandler.SendResponse(reqStr, deviceList[2]);
 		
 								Dictionary<string,string> ProgressPars = new Dictionary<string,string>(0);
 								
@@ -225,7 +225,7 @@ namespace RenreRia
 										string reqStr;
 								
 										reqStr = ContentBuilder.CreateReleaseJobList(trimUserID,deviceID,actiontype,printlist);
-										WebRequestHandler.SendResponse(reqStr,xCapabilities[2]);
+										WebRequestHandler.SendResponse(reqStr,deviceList[2]);
 										
 										Application.Lock();
 										
@@ -282,7 +282,7 @@ namespace RenreRia
 									reqStr = ContentBuilder.CreateReleaseJobList(trimUserID,deviceID,actiontype,printlist);
 						
 									// Delete Request
-									WebRequestHandler.SendRequest(reqStr,xCapabilities[2]);
+									WebRequestHandler.SendRequest(reqStr,deviceList[2]);
 									
 									Application.Lock();
 									
