@@ -337,7 +337,7 @@ namespace RenreRia
 				Application.UnLock();
 
 				if (dict.ContainsKey(key))
-					value = dict[key] as string;
+					value = dict[key];
 
 				return value;
 			} catch (Exception ex) {
@@ -365,7 +365,7 @@ namespace RenreRia
 				Application.UnLock();
 
 				if (dict.ContainsKey(key))
-					vals = dict[key] as List<String>;
+					vals = dict[key];
 
 				return vals;
 			} catch (Exception ex) {
@@ -393,7 +393,7 @@ namespace RenreRia
 				if (dict.Count > 0) {
 
 					if (dict.ContainsKey(key))
-						vals = dict[key] as Dictionary<string,string>;
+						vals = dict[key];
 
 					return vals;
 				}
@@ -426,7 +426,7 @@ namespace RenreRia
 					dict.Remove(key);
 				}
 
-				Application["ActiveUsers"] = dict as Dictionary<string,Dictionary<string,string>>;
+				Application["ActiveUsers"] = dict;
 
 			} catch (Exception ex) {
 
@@ -456,7 +456,7 @@ namespace RenreRia
 					dict.Add(key, data);
 				}
 
-				Application["LangByID"] = dict as Dictionary<string,string>;
+				Application["LangByID"] = dict;
 			} catch (Exception ex) {
 
 				string error =  ex.Message + Environment.NewLine + ex.Source + Environment.NewLine + ex.StackTrace + Environment.NewLine + ex.TargetSite;
@@ -481,7 +481,7 @@ namespace RenreRia
 				Application.UnLock();
 
 				if (dict.ContainsKey(key))
-					vals = dict[key].ToString() as string;
+					vals = dict[key].ToString();
 
 				return vals;
 			} catch (Exception ex) {
@@ -509,9 +509,9 @@ namespace RenreRia
 				Application.UnLock();
 
 				if (dict.ContainsKey(key))
-					vals = dict[key] as Dictionary<string,string>;
+					vals = dict[key];
 
-				return vals as Dictionary<string,string>;
+				return vals;
 			} catch (Exception ex) {
 
 				string error =  ex.Message + Environment.NewLine + ex.Source + Environment.NewLine + ex.StackTrace + Environment.NewLine + ex.TargetSite;
@@ -536,7 +536,7 @@ namespace RenreRia
 				Application.UnLock();
 
 				if (dict.ContainsKey(key))
-					vals = dict[key] as List<String>;
+					vals = dict[key];
 
 				return vals;
 			} catch (Exception ex) {
@@ -567,7 +567,7 @@ namespace RenreRia
 					dict.Add(key, data);
 				}
 
-				Application["ActiveUsers"] = dict as Dictionary<string,Dictionary<string,string>>;
+				Application["ActiveUsers"] = dict;
 			} catch (Exception ex) {
 
 				string error =  ex.Message + Environment.NewLine + ex.Source + Environment.NewLine + ex.StackTrace + Environment.NewLine + ex.TargetSite;
@@ -594,7 +594,7 @@ namespace RenreRia
 				Application.UnLock();
 
 				if (dict.ContainsKey(key))
-					vals = dict[key] as string;
+					vals = dict[key];
 
 				return vals;
 			} catch (Exception ex) {
