@@ -222,7 +222,7 @@ namespace RenreRia
                 Dictionary<string, Dictionary<string, string>> tmpDict = (Dictionary<string, Dictionary<string, string>>)Application["ActiveUsers"];
 
                 if (tmpDict.ContainsKey(key))
-                    tmpHash = (Dictionary<string, string>)tmpDict[key];
+                    tmpHash = tmpDict[key];
 
                 return tmpHash;
             }
@@ -247,7 +247,7 @@ namespace RenreRia
                 Application.UnLock();
 
                 if (tmpDict.ContainsKey(key))
-                    tmp = (List<string>)tmpDict[key];
+                    tmp = tmpDict[key];
 
                 return tmp;
             }
@@ -288,7 +288,7 @@ namespace RenreRia
                 Application.UnLock();
 
                 if (tmpDict.ContainsKey(key))
-                    tmpHash = (Dictionary<string, string>)tmpDict[key];
+                    tmpHash = tmpDict[key];
 
                 return tmpHash;
             }
