@@ -370,8 +370,8 @@ namespace RenreRia {
                         // when it is missing from the map.
                         if (!langStrings.ContainsKey(upper))
                         {
-                            string reqLang = ContentBuilder.CreateGetLanguageStrings(deviceInfo["DeviceID"].ToString(), upper, langNumbers, osLang);
-                            string getLanguages = WebRequestHandler.SendRequest(reqLang,deviceInfo["Server"].ToString());
+                            string reqLang = ContentBuilder.CreateGetLanguageStrings(deviceInfo["DeviceID"], upper, langNumbers, osLang);
+                            string getLanguages = WebRequestHandler.SendRequest(reqLang,deviceInfo["Server"]);
                             XMLParser.GetLangResult(getLanguages, ref dic);
                             // The dictionary is the same instance stored in Application. Add
                             // mutates it before the lock, and the assignment below stores the same
@@ -385,8 +385,8 @@ namespace RenreRia {
                     }
                     else
                     {
-                        string reqLang = ContentBuilder.CreateGetLanguageStrings(deviceInfo["DeviceID"].ToString(), upper, langNumbers, osLang);
-                        string getLanguages = WebRequestHandler.SendRequest(reqLang, deviceInfo["Server"].ToString());
+                        string reqLang = ContentBuilder.CreateGetLanguageStrings(deviceInfo["DeviceID"], upper, langNumbers, osLang);
+                        string getLanguages = WebRequestHandler.SendRequest(reqLang, deviceInfo["Server"]);
                         XMLParser.GetLangResult(getLanguages, ref dic);
                         langStrings.Add(upper, dic);
                         this.Application.Lock();
@@ -619,7 +619,7 @@ namespace RenreRia {
                 this.Application.UnLock();
                 if (dic.ContainsKey(key))
                 {
-                    lang = dic[key].ToString();
+                    lang = dic[key];
                 }
                 
                 return lang;

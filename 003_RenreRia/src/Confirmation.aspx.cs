@@ -95,7 +95,7 @@ namespace RenreRia
 
                         Dictionary<string, string> logoutHidParams = new Dictionary<string, string>(0);
                         logoutHidParams.Add("DEVICEID", deviceID);
-                        string theConfirmationOutput = ContentBuilder.CreateProgressDialog(Request.ServerVariables["SERVER_NAME"].ToString(), "Quit.aspx", langStrings["45031"], "02", logoutHidParams);
+                        string theConfirmationOutput = ContentBuilder.CreateProgressDialog(Request.ServerVariables["SERVER_NAME"], "Quit.aspx", langStrings["45031"], "02", logoutHidParams);
 
                         Response.Write(theConfirmationOutput);
                     }
@@ -146,7 +146,7 @@ namespace RenreRia
                         {
                             Dictionary<string, string> pHidParams = new Dictionary<string, string>(0);
                             pHidParams.Add("DEVICEID", deviceID);
-                            string theDialogOutput = ContentBuilder.CreateProgressDialog(Request.ServerVariables["SERVER_NAME"].ToString(), "PrintQueue.aspx", langStrings["45055"] + " " + langStrings["45056"], "02", pHidParams);
+                            string theDialogOutput = ContentBuilder.CreateProgressDialog(Request.ServerVariables["SERVER_NAME"], "PrintQueue.aspx", langStrings["45055"] + " " + langStrings["45056"], "02", pHidParams);
 
                             Response.Write(theDialogOutput);
                         }
@@ -162,7 +162,7 @@ namespace RenreRia
                 {
                     Dictionary<string, string> logoutHidParams = new Dictionary<string, string>(0);
                     logoutHidParams.Add("DEVICEID", deviceID);
-                    string theConfirmationOutput = ContentBuilder.CreateProgressDialog(Request.ServerVariables["SERVER_NAME"].ToString(), "Quit.aspx", langStrings["45031"], "02", logoutHidParams);
+                    string theConfirmationOutput = ContentBuilder.CreateProgressDialog(Request.ServerVariables["SERVER_NAME"], "Quit.aspx", langStrings["45031"], "02", logoutHidParams);
 
                     Response.Write(theConfirmationOutput);
                 }
@@ -309,7 +309,7 @@ namespace RenreRia
                 Application.UnLock();
 
                 if (tmpHash.ContainsKey(key))
-                    tmpStr = tmpHash[key].ToString();
+                    tmpStr = tmpHash[key];
 
                 return tmpStr;
             }

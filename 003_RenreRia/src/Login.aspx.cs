@@ -915,7 +915,7 @@ namespace RenreRia
 
                 if (langbyiddictionary.ContainsKey(key))
                 {
-                    langByID = langbyiddictionary[key].ToString();
+                    langByID = langbyiddictionary[key];
                 }
                 return langByID;
             }

@@ -73,7 +73,7 @@ namespace RenreRia
                             DataRow[] userRows = printDataTable.Select("userid = '" + trimUserID.Replace("'", "''") + "' ");
                             if (userRows.Length > 0)
                             {
-                                strContentString = ContentBuilder.CreatePrintJobListRefer(deviceID, trimUserID, activeUserDetails["displayname"].ToString(), bAutoSelect, langDict, printDataTable);
+                                strContentString = ContentBuilder.CreatePrintJobListRefer(deviceID, trimUserID, activeUserDetails["displayname"], bAutoSelect, langDict, printDataTable);
 
                             }
                             else
@@ -153,7 +153,7 @@ namespace RenreRia
                             Application.Lock();
                             printDataTable = ((DataTable)Application["PrintList"]).Copy();
                             Application.UnLock();
-                            strContentString = ContentBuilder.CreatePrintJobListRefer(deviceID, trimUserID, activeUserDetails["displayname"].ToString(), bAutoSelect, langDict, printDataTable);
+                            strContentString = ContentBuilder.CreatePrintJobListRefer(deviceID, trimUserID, activeUserDetails["displayname"], bAutoSelect, langDict, printDataTable);
                             Response.Write(strContentString);
                         }
                         else if (totalElements == numberOfelements && totalElements != 0)
@@ -161,7 +161,7 @@ namespace RenreRia
                             Application.Lock();
                             printDataTable = ((DataTable)Application["PrintList"]).Copy();
                             Application.UnLock();
-                            strContentString = ContentBuilder.CreatePrintJobListRefer(deviceID, trimUserID, activeUserDetails["displayname"].ToString(), bAutoSelect, langDict, printDataTable);
+                            strContentString = ContentBuilder.CreatePrintJobListRefer(deviceID, trimUserID, activeUserDetails["displayname"], bAutoSelect, langDict, printDataTable);
 
                             Response.Write(strContentString);
                              
@@ -373,7 +373,7 @@ namespace RenreRia
                 Application.UnLock();
                 if (langbyID.ContainsKey(key))
                 {
-                    strlangString = langbyID[key].ToString();
+                    strlangString = langbyID[key];
                 }
                 return strlangString;
             }

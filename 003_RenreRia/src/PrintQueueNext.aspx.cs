@@ -80,7 +80,7 @@ namespace RenreRia
                         Application.Lock();
                         dtstmt = (DataTable)Application["PrintList"];
                         Application.UnLock();
-                        response = ContentBuilder.CreatePrintJobNextForm(NextActCnt, end, LangID, trimUserID, activeUser["displayname"].ToString(), newPageLoaded, LangStrings, dtstmt);
+                        response = ContentBuilder.CreatePrintJobNextForm(NextActCnt, end, LangID, trimUserID, activeUser["displayname"], newPageLoaded, LangStrings, dtstmt);
                         Response.Write(response);
                     }
                     catch (Exception printExp)
@@ -105,7 +105,7 @@ namespace RenreRia
                         dtstmt.AcceptChanges();
                         Application["PrintList"] = dtstmt;
                         Application.UnLock();
-                        response = ContentBuilder.CreatePrintJobListRefer(LangID, trimUserID, activeUser["displayname"].ToString(), true, LangStrings, dtstmt);
+                        response = ContentBuilder.CreatePrintJobListRefer(LangID, trimUserID, activeUser["displayname"], true, LangStrings, dtstmt);
                         Response.Write(response);
                     }
                     catch (Exception selAllExp)
@@ -130,7 +130,7 @@ namespace RenreRia
                         dtstmt.AcceptChanges();
                         Application["PrintList"] = dtstmt;
                         Application.UnLock();
-                        response = ContentBuilder.CreatePrintJobListRefer(LangID, trimUserID, activeUser["displayname"].ToString(), false, LangStrings, dtstmt);
+                        response = ContentBuilder.CreatePrintJobListRefer(LangID, trimUserID, activeUser["displayname"], false, LangStrings, dtstmt);
                         Response.Write(response);
                     }
                     catch (Exception desAllExp)
@@ -266,7 +266,7 @@ namespace RenreRia
                 Application.UnLock();
                 if (langByID.ContainsKey(key))
                 {
-                    value = langByID[key].ToString();
+                    value = langByID[key];
                 }
                 return value;
             }

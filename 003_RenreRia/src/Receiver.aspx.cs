@@ -1220,7 +1220,7 @@ namespace RenreRia
 
                 if (langId.ContainsKey(key))
                 {
-                    lang = langId[key].ToString();
+                    lang = langId[key];
                 }
 
                 return lang;

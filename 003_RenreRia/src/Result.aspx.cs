@@ -481,7 +481,7 @@ namespace RenreRia
 				Application.UnLock();
 
 				if (dict.ContainsKey(key))
-					vals = dict[key].ToString();
+					vals = dict[key];
 
 				return vals;
 			} catch (Exception ex) {
