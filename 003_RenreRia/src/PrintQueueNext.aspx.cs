@@ -29,7 +29,7 @@ namespace RenreRia
                 string IPAddress = Request.UserHostAddress;
                 string MacAddress = InfoCollecter.GetDeviceMac(IPAddress);
                 List<string> deviceDetails = GetDeviceList(MacAddress);
-                string LangID = deviceDetails[1];
+                string deviceID = deviceDetails[1];
                 string printjobs = Request.Form["PRINTJOBS"];
                 string cmd = Request.Form["ACTIONTYPE"];
                 string SelectAll = Request.Form["SELECTALL"];
@@ -40,7 +40,7 @@ namespace RenreRia
                 int end = int.Parse(TotalPages);
                 bool newPageLoaded = false;
                 Dictionary<string, string> activeUser = GetActiveUsers(MacAddress);
-                string LanguageName = GetLangByID(LangID);
+                string LanguageName = GetLangByID(deviceID);
                 Dictionary<string, string> LangStrings = GetLangString(LanguageName);
                 string uname = activeUser["userid"];
                 char[] trims = { '{', '}' };
@@ -80,7 +80,7 @@ namespace RenreRia
                         Application.Lock();
                         dtstmt = (DataTable)Application["PrintList"];
                         Application.UnLock();
-                        response = ContentBuilder.CreatePrintJobNextForm(NextActCnt, end, LangID, trimUserID, activeUser["displayname"], newPageLoaded, LangStrings, dtstmt);
+                        response = ContentBuilder.CreatePrintJobNextForm(NextActCnt, end, deviceID, trimUserID, activeUser["displayname"], newPageLoaded, LangStrings, dtstmt);
                         Response.Write(response);
                     }
                     catch (Exception printExp)
@@ -105,7 +105,7 @@ namespace RenreRia
                         dtstmt.AcceptChanges();
                         Application["PrintList"] = dtstmt;
                         Application.UnLock();
-                        response = ContentBuilder.CreatePrintJobListRefer(LangID, trimUserID, activeUser["displayname"], true, LangStrings, dtstmt);
+                        response = ContentBuilder.CreatePrintJobListRefer(deviceID, trimUserID, activeUser["displayname"], true, LangStrings, dtstmt);
                         Response.Write(response);
                     }
                     catch (Exception selAllExp)
@@ -130,7 +130,7 @@ namespace RenreRia
                         dtstmt.AcceptChanges();
                         Application["PrintList"] = dtstmt;
                         Application.UnLock();
-                        response = ContentBuilder.CreatePrintJobListRefer(LangID, trimUserID, activeUser["displayname"], false, LangStrings, dtstmt);
+                        response = ContentBuilder.CreatePrintJobListRefer(deviceID, trimUserID, activeUser["displayname"], false, LangStrings, dtstmt);
                         Response.Write(response);
                     }
                     catch (Exception desAllExp)
