@@ -36,8 +36,8 @@ namespace RenreRia
                 DataTable dtstmt;
                 string CurrPageNo = Request.Form["PAGENO"];
                 string TotalPages = Request.Form["PAGES"];
-                int NextActCnt = int.Parse(CurrPageNo);
-                int end = int.Parse(TotalPages);
+                int pageNo = int.Parse(CurrPageNo);
+                int pageCount = int.Parse(TotalPages);
                 bool newPageLoaded = false;
                 Dictionary<string, string> activeUser = GetActiveUsers(MacAddress);
                 string LanguageName = GetLangByID(deviceID);
@@ -80,7 +80,7 @@ namespace RenreRia
                         Application.Lock();
                         dtstmt = (DataTable)Application["PrintList"];
                         Application.UnLock();
-                        response = ContentBuilder.CreatePrintJobNextForm(NextActCnt, end, deviceID, trimUserID, activeUser["displayname"], newPageLoaded, LangStrings, dtstmt);
+                        response = ContentBuilder.CreatePrintJobNextForm(pageNo, pageCount, deviceID, trimUserID, activeUser["displayname"], newPageLoaded, LangStrings, dtstmt);
                         Response.Write(response);
                     }
                     catch (Exception printExp)
