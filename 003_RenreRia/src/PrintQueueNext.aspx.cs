@@ -33,7 +33,7 @@ namespace RenreRia
                 string printjobs = Request.Form["PRINTJOBS"];
                 string cmd = Request.Form["ACTIONTYPE"];
                 string SelectAll = Request.Form["SELECTALL"];
-                DataTable dtstmt;
+                DataTable printList;
                 string CurrPageNo = Request.Form["PAGENO"];
                 string TotalPages = Request.Form["PAGES"];
                 int pageNo = int.Parse(CurrPageNo);
@@ -56,12 +56,12 @@ namespace RenreRia
                             if (SelectAll.Equals("FALSE"))
                             {
                                 Application.Lock();
-                                dtstmt = (DataTable)Application["PrintList"];
-                                foreach (DataRow dr in dtstmt.Select("userid = '" + trimUserID + "' ", "jobkeyno asc"))
+                                printList = (DataTable)Application["PrintList"];
+                                foreach (DataRow dr in printList.Select("userid = '" + trimUserID + "' ", "jobkeyno asc"))
                                 {
                                     dr["jobselected"] = false;
                                 }
-                                Application["PrintList"] = dtstmt;
+                                Application["PrintList"] = printList;
                                 Application.UnLock();
                                 activeUser["selectall"] = "false";
                                 AddToActiveUsers(MacAddress, activeUser);
@@ -78,9 +78,9 @@ namespace RenreRia
                             ParsePrintJobs(printjobs, trimUserID);
                         }
                         Application.Lock();
-                        dtstmt = (DataTable)Application["PrintList"];
+                        printList = (DataTable)Application["PrintList"];
                         Application.UnLock();
-                        response = ContentBuilder.CreatePrintJobNextForm(pageNo, pageCount, deviceID, trimUserID, activeUser["displayname"], newPageLoaded, LangStrings, dtstmt);
+                        response = ContentBuilder.CreatePrintJobNextForm(pageNo, pageCount, deviceID, trimUserID, activeUser["displayname"], newPageLoaded, LangStrings, printList);
                         Response.Write(response);
                     }
                     catch (Exception printExp)
@@ -97,15 +97,15 @@ namespace RenreRia
                             AddToActiveUsers(MacAddress, activeUser);
                         }
                         Application.Lock();
-                        dtstmt = (DataTable)Application["PrintList"];
-                        foreach (DataRow dr in dtstmt.Select("userid = '" + trimUserID + "' ", "jobkeyno asc"))
+                        printList = (DataTable)Application["PrintList"];
+                        foreach (DataRow dr in printList.Select("userid = '" + trimUserID + "' ", "jobkeyno asc"))
                         {
                             dr["jobselected"] = true;
                         }
-                        dtstmt.AcceptChanges();
-                        Application["PrintList"] = dtstmt;
+                        printList.AcceptChanges();
+                        Application["PrintList"] = printList;
                         Application.UnLock();
-                        response = ContentBuilder.CreatePrintJobListRefer(deviceID, trimUserID, activeUser["displayname"], true, LangStrings, dtstmt);
+                        response = ContentBuilder.CreatePrintJobListRefer(deviceID, trimUserID, activeUser["displayname"], true, LangStrings, printList);
                         Response.Write(response);
                     }
                     catch (Exception selAllExp)
@@ -122,15 +122,15 @@ namespace RenreRia
                             AddToActiveUsers(MacAddress, activeUser);
                         }
                         Application.Lock();
-                        dtstmt = (DataTable)Application["PrintList"];
-                        foreach (DataRow dr in dtstmt.Select("userid = '" + trimUserID + "' ", "jobkeyno asc"))
+                        printList = (DataTable)Application["PrintList"];
+                        foreach (DataRow dr in printList.Select("userid = '" + trimUserID + "' ", "jobkeyno asc"))
                         {
                             dr["jobselected"] = false;
                         }
-                        dtstmt.AcceptChanges();
-                        Application["PrintList"] = dtstmt;
+                        printList.AcceptChanges();
+                        Application["PrintList"] = printList;
                         Application.UnLock();
-                        response = ContentBuilder.CreatePrintJobListRefer(deviceID, trimUserID, activeUser["displayname"], false, LangStrings, dtstmt);
+                        response = ContentBuilder.CreatePrintJobListRefer(deviceID, trimUserID, activeUser["displayname"], false, LangStrings, printList);
                         Response.Write(response);
                     }
                     catch (Exception desAllExp)
@@ -349,13 +349,13 @@ namespace RenreRia
             try
             {
                 Application.Lock();
-                DataTable dtstmt = (DataTable)Application["PrintList"];
-                foreach (DataRow dr in dtstmt.Select("userid = '" + trimUserID + "'"))
+                DataTable printList = (DataTable)Application["PrintList"];
+                foreach (DataRow dr in printList.Select("userid = '" + trimUserID + "'"))
                 {
                     dr["jobselected"] = true;
                 }
-                dtstmt.AcceptChanges();
-                Application["PrintList"] = dtstmt;
+                printList.AcceptChanges();
+                Application["PrintList"] = printList;
                 Application.UnLock();
             }
             catch (Exception Exp)
@@ -367,7 +367,7 @@ namespace RenreRia
         {
             try
             {
-                DataTable dtstmt;
+                DataTable printList;
                 string jobID;
                 if (printjobs.IndexOf(';') != -1)
                 {
@@ -383,39 +383,39 @@ namespace RenreRia
                             jobID = printjobs.Substring(nextpos + 1, pos - (nextpos + 1));
                         }
                         Application.Lock();
-                        dtstmt = (DataTable)Application["PrintList"];
-                        DataRow[] dr = dtstmt.Select("userid = '" + trimUserID + "' AND jobid = '" + jobID.Replace("'", "''") + "'");
+                        printList = (DataTable)Application["PrintList"];
+                        DataRow[] dr = printList.Select("userid = '" + trimUserID + "' AND jobid = '" + jobID.Replace("'", "''") + "'");
                         if (dr.Length > 0)
                         {
                             dr[0]["jobselected"] = true;
                         }
-                        Application["PrintList"] = dtstmt;
+                        Application["PrintList"] = printList;
                         Application.UnLock();
                         nextpos = pos;
                         pos++;
                     }
                     jobID = printjobs.Substring(nextpos + 1);
                     Application.Lock();
-                    dtstmt = (DataTable)Application["PrintList"];
-                    DataRow[] dr1 = dtstmt.Select("userid = '" + trimUserID + "' AND jobid = '" + jobID.Replace("'", "''") + "'");
+                    printList = (DataTable)Application["PrintList"];
+                    DataRow[] dr1 = printList.Select("userid = '" + trimUserID + "' AND jobid = '" + jobID.Replace("'", "''") + "'");
                     if (dr1.Length > 0)
                     {
                         dr1[0]["jobselected"] = true;
                     }
-                    Application["PrintList"] = dtstmt;
+                    Application["PrintList"] = printList;
                     Application.UnLock();
                 }
                 else
                 {
                     jobID = printjobs;
                     Application.Lock();
-                    dtstmt = (DataTable)Application["PrintList"];
-                    DataRow[] dr2 = dtstmt.Select("userid = '" + trimUserID + "' AND jobid = '" + jobID.Replace("'", "''") + "'");
+                    printList = (DataTable)Application["PrintList"];
+                    DataRow[] dr2 = printList.Select("userid = '" + trimUserID + "' AND jobid = '" + jobID.Replace("'", "''") + "'");
                     if (dr2.Length > 0)
                     {
                         dr2[0]["jobselected"] = true;
                     }
-                    Application["PrintList"] = dtstmt;
+                    Application["PrintList"] = printList;
                     Application.UnLock();
                 }
             }
