@@ -409,11 +409,11 @@ namespace RenreRia
                                                         }
                                                     }
 
-                                                    string udid = GetMacByID(deviceid);
-                                                    AddToActiveUsers(udid, loginuser);
+                                                    string deviceMac = GetMacByID(deviceid);
+                                                    AddToActiveUsers(deviceMac, loginuser);
 
-                                                    List<string> deviceCapabz = GetCapabilities(udid);
-                                                    string callbackUrl = GetDeviceList(udid)[2];
+                                                    List<string> deviceCapabz = GetCapabilities(deviceMac);
+                                                    string callbackUrl = GetDeviceList(deviceMac)[2];
 
                                                     if (deviceCapabz.Contains("AutoSelectJobsOnLogin"))
                                                     {
@@ -446,8 +446,8 @@ namespace RenreRia
 
                                                     loginuserunknown.Add("userid", "unknown");
                                                     loginuserunknown.Add("selectall", "false");
-                                                    String udid = GetMacByID(deviceid);
-                                                    AddToActiveUsers(udid, loginuserunknown);
+                                                    String deviceMac = GetMacByID(deviceid);
+                                                    AddToActiveUsers(deviceMac, loginuserunknown);
                                                 }
                                             }
                                         }
