@@ -1116,21 +1116,21 @@ namespace RenreRia
             try
             {
 
-                Dictionary<string, Dictionary<string, string>> ActiveUsers = (Dictionary<string, Dictionary<string, string>>)Application["LangStrings"];
+                Dictionary<string, Dictionary<string, string>> langStrings = (Dictionary<string, Dictionary<string, string>>)Application["LangStrings"];
 
-                if (!ActiveUsers.ContainsKey(key))
+                if (!langStrings.ContainsKey(key))
                 {
-                    ActiveUsers.Add(key, data);
+                    langStrings.Add(key, data);
                 }
                 else
                 {
-                    ActiveUsers.Remove(key);
-                    ActiveUsers.Add(key, data);
+                    langStrings.Remove(key);
+                    langStrings.Add(key, data);
                 }
 
 
 
-                Application["LangStrings"] = ActiveUsers;
+                Application["LangStrings"] = langStrings;
                 Application.UnLock();
             }
             catch (Exception exception)
