@@ -273,7 +273,7 @@ namespace RenreRia
                                     { 
                                         if (commandType.Equals("UserIdentificationResult", StringComparison.InvariantCultureIgnoreCase))
                                         {
-                                            string usergjobs = "";
+                                            string identifieduserid = "";
 
                                             Dictionary<string, string> userinfos = new Dictionary<string, string>();
 
@@ -281,8 +281,8 @@ namespace RenreRia
                                             {
                                                 if (reader.Name.Equals("USER", StringComparison.InvariantCultureIgnoreCase))
                                                 {
-                                                    usergjobs = reader["id"];
-                                                    userinfos.Add("userid", usergjobs);
+                                                    identifieduserid = reader["id"];
+                                                    userinfos.Add("userid", identifieduserid);
 
                                                     while (reader.Read())
                                                     {
