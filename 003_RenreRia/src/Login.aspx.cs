@@ -811,11 +811,11 @@ namespace RenreRia
             {
                 List<string> idlist = new List<string>();
                 Application.Lock();
-                Dictionary<string, List<string>> deviceidtoid = (Dictionary<string, List<string>>)Application["DeviceList"];
+                Dictionary<string, List<string>> devicelist = (Dictionary<string, List<string>>)Application["DeviceList"];
                 Application.UnLock();
-                if (deviceidtoid.ContainsKey(key))
+                if (devicelist.ContainsKey(key))
                 {
-                    idlist = deviceidtoid[key];
+                    idlist = devicelist[key];
                 }
                 return idlist;
             }
@@ -856,12 +856,12 @@ namespace RenreRia
             Application.Lock();
             try
             {
-                Dictionary<string, Dictionary<string, string>> pages = (Dictionary<string, Dictionary<string, string>>)Application["ActiveUsers"];
-                if (pages.ContainsKey(key))
+                Dictionary<string, Dictionary<string, string>> activeusers = (Dictionary<string, Dictionary<string, string>>)Application["ActiveUsers"];
+                if (activeusers.ContainsKey(key))
                 {
-                    pages.Remove(key);
+                    activeusers.Remove(key);
                 }
-                Application["ActiveUsers"] = pages;
+                Application["ActiveUsers"] = activeusers;
             }
             catch (Exception)
             {
