@@ -212,11 +212,11 @@ namespace RenreRia
                 // The lock is held only while the shared reference is read. The returned
                 // dictionary is used after it is released.
                 Application.Lock();
-                Dictionary<string, string> xmlDetails = (Dictionary<string, string>)Application["MacByIP"];
+                Dictionary<string, string> macByIP = (Dictionary<string, string>)Application["MacByIP"];
                 Application.UnLock();
-                if (xmlDetails.ContainsKey(key))
+                if (macByIP.ContainsKey(key))
                 {
-                    strMac = xmlDetails[key];
+                    strMac = macByIP[key];
                 }
                 return strMac;
             }
@@ -237,15 +237,15 @@ namespace RenreRia
         {
             try
             {
-                List<string> listXmlDetails = new List<string>();
+                List<string> device = new List<string>();
                 Application.Lock();
-                Dictionary<string, List<string>> xmlDetails = (Dictionary<string, List<string>>)Application["DeviceList"];
+                Dictionary<string, List<string>> deviceList = (Dictionary<string, List<string>>)Application["DeviceList"];
                 Application.UnLock();
-                if (xmlDetails.ContainsKey(key))
+                if (deviceList.ContainsKey(key))
                 {
-                    listXmlDetails = xmlDetails[key];
+                    device = deviceList[key];
                 }
-                return listXmlDetails;
+                return device;
             }
             catch (Exception exception)
             {
@@ -268,10 +268,10 @@ namespace RenreRia
             {
                 Dictionary<string, string> userDetails = new Dictionary<string, string>();
                 Application.Lock();
-                Dictionary<string, Dictionary<string, string>> xmlDetails = (Dictionary<string, Dictionary<string, string>>)Application["ActiveUsers"];
-                if (xmlDetails.ContainsKey(key))
+                Dictionary<string, Dictionary<string, string>> activeUsers = (Dictionary<string, Dictionary<string, string>>)Application["ActiveUsers"];
+                if (activeUsers.ContainsKey(key))
                 {
-                    userDetails = xmlDetails[key];
+                    userDetails = activeUsers[key];
                 }
                 return userDetails;
             }
@@ -299,14 +299,14 @@ namespace RenreRia
             try
             {
 
-                Dictionary<string, Dictionary<string, string>> xmlDetails = (Dictionary<string, Dictionary<string, string>>)Application["ActiveUsers"];
-                if (xmlDetails.ContainsKey(key))
+                Dictionary<string, Dictionary<string, string>> activeUsers = (Dictionary<string, Dictionary<string, string>>)Application["ActiveUsers"];
+                if (activeUsers.ContainsKey(key))
                 {
                     // Removing a key that is not present is skipped, so calling this twice is
                     // harmless.
-                    xmlDetails.Remove(key);
+                    activeUsers.Remove(key);
                 }
-                Application["ActiveUsers"] = xmlDetails;
+                Application["ActiveUsers"] = activeUsers;
             }
             catch (Exception exception)
             {
@@ -397,11 +397,11 @@ namespace RenreRia
             {
                 Dictionary<string, string> langStrings = new Dictionary<string, string>();
                 Application.Lock();
-                Dictionary<string, Dictionary<string, string>> xmlDetails = (Dictionary<string, Dictionary<string, string>>)Application["LangStrings"];
+                Dictionary<string, Dictionary<string, string>> langStore = (Dictionary<string, Dictionary<string, string>>)Application["LangStrings"];
                 Application.UnLock();
-                if (xmlDetails.ContainsKey(key))
+                if (langStore.ContainsKey(key))
                 {
-                    langStrings = xmlDetails[key];
+                    langStrings = langStore[key];
                 }
                 return langStrings;
             }
@@ -425,11 +425,11 @@ namespace RenreRia
             {
                 List<string> capabilities = new List<string>();
                 Application.Lock();
-                Dictionary<string, List<string>> xmlDetails = (Dictionary<string, List<string>>)Application["DeviceCapabilities"];
+                Dictionary<string, List<string>> capabilitiesByMac = (Dictionary<string, List<string>>)Application["DeviceCapabilities"];
                 Application.UnLock();
-                if (xmlDetails.ContainsKey(key))
+                if (capabilitiesByMac.ContainsKey(key))
                 {
-                    capabilities = xmlDetails[key];
+                    capabilities = capabilitiesByMac[key];
                 }
                 return capabilities;
             }
