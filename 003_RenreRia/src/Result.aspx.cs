@@ -614,16 +614,16 @@ namespace RenreRia
 
 				DataTable printlist;
 				string jobid;
-				int cs ,cst;
+				int pos ,nextpos;
 
 				if (printjobs.IndexOf(';') != -1) {
-					cs = 0; cst = 0;
-					while ((cs = printjobs.IndexOf(';', cs)) != -1) {
+					pos = 0; nextpos = 0;
+					while ((pos = printjobs.IndexOf(';', pos)) != -1) {
 
-						if (cst == 0)
-							jobid = printjobs.Substring(cst, cs - cst).Trim();
+						if (nextpos == 0)
+							jobid = printjobs.Substring(nextpos, pos - nextpos).Trim();
 						else
-							jobid = printjobs.Substring(cst + 1, cs - ((cst + 1))).Trim();
+							jobid = printjobs.Substring(nextpos + 1, pos - ((nextpos + 1))).Trim();
 
 						Application.Lock();
 
@@ -638,11 +638,11 @@ namespace RenreRia
 
 						Application.UnLock();
 
-						cst = cs;
-						cs++;
+						nextpos = pos;
+						pos++;
 					}
 
-					jobid = printjobs.Substring(cst + 1).Trim();
+					jobid = printjobs.Substring(nextpos + 1).Trim();
 
 					Application.Lock();
 
