@@ -143,7 +143,7 @@ namespace RenreRia
                                 string path = Server.MapPath("install/");
                                 string xmlFile = CreateOXPDConfigFile(Request.ServerVariables["SERVER_NAME"],
                                                                       Request.ServerVariables["SERVER_PORT"],
-                                                                      GroupList.SelectedValue.ToString(), path, null);
+                                                                      GroupList.SelectedValue, path, null);
                                  
 
                                 // The redirect carries only the file name; GetFile.aspx is
@@ -156,7 +156,7 @@ namespace RenreRia
                             {
                                 string path = Server.MapPath("install/");
                                 string xmlFile = CreateOXPDConfigFile(ServerName, Request.ServerVariables["SERVER_PORT"],
-                                                                       GroupList.SelectedValue.ToString(), path, null);
+                                                                       GroupList.SelectedValue, path, null);
                                 
 
                                 Response.Redirect("GetFile.aspx?fname=" + xmlFile);
@@ -170,7 +170,7 @@ namespace RenreRia
                             string path = Server.MapPath("install/");
                             string xmlFile = CreateOXPDConfigFile(Request.ServerVariables["SERVER_NAME"],
                                                                   Request.ServerVariables["SERVER_PORT"],
-                                                                  ModelList.SelectedValue.ToString(), path, null);
+                                                                  ModelList.SelectedValue, path, null);
                             
 
                             Response.Redirect("GetFile.aspx?fname=" + xmlFile);
@@ -179,7 +179,7 @@ namespace RenreRia
                         {
                             string path = Server.MapPath("install/");
                             string xmlFile = CreateOXPDConfigFile(ServerName, Request.ServerVariables["SERVER_PORT"],
-                                                                  ModelList.SelectedValue.ToString(), path, null);
+                                                                  ModelList.SelectedValue, path, null);
                             
                             Response.Redirect("GetFile.aspx?fname=" + xmlFile);
                         }
