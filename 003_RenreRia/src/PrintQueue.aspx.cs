@@ -649,22 +649,22 @@ namespace RenreRia
                                                 // The row is always added, even when every child
                                                 // field was missing, provided PRINTJOB had a
                                                 // following node.
-                                                DataRow productrow = printJobTable.NewRow();
-                                                productrow["userid"] = trimUserID;
-                                                productrow["jobid"] = trimpId;
-                                                productrow["jobuser"] = strUser;
-                                                productrow["jobname"] = strName;
-                                                productrow["jobformat"] = strForamt;
-                                                productrow["jobpages"] = strPages;
-                                                productrow["jobcolor"] = strColor;
-                                                productrow["jobprice"] = strPrice;
-                                                productrow["jobselected"] = bJobSelected;
-                                                productrow["jobdisplayedonpage"] = iJobDisplayed;
+                                                DataRow jobRow = printJobTable.NewRow();
+                                                jobRow["userid"] = trimUserID;
+                                                jobRow["jobid"] = trimpId;
+                                                jobRow["jobuser"] = strUser;
+                                                jobRow["jobname"] = strName;
+                                                jobRow["jobformat"] = strForamt;
+                                                jobRow["jobpages"] = strPages;
+                                                jobRow["jobcolor"] = strColor;
+                                                jobRow["jobprice"] = strPrice;
+                                                jobRow["jobselected"] = bJobSelected;
+                                                jobRow["jobdisplayedonpage"] = iJobDisplayed;
                                                 // Each row is added under its own lock, so other
                                                 // requests can see a partly loaded list.
                                                 Application.Lock();
                                                 printJobTable = (DataTable)Application["PrintList"];
-                                                printJobTable.Rows.Add(productrow);
+                                                printJobTable.Rows.Add(jobRow);
                                                 Application["PrintList"] = printJobTable;
                                                 Application.UnLock();
                                                 
@@ -772,20 +772,20 @@ namespace RenreRia
                                             strPrice = reader.ReadElementString();
                                         }
 
-                                        DataRow productrow = printJobTable.NewRow();
-                                        productrow["userid"] = trimUserID;
-                                        productrow["jobid"] = trimpId;
-                                        productrow["jobuser"] = strUser;
-                                        productrow["jobname"] = strName;
-                                        productrow["jobformat"] = strForamt;
-                                        productrow["jobpages"] = strPages;
-                                        productrow["jobcolor"] = strColor;
-                                        productrow["jobprice"] = strPrice;
-                                        productrow["jobselected"] = bJobSelected;
-                                        productrow["jobdisplayedonpage"] = iJobDisplayed;
+                                        DataRow jobRow = printJobTable.NewRow();
+                                        jobRow["userid"] = trimUserID;
+                                        jobRow["jobid"] = trimpId;
+                                        jobRow["jobuser"] = strUser;
+                                        jobRow["jobname"] = strName;
+                                        jobRow["jobformat"] = strForamt;
+                                        jobRow["jobpages"] = strPages;
+                                        jobRow["jobcolor"] = strColor;
+                                        jobRow["jobprice"] = strPrice;
+                                        jobRow["jobselected"] = bJobSelected;
+                                        jobRow["jobdisplayedonpage"] = iJobDisplayed;
                                         Application.Lock();
                                         printJobTable = (DataTable)Application["PrintList"];
-                                        printJobTable.Rows.Add(productrow);
+                                        printJobTable.Rows.Add(jobRow);
                                         Application["PrintList"] = printJobTable;
                                         Application.UnLock();
                                         
