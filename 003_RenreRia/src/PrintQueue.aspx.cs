@@ -510,7 +510,7 @@ namespace RenreRia
             
             Application["PrintList"] = printJobTable;
             Application.UnLock();
-            Dictionary<string, int> numberOfProdElements = new Dictionary<string, int>();
+            Dictionary<string, int> jobCounts = new Dictionary<string, int>();
             try
             {
                 while (reader.Read())
@@ -531,8 +531,8 @@ namespace RenreRia
                                 // Add throws if a reply holds a second PRINTJOBS element. The
                                 // catch below then stops parsing, and the rows already added are
                                 // kept.
-                                numberOfProdElements.Add("totalElements", Int32.Parse(reader["totalElements"]));
-                                numberOfProdElements.Add("numElements", Int32.Parse(reader["numElements"]));
+                                jobCounts.Add("totalElements", Int32.Parse(reader["totalElements"]));
+                                jobCounts.Add("numElements", Int32.Parse(reader["numElements"]));
                                 while (reader.Read())
                                 {
                                     if (reader.Name.Equals("PRINTJOB", StringComparison.InvariantCultureIgnoreCase))
@@ -681,7 +681,7 @@ namespace RenreRia
             {
 
             }
-            printDetails = numberOfProdElements;
+            printDetails = jobCounts;
         }
          
         /// <summary>
@@ -700,7 +700,7 @@ namespace RenreRia
             Application.Lock();
             DataTable printJobTable = (DataTable)Application["PrintList"];
             Application.UnLock();
-            Dictionary<string, int> numberOfProdElements = new Dictionary<string, int>();
+            Dictionary<string, int> jobCounts = new Dictionary<string, int>();
 
             while (reader.Read())
             {
@@ -717,8 +717,8 @@ namespace RenreRia
                         {
                             // The counts are read only so that each reply is checked for a valid
                             // PRINTJOBS header. A missing or non-numeric attribute throws here.
-                            numberOfProdElements.Add("totalElements", Int32.Parse(reader["totalElements"]));
-                            numberOfProdElements.Add("numElements", Int32.Parse(reader["numElements"]));
+                            jobCounts.Add("totalElements", Int32.Parse(reader["totalElements"]));
+                            jobCounts.Add("numElements", Int32.Parse(reader["numElements"]));
                             while (reader.Read())
                             {
                                 // As in the first-page parser, only a start tag begins a
