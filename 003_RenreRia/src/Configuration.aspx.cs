@@ -228,8 +228,8 @@ namespace RenreRia {
                             }
                             else if (nretries > 0)
                             {
-                                string download = RenreRia.ContentBuilder.QuitApp();
-                                this.Response.Write(download);
+                                string strQuitApp = RenreRia.ContentBuilder.QuitApp();
+                                this.Response.Write(strQuitApp);
                             }
                             else
                             {
@@ -252,8 +252,8 @@ namespace RenreRia {
                             if (nretries > 0)
                             {
                                 parameters.Clear();
-                                string download = RenreRia.ContentBuilder.QuitApp();
-                                this.Response.Write(download);
+                                string strQuitApp = RenreRia.ContentBuilder.QuitApp();
+                                this.Response.Write(strQuitApp);
                                 
                             }
                             else
