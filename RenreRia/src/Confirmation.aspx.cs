@@ -37,24 +37,24 @@ namespace RenreRia
                 string selectAll = Request.Form["SELECTALL"];
                 string pageNo = Request.Form["PAGENO"];
 
-                string authURL = "";
+                string macAddress = "";
                 deviceID = Request.Form["DEVICEID"];
                 string userID = "";
                 char[] charsToTrim = { '{', '}' };
                 string trimUserID = "";
 
                 //find a mac address with IP
-                authURL = GetMacByIP(Request.UserHostAddress);
-                if (string.IsNullOrEmpty(authURL))
-                    authURL = GetMacByID(deviceID);
-                if (string.IsNullOrEmpty(authURL))
-                    authURL = InfoCollecter.GetDeviceMac(Request.UserHostAddress);
+                macAddress = GetMacByIP(Request.UserHostAddress);
+                if (string.IsNullOrEmpty(macAddress))
+                    macAddress = GetMacByID(deviceID);
+                if (string.IsNullOrEmpty(macAddress))
+                    macAddress = InfoCollecter.GetDeviceMac(Request.UserHostAddress);
 
                 //Get the active users for current mac address
-                Dictionary<string, string> activeUsers = GetActiveUsers(authURL);
+                Dictionary<string, string> activeUsers = GetActiveUsers(macAddress);
 
                 //Get the device information from Device List
-                List<string> deviceList = GetDeviceList(authURL);
+                List<string> deviceList = GetDeviceList(macAddress);
 
                 //Get the language from the deviceID
                 string lang = GetLangByID(deviceID);
@@ -91,11 +91,11 @@ namespace RenreRia
                         Application["PrintList"] = oTable;
                         Application.UnLock();
 
-                        RemoveActiveUsers(authURL);
+                        RemoveActiveUsers(macAddress);
 
                         Dictionary<string, string> logoutHidParams = new Dictionary<string, string>(0);
                         logoutHidParams.Add("DEVICEID", deviceID);
-                        string theConfirmationOutput = ContentBuilder.CreateProgressDialog(Request.ServerVariables["SERVER_NAME"].ToString(), "Quit.aspx", langStrings["45031"], "02", logoutHidParams);
+                        string theConfirmationOutput = ContentBuilder.CreateProgressDialog(Request.ServerVariables["SERVER_NAME"], "Quit.aspx", langStrings["45031"], "02", logoutHidParams);
 
                         Response.Write(theConfirmationOutput);
                     }
@@ -125,7 +125,7 @@ namespace RenreRia
                                     Application["PrintList"] = oTable;
                                     Application.UnLock();
                                     activeUsers["selectall"] = "false";
-                                    AddToActiveUsers(authURL, activeUsers);
+                                    AddToActiveUsers(macAddress, activeUsers);
                                     ParsePrintJobs(printjobs, trimUserID);
                                 }
                                 else
@@ -146,7 +146,7 @@ namespace RenreRia
                         {
                             Dictionary<string, string> pHidParams = new Dictionary<string, string>(0);
                             pHidParams.Add("DEVICEID", deviceID);
-                            string theDialogOutput = ContentBuilder.CreateProgressDialog(Request.ServerVariables["SERVER_NAME"].ToString(), "PrintQueue.aspx", langStrings["45055"] + " " + langStrings["45056"], "02", pHidParams);
+                            string theDialogOutput = ContentBuilder.CreateProgressDialog(Request.ServerVariables["SERVER_NAME"], "PrintQueue.aspx", langStrings["45055"] + " " + langStrings["45056"], "02", pHidParams);
 
                             Response.Write(theDialogOutput);
                         }
@@ -162,7 +162,7 @@ namespace RenreRia
                 {
                     Dictionary<string, string> logoutHidParams = new Dictionary<string, string>(0);
                     logoutHidParams.Add("DEVICEID", deviceID);
-                    string theConfirmationOutput = ContentBuilder.CreateProgressDialog(Request.ServerVariables["SERVER_NAME"].ToString(), "Quit.aspx", langStrings["45031"], "02", logoutHidParams);
+                    string theConfirmationOutput = ContentBuilder.CreateProgressDialog(Request.ServerVariables["SERVER_NAME"], "Quit.aspx", langStrings["45031"], "02", logoutHidParams);
 
                     Response.Write(theConfirmationOutput);
                 }
@@ -222,7 +222,7 @@ namespace RenreRia
                 Dictionary<string, Dictionary<string, string>> tmpDict = (Dictionary<string, Dictionary<string, string>>)Application["ActiveUsers"];
 
                 if (tmpDict.ContainsKey(key))
-                    tmpHash = (Dictionary<string, string>)tmpDict[key];
+                    tmpHash = tmpDict[key];
 
                 return tmpHash;
             }
@@ -247,7 +247,7 @@ namespace RenreRia
                 Application.UnLock();
 
                 if (tmpDict.ContainsKey(key))
-                    tmp = (List<string>)tmpDict[key];
+                    tmp = tmpDict[key];
 
                 return tmp;
             }
@@ -288,7 +288,7 @@ namespace RenreRia
                 Application.UnLock();
 
                 if (tmpDict.ContainsKey(key))
-                    tmpHash = (Dictionary<string, string>)tmpDict[key];
+                    tmpHash = tmpDict[key];
 
                 return tmpHash;
             }
@@ -309,7 +309,7 @@ namespace RenreRia
                 Application.UnLock();
 
                 if (tmpHash.ContainsKey(key))
-                    tmpStr = tmpHash[key].ToString();
+                    tmpStr = tmpHash[key];
 
                 return tmpStr;
             }

@@ -73,7 +73,7 @@ namespace RenreRia
                             DataRow[] userRows = printDataTable.Select("userid = '" + trimUserID.Replace("'", "''") + "' ");
                             if (userRows.Length > 0)
                             {
-                                strContentString = ContentBuilder.CreatePrintJobListRefer(deviceID, trimUserID, activeUserDetails["displayname"].ToString(), bAutoSelect, langDict, printDataTable);
+                                strContentString = ContentBuilder.CreatePrintJobListRefer(deviceID, trimUserID, activeUserDetails["displayname"], bAutoSelect, langDict, printDataTable);
 
                             }
                             else
@@ -153,7 +153,7 @@ namespace RenreRia
                             Application.Lock();
                             printDataTable = ((DataTable)Application["PrintList"]).Copy();
                             Application.UnLock();
-                            strContentString = ContentBuilder.CreatePrintJobListRefer(deviceID, trimUserID, activeUserDetails["displayname"].ToString(), bAutoSelect, langDict, printDataTable);
+                            strContentString = ContentBuilder.CreatePrintJobListRefer(deviceID, trimUserID, activeUserDetails["displayname"], bAutoSelect, langDict, printDataTable);
                             Response.Write(strContentString);
                         }
                         else if (totalElements == numberOfelements && totalElements != 0)
@@ -161,7 +161,7 @@ namespace RenreRia
                             Application.Lock();
                             printDataTable = ((DataTable)Application["PrintList"]).Copy();
                             Application.UnLock();
-                            strContentString = ContentBuilder.CreatePrintJobListRefer(deviceID, trimUserID, activeUserDetails["displayname"].ToString(), bAutoSelect, langDict, printDataTable);
+                            strContentString = ContentBuilder.CreatePrintJobListRefer(deviceID, trimUserID, activeUserDetails["displayname"], bAutoSelect, langDict, printDataTable);
 
                             Response.Write(strContentString);
                              
@@ -212,11 +212,11 @@ namespace RenreRia
                 // The lock is held only while the shared reference is read. The returned
                 // dictionary is used after it is released.
                 Application.Lock();
-                Dictionary<string, string> xmlDetails = (Dictionary<string, string>)Application["MacByIP"];
+                Dictionary<string, string> macByIP = (Dictionary<string, string>)Application["MacByIP"];
                 Application.UnLock();
-                if (xmlDetails.ContainsKey(key))
+                if (macByIP.ContainsKey(key))
                 {
-                    strMac = xmlDetails[key];
+                    strMac = macByIP[key];
                 }
                 return strMac;
             }
@@ -237,15 +237,15 @@ namespace RenreRia
         {
             try
             {
-                List<string> listXmlDetails = new List<string>();
+                List<string> device = new List<string>();
                 Application.Lock();
-                Dictionary<string, List<string>> xmlDetails = (Dictionary<string, List<string>>)Application["DeviceList"];
+                Dictionary<string, List<string>> deviceList = (Dictionary<string, List<string>>)Application["DeviceList"];
                 Application.UnLock();
-                if (xmlDetails.ContainsKey(key))
+                if (deviceList.ContainsKey(key))
                 {
-                    listXmlDetails = xmlDetails[key];
+                    device = deviceList[key];
                 }
-                return listXmlDetails;
+                return device;
             }
             catch (Exception exception)
             {
@@ -268,10 +268,10 @@ namespace RenreRia
             {
                 Dictionary<string, string> userDetails = new Dictionary<string, string>();
                 Application.Lock();
-                Dictionary<string, Dictionary<string, string>> xmlDetails = (Dictionary<string, Dictionary<string, string>>)Application["ActiveUsers"];
-                if (xmlDetails.ContainsKey(key))
+                Dictionary<string, Dictionary<string, string>> activeUsers = (Dictionary<string, Dictionary<string, string>>)Application["ActiveUsers"];
+                if (activeUsers.ContainsKey(key))
                 {
-                    userDetails = xmlDetails[key];
+                    userDetails = activeUsers[key];
                 }
                 return userDetails;
             }
@@ -299,14 +299,14 @@ namespace RenreRia
             try
             {
 
-                Dictionary<string, Dictionary<string, string>> xmlDetails = (Dictionary<string, Dictionary<string, string>>)Application["ActiveUsers"];
-                if (xmlDetails.ContainsKey(key))
+                Dictionary<string, Dictionary<string, string>> activeUsers = (Dictionary<string, Dictionary<string, string>>)Application["ActiveUsers"];
+                if (activeUsers.ContainsKey(key))
                 {
                     // Removing a key that is not present is skipped, so calling this twice is
                     // harmless.
-                    xmlDetails.Remove(key);
+                    activeUsers.Remove(key);
                 }
-                Application["ActiveUsers"] = xmlDetails;
+                Application["ActiveUsers"] = activeUsers;
             }
             catch (Exception exception)
             {
@@ -373,7 +373,7 @@ namespace RenreRia
                 Application.UnLock();
                 if (langbyID.ContainsKey(key))
                 {
-                    strlangString = langbyID[key].ToString();
+                    strlangString = langbyID[key];
                 }
                 return strlangString;
             }
@@ -397,11 +397,11 @@ namespace RenreRia
             {
                 Dictionary<string, string> langStrings = new Dictionary<string, string>();
                 Application.Lock();
-                Dictionary<string, Dictionary<string, string>> xmlDetails = (Dictionary<string, Dictionary<string, string>>)Application["LangStrings"];
+                Dictionary<string, Dictionary<string, string>> langStore = (Dictionary<string, Dictionary<string, string>>)Application["LangStrings"];
                 Application.UnLock();
-                if (xmlDetails.ContainsKey(key))
+                if (langStore.ContainsKey(key))
                 {
-                    langStrings = xmlDetails[key];
+                    langStrings = langStore[key];
                 }
                 return langStrings;
             }
@@ -425,11 +425,11 @@ namespace RenreRia
             {
                 List<string> capabilities = new List<string>();
                 Application.Lock();
-                Dictionary<string, List<string>> xmlDetails = (Dictionary<string, List<string>>)Application["DeviceCapabilities"];
+                Dictionary<string, List<string>> capabilitiesByMac = (Dictionary<string, List<string>>)Application["DeviceCapabilities"];
                 Application.UnLock();
-                if (xmlDetails.ContainsKey(key))
+                if (capabilitiesByMac.ContainsKey(key))
                 {
-                    capabilities = xmlDetails[key];
+                    capabilities = capabilitiesByMac[key];
                 }
                 return capabilities;
             }
@@ -510,7 +510,7 @@ namespace RenreRia
             
             Application["PrintList"] = printJobTable;
             Application.UnLock();
-            Dictionary<string, int> numberOfProdElements = new Dictionary<string, int>();
+            Dictionary<string, int> jobCounts = new Dictionary<string, int>();
             try
             {
                 while (reader.Read())
@@ -531,8 +531,8 @@ namespace RenreRia
                                 // Add throws if a reply holds a second PRINTJOBS element. The
                                 // catch below then stops parsing, and the rows already added are
                                 // kept.
-                                numberOfProdElements.Add("totalElements", Int32.Parse(reader["totalElements"]));
-                                numberOfProdElements.Add("numElements", Int32.Parse(reader["numElements"]));
+                                jobCounts.Add("totalElements", Int32.Parse(reader["totalElements"]));
+                                jobCounts.Add("numElements", Int32.Parse(reader["numElements"]));
                                 while (reader.Read())
                                 {
                                     if (reader.Name.Equals("PRINTJOB", StringComparison.InvariantCultureIgnoreCase))
@@ -649,22 +649,22 @@ namespace RenreRia
                                                 // The row is always added, even when every child
                                                 // field was missing, provided PRINTJOB had a
                                                 // following node.
-                                                DataRow productrow = printJobTable.NewRow();
-                                                productrow["userid"] = trimUserID;
-                                                productrow["jobid"] = trimpId;
-                                                productrow["jobuser"] = strUser;
-                                                productrow["jobname"] = strName;
-                                                productrow["jobformat"] = strForamt;
-                                                productrow["jobpages"] = strPages;
-                                                productrow["jobcolor"] = strColor;
-                                                productrow["jobprice"] = strPrice;
-                                                productrow["jobselected"] = bJobSelected;
-                                                productrow["jobdisplayedonpage"] = iJobDisplayed;
+                                                DataRow jobRow = printJobTable.NewRow();
+                                                jobRow["userid"] = trimUserID;
+                                                jobRow["jobid"] = trimpId;
+                                                jobRow["jobuser"] = strUser;
+                                                jobRow["jobname"] = strName;
+                                                jobRow["jobformat"] = strForamt;
+                                                jobRow["jobpages"] = strPages;
+                                                jobRow["jobcolor"] = strColor;
+                                                jobRow["jobprice"] = strPrice;
+                                                jobRow["jobselected"] = bJobSelected;
+                                                jobRow["jobdisplayedonpage"] = iJobDisplayed;
                                                 // Each row is added under its own lock, so other
                                                 // requests can see a partly loaded list.
                                                 Application.Lock();
                                                 printJobTable = (DataTable)Application["PrintList"];
-                                                printJobTable.Rows.Add(productrow);
+                                                printJobTable.Rows.Add(jobRow);
                                                 Application["PrintList"] = printJobTable;
                                                 Application.UnLock();
                                                 
@@ -681,7 +681,7 @@ namespace RenreRia
             {
 
             }
-            printDetails = numberOfProdElements;
+            printDetails = jobCounts;
         }
          
         /// <summary>
@@ -700,7 +700,7 @@ namespace RenreRia
             Application.Lock();
             DataTable printJobTable = (DataTable)Application["PrintList"];
             Application.UnLock();
-            Dictionary<string, int> numberOfProdElements = new Dictionary<string, int>();
+            Dictionary<string, int> jobCounts = new Dictionary<string, int>();
 
             while (reader.Read())
             {
@@ -717,8 +717,8 @@ namespace RenreRia
                         {
                             // The counts are read only so that each reply is checked for a valid
                             // PRINTJOBS header. A missing or non-numeric attribute throws here.
-                            numberOfProdElements.Add("totalElements", Int32.Parse(reader["totalElements"]));
-                            numberOfProdElements.Add("numElements", Int32.Parse(reader["numElements"]));
+                            jobCounts.Add("totalElements", Int32.Parse(reader["totalElements"]));
+                            jobCounts.Add("numElements", Int32.Parse(reader["numElements"]));
                             while (reader.Read())
                             {
                                 // As in the first-page parser, only a start tag begins a
@@ -772,20 +772,20 @@ namespace RenreRia
                                             strPrice = reader.ReadElementString();
                                         }
 
-                                        DataRow productrow = printJobTable.NewRow();
-                                        productrow["userid"] = trimUserID;
-                                        productrow["jobid"] = trimpId;
-                                        productrow["jobuser"] = strUser;
-                                        productrow["jobname"] = strName;
-                                        productrow["jobformat"] = strForamt;
-                                        productrow["jobpages"] = strPages;
-                                        productrow["jobcolor"] = strColor;
-                                        productrow["jobprice"] = strPrice;
-                                        productrow["jobselected"] = bJobSelected;
-                                        productrow["jobdisplayedonpage"] = iJobDisplayed;
+                                        DataRow jobRow = printJobTable.NewRow();
+                                        jobRow["userid"] = trimUserID;
+                                        jobRow["jobid"] = trimpId;
+                                        jobRow["jobuser"] = strUser;
+                                        jobRow["jobname"] = strName;
+                                        jobRow["jobformat"] = strForamt;
+                                        jobRow["jobpages"] = strPages;
+                                        jobRow["jobcolor"] = strColor;
+                                        jobRow["jobprice"] = strPrice;
+                                        jobRow["jobselected"] = bJobSelected;
+                                        jobRow["jobdisplayedonpage"] = iJobDisplayed;
                                         Application.Lock();
                                         printJobTable = (DataTable)Application["PrintList"];
-                                        printJobTable.Rows.Add(productrow);
+                                        printJobTable.Rows.Add(jobRow);
                                         Application["PrintList"] = printJobTable;
                                         Application.UnLock();
                                         

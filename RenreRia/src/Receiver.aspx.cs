@@ -273,7 +273,7 @@ namespace RenreRia
                                     { 
                                         if (commandType.Equals("UserIdentificationResult", StringComparison.InvariantCultureIgnoreCase))
                                         {
-                                            string usergjobs = "";
+                                            string identifieduserid = "";
 
                                             Dictionary<string, string> userinfos = new Dictionary<string, string>();
 
@@ -281,8 +281,8 @@ namespace RenreRia
                                             {
                                                 if (reader.Name.Equals("USER", StringComparison.InvariantCultureIgnoreCase))
                                                 {
-                                                    usergjobs = reader["id"];
-                                                    userinfos.Add("userid", usergjobs);
+                                                    identifieduserid = reader["id"];
+                                                    userinfos.Add("userid", identifieduserid);
 
                                                     while (reader.Read())
                                                     {
@@ -409,11 +409,11 @@ namespace RenreRia
                                                         }
                                                     }
 
-                                                    string udid = GetMacByID(deviceid);
-                                                    AddToActiveUsers(udid, loginuser);
+                                                    string deviceMac = GetMacByID(deviceid);
+                                                    AddToActiveUsers(deviceMac, loginuser);
 
-                                                    List<string> deviceCapabz = GetCapabilities(udid);
-                                                    string callbackUrl = GetDeviceList(udid)[2];
+                                                    List<string> deviceCapabz = GetCapabilities(deviceMac);
+                                                    string callbackUrl = GetDeviceList(deviceMac)[2];
 
                                                     if (deviceCapabz.Contains("AutoSelectJobsOnLogin"))
                                                     {
@@ -446,8 +446,8 @@ namespace RenreRia
 
                                                     loginuserunknown.Add("userid", "unknown");
                                                     loginuserunknown.Add("selectall", "false");
-                                                    String udid = GetMacByID(deviceid);
-                                                    AddToActiveUsers(udid, loginuserunknown);
+                                                    String deviceMac = GetMacByID(deviceid);
+                                                    AddToActiveUsers(deviceMac, loginuserunknown);
                                                 }
                                             }
                                         }
@@ -1116,21 +1116,21 @@ namespace RenreRia
             try
             {
 
-                Dictionary<string, Dictionary<string, string>> ActiveUsers = (Dictionary<string, Dictionary<string, string>>)Application["LangStrings"];
+                Dictionary<string, Dictionary<string, string>> langStrings = (Dictionary<string, Dictionary<string, string>>)Application["LangStrings"];
 
-                if (!ActiveUsers.ContainsKey(key))
+                if (!langStrings.ContainsKey(key))
                 {
-                    ActiveUsers.Add(key, data);
+                    langStrings.Add(key, data);
                 }
                 else
                 {
-                    ActiveUsers.Remove(key);
-                    ActiveUsers.Add(key, data);
+                    langStrings.Remove(key);
+                    langStrings.Add(key, data);
                 }
 
 
 
-                Application["LangStrings"] = ActiveUsers;
+                Application["LangStrings"] = langStrings;
                 Application.UnLock();
             }
             catch (Exception exception)
@@ -1220,7 +1220,7 @@ namespace RenreRia
 
                 if (langId.ContainsKey(key))
                 {
-                    lang = langId[key].ToString();
+                    lang = langId[key];
                 }
 
                 return lang;

@@ -34,15 +34,15 @@ namespace RenreRia
 				
 				string mac = "";
 				
-				string deviceip = Request.Form["DEVICEID"];
+				string deviceID = Request.Form["DEVICEID"];
 				
 				// get device mac
-				mac = GetMacByID(deviceip);
+				mac = GetMacByID(deviceID);
 				
 				DataTable printlist;
 				
-				// Get devices lanauge from device ip
-				string devlang = GetLangByID(deviceip);
+				// Get devices lanauge from device id
+				string devlang = GetLangByID(deviceID);
 				
 				// Get devices language strings from device language ID.
 				Dictionary<string,string> dictLangStrings = GetLangString(devlang);
@@ -50,7 +50,7 @@ namespace RenreRia
 				// Printjobs
 				string printjobs = Request.Form["PRINTJOBS"];
 				
-				List<String> xCapabilities = GetDeviceList(mac);
+				List<String> deviceList = GetDeviceList(mac);
 				
 				
 				Dictionary<string, string> dict = GetActiveUsers(mac);
@@ -131,12 +131,12 @@ namespace RenreRia
 		
 								string reqStr;
 		
-								reqStr = ContentBuilder.CreateReleaseJobList(trimUserID, deviceip, actiontype, printlist);
-								WebRequestHandler.SendResponse(reqStr, xCapabilities[2]);
+								reqStr = ContentBuilder.CreateReleaseJobList(trimUserID, deviceID, actiontype, printlist);
+								WebRequestHandler.SendResponse(reqStr, deviceList[2]);
 		
 								Dictionary<string,string> ProgressPars = new Dictionary<string,string>(0);
 								
-								ProgressPars.Add("DEVICEID", deviceip);
+								ProgressPars.Add("DEVICEID", deviceID);
 		
 								string ResultInfoStr = ContentBuilder.CreateProgressDialog(serverAdd,
 		                                          "PrintQueue.aspx",
@@ -150,7 +150,7 @@ namespace RenreRia
 								
 								Dictionary<string,string> pars = new Dictionary<string,string>(0);
 								
-								pars.Add("DEVICEID", deviceip);
+								pars.Add("DEVICEID", deviceID);
 								
 								//Handle no document selected error in printing
 								string ErrInfoStr = ContentBuilder.CreateProgressDialog(Request.ServerVariables["SERVER_NAME"],
@@ -224,8 +224,8 @@ namespace RenreRia
 								
 										string reqStr;
 								
-										reqStr = ContentBuilder.CreateReleaseJobList(trimUserID,deviceip,actiontype,printlist);
-										WebRequestHandler.SendResponse(reqStr,xCapabilities[2]);
+										reqStr = ContentBuilder.CreateReleaseJobList(trimUserID,deviceID,actiontype,printlist);
+										WebRequestHandler.SendResponse(reqStr,deviceList[2]);
 										
 										Application.Lock();
 										
@@ -244,7 +244,7 @@ namespace RenreRia
 										Dictionary<string,string> ProgressPars = new Dictionary<string,string>(0);
 										
 										ProgressPars.Add("POSTRESULT", "TRUE");
-										ProgressPars.Add("DEVICEID", deviceip);
+										ProgressPars.Add("DEVICEID", deviceID);
 
 										string ResultInfoStr = ContentBuilder.CreateProgressDialog(serverAdd,
 					                                          "PrintQueue.aspx",
@@ -260,7 +260,7 @@ namespace RenreRia
 										
 										Dictionary<string,string> pars = new Dictionary<string,string>(0);
 										
-										pars.Add("DEVICEID", deviceip);
+										pars.Add("DEVICEID", deviceID);
 										string ErrInfoStr = ContentBuilder.CreateProgressDialog(Request.ServerVariables["SERVER_NAME"],
 						                                          "PrintQueue.aspx",
 						                                          dictLangStrings["45055"] + dictLangStrings["45056"],
@@ -279,10 +279,10 @@ namespace RenreRia
 						
 									string reqStr;
 									
-									reqStr = ContentBuilder.CreateReleaseJobList(trimUserID,deviceip,actiontype,printlist);
+									reqStr = ContentBuilder.CreateReleaseJobList(trimUserID,deviceID,actiontype,printlist);
 						
 									// Delete Request
-									WebRequestHandler.SendRequest(reqStr,xCapabilities[2]);
+									WebRequestHandler.SendRequest(reqStr,deviceList[2]);
 									
 									Application.Lock();
 									
@@ -300,7 +300,7 @@ namespace RenreRia
 									Dictionary<string,string> ProgressPars = new Dictionary<string,string>(0);
 							
 									ProgressPars.Add("POSTRESULT", "TRUE");
-									ProgressPars.Add("DEVICEID", deviceip);
+									ProgressPars.Add("DEVICEID", deviceID);
 									string ResultInfoStr = ContentBuilder.CreateProgressDialog(serverAdd,
 				                                          "PrintQueue.aspx",
 				                                          dictLangStrings["45033"] + " " + dictLangStrings["45040"],
@@ -337,7 +337,7 @@ namespace RenreRia
 				Application.UnLock();
 
 				if (dict.ContainsKey(key))
-					value = dict[key] as string;
+					value = dict[key];
 
 				return value;
 			} catch (Exception ex) {
@@ -365,7 +365,7 @@ namespace RenreRia
 				Application.UnLock();
 
 				if (dict.ContainsKey(key))
-					vals = dict[key] as List<String>;
+					vals = dict[key];
 
 				return vals;
 			} catch (Exception ex) {
@@ -393,7 +393,7 @@ namespace RenreRia
 				if (dict.Count > 0) {
 
 					if (dict.ContainsKey(key))
-						vals = dict[key] as Dictionary<string,string>;
+						vals = dict[key];
 
 					return vals;
 				}
@@ -426,7 +426,7 @@ namespace RenreRia
 					dict.Remove(key);
 				}
 
-				Application["ActiveUsers"] = dict as Dictionary<string,Dictionary<string,string>>;
+				Application["ActiveUsers"] = dict;
 
 			} catch (Exception ex) {
 
@@ -456,7 +456,7 @@ namespace RenreRia
 					dict.Add(key, data);
 				}
 
-				Application["LangByID"] = dict as Dictionary<string,string>;
+				Application["LangByID"] = dict;
 			} catch (Exception ex) {
 
 				string error =  ex.Message + Environment.NewLine + ex.Source + Environment.NewLine + ex.StackTrace + Environment.NewLine + ex.TargetSite;
@@ -481,7 +481,7 @@ namespace RenreRia
 				Application.UnLock();
 
 				if (dict.ContainsKey(key))
-					vals = dict[key].ToString() as string;
+					vals = dict[key];
 
 				return vals;
 			} catch (Exception ex) {
@@ -509,9 +509,9 @@ namespace RenreRia
 				Application.UnLock();
 
 				if (dict.ContainsKey(key))
-					vals = dict[key] as Dictionary<string,string>;
+					vals = dict[key];
 
-				return vals as Dictionary<string,string>;
+				return vals;
 			} catch (Exception ex) {
 
 				string error =  ex.Message + Environment.NewLine + ex.Source + Environment.NewLine + ex.StackTrace + Environment.NewLine + ex.TargetSite;
@@ -536,7 +536,7 @@ namespace RenreRia
 				Application.UnLock();
 
 				if (dict.ContainsKey(key))
-					vals = dict[key] as List<String>;
+					vals = dict[key];
 
 				return vals;
 			} catch (Exception ex) {
@@ -567,7 +567,7 @@ namespace RenreRia
 					dict.Add(key, data);
 				}
 
-				Application["ActiveUsers"] = dict as Dictionary<string,Dictionary<string,string>>;
+				Application["ActiveUsers"] = dict;
 			} catch (Exception ex) {
 
 				string error =  ex.Message + Environment.NewLine + ex.Source + Environment.NewLine + ex.StackTrace + Environment.NewLine + ex.TargetSite;
@@ -580,7 +580,7 @@ namespace RenreRia
 		}
 
 
-        // Gets the Mac id from Device IP
+        // Gets the Mac id from Device ID
         protected string GetMacByID(string key)
 		{
 			try {
@@ -594,7 +594,7 @@ namespace RenreRia
 				Application.UnLock();
 
 				if (dict.ContainsKey(key))
-					vals = dict[key] as string;
+					vals = dict[key];
 
 				return vals;
 			} catch (Exception ex) {
@@ -614,16 +614,16 @@ namespace RenreRia
 
 				DataTable printlist;
 				string jobid;
-				int cs ,cst;
+				int pos ,nextpos;
 
 				if (printjobs.IndexOf(';') != -1) {
-					cs = 0; cst = 0;
-					while ((cs = printjobs.IndexOf(';', cs)) != -1) {
+					pos = 0; nextpos = 0;
+					while ((pos = printjobs.IndexOf(';', pos)) != -1) {
 
-						if (cst == 0)
-							jobid = printjobs.Substring(cst, cs - cst).Trim();
+						if (nextpos == 0)
+							jobid = printjobs.Substring(nextpos, pos - nextpos).Trim();
 						else
-							jobid = printjobs.Substring(cst + 1, cs - ((cst + 1))).Trim();
+							jobid = printjobs.Substring(nextpos + 1, pos - ((nextpos + 1))).Trim();
 
 						Application.Lock();
 
@@ -638,11 +638,11 @@ namespace RenreRia
 
 						Application.UnLock();
 
-						cst = cs;
-						cs++;
+						nextpos = pos;
+						pos++;
 					}
 
-					jobid = printjobs.Substring(cst + 1).Trim();
+					jobid = printjobs.Substring(nextpos + 1).Trim();
 
 					Application.Lock();
 

@@ -47,9 +47,9 @@ namespace RenreRia {
             try {
                 string physicalAppPath = this.Request.PhysicalApplicationPath;
                 try {
-                    // This holds the caller's IP address, not a MAC. It is the key into the
-                    // application-wide "MacByIP" map.
-                    string macAddress = this.Request.UserHostAddress;
+                    // The caller's IP address is the key into the application-wide "MacByIP"
+                    // map.
+                    string ipAddress = this.Request.UserHostAddress;
                     string MACADDRESS = "";
                     string retries = this.Request.Form["RETRIES"];
                     string lang = this.Request.Form["LANG"];
@@ -72,10 +72,10 @@ namespace RenreRia {
                     
                     // The cached IP-to-MAC map is tried first. InfoCollecter is asked only when
                     // the map has no entry.
-                    MACADDRESS = this.GetMacByIP(macAddress);
+                    MACADDRESS = this.GetMacByIP(ipAddress);
                     if (string.IsNullOrEmpty(MACADDRESS))
                     {
-                        MACADDRESS = InfoCollecter.GetDeviceMac(macAddress);
+                        MACADDRESS = InfoCollecter.GetDeviceMac(ipAddress);
                         if (string.IsNullOrEmpty(MACADDRESS))
                         {
                             string strProgressDialog = RenreRia.ContentBuilder.CreateProgressDialog(host, "Quit.aspx", "Unable to retrieve MAC Address", "02", parameters);
@@ -228,8 +228,8 @@ namespace RenreRia {
                             }
                             else if (nretries > 0)
                             {
-                                string download = RenreRia.ContentBuilder.QuitApp();
-                                this.Response.Write(download);
+                                string strQuitApp = RenreRia.ContentBuilder.QuitApp();
+                                this.Response.Write(strQuitApp);
                             }
                             else
                             {
@@ -252,8 +252,8 @@ namespace RenreRia {
                             if (nretries > 0)
                             {
                                 parameters.Clear();
-                                string download = RenreRia.ContentBuilder.QuitApp();
-                                this.Response.Write(download);
+                                string strQuitApp = RenreRia.ContentBuilder.QuitApp();
+                                this.Response.Write(strQuitApp);
                                 
                             }
                             else
@@ -280,13 +280,13 @@ namespace RenreRia {
                         }
                         catch (System.Exception _e)
                         {
-                            string vbcrlf = _e.Message + System.Environment.NewLine + _e.Source + System.Environment.NewLine + _e.StackTrace + System.Environment.NewLine + _e.TargetSite;
+                            string error = _e.Message + System.Environment.NewLine + _e.Source + System.Environment.NewLine + _e.StackTrace + System.Environment.NewLine + _e.TargetSite;
                         }
                     }
                 }
                 catch (System.Exception e)
                 {
-                    string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                    string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
                 }
                 
 
@@ -295,7 +295,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
             }
         }
 
@@ -340,7 +340,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
             }
         }
 
@@ -370,8 +370,8 @@ namespace RenreRia {
                         // when it is missing from the map.
                         if (!langStrings.ContainsKey(upper))
                         {
-                            string reqLang = ContentBuilder.CreateGetLanguageStrings(deviceInfo["DeviceID"].ToString(), upper, langNumbers, osLang);
-                            string getLanguages = WebRequestHandler.SendRequest(reqLang,deviceInfo["Server"].ToString());
+                            string reqLang = ContentBuilder.CreateGetLanguageStrings(deviceInfo["DeviceID"], upper, langNumbers, osLang);
+                            string getLanguages = WebRequestHandler.SendRequest(reqLang,deviceInfo["Server"]);
                             XMLParser.GetLangResult(getLanguages, ref dic);
                             // The dictionary is the same instance stored in Application. Add
                             // mutates it before the lock, and the assignment below stores the same
@@ -385,8 +385,8 @@ namespace RenreRia {
                     }
                     else
                     {
-                        string reqLang = ContentBuilder.CreateGetLanguageStrings(deviceInfo["DeviceID"].ToString(), upper, langNumbers, osLang);
-                        string getLanguages = WebRequestHandler.SendRequest(reqLang, deviceInfo["Server"].ToString());
+                        string reqLang = ContentBuilder.CreateGetLanguageStrings(deviceInfo["DeviceID"], upper, langNumbers, osLang);
+                        string getLanguages = WebRequestHandler.SendRequest(reqLang, deviceInfo["Server"]);
                         XMLParser.GetLangResult(getLanguages, ref dic);
                         langStrings.Add(upper, dic);
                         this.Application.Lock();
@@ -399,7 +399,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
             }
         }
 
@@ -425,7 +425,7 @@ namespace RenreRia {
             catch (Exception ex)
             {
                 upper = "EN";
-                string vbcrlf = ex.Message + System.Environment.NewLine + ex.Source + System.Environment.NewLine + ex.StackTrace + System.Environment.NewLine + ex.TargetSite;
+                string error = ex.Message + System.Environment.NewLine + ex.Source + System.Environment.NewLine + ex.StackTrace + System.Environment.NewLine + ex.TargetSite;
             }
         }
 
@@ -447,7 +447,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
                 return null;
             }
         }
@@ -477,7 +477,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
                 return null;
             }
         }
@@ -503,7 +503,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
                 return null;
             }
         }
@@ -536,7 +536,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
                 return null;
             }
             finally
@@ -564,7 +564,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
             }
             finally
             {
@@ -597,7 +597,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
             }
             finally
             {
@@ -619,14 +619,14 @@ namespace RenreRia {
                 this.Application.UnLock();
                 if (dic.ContainsKey(key))
                 {
-                    lang = dic[key].ToString();
+                    lang = dic[key];
                 }
                 
                 return lang;
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
                 return null;
             }
         }
@@ -651,7 +651,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
                 return null;
             }
         }
@@ -680,7 +680,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
             }
             finally
             {
@@ -708,7 +708,7 @@ namespace RenreRia {
             }
             catch (System.Exception e)
             {
-                string vbcrlf = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
+                string error = e.Message + System.Environment.NewLine + e.Source + System.Environment.NewLine + e.StackTrace + System.Environment.NewLine + e.TargetSite;
                 return null;
             }
         }
